@@ -1,0 +1,352 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using BookStore.Structure;
+using UnityEngine;
+using Book = BookStore.Structure.Book;
+
+/// <summary>
+/// Manager with book downloading queque
+/// </summary>
+namespace BookStore
+{
+	/// <summary>
+	/// Downloads one book at a time; other requested books wait in downloadingBooks until the
+	/// current one ends.
+	/// </summary>
+	public class BooksDownloadManager : MonoBehaviour
+	{
+		public class DownloadingStatus
+		{
+			public Action callBack;
+			public Book bookData;
+			public bool isPaused;
+			public float progress;
+			
+			public DownloadingStatus(Book data, bool status, Action callbackAction)
+			{
+				isPaused = status;
+				bookData = data;
+				callBack = callbackAction;
+			}
+		}
+		
+		public static BooksDownloadManager instance;
+		public AudioClip completeSound;
+		public event Action<Book> OnBookDownloaded;
+		public event Action<Book> onStartDownload;
+		public Action<Book, float> onProgress;
+		public Action onUpdateButtons;
+		
+		Book currentDownloadingBook = null;
+		/// <summary>
+		/// Keyed by book key; holds the running book, queued books and paused books alike.
+		/// </summary>
+		Dictionary<string, DownloadingStatus> downloadingBooks = new Dictionary<string, DownloadingStatus>();
+		
+		void Awake()
+		{
+			instance = this;
+		}
+		
+		public Book DownloadingBook
+		{
+			get { return currentDownloadingBook; }
+		}		
+		
+		public bool IsDownloadingBook(Book b)
+		{
+			if(currentDownloadingBook == null)
+			{
+				return false;
+			}
+			// A book counts as downloading when either it or its trial version is the current
+			// download.
+			return b.key == currentDownloadingBook.key || (b.HasTrial && b.GetTrialVersion.key == currentDownloadingBook.key);
+		}
+		
+		/// <summary>
+		/// Reports whether the book or its trial is in the download queue and whether it is paused.
+		/// </summary>
+		/// <param name="data">Book.</param>
+		/// <param name="inQueue"><c>true</c>, if the book is in the download queue.</param>
+		/// <param name="isPaused"><c>true</c>, if its download is paused.</param>
+		public void BookDownloadingStatus(Book data, out bool inQueue, out bool isPaused)
+		{		
+			inQueue = false;
+			isPaused = false;
+			
+			if (downloadingBooks.ContainsKey(data.key)) 
+			{
+				inQueue = true;
+				isPaused = downloadingBooks[data.key].isPaused;
+			}
+			
+			// The full book's own entry wins; the trial's entry is only reported when the full
+			// book is not queued.
+			if(!inQueue && data.HasTrial && downloadingBooks.ContainsKey(data.GetTrialVersion.key))
+			{
+				inQueue = true;
+				isPaused = downloadingBooks[data.GetTrialVersion.key].isPaused;
+			}		
+		}
+		
+		public void ResumeDownloading(Book b)
+		{
+			if(downloadingBooks.ContainsKey(b.key))
+				DownloadBook(b);
+			else
+				if(b.HasTrial && downloadingBooks.ContainsKey(b.GetTrialVersion.key))
+					DownloadBook(b.GetTrialVersion);
+			
+		}
+		
+		public bool InDownloadQueue(Book b)
+		{
+			if(b == null)
+				return false;
+			bool res = downloadingBooks.ContainsKey(b.key);
+			if(b.HasTrial)
+			{
+				res |= downloadingBooks.ContainsKey(b.GetTrialVersion.key);
+			}
+			return res;
+		}
+		
+		/// <summary>
+		/// Starts downloading the book, or adds it to the queue if another book is downloading now.
+		/// </summary>
+		/// <param name="data">Book.</param>
+		public void DownloadBook(Book data)
+		{	
+			Action cancelCallback = null;
+			if(currentDownloadingBook == null)
+			{		
+				currentDownloadingBook = data;
+				// complete is only true on success and canceled only on cancel; any non-cancel
+				// end, failure too, removes the entry, while a canceled entry stays so a pause
+				// keeps it queued.
+				Action<Book, bool, bool> finalize = (d, complete, canceled) => {
+					if(complete || !canceled)
+					{
+						downloadingBooks.Remove(d.key);
+						// Progress 2 marks a finished attempt; success then overwrites it with 1.1
+						// once listeners have run.
+						d.DownloadProgress = 2;
+					}
+
+					currentDownloadingBook = null;
+					// Starts the first unpaused queued book; break is needed because DownloadBook
+					// writes to the dictionary being enumerated.
+					foreach (KeyValuePair<string, DownloadingStatus> pair in downloadingBooks)
+					{
+						if(!pair.Value.isPaused)
+						{
+							DownloadBook(pair.Value.bookData);
+							break;
+						}
+					}
+					if(global::BookStore.EVMETOR.WindowsController.instance != null)
+					{
+						global::BookStore.EVMETOR.WindowsController.instance.buyBookWindow.UpdateButtons();
+					}
+				};
+
+				AccountManager.instance.GetBookLink(data.key, (result, success) => {
+					string link = string.Empty;
+
+					if(success)
+					{
+						Hashtable res = (Hashtable)JSON.JsonDecode(result);
+						link = res.Get<string>("link", string.Empty);
+					}
+
+					if(!success || string.IsNullOrEmpty(link))
+					{
+						global::BookStore.EVMETOR.WindowsController.ShowConnectionError2(I2.Loc.LocalizationManager.GetTermTranslation("error_no_internet_connection_popup_btn"), global::BookStore.EVMETOR.WindowsController.instance.TranslateError(result));
+						// A missing link is treated as a failed download so the queue moves on to
+						// the next book.
+						finalize(data, false, false);
+						return;
+					}
+
+					UserPreferences.instance.SetEvent("book/download", data.key, null, null, new Hashtable().AddValues("status", "start"));
+					AssetsManager.instance.DownloadBook(data, link, (d, f) => {
+										if (onProgress != null)
+										{
+											onProgress(d, f);
+										}
+										d.DownloadProgress = f;
+									}, (d) => {
+										UserPreferences.instance.SetEvent("book/download", d.key, null, null, new Hashtable().AddValues("status", "complete"));
+										finalize(d, true, false);
+										if (OnBookDownloaded != null)
+										{
+											OnBookDownloaded(d);
+										}
+										d.DownloadProgress = 1.1f;
+										if (ScenesManager.instance.player == null)
+										{
+											this.PlaySound(completeSound);
+										}
+									}, (d, e) => {
+										global::BookStore.EVMETOR.WindowsController.ShowConnectionError(null, null);
+										UserPreferences.instance.SetEvent("book/download", d.key, null, null, new Hashtable().AddValues("status", "failed"));
+										finalize(d, false, false);
+									}, (d) => {
+										UserPreferences.instance.SetEvent("book/download", d.key, null, null, new Hashtable().AddValues("status", "canceled"));
+										finalize(d, false, true);
+									}, out cancelCallback);
+					// Stored after AssetsManager hands back the cancel action; pausing before the
+					// link arrives finds no callBack to call.
+					downloadingBooks[data.key] = new DownloadingStatus(data, false, cancelCallback);
+					if (onStartDownload != null)
+					{
+						onStartDownload(data);
+					}
+				});
+			}
+			else
+			{
+				// While another book downloads this one only joins the queue, with no cancel
+				// action, and starts later from finalize.
+				downloadingBooks[data.key] = new DownloadingStatus(data, false, null);
+				data.DownloadedVersion = data.version;
+				// Clamped so a deleted book's -1 shows as 0 while it waits.
+				data.DownloadProgress = Mathf.Max(data.DownloadProgress,0);
+				if(onStartDownload != null)
+				{
+					onStartDownload(data);
+				}
+			}
+		}
+
+		public void PauseDownload(Book bookData)
+		{
+			// The trial is paused too, since either version may be what is actually downloading.
+			if (bookData.HasTrial)
+			{
+				PauseDownload(bookData.GetTrialVersion);
+			}
+			if(!downloadingBooks.ContainsKey(bookData.key))
+			{
+				return;
+			}			
+			if(downloadingBooks[bookData.key].callBack != null)
+			{
+				downloadingBooks[bookData.key].callBack();
+			}			
+			// Replaced by a paused entry without a cancel action, so ResumeDownloading can start
+			// it again.
+			downloadingBooks[bookData.key] = new DownloadingStatus(bookData,true, null);
+			
+			UpdateButtons();
+		}
+		
+		public void RemoveFromDownloadQueue(Book bookData, bool deleteBook = true)
+		{
+			if(deleteBook)
+			{
+				DeleteBook(bookData);
+			}
+			else
+			{
+				if (downloadingBooks.ContainsKey(bookData.key))
+				{
+					if(downloadingBooks[bookData.key].callBack != null)
+					{
+						downloadingBooks[bookData.key].callBack();
+					}
+					downloadingBooks.Remove(bookData.key);
+				}
+			}
+			UpdateButtons();
+		}
+		
+		public void DeleteBook(Book b)
+		{
+
+			if (b.HasTrial)
+			{
+				DeleteBook(b.GetTrialVersion);
+			}
+
+			// Progress -1 marks the book as not downloaded and is set even when it was never
+			// queued.
+			if(downloadingBooks != null)
+			{
+				if(downloadingBooks.ContainsKey(b.key))
+				{
+					if(downloadingBooks[b.key].callBack != null)
+					{
+						downloadingBooks[b.key].callBack();
+					}
+					downloadingBooks.Remove(b.key);
+				}
+
+				b.DownloadProgress = -1;
+			}
+			AssetsManager.instance.DeleteBook(b);
+		}
+		
+		public void RemoveFromQueuePaidBooks()
+		{
+			List<Book> list = new List<Book>();
+			
+			// Books are gathered first because DeleteBook removes entries and the dictionary
+			// cannot change while enumerated.
+			foreach (KeyValuePair<string, DownloadingStatus> pair in downloadingBooks)
+			{
+				if(pair.Value==null || pair.Value.bookData == null)
+					continue;
+				Book book = pair.Value.bookData;
+				// Kept are free or purchased books, and temporarily free ones only while signed
+				// in.
+				if(book.IsFree || book.IsPurchased || (book.IsTempFree && UserPreferences.instance.isSignedIn))
+					continue;
+				list.Add(book);
+			}
+			for (int i = 0; i < list.Count; i++)
+			{
+				DeleteBook(list[i]);
+			}
+			
+			
+		}
+
+		void UpdateButtons()
+		{
+			if(onUpdateButtons != null)
+			{
+				onUpdateButtons();
+			}
+		}
+		
+		public void PauseAll(bool removeQueue = false)
+		{
+			List<Book> toPause = new List<Book>();
+			foreach (KeyValuePair<string, DownloadingStatus> pair in downloadingBooks)
+            {
+				if(pair.Value == null || pair.Value.bookData == null)
+					continue;
+				// Everything is marked paused before any cancel runs, so a canceled download's
+				// finalize does not start another queued book.
+				pair.Value.isPaused = true;
+				toPause.Add(pair.Value.bookData);                
+			}
+			for (int i = 0; i < toPause.Count; i++)
+			{
+				if(removeQueue)
+				{
+					RemoveFromDownloadQueue(toPause[i]);
+				}
+				else
+				{
+					PauseDownload(toPause[i]);
+				}
+				
+			}
+			UpdateButtons();
+		}
+	}
+}

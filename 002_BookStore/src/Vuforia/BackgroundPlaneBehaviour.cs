@@ -1,0 +1,9 @@
+namespace Vuforia
+{
+    /// <summary>
+    /// A MonoBehaviour that renders the camera image
+    /// </summary>
+    public class BackgroundPlaneBehaviour : BackgroundPlaneAbstractBehaviour
+    {
+    }
+}

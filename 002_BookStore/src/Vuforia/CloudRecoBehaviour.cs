@@ -1,0 +1,8 @@
+namespace Vuforia
+{
+    /// <summary>
+    /// A MonoBehaviour that implements cloud recognition
+    /// </summary>
+    public class CloudRecoBehaviour : CloudRecoAbstractBehaviour
+	{}
+}
