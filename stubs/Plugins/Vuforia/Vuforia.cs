@@ -1,0 +1,274 @@
+// Stand-in for the Vuforia AR SDK (namespace Vuforia, the 6.x/7.x Unity API the player calls):
+// the base behaviours the project's src/Vuforia wrappers derive from, trackables with their event
+// handlers, the object tracker with data sets, the state manager and the camera device.
+// There is NO CAMERA: Vuforia never starts (its started/pause/trackables-updated callbacks never
+// fire), frame formats cannot be set and GetCameraImage gives null. DataSet.Load reads the
+// data set's XML (<ImageTarget name=".." size="w h"/>) and makes one image target behaviour per
+// target, on a GameObject named "New Game Object" as Vuforia does. A target is found or lost only
+// when a caller says so, with the stand-in-only StandInCamera.Find / Lose (see StandInCamera.cs).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using UnityEngine;
+
+namespace Vuforia
+{
+    public abstract class BackgroundPlaneAbstractBehaviour : MonoBehaviour { }
+
+    public abstract class CloudRecoAbstractBehaviour : MonoBehaviour { }
+
+    public abstract class HideExcessAreaAbstractBehaviour : MonoBehaviour { }
+
+    public interface ITrackableEventHandler
+    {
+        void OnTrackableStateChanged(TrackableBehaviour.Status previousStatus, TrackableBehaviour.Status newStatus);
+    }
+
+    // One target of a loaded data set.
+    public class Trackable
+    {
+        internal Trackable(string name, DataSet dataSet)
+        {
+            Name = name;
+            this.dataSet = dataSet;
+        }
+
+        internal readonly DataSet dataSet;
+        internal TrackableBehaviour behaviour;
+        public string Name { get; private set; }
+    }
+
+    public abstract class TrackableBehaviour : MonoBehaviour
+    {
+        public enum Status { NOT_FOUND, DETECTED, TRACKED, EXTENDED_TRACKED }
+
+        readonly List<ITrackableEventHandler> handlers = new List<ITrackableEventHandler>();
+        Status status = Status.NOT_FOUND;
+
+        public string TrackableName { get { return Trackable.Name; } }
+        public Trackable Trackable { get; internal set; }
+
+        public void RegisterTrackableEventHandler(ITrackableEventHandler trackableEventHandler)
+        {
+            handlers.Add(trackableEventHandler);
+        }
+
+        internal void SetStatus(Status newStatus)
+        {
+            Status previous = status;
+            if (previous == newStatus) return;
+            status = newStatus;
+            foreach (ITrackableEventHandler h in handlers.ToArray()) h.OnTrackableStateChanged(previous, newStatus);
+        }
+    }
+
+    public abstract class ImageTargetAbstractBehaviour : TrackableBehaviour
+    {
+        internal Vector2 size;
+
+        public Vector2 GetSize()
+        {
+            return size;
+        }
+    }
+
+    public abstract class CylinderTargetAbstractBehaviour : TrackableBehaviour { }
+
+    public class VuforiaUnity
+    {
+        public enum StorageType { STORAGE_APP, STORAGE_APPRESOURCE, STORAGE_ABSOLUTE }
+    }
+
+    public class VuforiaRuntime
+    {
+        public static readonly VuforiaRuntime Instance = new VuforiaRuntime();
+
+        public void InitVuforia() { }
+    }
+
+    // No camera, so Vuforia never starts and none of these callbacks is ever called.
+    public class VuforiaARController
+    {
+        public static readonly VuforiaARController Instance = new VuforiaARController();
+
+        public void RegisterVuforiaStartedCallback(Action callback) { }
+        public void UnregisterVuforiaStartedCallback(Action callback) { }
+        public void RegisterOnPauseCallback(Action<bool> callback) { }
+        public void UnregisterOnPauseCallback(Action<bool> callback) { }
+        public void RegisterTrackablesUpdatedCallback(Action callback) { }
+        public void UnregisterTrackablesUpdatedCallback(Action callback) { }
+    }
+
+    public abstract class Tracker
+    {
+        public bool IsActive { get; private set; }
+
+        public bool Start()
+        {
+            IsActive = true;
+            return true;
+        }
+
+        public void Stop()
+        {
+            IsActive = false;
+        }
+    }
+
+    public class ObjectTracker : Tracker
+    {
+        internal readonly List<DataSet> dataSets = new List<DataSet>();
+
+        public DataSet CreateDataSet()
+        {
+            var dataSet = new DataSet();
+            dataSets.Add(dataSet);
+            return dataSet;
+        }
+
+        public bool ActivateDataSet(DataSet dataSet)
+        {
+            if (!dataSets.Contains(dataSet)) return false;
+            dataSet.active = true;
+            return true;
+        }
+
+        public bool DestroyAllDataSets(bool destroyTrackables)
+        {
+            foreach (DataSet dataSet in dataSets)
+            {
+                dataSet.active = false;
+                if (destroyTrackables)
+                    foreach (Trackable t in dataSet.trackables)
+                        TrackerManager.Instance.GetStateManager().DestroyTrackableBehavioursForTrackable(t, true);
+            }
+            dataSets.Clear();
+            return true;
+        }
+    }
+
+    public class DataSet
+    {
+        internal readonly List<Trackable> trackables = new List<Trackable>();
+        internal bool active;
+        static Type imageTargetType;
+
+        // Reads the data set XML; APPRESOURCE paths are relative to the streaming assets folder.
+        public bool Load(string path, VuforiaUnity.StorageType storageType)
+        {
+            if (storageType == VuforiaUnity.StorageType.STORAGE_APPRESOURCE)
+                path = Path.Combine(Application.streamingAssetsPath, path);
+            if (!File.Exists(path)) return false;
+            var doc = new XmlDocument { XmlResolver = null };
+            try
+            {
+                doc.Load(path);
+            }
+            catch (XmlException)
+            {
+                return false;
+            }
+            foreach (XmlElement e in doc.GetElementsByTagName("ImageTarget"))
+            {
+                var trackable = new Trackable(e.GetAttribute("name"), this);
+                string[] size = e.GetAttribute("size").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                var go = new GameObject("New Game Object");
+                var tb = (ImageTargetAbstractBehaviour)go.AddComponent(ImageTargetType());
+                tb.Trackable = trackable;
+                if (size.Length == 2)
+                    tb.size = new Vector2(float.Parse(size[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(size[1], System.Globalization.CultureInfo.InvariantCulture));
+                trackable.behaviour = tb;
+                trackables.Add(trackable);
+                TrackerManager.Instance.GetStateManager().behaviours.Add(tb);
+            }
+            return true;
+        }
+
+        // The app's own image target behaviour (Vuforia.ImageTargetBehaviour in the project).
+        static Type ImageTargetType()
+        {
+            if (imageTargetType == null)
+                imageTargetType = AppDomain.CurrentDomain.GetAssemblies()
+                    .Where(a => !a.IsDynamic)
+                    .SelectMany(a => a.GetExportedTypes())
+                    .First(t => t.IsSubclassOf(typeof(ImageTargetAbstractBehaviour)) && !t.IsAbstract);
+            return imageTargetType;
+        }
+    }
+
+    public class StateManager
+    {
+        internal readonly List<TrackableBehaviour> behaviours = new List<TrackableBehaviour>();
+
+        public IEnumerable<TrackableBehaviour> GetTrackableBehaviours()
+        {
+            behaviours.RemoveAll(tb => tb == null);
+            return behaviours.ToArray();
+        }
+
+        public void DestroyTrackableBehavioursForTrackable(Trackable trackable, bool destroyGameObjects = true)
+        {
+            TrackableBehaviour tb = trackable.behaviour;
+            behaviours.Remove(tb);
+            trackable.behaviour = null;
+            if (tb == null) return;
+            if (destroyGameObjects) UnityEngine.Object.Destroy(tb.gameObject);
+            else UnityEngine.Object.Destroy(tb);
+        }
+    }
+
+    public class TrackerManager
+    {
+        public static readonly TrackerManager Instance = new TrackerManager();
+
+        readonly ObjectTracker objectTracker = new ObjectTracker();
+        readonly StateManager stateManager = new StateManager();
+
+        // EngineLoop.Reset destroys every target, so the loaded data sets go too.
+        TrackerManager()
+        {
+            EngineLoop.Resetting += () =>
+            {
+                objectTracker.Stop();
+                objectTracker.dataSets.Clear();
+                stateManager.behaviours.Clear();
+            };
+        }
+
+        public T GetTracker<T>() where T : Tracker
+        {
+            return objectTracker as T;
+        }
+
+        public StateManager GetStateManager()
+        {
+            return stateManager;
+        }
+    }
+
+    public class Image
+    {
+        public enum PIXEL_FORMAT { UNKNOWN_FORMAT, RGB565, RGB888, GRAYSCALE, RGBA8888 }
+
+        public int Width { get; private set; }
+        public int Height { get; private set; }
+        public int Stride { get; private set; }
+        public byte[] Pixels { get; private set; }
+    }
+
+    // No camera: nothing can be started, set or captured.
+    public class CameraDevice
+    {
+        public enum FocusMode { FOCUS_MODE_NORMAL, FOCUS_MODE_TRIGGERAUTO, FOCUS_MODE_CONTINUOUSAUTO, FOCUS_MODE_INFINITY, FOCUS_MODE_MACRO }
+
+        public static readonly CameraDevice Instance = new CameraDevice();
+
+        public bool Start() { return false; }
+        public bool Stop() { return true; }
+        public bool SetFocusMode(FocusMode mode) { return false; }
+        public bool SetFrameFormat(Image.PIXEL_FORMAT format, bool enabled) { return false; }
+        public Image GetCameraImage(Image.PIXEL_FORMAT format) { return null; }
+    }
+}

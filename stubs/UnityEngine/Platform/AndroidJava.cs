@@ -1,0 +1,151 @@
+// Stand-in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNI, AndroidJavaException): a small
+// device that answers only the Java calls the project makes, from this machine. Any other class or method throws
+// AndroidJavaException, as a missing Java class or method would.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    public sealed class AndroidJavaException : Exception
+    {
+        public AndroidJavaException(string message) : base(message) { }
+    }
+
+    public static class AndroidJNI
+    {
+        public static int AttachCurrentThread() { return 0; }
+        public static int DetachCurrentThread() { return 0; }
+    }
+
+    public class AndroidJavaObject : IDisposable
+    {
+        /// API level the device reports (android.os.Build$VERSION.SDK_INT).
+        public const int SdkInt = 23;
+        const long BlockSize = 4096;
+
+        readonly string m_Class;
+        readonly Dictionary<string, object> m_State = new Dictionary<string, object>();
+
+        public AndroidJavaObject(string className, params object[] args)
+        {
+            m_Class = className;
+            args = args ?? new object[0];
+            switch (className)
+            {
+                case "android.os.StatFs":
+                    string path = args.Length > 0 ? args[0] as string : null;
+                    if (string.IsNullOrEmpty(path) || (!Directory.Exists(path) && !File.Exists(path)))
+                        throw new AndroidJavaException("java.lang.IllegalArgumentException: Invalid path: " + path);
+                    m_State["drive"] = DriveOf(Path.GetFullPath(path));
+                    break;
+                case "android.location.Location":
+                case "java.io.File":
+                    if (args.Length > 0) m_State["arg"] = args[0];
+                    break;
+                default:
+                    throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
+            }
+        }
+        protected AndroidJavaObject(string className, bool isClass) { m_Class = className; }
+
+        static DriveInfo DriveOf(string full)
+        {
+            DriveInfo best = null;
+            foreach (var d in DriveInfo.GetDrives())
+            {
+                string root = d.RootDirectory.FullName;
+                string withSep = root.EndsWith(Path.DirectorySeparatorChar.ToString()) ? root : root + Path.DirectorySeparatorChar;
+                if ((full == root || full.StartsWith(withSep, StringComparison.Ordinal)) && (best == null || root.Length > best.RootDirectory.FullName.Length))
+                    best = d;
+            }
+            return best;
+        }
+        static AndroidJavaObject FileObject(string path) { var f = new AndroidJavaObject("java.io.File", path); return f; }
+
+        public void Call(string methodName, params object[] args) { Invoke(methodName, args ?? new object[0]); }
+        public T Call<T>(string methodName, params object[] args) { return To<T>(Invoke(methodName, args ?? new object[0])); }
+        public void CallStatic(string methodName, params object[] args) { InvokeStatic(methodName, args ?? new object[0]); }
+        public T CallStatic<T>(string methodName, params object[] args) { return To<T>(InvokeStatic(methodName, args ?? new object[0])); }
+        public T GetStatic<T>(string fieldName) { return To<T>(StaticField(fieldName)); }
+        public T Get<T>(string fieldName) { object v; if (m_State.TryGetValue(fieldName, out v)) return To<T>(v); throw Missing("field", fieldName); }
+        public void Dispose() { }
+
+        static T To<T>(object v)
+        {
+            if (v == null) return default(T);
+            if (v is T) return (T)v;
+            return (T)Convert.ChangeType(v, typeof(T));
+        }
+        Exception Missing(string what, string name) { return new AndroidJavaException("java.lang.NoSuch" + (what == "field" ? "FieldError" : "MethodError") + ": no " + what + " " + name + " in " + m_Class); }
+
+        object Invoke(string method, object[] args)
+        {
+            switch (m_Class + "." + method)
+            {
+                case "android.os.StatFs.getAvailableBlocksLong":
+                case "android.os.StatFs.getAvailableBlocks": return Blocks(d => d.AvailableFreeSpace, method.EndsWith("Long"));
+                case "android.os.StatFs.getBlockCountLong":
+                case "android.os.StatFs.getBlockCount": return Blocks(d => d.TotalSize, method.EndsWith("Long"));
+                case "android.os.StatFs.getBlockSizeLong": return BlockSize;
+                case "android.os.StatFs.getBlockSize": return (int)BlockSize;
+                case "java.io.File.getAbsolutePath": return Path.GetFullPath((string)m_State["arg"]);
+                case "android.location.Location.setLatitude": m_State["latitude"] = Convert.ToDouble(args[0]); return null;
+                case "android.location.Location.setLongitude": m_State["longitude"] = Convert.ToDouble(args[0]); return null;
+                case "android.location.Location.getLatitude": return m_State.ContainsKey("latitude") ? m_State["latitude"] : 0.0;
+                case "android.location.Location.getLongitude": return m_State.ContainsKey("longitude") ? m_State["longitude"] : 0.0;
+                case "android.app.Activity.getExternalFilesDirs":
+                    string second = Path.Combine(Application.dataRoot, "sdcard", "files");
+                    Directory.CreateDirectory(second);
+                    return new[] { FileObject(Application.persistentDataPath), FileObject(second) };
+                case "android.app.Activity.getContentResolver": return new AndroidJavaObject("android.content.ContentResolver", true);
+                case "android.app.Activity.getPackageManager": return new AndroidJavaObject("android.content.pm.PackageManager", true);
+                case "android.app.Activity.startActivity":
+                    if (args.Length == 0 || args[0] == null) throw new AndroidJavaException("java.lang.NullPointerException: intent is null");
+                    return null;
+                // No other app is installed on this device.
+                case "android.content.pm.PackageManager.getLaunchIntentForPackage": return null;
+            }
+            throw Missing("method", method);
+        }
+        object Blocks(Func<DriveInfo, long> bytes, bool asLong)
+        {
+            var d = (DriveInfo)m_State["drive"];
+            long n = d == null ? 0 : bytes(d) / BlockSize;
+            return asLong ? (object)n : (int)Math.Min(n, int.MaxValue);
+        }
+
+        object InvokeStatic(string method, object[] args)
+        {
+            switch (m_Class + "." + method)
+            {
+                case "android.provider.Settings$Secure.getString":
+                    if (args.Length == 2 && (args[1] as string) == "android_id") return SystemInfo.deviceUniqueIdentifier.Substring(0, 16);
+                    return null;
+            }
+            throw Missing("method", method);
+        }
+
+        object StaticField(string field)
+        {
+            switch (m_Class + "." + field)
+            {
+                case "android.os.Build$VERSION.SDK_INT": return SdkInt;
+                case "com.unity3d.player.UnityPlayer.currentActivity":
+                case "com.alsanix.activity.AlsaNixActivity.context": return new AndroidJavaObject("android.app.Activity", true);
+                // The app was not installed through a referral.
+                case "com.alsanix.activity.AlsaNixActivity.referrer": return null;
+            }
+            throw Missing("field", field);
+        }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        static readonly string[] Known = { "android.os.Build$VERSION", "com.unity3d.player.UnityPlayer", "android.provider.Settings$Secure", "com.alsanix.activity.AlsaNixActivity" };
+        public AndroidJavaClass(string className) : base(className, true)
+        {
+            if (Array.IndexOf(Known, className) < 0) throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
+        }
+    }
+}

@@ -1,0 +1,114 @@
+// Part of the Unity engine stand-in: Resources loads from a folder the start chooses (Resources.rootPath, stand-in
+// only); an AssetBundle here is a zip of files; TextAsset, Sprite, Animator and ParticleSystem hold data only.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        byte[] m_Bytes;
+        public TextAsset(byte[] bytes) { m_Bytes = bytes ?? new byte[0]; }
+        public TextAsset(string text) : this(System.Text.Encoding.UTF8.GetBytes(text ?? "")) { }
+        public byte[] bytes { get { return m_Bytes; } }
+        public string text { get { return System.Text.Encoding.UTF8.GetString(m_Bytes); } }
+    }
+
+    public static class Resources
+    {
+        // Stand-in only: the folder that plays the part of the project's Resources folders.
+        public static string rootPath;
+
+        static readonly string[] s_ImageExtensions = { ".png", ".jpg", ".jpeg" };
+
+        // Images become Texture2D, other files TextAsset; null when the type asked for does not fit.
+        internal static Object FromBytes(string fileName, byte[] data, Type type)
+        {
+            Object asset = null;
+            if (Array.IndexOf(s_ImageExtensions, Path.GetExtension(fileName).ToLowerInvariant()) >= 0)
+            {
+                if (type.IsAssignableFrom(typeof(Texture2D))) { var tex = new Texture2D(2, 2); tex.LoadImage(data); asset = tex; }
+            }
+            else if (type.IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(data);
+            if (asset != null) asset.name = Path.GetFileNameWithoutExtension(fileName);
+            return asset;
+        }
+
+        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+
+        // A path names a file without its extension, relative to rootPath; null when nothing fits.
+        public static Object Load(string path, Type type)
+        {
+            if (string.IsNullOrEmpty(rootPath) || string.IsNullOrEmpty(path)) return null;
+            string dir = Path.Combine(rootPath, Path.GetDirectoryName(path) ?? "");
+            if (!Directory.Exists(dir)) return null;
+            foreach (string file in Directory.GetFiles(dir))
+            {
+                if (Path.GetFileNameWithoutExtension(file) != Path.GetFileName(path)) continue;
+                var asset = FromBytes(file, File.ReadAllBytes(file), type);
+                if (asset != null) return asset;
+            }
+            return null;
+        }
+
+        public static void UnloadAsset(Object assetToUnload) { }
+        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
+    }
+
+    public class AssetBundle : Object
+    {
+        // Stand-in only: the named assets the bundle holds (names compared without case).
+        public readonly Dictionary<string, Object> assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+
+        // Each zip entry becomes an asset named by its path in the zip; null when the bytes are not a zip.
+        public static AssetBundle LoadFromMemory(byte[] binary)
+        {
+            try
+            {
+                var bundle = new AssetBundle();
+                using (var zip = new ZipArchive(new MemoryStream(binary), ZipArchiveMode.Read))
+                    foreach (var e in zip.Entries)
+                    {
+                        if (e.FullName.EndsWith("/")) continue;
+                        var data = new MemoryStream();
+                        using (var s = e.Open()) s.CopyTo(data);
+                        bundle.assets[e.FullName] = Resources.FromBytes(e.Name, data.ToArray(), typeof(Object));
+                    }
+                return bundle;
+            }
+            catch (InvalidDataException) { return null; }
+        }
+
+        public Object LoadAsset(string name) { Object o; return name != null && assets.TryGetValue(name, out o) ? o : null; }
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            if (unloadAllLoadedObjects) foreach (var o in assets.Values) Destroy(o);
+            assets.Clear();
+        }
+    }
+
+    public class AssetBundleRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+    }
+
+    public class Sprite : Object { }
+
+    public class Animator : Behaviour
+    {
+        Dictionary<string, float> m_Floats = new Dictionary<string, float>();
+        public void SetFloat(string name, float value) { m_Floats[name] = value; }
+        public float GetFloat(string name) { float v; return m_Floats.TryGetValue(name, out v) ? v : 0f; }
+    }
+
+    public class ParticleSystem : Component
+    {
+        public bool loop { get; set; } = true;
+        public bool isPlaying { get; private set; }
+        public void Play() { isPlaying = true; }
+        public void Stop() { isPlaying = false; }
+    }
+}
