@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Tween;
 using UnityEngine.EventSystems;
 
 public class LoadingScreen : MonoBehaviour
@@ -36,8 +35,8 @@ public class LoadingScreen : MonoBehaviour
 		canvasGroup.alpha = 0;
 		gameObject.SetActive(true);
 		particle.gameObject.SetActive(true);
-		Tween.Tween.Stop (canvasGroup);
-		Tween.Tween.Value (0.5f, 0).OnUpdate (delegate(float f) {
+		Tween.Stop (canvasGroup);
+		Tween.Value (0.5f, 0).OnUpdate (delegate(float f) {
 			canvasGroup.alpha = f;
 		}).Target(canvasGroup).Start();
 	}
@@ -55,8 +54,8 @@ public class LoadingScreen : MonoBehaviour
 		// Cleared so the next Play picks up whatever EventSystem is current then.
 		eventSystem = null;
 		particle.gameObject.SetActive(false);
-		Tween.Tween.Stop (canvasGroup);
-		Tween.Tween.Value (0.5f, 0).To (0).OnUpdate (delegate(float f) {
+		Tween.Stop (canvasGroup);
+		Tween.Value (0.5f, 0).To (0).OnUpdate (delegate(float f) {
 			canvasGroup.alpha = f;
 		}).Target(canvasGroup).OnComplete(delegate() {
 			gameObject.SetActive(false);

@@ -539,7 +539,7 @@ namespace BookStore
             string plistTimePath = this.dataPath + plutTimeName;
             string pathSuffix = "?t=" + DateTime.UtcNow.Ticks;
 
-            if (Misc.InternetAvailable())
+            if (EVMETOR.Misc.InternetAvailable())
             {
                 LoadRemote(this.url + plutTimeName + pathSuffix, delegate(WWW www)
                 {
@@ -758,7 +758,7 @@ namespace BookStore
             };
 
             bool load = (File.Exists(path) == false || this.prefs.Get<int>(file) != version || forceReload);
-            if (Misc.InternetAvailable() == true && load == true)
+            if (EVMETOR.Misc.InternetAvailable() == true && load == true)
             {
                 path = serverURl + file;
                 saveToCache = true;

@@ -9,7 +9,7 @@ namespace BookStore
 {
 	public class BannerLoader : MonoBehaviour
 	{
-		private const string server = "http://storage.zenrelio.com/";
+		public string server = "http://storage.zenrelio.com/";
 
 		public List<BannerConfig> listSettigs = new List<BannerConfig> ();
 		public List<BannerConfig> listBuyCoins = new List<BannerConfig> ();
@@ -19,7 +19,7 @@ namespace BookStore
 		{
 			string path = "/adv/m4_ar/BannerConfig.plist";
 
-			if (BookStore.EVMETOR.Misc.InternetAvailable ()) {
+			if (global::BookStore.EVMETOR.Misc.InternetAvailable ()) {
 				AssetsManager.instance.Load (server, path, 0, (www) => {
 					if (www != null) {
 						// Responses under 32 bytes are treated as no data.
@@ -81,7 +81,7 @@ namespace BookStore
 		public void LoadConfigImages (BannerConfig config, Action<Texture2D, bool> onComplete)
 		{
 			// Without internet, onComplete is called with false, but the load below still runs.
-			if (!BookStore.EVMETOR.Misc.InternetAvailable ()) {
+			if (!global::BookStore.EVMETOR.Misc.InternetAvailable ()) {
 				if (onComplete != null)
 					onComplete (null, false);
 			}

@@ -15,7 +15,7 @@ namespace BookStore {
 		public bool isAmazon;
 		public bool isSandbox;
 		public string amazonUserId;
-		[NonSerialized] public BookStore.Structure.InAppPurchase[] availableInApps;
+		[NonSerialized] public global::BookStore.Structure.InAppPurchase[] availableInApps;
 		#endregion
 		
 		#region PRIVATE FIELDS
@@ -50,7 +50,7 @@ namespace BookStore {
 
 			List<ProductDefinition> products = new List<ProductDefinition>();
 			HashSet<string> idSet = new HashSet<string>();
-			foreach (KeyValuePair<string, BookStore.Structure.InAppPurchase> inAppKeyValue in ScenesManager.instance.data.inApps) {
+			foreach (KeyValuePair<string, global::BookStore.Structure.InAppPurchase> inAppKeyValue in ScenesManager.instance.data.inApps) {
 				var inAppItem = inAppKeyValue.Value;
 				string id = inAppItem.id;
 
@@ -104,10 +104,10 @@ namespace BookStore {
 			this.controller = controller;
 			this.m_StoreExtensionProvider = extensions;
 			
-			List<BookStore.Structure.InAppPurchase> availableList = new List<BookStore.Structure.InAppPurchase>();
+			List<global::BookStore.Structure.InAppPurchase> availableList = new List<global::BookStore.Structure.InAppPurchase>();
 			// Query the product catalog for valid purchases
-			foreach (KeyValuePair<string, BookStore.Structure.InAppPurchase> inAppObject in ScenesManager.instance.data.inApps) {
-				BookStore.Structure.InAppPurchase inAppItem = inAppObject.Value;
+			foreach (KeyValuePair<string, global::BookStore.Structure.InAppPurchase> inAppObject in ScenesManager.instance.data.inApps) {
+				global::BookStore.Structure.InAppPurchase inAppItem = inAppObject.Value;
 				Product product = controller.products.WithID(inAppItem.id);
 				if (product == null) continue;
 
@@ -282,7 +282,7 @@ namespace BookStore {
 					}
 					
 					if (BookStore.instance != null) {
-						BookStore.instance.booksM4View.RefreshCoins(noCoinsMessage: true);
+						BookStore.instance.booksM4View.RefreshCoins(true);
 					}
 
 					UserPreferences.instance.MadePurchase = true;

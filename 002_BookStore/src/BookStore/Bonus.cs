@@ -26,7 +26,7 @@ namespace BookStore
 
 		int time;
 
-		public Bonus (string key, Hashtable ht, BookStore.Structure.Data data)
+		public Bonus (string key, Hashtable ht, global::BookStore.Structure.Data data)
 		{
 			this.key = key;
 			if (ht != null) {

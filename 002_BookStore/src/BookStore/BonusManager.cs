@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using UnityEngine;
 using Common.Json;
 using BookStore.EVMETOR;
 
@@ -283,7 +284,7 @@ namespace BookStore {
 
 		public bool CheckAvailable(BonusType type){
 			// Offline always reports unavailable, whatever the cached state says.
-			if (!Misc.InternetAvailable ()) {
+			if (!EVMETOR.Misc.InternetAvailable ()) {
 				return false;
 			}
 			string key = GetKey (type);

@@ -379,7 +379,7 @@ namespace BookStore{
                 return;
             }
             // Fixed glow color as RGBA hex.
-            bookGlow.SetGlowColor(Misc.HexToColor("1CC6FFFF"));
+            bookGlow.SetGlowColor(EVMETOR.Misc.HexToColor("1CC6FFFF"));
             bookGlow.StartAll();
         }
 

@@ -5,10 +5,8 @@ using BookStore.Misc;
 using I2.Loc;
 using BookStore.Structure;
 using System;
-using Prime31;
 using BookStore.M5;
 using System.Net.Mail;
-using Paroxe.PdfRenderer;
 
 namespace BookStore
 {

@@ -303,7 +303,7 @@ namespace BookStore{
         }
 		
 		public void ShowBuyCoinsWindow(){
-			if(Misc.InternetAvailable()){
+			if(EVMETOR.Misc.InternetAvailable()){
 				UserPreferences.instance.SetEvent("store/plus_clicked");
 				WindowsController.instance.buyCoinsPopup.Show();
 			}else{
@@ -376,7 +376,7 @@ namespace BookStore{
         public void BuyAll()
         {
 			NDebug.Log("BuyAll");
-			if(!Misc.InternetAvailable()){
+			if(!EVMETOR.Misc.InternetAvailable()){
                 WindowsController.ShowConnectionError(() => 
                 {
                 }, () => 

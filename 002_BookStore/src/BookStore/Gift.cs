@@ -32,7 +32,7 @@ namespace BookStore{
 
         public void OpenPresent()
         {
-            if (!Misc.InternetAvailable()) {
+            if (!EVMETOR.Misc.InternetAvailable()) {
                 WindowsController.ShowConnectionError(() => {
                 }, () => {
                 });

@@ -40,7 +40,7 @@ namespace BookStore
 			{
 				if (developerMode)
 					return "http://192.168.110.21:8000";
-				return "https://bookstore-service.example";
+				return serviceUrl;
 			}
 		}
 
@@ -66,6 +66,7 @@ namespace BookStore
 		[HideInInspector]
 		public string retinaSuffix = string.Empty;
 		public string storeName;
+		public string serviceUrl = "https://bookstore-service.example";
 
 		[NonSerialized]
 		public Data data;
@@ -772,7 +773,7 @@ namespace BookStore
 				
 				int refId = UserPreferences.instance.referrerId;
 				
-				if(refId == UserPreferences.PONIMASHKA_PARTNER_ID)
+				if(refId == UserPreferences.CALRELIA_PARTNER_ID)
 					ArPartnersManager.instance.StartShadingWithPartner(refId);
 				else if(refId == UserPreferences.ANDANTE_PARTNER_ID) 
 				{

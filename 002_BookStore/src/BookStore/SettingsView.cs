@@ -68,7 +68,7 @@ namespace BookStore
         /// </summary>
         public void RestorePurchases()
         {
-            if (!Misc.InternetAvailable())
+            if (!EVMETOR.Misc.InternetAvailable())
             {
                 WindowsController.ShowConnectionError(null);
                 return;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Tween;
 
 namespace BookStore
 {

@@ -128,6 +128,11 @@ namespace BookStore
 			}
 		}
 
+		public string OperationSystemInfo
+		{
+			get { return SystemInfo.operatingSystem; }
+		}
+
 		public bool isSignedIn
 		{
 			get { return prefs.Get<bool>("user_sign_in", false); }

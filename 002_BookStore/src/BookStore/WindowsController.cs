@@ -92,7 +92,7 @@ namespace BookStore
 				instance.parentGate.Show(result);
 			}
 			
-			public static void ShowConnectionError(Action actionOK, Action actionCancel)
+			public static void ShowConnectionError(Action actionOK = null, Action actionCancel = null)
 			{
 				instance.connetionError.Show(LocalizationManager.GetTermTranslation("error_no_internet_connection_popup_btn"), null, LocalizationManager.GetTermTranslation("error_no_internet_connection_popup_title"), LocalizationManager.GetTermTranslation("error_no_internet_connection_popup_text"),actionOK,actionCancel,null);
 			}

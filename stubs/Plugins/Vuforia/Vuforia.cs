@@ -192,7 +192,7 @@ namespace Vuforia
             if (imageTargetType == null)
                 imageTargetType = AppDomain.CurrentDomain.GetAssemblies()
                     .Where(a => !a.IsDynamic)
-                    .SelectMany(a => a.GetExportedTypes())
+                    .SelectMany(a => { try { return a.GetExportedTypes(); } catch (Exception) { return Type.EmptyTypes; } })
                     .First(t => t.IsSubclassOf(typeof(ImageTargetAbstractBehaviour)) && !t.IsAbstract);
             return imageTargetType;
         }

@@ -330,18 +330,31 @@ namespace UnityEngine
             Input.EndFrame();
         }
         public static void Step(int frames) { for (int i = 0; i < frames; i++) Step(); }
-        /// Steps until game time has advanced by the given seconds (no sleeping).
-        public static void StepSeconds(float seconds) { float end = Time.time + seconds; while (Time.time < end - 1e-5f) Step(); }
+        /// Steps until game time has advanced by the given seconds (no sleeping unless realTime).
+        public static void StepSeconds(float seconds, bool realTime = false) { float end = Time.time + seconds; StepUntil(() => Time.time >= end - 1e-5f, seconds + 1f, realTime); }
         /// Steps until the condition holds (checked before each frame) or maxSeconds of game time pass; returns whether it held.
-        public static bool StepUntil(Func<bool> condition, float maxSeconds)
+        /// realTime paces the frames in wall time (for work on other threads); otherwise no sleeping.
+        public static bool StepUntil(Func<bool> condition, float maxSeconds, bool realTime = false)
         {
             float end = Time.time + maxSeconds;
-            while (!condition())
+            var sw = Stopwatch.StartNew(); int frames = 0;
+            s_RealTime = realTime;
+            try
             {
-                if (Time.time >= end - 1e-5f) return false;
-                Step();
+                while (!condition())
+                {
+                    if (Time.time >= end - 1e-5f) return false;
+                    Step();
+                    if (realTime) Pace(sw, ++frames);
+                }
+                return true;
             }
-            return true;
+            finally { s_RealTime = false; }
+        }
+        static void Pace(Stopwatch sw, int frames)
+        {
+            double wait = frames * (double)FrameTime - sw.Elapsed.TotalSeconds;
+            if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
         }
         /// Steps until Application.Quit (or maxSeconds of game time), pacing frames in real time if asked;
         /// after a Quit, sends OnApplicationQuit.
@@ -355,12 +368,7 @@ namespace UnityEngine
                 while (!QuitRequested && Time.time - start < maxSeconds)
                 {
                     Step();
-                    frames++;
-                    if (realTime)
-                    {
-                        double wait = frames * (double)FrameTime - sw.Elapsed.TotalSeconds;
-                        if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
-                    }
+                    if (realTime) Pace(sw, ++frames);
                 }
             }
             finally { s_RealTime = false; }

@@ -22,7 +22,6 @@ namespace UnityEngine
     {
         /// API level the device reports (android.os.Build$VERSION.SDK_INT).
         public const int SdkInt = 23;
-        const long BlockSize = 4096;
 
         readonly string m_Class;
         readonly Dictionary<string, object> m_State = new Dictionary<string, object>();
@@ -37,7 +36,11 @@ namespace UnityEngine
                     string path = args.Length > 0 ? args[0] as string : null;
                     if (string.IsNullOrEmpty(path) || (!Directory.Exists(path) && !File.Exists(path)))
                         throw new AndroidJavaException("java.lang.IllegalArgumentException: Invalid path: " + path);
-                    m_State["drive"] = DriveOf(Path.GetFullPath(path));
+                    var drive = DriveOf(Path.GetFullPath(path));
+                    long bs = 4096; // the file system's block: a power of two that divides the volume size
+                    while (drive != null && bs > 1 && drive.TotalSize % bs != 0) bs /= 2;
+                    m_State["drive"] = drive;
+                    m_State["blockSize"] = bs;
                     break;
                 case "android.location.Location":
                 case "java.io.File":
@@ -87,8 +90,8 @@ namespace UnityEngine
                 case "android.os.StatFs.getAvailableBlocks": return Blocks(d => d.AvailableFreeSpace, method.EndsWith("Long"));
                 case "android.os.StatFs.getBlockCountLong":
                 case "android.os.StatFs.getBlockCount": return Blocks(d => d.TotalSize, method.EndsWith("Long"));
-                case "android.os.StatFs.getBlockSizeLong": return BlockSize;
-                case "android.os.StatFs.getBlockSize": return (int)BlockSize;
+                case "android.os.StatFs.getBlockSizeLong": return (long)m_State["blockSize"];
+                case "android.os.StatFs.getBlockSize": return (int)(long)m_State["blockSize"];
                 case "java.io.File.getAbsolutePath": return Path.GetFullPath((string)m_State["arg"]);
                 case "android.location.Location.setLatitude": m_State["latitude"] = Convert.ToDouble(args[0]); return null;
                 case "android.location.Location.setLongitude": m_State["longitude"] = Convert.ToDouble(args[0]); return null;
@@ -111,7 +114,7 @@ namespace UnityEngine
         object Blocks(Func<DriveInfo, long> bytes, bool asLong)
         {
             var d = (DriveInfo)m_State["drive"];
-            long n = d == null ? 0 : bytes(d) / BlockSize;
+            long n = d == null ? 0 : bytes(d) / (long)m_State["blockSize"];
             return asLong ? (object)n : (int)Math.Min(n, int.MaxValue);
         }
 

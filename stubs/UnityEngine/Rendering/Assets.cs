@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         byte[] m_Bytes;
         public TextAsset(byte[] bytes) { m_Bytes = bytes ?? new byte[0]; }
-        public TextAsset(string text) : this(System.Text.Encoding.UTF8.GetBytes(text ?? "")) { }
         public byte[] bytes { get { return m_Bytes; } }
         public string text { get { return System.Text.Encoding.UTF8.GetString(m_Bytes); } }
     }
@@ -108,7 +107,11 @@ namespace UnityEngine
     {
         public bool loop { get; set; } = true;
         public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play(bool withChildren = true) { Set(withChildren, true); }
+        public void Stop(bool withChildren = true) { Set(withChildren, false); }
+        void Set(bool withChildren, bool playing)
+        {
+            foreach (var p in withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this }) p.isPlaying = playing;
+        }
     }
 }

@@ -3,9 +3,6 @@ using UnityEngine;
 using BookPlayer;
 using BookPlayer.Components;
 
-using AiUnity.Common.InternalLog;
-using AiUnity.NLog.Core;
-using AiUnity.NLog.Unity;
 
 using UnityEngine.EventSystems;
 

@@ -4,9 +4,6 @@ using System.Collections;
 using BookPlayer;
 using BookPlayer.Components;
 
-using AiUnity.Common.InternalLog;
-using AiUnity.NLog.Core;
-using AiUnity.NLog.Unity;
 
 using UnityEngine.EventSystems;
 

@@ -1,9 +1,6 @@
 using UnityEngine;
 
 
-using AiUnity.Common.InternalLog;
-using AiUnity.NLog.Core;
-using AiUnity.NLog.Unity;
 
 namespace BookPlayer.Components
 {

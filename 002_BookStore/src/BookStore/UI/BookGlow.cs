@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Tween;
 
 namespace BookStore.UI{
     public class BookGlow : MonoBehaviour {
@@ -17,8 +16,8 @@ namespace BookStore.UI{
         /// </summary>
         Color glowColor = Color.black;
 
-        Base tweenGlow;
-        Base tweenDelay;
+        Tween.Base tweenGlow;
+        Tween.Base tweenDelay;
         void OnDestroy(){
             StopGlow();
         }
@@ -52,9 +51,9 @@ namespace BookStore.UI{
                 return;
             }
 
-            tweenDelay = Tween.Tween.Delay(delay, delegate(){
+            tweenDelay = Tween.Delay(delay, delegate(){
                 glowImage.gameObject.SetActive(true);
-                tweenGlow = Tween.Tween.Value (time, 0).From(0).To(1).OnUpdate (delegate(float f) {
+                tweenGlow = Tween.Value (time, 0).From(0).To(1).OnUpdate (delegate(float f) {
                     // Alpha stays within 0.6 to 1.1: f=0 gives 0.6, f=1 gives 1.1.
                     glowImage.color = new Color(glowColor.r,glowColor.g,glowColor.b,f/2+0.6f);
                 }).PingPong.OnComplete(delegate(){

@@ -1,0 +1,10 @@
+namespace BookPlayer.Actions
+{
+	/// <summary>
+	/// Shows a popup scene.
+	/// </summary>
+	public class PopupAction : BaseAction
+	{
+		public int sceneId;
+	}
+}

@@ -1,0 +1,9 @@
+namespace BookPlayer.Components
+{
+	/// <summary>
+	/// Marks the node that carries a scene's camera.
+	/// </summary>
+	public class CameraComponent : BaseComponent
+	{
+	}
+}
