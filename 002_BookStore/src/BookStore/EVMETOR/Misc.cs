@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using System.Net;
+using System.Threading;
 using UnityEngine;
 
 namespace BookStore.EVMETOR
@@ -8,27 +8,17 @@ namespace BookStore.EVMETOR
 	public static class Misc
 	{
 		/// <summary>
-		/// True when the store service answers: a HEAD request to ScenesManager.Url, the way
-		/// AssetsManager asks for a book's size, gets any HTTP reply within 3 seconds. Without a
-		/// ScenesManager there is no service to reach.
+		/// True when the store service answers: a request to ScenesManager.Url gets any HTTP reply
+		/// (an error status too) within 3 seconds. Without a ScenesManager there is no service.
 		/// </summary>
 		public static bool InternetAvailable()
 		{
 			if (ScenesManager.instance == null) return false;
-			var request = WebRequest.Create(ScenesManager.instance.Url + "/");
-			request.Method = "HEAD";
-			request.Timeout = 3000;
-			try
+			using (var www = new WWW(ScenesManager.instance.Url + "/"))
 			{
-				using (request.GetResponse())
-				{
-					return true;
-				}
-			}
-			catch (WebException e)
-			{
-				// An error status still means the service is there.
-				return e.Response != null;
+				var end = DateTime.UtcNow.AddSeconds(3);
+				while (!www.isDone && DateTime.UtcNow < end) Thread.Sleep(5);
+				return www.isDone && www.responseHeaders.ContainsKey("STATUS");
 			}
 		}
 
