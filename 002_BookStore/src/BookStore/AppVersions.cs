@@ -7,16 +7,20 @@ namespace BookStore
 	/// </summary>
 	public class AppVersions
 	{
-		public static AppVersions instance;
+		public static AppVersions instance = new AppVersions();
 
 		public static int CurrentAppVersion
 		{
 			get { return UserPreferences.instance.AppVersion; }
 		}
 
+		/// <summary>
+		/// The server names no lowest version, so the lowest one known to be accepted is this
+		/// app's own: no update is asked for.
+		/// </summary>
 		public int GetMinVersion()
 		{
-			throw new NotImplementedException();
+			return CurrentAppVersion;
 		}
 	}
 }

@@ -1,26 +1,28 @@
 using System;
+using System.Collections;
 using BookStore.Structure;
 
 namespace BookStore
 {
 	/// <summary>
-	/// The store's analytics events.
+	/// The store's analytics events. Each goes through UserPreferences.SetEvent: to the analytics
+	/// services and into the queue that AccountManager sends to the server.
 	/// </summary>
 	public class MetricEvents
 	{
 		public void StartBookStore()
 		{
-			throw new NotImplementedException();
+			UserPreferences.instance.SetEvent("store/start");
 		}
 
 		public void BookClick(Book book)
 		{
-			throw new NotImplementedException();
+			UserPreferences.instance.SetEvent("book/click", book.key);
 		}
 
 		public void BuyCoins(string productId)
 		{
-			throw new NotImplementedException();
+			UserPreferences.instance.SetEvent("coins/buy", null, null, productId);
 		}
 
 		/// <summary>
@@ -28,7 +30,7 @@ namespace BookStore
 		/// </summary>
 		public void BuyCoinsLog(string productId, string stage)
 		{
-			throw new NotImplementedException();
+			UserPreferences.instance.SetEvent("coins/buy_log", null, null, productId, new Hashtable().AddValue("stage", stage));
 		}
 	}
 }

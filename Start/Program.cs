@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using BookStore;
+using BookStore.Structure;
+using UnityEngine;
+
+namespace Start
+{
+	/// <summary>
+	/// The program: the Unity host's part. Args: --url &lt;service url&gt; [--data &lt;data root&gt;].
+	/// </summary>
+	public static class Program
+	{
+		public static void Main(string[] args)
+		{
+			string url = "http://127.0.0.1:8085";
+			string root = Path.Combine(Path.GetTempPath(), "bookstore");
+			for (int i = 0; i + 1 < args.Length; i += 2)
+			{
+				if (args[i] == "--url") url = args[i + 1].TrimEnd('/');
+				else if (args[i] == "--data") root = args[i + 1];
+			}
+			Application.SetDataRoot(root);
+			I2.Loc.LocalizationManager.TermTablePath = Path.Combine(AppContext.BaseDirectory, "I2Terms.tsv");
+			Debug.Log("service " + url + ", data root " + Application.dataRoot);
+
+			ScenesManager scenes = BootScene.Build(url);
+			Data logged = null;
+			EngineLoop.AfterUpdate += delegate
+			{
+				if (scenes != null && scenes.data != null && scenes.data != logged)
+				{
+					logged = scenes.data;
+					Debug.Log("catalogue loaded: " + logged.CurrentLanguageData.books.Length + " books, " + logged.CurrentLanguageData.categories.Length + " categories (" + logged.LanguageSuffix + ")");
+				}
+			};
+			Console.CancelKeyPress += delegate(object sender, ConsoleCancelEventArgs e)
+			{
+				e.Cancel = true;
+				Application.Quit();
+			};
+			EngineLoop.Run();
+		}
+	}
+}

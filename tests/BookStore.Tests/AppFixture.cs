@@ -1,0 +1,78 @@
+using System;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
+using Start;
+using UnityEngine;
+using Xunit;
+
+namespace BookStore.Tests
+{
+    /// <summary>
+    /// A test with the book store service running in-process on a free port; Boot builds the boot
+    /// scene against it (see /tmp/team/START_API.md).
+    /// </summary>
+    public abstract class AppTest : EngineTest
+    {
+        protected readonly BookStoreService.Service service = new BookStoreService.Service();
+        protected readonly string url;
+        bool running;
+        static readonly HttpClient http = new HttpClient();
+
+        protected AppTest()
+        {
+            url = service.Start(0);
+            running = true;
+            Debug.ClearRecentLines();
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            StopService();
+        }
+
+        protected ScenesManager Boot()
+        {
+            return BootScene.Build(url);
+        }
+
+        /// <summary>Boots and steps until the store scene is open.</summary>
+        protected ScenesManager BootToStore()
+        {
+            ScenesManager scenes = Boot();
+            Assert.True(EngineLoop.StepUntil(BootScene.StoreLoaded, 30), "the store scene did not open");
+            return scenes;
+        }
+
+        protected void StopService()
+        {
+            if (running) service.Stop();
+            running = false;
+        }
+
+        /// <summary>Brings the stopped service back on the same address, with its accounts.</summary>
+        protected void StartService()
+        {
+            service.Start(new Uri(url).Port);
+            running = true;
+        }
+
+        protected byte[] Get(string path)
+        {
+            return http.GetByteArrayAsync(url + path).Result;
+        }
+
+        /// <summary>One account call; returns its "result".</summary>
+        protected JsonNode Rpc(string method, JsonObject parameters, string userKey = null)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, url + "/store/api");
+            var body = new JsonObject { ["jsonrpc"] = "2.0", ["method"] = method, ["params"] = parameters, ["id"] = 1 };
+            request.Content = new StringContent(body.ToJsonString(), Encoding.UTF8, "application/json");
+            if (userKey != null) request.Headers.Add("Authorization", "Bearer " + userKey);
+            JsonNode answer = JsonNode.Parse(http.Send(request).Content.ReadAsStringAsync().Result);
+            Assert.Null(answer["error"]);
+            return answer["result"];
+        }
+    }
+}

@@ -1,0 +1,139 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.Json.Nodes;
+using BookStore.Structure;
+using I2.Loc;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace BookStore.Tests
+{
+    public class BootTests : AppTest
+    {
+        static JsonNode Catalogue(string language)
+        {
+            string path = Path.Combine(AppContext.BaseDirectory, "data", "catalogue.json");
+            return JsonNode.Parse(File.ReadAllText(path))["locales"][language];
+        }
+
+        static string DataPath
+        {
+            get { return DiskUtils2.GetFilesPaths()[0]; }
+        }
+
+        int LinesWith(string text)
+        {
+            return Debug.GetRecentLines().Count(l => l.Contains(text));
+        }
+
+        static void Click(Component window, string button)
+        {
+            window.GetComponentsInChildren<Button>(true).First(b => b.name == button).onClick.Invoke();
+        }
+
+        [Fact]
+        public void CatalogueParses()
+        {
+            // Data.Parse builds the coin and bonus managers, which call the account services.
+            Boot();
+            Data data = Data.Parse(Get("/store/data.bor"));
+            Assert.NotNull(data);
+            data.LanguageSuffix = UserPreferences.instance.Language;
+            JsonNode catalogue = Catalogue("ru");
+            Assert.Equal(catalogue["books"].AsArray().Select(b => (string)b["key"]), data.CurrentLanguageData.books.Select(b => b.key));
+            Assert.Equal(catalogue["books"].AsArray().Select(b => (string)b["title"]), data.CurrentLanguageData.books.Select(b => b.title));
+            Assert.Equal(catalogue["categories"].AsArray().Select(c => (string)c["title"]), data.CurrentLanguageData.categories.Select(c => c.title));
+            var keys = data.CurrentLanguageData.books.Select(b => b.key).ToList();
+            for (int i = 0; i < data.CurrentLanguageData.categories.Length; i++)
+            {
+                var expected = catalogue["categories"][i]["books"].AsArray().Select(k => (string)k).Where(keys.Contains).OrderBy(k => k);
+                Assert.Equal(expected, data.CurrentLanguageData.categories[i].books.Select(b => b.key).OrderBy(k => k));
+            }
+
+            Assert.Null(Data.Parse(BookStoreService.Bor.Encode(new Hashtable { { "locales", "ru" } })));
+        }
+
+        [Fact]
+        public void BootsOnline()
+        {
+            // The device's account on the service already took the install bonus (50 coins).
+            string userKey = (string)Rpc("user/device", new JsonObject { ["device_id"] = SystemInfo.deviceUniqueIdentifier })["user_key"];
+            Rpc("bonuses/action", new JsonObject { ["platform"] = "desktop", ["action"] = "install", ["time"] = 0 }, userKey);
+
+            ScenesManager scenes = BootToStore();
+
+            Assert.Equal(Encoding.UTF8.GetString(Get("/store/data.time")), File.ReadAllText(DataPath + "/data.time"));
+            Assert.Equal(Get("/store/data.bor"), File.ReadAllBytes(DataPath + "/data.bor"));
+            Assert.Equal(Catalogue("ru")["books"].AsArray().Count, scenes.data.CurrentLanguageData.books.Length);
+
+            Assert.Equal(userKey, UserPreferences.instance.userKey);
+            BookStoreService.User user = service.FindUser(UserPreferences.instance.UserID);
+            Assert.NotNull(user);
+            Assert.Equal(SystemInfo.deviceUniqueIdentifier, user.Device);
+            Assert.Equal(50, UserPreferences.instance.Coins);
+            BonusManager bonuses = scenes.data.bonusManager;
+            Assert.True(EngineLoop.StepUntil(() => bonuses.GetCoins(BonusManager.BonusType.Rate) == 30, 5));
+            Assert.False(bonuses.CheckAvailable(BonusManager.BonusType.FirstTime));
+            Assert.True(bonuses.CheckAvailable(BonusManager.BonusType.Rate));
+            // The banner server is the service too.
+            Assert.True(EngineLoop.StepUntil(() => scenes.bannerLoader.listShelf.Count == 2, 5));
+            Assert.Contains(Debug.GetRecentLines(), l => l.Contains("store scene opened"));
+            Assert.DoesNotContain(Debug.GetRecentLines(), l => l.StartsWith("[Exception]"));
+        }
+
+        [Fact]
+        public void BootsOfflineFromCacheThenReloads()
+        {
+            byte[] bor = Get("/store/data.bor");
+            Directory.CreateDirectory(DataPath);
+            File.WriteAllBytes(DataPath + "/data.bor", bor);
+            File.WriteAllText(DataPath + "/data.time", "old");
+            StopService();
+
+            ScenesManager scenes = Boot();
+            Assert.True(EngineLoop.StepUntil(() => scenes.data != null, 10));
+            Data cached = scenes.data;
+            Assert.Equal(Catalogue("ru")["books"].AsArray().Count, cached.CurrentLanguageData.books.Length);
+            EngineLoop.StepSeconds(5);
+            Assert.Same(cached, scenes.data);
+            Assert.Equal("old", File.ReadAllText(DataPath + "/data.time"));
+
+            // Back online: the next poll (every 2 s) loads the catalogue from the service.
+            StartService();
+            Assert.True(EngineLoop.StepUntil(() => scenes.data != cached, 5));
+            Assert.Equal(Encoding.UTF8.GetString(Get("/store/data.time")), File.ReadAllText(DataPath + "/data.time"));
+            Assert.NotNull(scenes.data.CurrentLanguageData);
+        }
+
+        [Fact]
+        public void BootWithoutCatalogueAlertsAndRetries()
+        {
+            StopService();
+            ScenesManager scenes = Boot();
+            var alert = scenes.alertInfo;
+            Assert.True(EngineLoop.StepUntil(() => alert.gameObject.activeSelf, 10));
+            Assert.Equal(LocalizationManager.GetTermTranslation("error_no_internet_connection_popup_title"), alert.lblTitle.text);
+            Assert.False(string.IsNullOrEmpty(alert.lblTitle.text));
+            Assert.Null(scenes.data);
+            Assert.Equal(1, LinesWith("Load streaming data"));
+
+            // OK while still offline: the load runs again and fails again.
+            EngineLoop.StepSeconds(1);
+            Click(alert, "BtnOk");
+            Assert.True(EngineLoop.StepUntil(() => LinesWith("Load streaming data") == 2, 5));
+            Assert.True(EngineLoop.StepUntil(() => alert.gameObject.activeSelf, 5));
+            Assert.Null(scenes.data);
+
+            // OK with the service back: the catalogue loads.
+            StartService();
+            EngineLoop.StepSeconds(1);
+            Click(alert, "BtnOk");
+            Assert.True(EngineLoop.StepUntil(() => scenes.data != null, 10));
+            Assert.True(File.Exists(DataPath + "/data.bor"));
+        }
+    }
+}
