@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Store = BookStore.BookStore;
+using StoreRoot = BookStore.BookStore;
 
 namespace Start
 {
@@ -30,7 +30,7 @@ namespace Start
 		/// </summary>
 		internal class Parts
 		{
-			public Store store;
+			public StoreRoot store;
 			public BooksM4 books;
 			public WindowsController windows;
 			public Transform canvas;
@@ -42,7 +42,7 @@ namespace Start
 		static void Build()
 		{
 			var s = new Parts();
-			s.store = Add<Store>("BookStore", null);
+			s.store = Add<StoreRoot>("BookStore", null);
 			s.store.coversData = s.store.gameObject.AddComponent<CoversData>();
 			s.store.rateUs = new RateUs[0];
 			s.store.canvas = s.store.storeCanvas = Add<Canvas>("Canvas", null);

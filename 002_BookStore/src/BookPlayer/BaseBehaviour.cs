@@ -27,17 +27,36 @@ namespace BookPlayer
 
 		protected virtual void Initialize()
 		{
-			throw new NotImplementedException();
 		}
 
+		/// <summary>
+		/// Makes a child GameObject named after data["name"], adds T with this behaviour's player,
+		/// project and scene (a new Project or Scene is its own), and initializes it while the
+		/// child is inactive, so no component of the subtree wakes up half built. Scenes stay
+		/// inactive until they are played; other children are activated.
+		/// </summary>
 		protected T CreateChild<T>(Hashtable data) where T : BaseBehaviour
 		{
-			throw new NotImplementedException();
+			var go = new GameObject(data.Get("name", typeof(T).Name));
+			go.transform.SetParent(base.transform, false);
+			go.SetActive(false);
+			var child = go.AddComponent<T>();
+			child.transform = go.transform;
+			child.data = data;
+			child.player = player;
+			child.project = child is Project ? child as Project : project;
+			child.scene = child is Scene ? child as Scene : scene;
+			child.Initialize();
+			go.SetActive(!(child is Scene));
+			return child;
 		}
 
+		/// <summary>
+		/// A copy of prefab's GameObject under this behaviour's transform.
+		/// </summary>
 		public T CreateInstance<T>(T prefab) where T : Component
 		{
-			throw new NotImplementedException();
+			return Instantiate(prefab.gameObject, base.transform).GetComponent<T>();
 		}
 	}
 }

@@ -4,30 +4,43 @@ using UnityEngine;
 namespace BookPlayer
 {
 	/// <summary>
-	/// The player overlay: loading indicator and popup buttons.
+	/// The player overlay: loading indicator (shown while Loading) and popup buttons.
 	/// </summary>
 	public class HUD : MonoBehaviour
 	{
 		public PopupButtons popupButtons;
+		public GameObject loadingIndicator;
+
+		bool loading;
 
 		public bool Loading
 		{
-			set { throw new NotImplementedException(); }
+			get { return loading; }
+			set
+			{
+				loading = value;
+				LoadingProgress = 0f;
+				if (loadingIndicator != null)
+				{
+					loadingIndicator.SetActive(value);
+				}
+			}
 		}
 
-		public float LoadingProgress
-		{
-			set { throw new NotImplementedException(); }
-		}
+		/// <summary>
+		/// How far the book's index has loaded, 0..1.
+		/// </summary>
+		public float LoadingProgress { get; set; }
 
 		public void Initialize()
 		{
-			throw new NotImplementedException();
+			popupButtons.Clear();
 		}
 
 		public void Unload()
 		{
-			throw new NotImplementedException();
+			Loading = false;
+			popupButtons.Clear();
 		}
 	}
 }

@@ -1,46 +1,90 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace BookPlayer
 {
 	/// <summary>
-	/// Loads images that WWW does not decode (.webp) into textures, with a cache.
+	/// Loads images that WWW does not decode (.webp) into textures of a given format, one per
+	/// key, with a cache.
 	/// </summary>
 	public class ImageLoader : MonoBehaviour
 	{
+		readonly Dictionary<string, Texture> cache = new Dictionary<string, Texture>();
+
 		public Texture Get(string key, string path, TextureFormat format)
 		{
-			throw new NotImplementedException();
+			Texture texture;
+			if (!cache.TryGetValue(key, out texture))
+			{
+				cache[key] = texture = new Texture { key = key, path = path, format = format, cache = cache };
+			}
+			return texture;
 		}
 
 		public void ClearCache()
 		{
-			throw new NotImplementedException();
+			foreach (var texture in new List<Texture>(cache.Values))
+			{
+				texture.Unload();
+			}
 		}
 
 		/// <summary>
-		/// One image being loaded.
+		/// One image being loaded. A failed load is ready with no texture.
 		/// </summary>
 		public class Texture
 		{
+			internal string key, path;
+			internal TextureFormat format;
+			internal Dictionary<string, Texture> cache;
+			WWW www;
+			Texture2D texture;
+			bool ready;
+
 			public void Load()
 			{
-				throw new NotImplementedException();
+				if (www == null && !ready)
+				{
+					www = new WWW(path[0] == '/' || path[1] == ':' ? "file://" + path : path);
+				}
 			}
 
 			public bool IsReady()
 			{
-				throw new NotImplementedException();
+				if (!ready && www != null && www.isDone)
+				{
+					if (www.error == null)
+					{
+						texture = new Texture2D(2, 2, format, false);
+						texture.LoadImage(www.bytes);
+					}
+					www.Dispose();
+					www = null;
+					ready = true;
+				}
+				return ready;
 			}
 
 			public Texture2D GetTexture()
 			{
-				throw new NotImplementedException();
+				return texture;
 			}
 
 			public void Unload()
 			{
-				throw new NotImplementedException();
+				if (www != null)
+				{
+					www.Dispose();
+					www = null;
+				}
+				if (texture != null)
+				{
+					UnityEngine.Object.Destroy(texture);
+					texture = null;
+				}
+				ready = false;
+				cache.Remove(key);
 			}
 		}
 	}

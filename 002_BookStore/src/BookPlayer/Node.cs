@@ -1,11 +1,14 @@
 using System;
+using System.Collections;
 using UnityEngine;
 using BookPlayer.Components;
 
 namespace BookPlayer
 {
 	/// <summary>
-	/// One object of a scene, with the components that show and drive it.
+	/// One object of a scene, with the components that show and drive it. Visible and Opacity
+	/// apply to the node and its children: a child shows when it and all its parents are visible,
+	/// with the product of their opacities.
 	/// </summary>
 	public class Node : BaseBehaviour
 	{
@@ -18,21 +21,121 @@ namespace BookPlayer
 		public KaraokeComponent karaokeComponent;
 		public CameraComponent cameraComponent;
 
+		bool visible = true;
+		float opacity = 1f;
+		int hierarchyIndex;
+
+		protected override void Initialize()
+		{
+			id = data.GetInt("id");
+			project.references[id] = this;
+			parent = transform.parent.GetComponent<Node>();
+			hierarchyIndex = scene.nodeCount++;
+
+			var components = data.Get("components", new Hashtable());
+			foreach (DictionaryEntry entry in components)
+			{
+				var component = (BaseComponent)gameObject.AddComponent(Type.GetType("BookPlayer.Components." + entry.Key + "Component", true));
+				component.node = this;
+				component.data = (Hashtable)entry.Value;
+				component.Initialize();
+			}
+			meshComponent = GetComponent<MeshComponent>();
+			buttonComponent = GetComponent<ButtonComponent>();
+			karaokeComponent = GetComponent<KaraokeComponent>();
+			cameraComponent = GetComponent<CameraComponent>();
+			if (meshComponent != null)
+			{
+				// Later nodes draw over earlier ones, and HUD, popup and HUD popup scenes over pages.
+				meshComponent.hierarchyIndex = hierarchyIndex;
+				meshComponent.hieraryIndexParent = parent != null ? parent.hierarchyIndex : 0;
+				meshComponent.shiftSortingOrder = (Array.IndexOf(new[] { Scene.Type.HUD, Scene.Type.Popup, Scene.Type.HUDPopup }, scene.type) + 1) * 500;
+			}
+
+			var list = data.Get("children", new ArrayList());
+			children = new Node[list.Count];
+			for (int i = 0; i < children.Length; i++)
+			{
+				children[i] = CreateChild<Node>((Hashtable)list[i]);
+			}
+		}
+
+		/// <summary>
+		/// Back to the authored transform, visibility and opacity; components reset, then the
+		/// children.
+		/// </summary>
+		public void PreparePlaying()
+		{
+			transform.localPosition = data.Get("position", Vector3.zero);
+			localRotation = data.Get("rotation", Vector3.zero) * Mathf.Rad2Deg;
+			transform.localScale = data.Get("scale", Vector3.one);
+			visible = data.Get("visible", true);
+			opacity = data.GetFloat("opacity", 1f);
+			foreach (var component in GetComponents<BaseComponent>())
+			{
+				component.Reset();
+			}
+			foreach (var child in children)
+			{
+				child.PreparePlaying();
+			}
+		}
+
+		/// <summary>
+		/// Shows the mesh of this node and its children as their own and their parents' visibility
+		/// and opacity say.
+		/// </summary>
+		public void UpdateVisibility()
+		{
+			bool v = visible;
+			float o = opacity;
+			for (var p = parent; p != null; p = p.parent)
+			{
+				v &= p.visible;
+				o *= p.opacity;
+			}
+			if (meshComponent != null)
+			{
+				meshComponent.UpdateVisibility(v, o);
+			}
+			foreach (var child in children)
+			{
+				child.UpdateVisibility();
+			}
+		}
+
 		public bool Visible
 		{
-			get { throw new NotImplementedException(); }
-			set { throw new NotImplementedException(); }
+			get { return visible; }
+			set
+			{
+				visible = value;
+				UpdateVisibility();
+			}
 		}
 
 		public float Opacity
 		{
-			get { throw new NotImplementedException(); }
-			set { throw new NotImplementedException(); }
+			get { return opacity; }
+			set
+			{
+				opacity = value;
+				UpdateVisibility();
+			}
 		}
 
+		/// <summary>
+		/// The mesh's own opacity, which Opacity multiplies.
+		/// </summary>
 		public float DefaultOpacity
 		{
-			set { throw new NotImplementedException(); }
+			set
+			{
+				if (meshComponent != null)
+				{
+					meshComponent.DefaultOpacity = value;
+				}
+			}
 		}
 
 		/// <summary>
@@ -40,8 +143,8 @@ namespace BookPlayer
 		/// </summary>
 		public Vector3 localRotation
 		{
-			get { throw new NotImplementedException(); }
-			set { throw new NotImplementedException(); }
+			get { return transform.localEulerAngles; }
+			set { transform.localEulerAngles = value; }
 		}
 	}
 }

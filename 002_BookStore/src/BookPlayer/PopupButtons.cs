@@ -1,21 +1,32 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace BookPlayer
 {
 	/// <summary>
-	/// The HUD's buttons for popup scenes, marked by popup scene id.
+	/// The HUD's marks for popup scenes, by popup scene id: enabled once the popup has been
+	/// shown, passed once it was completed.
 	/// </summary>
 	public class PopupButtons : MonoBehaviour
 	{
+		public readonly HashSet<int> enabledIds = new HashSet<int>();
+		public readonly HashSet<int> passedIds = new HashSet<int>();
+
 		public void SetEnabled(int sceneId)
 		{
-			throw new NotImplementedException();
+			enabledIds.Add(sceneId);
 		}
 
 		public void SetPassed(int sceneId)
 		{
-			throw new NotImplementedException();
+			passedIds.Add(sceneId);
+		}
+
+		public void Clear()
+		{
+			enabledIds.Clear();
+			passedIds.Clear();
 		}
 	}
 }

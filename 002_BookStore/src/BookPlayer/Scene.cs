@@ -7,7 +7,9 @@ using BookPlayer.Actions;
 namespace BookPlayer
 {
 	/// <summary>
-	/// One scene of a book: a page, a popup, the HUD or a menu, with its nodes and actions.
+	/// One scene of a book: a page, a popup, the HUD or a menu, with its nodes and actions. A scene
+	/// is inactive until it is played: PreparePlaying puts its nodes and actions back to their
+	/// start, StartPlaying fires its SceneActions, StopPlaying stops its actions and hides it.
 	/// </summary>
 	public class Scene : BaseBehaviour
 	{
@@ -33,6 +35,10 @@ namespace BookPlayer
 		public enum Transition
 		{
 			None,
+			/// <summary>
+			/// Through the player's defaultSceneSwitchEffect.
+			/// </summary>
+			Default,
 		}
 
 		public int id;
@@ -48,44 +54,171 @@ namespace BookPlayer
 
 		public SceneCamera sceneCamera;
 		public List<HUDPanel> hudPanels;
-		public List<BaseAction> allSceneActions;
+		public List<BaseAction> allSceneActions = new List<BaseAction>();
 		public Node[] children;
 
 		public Material LeftPage { get; set; }
 		public Material RightPage { get; set; }
 
-		public bool IsPaused
+		[NonSerialized]
+		internal int nodeCount;
+		bool playing;
+		bool paused;
+
+		protected override void Initialize()
 		{
-			get { throw new NotImplementedException(); }
-			set { throw new NotImplementedException(); }
+			id = data.GetInt("id");
+			project.references[id] = this;
+			type = Parse(data.Get("type", "Scene2D"), Type.Scene2D);
+			filter = Parse(data.Get("filter", "None"), Filter.None);
+			transition = Parse(data.Get("transition", "Default"), Transition.Default);
+			isEnabled = data.Get("enabled", true);
+			paidScene = data.Get<bool>("paid");
+			if (type == Type.Popup || type == Type.HUDPopup)
+			{
+				popup = data.Get("popup", new Hashtable());
+			}
+			LeftPage = new Material(Shader.Find("BookPlayer/Default"));
+			RightPage = new Material(Shader.Find("BookPlayer/Default"));
+
+			var cameraGo = new GameObject("Camera");
+			cameraGo.transform.SetParent(transform, false);
+			cameraGo.transform.localPosition = new Vector3(0, 0, -10);
+			sceneCamera = cameraGo.AddComponent<SceneCamera>();
+			sceneCamera.renderCamera = cameraGo.AddComponent<Camera>();
+			sceneCamera.renderCamera.orthographic = type != Type.Scene3D;
+			sceneCamera.Zoom = data.GetFloat("zoom", 1f);
+			sceneCamera.screenOrientation = Parse(data.Get("orientation", "Landscape"), ScreenOrientationManager.ScreenOrientation.Landscape);
+
+			var list = data.Get("children", new ArrayList());
+			children = new Node[list.Count];
+			for (int i = 0; i < children.Length; i++)
+			{
+				children[i] = CreateChild<Node>((Hashtable)list[i]);
+			}
 		}
 
+		static T Parse<T>(string name, T def) where T : struct
+		{
+			T value;
+			return Enum.TryParse(name, out value) ? value : def;
+		}
+
+		/// <summary>
+		/// Creates the scene's actions; Project calls it once every scene has its nodes.
+		/// </summary>
+		internal void CreateActions()
+		{
+			foreach (Hashtable a in data.Get("actions", new ArrayList()))
+			{
+				var action = (BaseAction)Activator.CreateInstance(System.Type.GetType("BookPlayer.Actions." + a.Get<string>("type") + "Action", true));
+				action.data = a;
+				action.player = player;
+				action.project = project;
+				action.scene = this;
+				action.Initialize();
+				allSceneActions.Add(action);
+			}
+		}
+
+		public bool IsPaused
+		{
+			get { return paused; }
+			set
+			{
+				if (paused == value)
+				{
+					return;
+				}
+				paused = value;
+				foreach (var a in allSceneActions.ToArray())
+				{
+					if (value)
+					{
+						a.Pause();
+					}
+					else
+					{
+						a.Unpause();
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Puts every node back to its authored state and every action back to its start.
+		/// </summary>
 		public void PreparePlaying()
 		{
-			throw new NotImplementedException();
+			paused = false;
+			foreach (var node in children)
+			{
+				node.PreparePlaying();
+				node.UpdateVisibility();
+			}
+			foreach (var a in allSceneActions)
+			{
+				a.ResetAction();
+			}
 		}
 
 		public void StartPlaying()
 		{
-			throw new NotImplementedException();
+			playing = true;
+			OnSceneChange(this);
+		}
+
+		/// <summary>
+		/// Fires the scene's SceneActions for a switch to target.
+		/// </summary>
+		internal void OnSceneChange(Scene target)
+		{
+			foreach (var a in allSceneActions.ToArray())
+			{
+				if (a is SceneAction)
+				{
+					((SceneAction)a).OnSceneChange(target);
+				}
+			}
 		}
 
 		public void StopPlaying()
 		{
-			throw new NotImplementedException();
+			playing = false;
+			foreach (var a in allSceneActions.ToArray())
+			{
+				a.StopPlaying();
+			}
+			Tween.Stop("scene-" + id);
+			paused = false;
+			gameObject.SetActive(false);
+		}
+
+		void Update()
+		{
+			for (int i = 0; playing && i < allSceneActions.Count; i++)
+			{
+				allSceneActions[i].Update();
+			}
 		}
 
 		public void HideHUDPanels()
 		{
-			throw new NotImplementedException();
+			if (hudPanels != null)
+			{
+				foreach (var panel in hudPanels.ToArray())
+				{
+					panel.Hide();
+				}
+			}
 		}
 
 		/// <summary>
-		/// Every node of the scene, children included.
+		/// Every node of the scene, children included, parents before their children.
 		/// </summary>
 		public IEnumerator ChildrenEnumerator()
 		{
-			throw new NotImplementedException();
+			return GetComponentsInChildren<Node>(true).GetEnumerator();
 		}
 	}
 }

@@ -3,7 +3,8 @@ using UnityEngine;
 namespace BookPlayer
 {
 	/// <summary>
-	/// The camera a scene is drawn with.
+	/// The camera a scene is drawn with: a child of the scene, with its zoom (book data "zoom")
+	/// and the screen orientation the scene asks for.
 	/// </summary>
 	public class SceneCamera : MonoBehaviour
 	{

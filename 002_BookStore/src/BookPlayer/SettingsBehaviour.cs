@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 
 namespace BookPlayer
@@ -9,18 +10,23 @@ namespace BookPlayer
 	public class SettingsBehaviour : BaseBehaviour
 	{
 		[NonSerialized]
-		public Settings settings;
+		public Settings settings = new Settings();
 
+		/// <summary>
+		/// Forgets the settings of the book that is being unloaded.
+		/// </summary>
 		protected void UnloadSettings()
 		{
-			throw new NotImplementedException();
+			settings = new Settings();
 		}
 
 		public class Settings
 		{
+			public readonly Hashtable values = new Hashtable();
+
 			public void Set(string key, object value)
 			{
-				throw new NotImplementedException();
+				values[key] = value;
 			}
 		}
 	}

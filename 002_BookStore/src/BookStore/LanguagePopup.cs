@@ -28,6 +28,7 @@ namespace BookStore
 
         public void SelectLanguage(string code)
         {
+            UserPreferences.instance.Language = code;
         }
 
         void LanguageChange()

@@ -35,7 +35,7 @@ namespace BookStore
 		{
 			get
 			{
-				return ScenesManager.instance.defaultLanguage.ToString();
+				return Prefs.Get<string>("language", ScenesManager.instance.defaultLanguage.ToString());
 			}
 			set
 			{

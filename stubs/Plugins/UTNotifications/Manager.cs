@@ -78,7 +78,7 @@ namespace UTNotifications
         }
     }
 
-    // SimpleJSON's node as the plugin bundles it: only Parse is called (by src/UTNotifications/JSON.cs).
+    // SimpleJSON's node as the plugin bundles it: Parse (called by src/UTNotifications/JSON.cs) and reads.
     public class JSONNode
     {
         readonly System.Text.Json.Nodes.JsonNode node;
@@ -91,6 +91,17 @@ namespace UTNotifications
         public static JSONNode Parse(string aJSON)
         {
             return new JSONNode(System.Text.Json.Nodes.JsonNode.Parse(aJSON));
+        }
+
+        // A member of an object (null when missing) and a value's text, as SimpleJSON reads them.
+        public JSONNode this[string aKey]
+        {
+            get { var child = node[aKey]; return child == null ? null : new JSONNode(child); }
+        }
+
+        public string Value
+        {
+            get { return node.ToString(); }
         }
     }
 }

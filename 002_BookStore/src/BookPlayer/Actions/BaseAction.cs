@@ -1,12 +1,16 @@
 using System;
 using System.Collections;
+using System.Reflection;
 using BookPlayer.Actions.Common;
 
 namespace BookPlayer.Actions
 {
 	/// <summary>
 	/// Base of the book actions. Actions are linked by relations: when an action reaches an exit
-	/// point, the actions related to it are invoked at their in points.
+	/// point, the actions related to it are invoked at their in points. The scene creates each
+	/// action from its data (see Project for the keys), calls Initialize once, ResetAction before
+	/// every play, Update every frame while it plays, Pause/Unpause with the scene and StopPlaying
+	/// when it stops.
 	/// </summary>
 	public class BaseAction
 	{
@@ -23,54 +27,84 @@ namespace BookPlayer.Actions
 		public string tweenSceneTag;
 		public bool isActive;
 
+		/// <summary>
+		/// Reads the common keys: id, relations, targets and time.
+		/// </summary>
 		public virtual void Initialize()
 		{
-			throw new NotImplementedException();
+			id = data.GetInt("id");
+			project.references[id] = this;
+			var list = data.Get("relations", new ArrayList());
+			relations = new Relation[list.Count];
+			for (int i = 0; i < relations.Length; i++)
+			{
+				var r = (Hashtable)list[i];
+				relations[i] = new Relation { exitPoint = r.Get<string>("exit"), actionId = r.GetInt("action", -1), inPoint = r.Get<string>("in") };
+			}
+			targetObjectIds = data.Get("targets", new int[0]);
+			targetNodes = Array.ConvertAll(targetObjectIds, i => project.references[i] as Node);
+			targetNode = targetNodes.Length > 0 ? targetNodes[0] : null;
+			time = data.GetFloat("time");
+			tweenSceneTag = "scene-" + scene.id;
 		}
 
+		/// <summary>
+		/// Begins the action.
+		/// </summary>
 		public virtual void Start()
 		{
-			throw new NotImplementedException();
+			isActive = true;
 		}
 
+		/// <summary>
+		/// Ends the action from outside: it stops playing and fires "Stop".
+		/// </summary>
 		public virtual void Stop()
 		{
-			throw new NotImplementedException();
+			StopPlaying();
+			InvokeRelations("Stop");
 		}
 
+		/// <summary>
+		/// Stops whatever the action runs, without firing anything.
+		/// </summary>
 		public virtual void StopPlaying()
 		{
-			throw new NotImplementedException();
+			isActive = false;
 		}
 
 		public virtual void ResetAction()
 		{
-			throw new NotImplementedException();
+			isActive = false;
 		}
 
+		/// <summary>
+		/// The other entry point; it starts the action unless a subclass does more.
+		/// </summary>
 		public virtual void In()
 		{
-			throw new NotImplementedException();
+			Start();
 		}
 
 		public virtual void Update()
 		{
-			throw new NotImplementedException();
 		}
 
 		public virtual void Pause()
 		{
-			throw new NotImplementedException();
 		}
 
 		public virtual void Unpause()
 		{
-			throw new NotImplementedException();
 		}
 
+		/// <summary>
+		/// Ends the action and fires "Complete".
+		/// </summary>
 		public void Complete()
 		{
-			throw new NotImplementedException();
+			isActive = false;
+			InvokeRelations("Complete");
 		}
 
 		/// <summary>
@@ -97,9 +131,15 @@ namespace BookPlayer.Actions
 			return relations != null && Array.Exists(relations, r => r != null && r.exitPoint == exitPoint);
 		}
 
+		/// <summary>
+		/// Calls the public method without parameters named inPoint (any case); unknown names do
+		/// nothing.
+		/// </summary>
 		public void InvokeMethod(string inPoint)
 		{
-			throw new NotImplementedException();
+			var method = inPoint == null ? null : GetType().GetMethod(inPoint, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase, null, Type.EmptyTypes, null);
+			if (method != null && method.ReturnType == typeof(void))
+				((Action)Delegate.CreateDelegate(typeof(Action), this, method))();
 		}
 	}
 }

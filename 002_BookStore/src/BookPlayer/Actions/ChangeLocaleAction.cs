@@ -1,7 +1,8 @@
 namespace BookPlayer.Actions
 {
 	/// <summary>
-	/// Changes the book's language; the player applies it at the next scene switch.
+	/// Changes the book's language (data "locale"); the player applies it at the next switch to a
+	/// page by reloading the book in that locale.
 	/// </summary>
 	public class ChangeLocaleAction : BaseAction
 	{
@@ -9,5 +10,12 @@ namespace BookPlayer.Actions
 		/// The locale waiting to be applied, or null.
 		/// </summary>
 		public static string Locale;
+
+		public override void Start()
+		{
+			base.Start();
+			Locale = data.Get<string>("locale");
+			Complete();
+		}
 	}
 }

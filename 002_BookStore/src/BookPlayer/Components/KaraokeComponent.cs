@@ -1,7 +1,9 @@
 namespace BookPlayer.Components
 {
 	/// <summary>
-	/// Highlights the text read aloud on a page.
+	/// Marks a highlightable text line of a read page or contents scene. Lines and buttons are
+	/// numbered together in scene order; the page materials' "_Active" holds the number of the
+	/// line lit (see ButtonComponent).
 	/// </summary>
 	public class KaraokeComponent : BaseComponent
 	{

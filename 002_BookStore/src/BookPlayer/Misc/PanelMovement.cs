@@ -1,15 +1,64 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace BookPlayer.Misc
 {
 	/// <summary>
-	/// Moves a HUD panel button between its closed and open positions.
+	/// A HUD panel button (PANEL) that slides between its closed and open positions when clicked;
+	/// the nodes of linkedPanelIds show while it is open.
 	/// </summary>
-	public class PanelMovement : MonoBehaviour
+	public class PanelMovement : HUDPanel, IPointerClickHandler
 	{
-		public Node node;
 		public Vector3 closedPosition;
 		public Vector3 openPosition;
 		public int[] linkedPanelIds;
+		bool open;
+
+		// ButtonComponent adds the panel before it sets node.
+		public override void OnEnable()
+		{
+			if (node != null)
+				base.OnEnable();
+		}
+
+		public override void OnDisable()
+		{
+			if (node != null)
+				base.OnDisable();
+		}
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (open)
+				Hide();
+			else
+				Show();
+		}
+
+		public override void Show()
+		{
+			Move(true);
+		}
+
+		public override void Hide()
+		{
+			Move(false);
+		}
+
+		void Move(bool open)
+		{
+			this.open = open;
+			Tween.Stop(node, "hud-panel");
+			Tween.Move(node, 0.3f).To(open ? openPosition : closedPosition).Tags("hud-panel").Start();
+			if (linkedPanelIds != null)
+			{
+				foreach (var id in linkedPanelIds)
+				{
+					var linked = node.project.references[id] as Node;
+					if (linked != null)
+						linked.Visible = open;
+				}
+			}
+		}
 	}
 }

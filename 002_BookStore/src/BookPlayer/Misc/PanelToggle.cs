@@ -1,11 +1,13 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace BookPlayer.Misc
 {
 	/// <summary>
-	/// Shows or hides HUD panels from a button.
+	/// A HUD button (TOGGLE_PANEL) that shows or hides its child nodes on click: at once (Link, the
+	/// button data's fade_type 0) or fading (Self).
 	/// </summary>
-	public class PanelToggle : MonoBehaviour
+	public class PanelToggle : HUDPanel, IPointerClickHandler
 	{
 		public enum Type
 		{
@@ -13,7 +15,52 @@ namespace BookPlayer.Misc
 			Self,
 		}
 
-		public Node node;
 		public Type type;
+		bool shown = true;
+
+		// ButtonComponent adds the panel before it sets node.
+		public override void OnEnable()
+		{
+			if (node != null)
+				base.OnEnable();
+		}
+
+		public override void OnDisable()
+		{
+			if (node != null)
+				base.OnDisable();
+		}
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (shown)
+				Hide();
+			else
+				Show();
+		}
+
+		public override void Show()
+		{
+			Fade(true);
+		}
+
+		public override void Hide()
+		{
+			Fade(false);
+		}
+
+		void Fade(bool show)
+		{
+			shown = show;
+			foreach (var child in node.children)
+			{
+				var n = child;
+				Tween.Stop(n, "hud-panel");
+				if (type == Type.Link)
+					n.Visible = show;
+				else
+					Tween.Value(0.3f).From(n.Opacity).To(show ? 1f : 0f).OnUpdate(f => n.Opacity = f).Target(n).Tags("hud-panel").Start();
+			}
+		}
 	}
 }

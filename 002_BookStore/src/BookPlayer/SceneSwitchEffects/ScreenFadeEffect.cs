@@ -4,25 +4,53 @@ using UnityEngine;
 namespace BookPlayer.SceneSwitchEffects
 {
 	/// <summary>
-	/// Fades the screen out and in around a switch to newScene.
+	/// Fades the screen out (PreProcess) and back in (PostProcess) around a switch, with a
+	/// full-screen canvas of its own.
 	/// </summary>
 	public class ScreenFadeEffect : SceneSwitch.Effect
 	{
-		public Scene newScene;
+		public float time = 0.25f;
+		CanvasGroup screen;
 
-		public void PreProcess(Action onComplete)
+		void Awake()
 		{
-			throw new NotImplementedException();
+			var go = new GameObject("ScreenFade");
+			go.transform.SetParent(transform, false);
+			go.AddComponent<Canvas>();
+			screen = go.AddComponent<CanvasGroup>();
+			go.SetActive(false);
 		}
 
-		public void Process(Action onComplete)
+		public override void PreProcess(Action onComplete)
 		{
-			throw new NotImplementedException();
+			Fade(0f, 1f, onComplete);
 		}
 
-		public void PostProcess(Action onComplete)
+		/// <summary>
+		/// Fades back in. After a reload, it first switches to the reloaded book's scene with
+		/// newScene's id, if that is not the current scene.
+		/// </summary>
+		public override void PostProcess(Action onComplete)
 		{
-			throw new NotImplementedException();
+			var player = Player.instance;
+			// newScene belongs to the unloaded book: destroyed, so only its id is read.
+			var target = (object)newScene != null && player.project != null ? player.project.references[newScene.id] as Scene : null;
+			newScene = null;
+			if (target != null && target != player.GetCurrentScene())
+			{
+				player.SwitchToScene(target);
+			}
+			Fade(1f, 0f, () =>
+			{
+				screen.gameObject.SetActive(false);
+				onComplete();
+			});
+		}
+
+		void Fade(float from, float to, Action onComplete)
+		{
+			screen.gameObject.SetActive(true);
+			Tween.Value(time).From(from).To(to).OnUpdate(a => screen.alpha = a).Target(this).OnComplete(onComplete).Start();
 		}
 	}
 }
