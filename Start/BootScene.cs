@@ -21,6 +21,7 @@ namespace Start
 		/// </summary>
 		public static ScenesManager Build(string serviceUrl)
 		{
+			Resources.rootPath = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources");
 			StoreScene.Register();
 			PlayerScene.Register();
 			ScenesManager scenes = null;
@@ -42,6 +43,7 @@ namespace Start
 				scenes.bannerLoader = Add<BannerLoader>("BannerLoader", null);
 				scenes.bannerLoader.server = serviceUrl + "/";
 				scenes.arHelper = Add<ARHelper>("ARHelper", null);
+				Add<LocalNotificationsManager>("LocalNotificationsManager", null);
 
 				Transform canvas = Add<Canvas>("Canvas", null).transform;
 				scenes.loadingScreen = Add<LoadingScreen>("LoadingScreen", canvas);

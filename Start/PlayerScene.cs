@@ -1,16 +1,76 @@
+using BookPlayer;
+using BookPlayer.Misc;
+using BookPlayer.SceneSwitchEffects;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 namespace Start
 {
 	/// <summary>
-	/// The player scene, "EVMETOR_Player": a placeholder until the player's issue builds it.
+	/// The player scene, "EVMETOR_Player", made in code: the Player with its binding to the store,
+	/// HUD, popup canvas, fonts and switch effect, the render and ray cameras and an EventSystem,
+	/// wired as the inspector would. The 3D and AR prefabs are added in AddPrefabs (a partial
+	/// method: see /tmp/team/PLAYERSCENE_API.md).
 	/// </summary>
-	public static class PlayerScene
+	public static partial class PlayerScene
 	{
+		public const string Name = "EVMETOR_Player";
+
 		public static void Register()
 		{
-			SceneManager.Register("EVMETOR_Player", delegate { new GameObject("PlayerScene"); });
+			SceneManager.Register(Name, Build);
+		}
+
+		/// <summary>
+		/// What one build of the scene made, for the parts that add to it.
+		/// </summary>
+		internal class Parts
+		{
+			public Player player;
+			public PlayerStoreBinding binding;
+			public Camera renderCamera;
+			public Camera rayCamera;
+		}
+
+		static partial void AddPrefabs(Parts parts);
+
+		static void Build()
+		{
+			var s = new Parts();
+			new GameObject("EventSystem").AddComponent<EventSystem>();
+			s.renderCamera = new GameObject("RenderCamera").AddComponent<Camera>();
+			s.rayCamera = new GameObject("RayCamera").AddComponent<Camera>();
+			s.rayCamera.gameObject.AddComponent<PhysicsRaycaster2D>();
+
+			var go = new GameObject("Player");
+			var player = s.player = go.AddComponent<Player>();
+			player.materialPool = go.AddComponent<MaterialPool>();
+			player.defaultSceneSwitchEffect = go.AddComponent<ScreenFadeEffect>();
+			player.fonts = new[] { new Font("Default") };
+			s.binding = player.playerStoreBinding = go.AddComponent<PlayerStoreBinding>();
+			s.binding.player = player;
+
+			player.hud = Child("HUD", go).AddComponent<HUD>();
+			player.hud.popupButtons = player.hud.gameObject.AddComponent<PopupButtons>();
+			player.hud.loadingIndicator = Child("LoadingIndicator", player.hud.gameObject);
+			player.hud.loadingIndicator.SetActive(false);
+
+			player.popupCanvas = Child("PopupCanvas", go).AddComponent<PopupCanvas>();
+			player.popupCanvas.canvas = player.popupCanvas.gameObject.AddComponent<Canvas>();
+			player.popupCanvas.fadeCanvas = Child("PopupFade", go).AddComponent<Canvas>();
+			player.popupCanvas.gameObject.SetActive(false);
+			player.popupCanvas.fadeCanvas.gameObject.SetActive(false);
+
+			AddPrefabs(s);
+			Debug.Log("player scene opened");
+		}
+
+		static GameObject Child(string name, GameObject parent)
+		{
+			var go = new GameObject(name);
+			go.transform.SetParent(parent.transform, false);
+			return go;
 		}
 	}
 }

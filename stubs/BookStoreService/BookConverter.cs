@@ -5,6 +5,7 @@
 // LZF-compressed). The root table is book.json read by Bor.FromJson, with two more rules the
 // player needs: a list of integers becomes an int array and an object whose keys are all integers
 // gets int keys. "files" lists the asset files; "converter_version" is 2 unless book.json says.
+// A source file <key>.borlzf.json (same rules) becomes the asset <key>.borlzf: its BOR, LZF-compressed.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,7 +26,8 @@ namespace BookStoreService
             foreach (string f in Directory.GetFiles(sourceDir, "*", SearchOption.AllDirectories))
             {
                 string name = Path.GetRelativePath(sourceDir, f).Replace('\\', '/');
-                if (name != Source) files[name] = File.ReadAllBytes(f);
+                if (name.EndsWith(".borlzf.json")) files[name[..^5]] = Lzf(Bor.Encode(Fix(Bor.FromJson(JsonNode.Parse(File.ReadAllText(f))))));
+                else if (name != Source) files[name] = File.ReadAllBytes(f);
             }
             var root = (Hashtable)Fix(Bor.FromJson(JsonNode.Parse(File.ReadAllText(Path.Combine(sourceDir, Source)))));
             root["files"] = new ArrayList(files.Keys);

@@ -6,6 +6,7 @@ using BookStore.EVMETOR;
 using BookStore.Structure;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace BookStore.Tests
@@ -14,6 +15,12 @@ namespace BookStore.Tests
     public abstract class StoreTest : AppTest
     {
         protected static WindowsController Windows { get { return WindowsController.instance; } }
+
+        public override void Dispose()
+        {
+            foreach (var l in Debug.GetRecentLines()) if (l.Contains("Exception")) System.Console.WriteLine("EXC " + GetType().Name + " " + l);
+            base.Dispose();
+        }
 
         /// <summary>Boots to the store and waits until the shelves hold their covers.</summary>
         protected BooksM4 OpenStore()
@@ -78,6 +85,149 @@ namespace BookStore.Tests
             Assert.Equal(4, Covers().Count(c => c.gameObject.activeSelf));
             books.searchField.text = "";
             Assert.All(Covers(), c => Assert.True(c.gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void BookPopupShowsTheBookAndButtonsFollowItsState()
+        {
+            BooksM4 books = OpenStore();
+            books.settingsView.UseNativeDownload(false);
+            Book paid = Cover("1002").bookData;
+            BuyBookPopupM4 popup = OpenPopup("1002");
+            Assert.Equal(paid.title, popup.titleText.text);
+            Assert.Equal("50", popup.buyText.text);
+            Assert.True(EngineLoop.StepUntil(() => popup.screensTransform.GetComponentsInChildren<RawImage>().Count(i => i.texture != null) == 2, 5));
+            Assert.Equal(128, popup.screensTransform.GetComponentInChildren<RawImage>().texture.width);
+            Assert.Equal("BtnBuy", Shown(popup));
+
+            paid.IsPurchased = true;
+            OpenPopup("1002");
+            Assert.Equal("BtnDownload", Shown(popup));
+
+            OpenPopup("1003");
+            Assert.Equal("BtnDownload", Shown(popup));
+            Click(popup, "BtnDownload");
+            Assert.True(EngineLoop.StepUntil(() => Shown(popup) == "Progress", 5));
+            Assert.True(EngineLoop.StepUntil(() => Shown(popup) == "BtnAr", 10, true));
+        }
+
+        [Fact]
+        public void ChoosingAnotherLanguageSwitchesTermsAndShelves()
+        {
+            BooksM4 books = OpenStore();
+            Click(books.topMenu, "BtnLanguage");
+            Assert.True(Windows.languagesPopup.gameObject.activeSelf);
+            Click(Windows.languagesPopup, "Lang-en");
+            EngineLoop.Step();
+            Assert.Equal("en", UserPreferences.instance.Language);
+            Assert.Equal("en", books.languageText.text);
+            Assert.Equal("Yes", I2.Loc.LocalizationManager.GetTermTranslation("alert_btn_yes"));
+            Language en = ScenesManager.instance.data.CurrentLanguageData;
+            Assert.Equal(en.books.Select(b => b.title).OrderBy(t => t), Covers().Select(c => c.bookData.title).Distinct().OrderBy(t => t));
+            Assert.True(EngineLoop.StepUntil(() => Covers().All(c => c.coverImage.texture != null), 5));
+        }
+
+        [Fact]
+        public void BackKeyAsksAndYesQuits()
+        {
+            OpenStore();
+            Input.PressKey(KeyCode.Escape);
+            EngineLoop.Step(2);
+            WindowAlert ask = ScenesManager.instance.alertQuestion;
+            Assert.True(ask.gameObject.activeSelf);
+            Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("are_you_sure_to_exit"), ask.lblTitle.text);
+            Click(ask, "BtnOk");
+            Assert.True(EngineLoop.QuitRequested);
+        }
+
+        [Fact]
+        public void BuyingABookTakesItsCoinsOrLeadsToTheCoinShop()
+        {
+            BooksM4 books = OpenStore();
+            BookStoreService.User user = service.FindUser(UserPreferences.instance.UserID);
+            Book book = Cover("1002").bookData;
+            Click(OpenPopup("1002"), "BtnBuy");
+            WindowAlert alert = Windows.connetionError;
+            Assert.True(alert.gameObject.activeSelf);
+            Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("alert_buy_book_no_coins_text"), alert.lblWindowTitle.text);
+            Click(alert, "BtnOk");
+            Assert.True(Windows.buyCoinsPopup.gameObject.activeSelf);
+            Assert.False(book.IsPurchased);
+            Assert.Empty(user.Purchased);
+
+            lock (service.State) user.Coins = 70;
+            books.RefreshCoins(true);
+            Assert.True(EngineLoop.StepUntil(() => books.coinsText.text == "70", 5));
+            Click(Windows.buyCoinsPopup, "BtnClose");
+            Click(OpenPopup("1002"), "BtnBuy");
+            Assert.True(EngineLoop.StepUntil(() => book.IsPurchased, 5));
+            Assert.Equal(20, user.Coins);
+            Assert.Contains("1002", user.Purchased);
+            Assert.Equal("20", books.coinsText.text);
+            Assert.True(EngineLoop.StepUntil(() => BooksDownloadManager.instance.IsDownloadingBook(book), 5));
+        }
+
+        [Fact]
+        public void CoinShopOpensOnlineAndAPackGoesThroughTheGateToTheStore()
+        {
+            BooksM4 books = OpenStore();
+            StopService();
+            Click(books.topMenu, "BtnCoins");
+            Assert.True(Windows.connetionError.gameObject.activeSelf);
+            Assert.False(Windows.buyCoinsPopup.gameObject.activeSelf);
+            Click(Windows.connetionError, "BtnOk");
+            StartService();
+            Click(books.topMenu, "BtnCoins");
+            BuyCoinsPopup shop = Windows.buyCoinsPopup;
+            Assert.True(shop.gameObject.activeSelf);
+            Assert.Equal(new[] { "100", "300", "1000" }, shop.purchasableItems.Select(i => i.coinsText.text));
+
+            var processing = ScenesManager.instance.processingScreen;
+            PointerInput.Click(shop.purchasableItems[1].gameObject);
+            AnswerGate(false);
+            Assert.False(processing.gameObject.activeSelf);
+            PointerInput.Click(shop.purchasableItems[1].gameObject);
+            AnswerGate(true);
+            Assert.True(processing.gameObject.activeSelf);
+            Assert.True(EngineLoop.StepUntil(() => !processing.gameObject.activeSelf, 5));
+            Assert.Equal(0, UserPreferences.instance.Coins);
+            Assert.Equal(0, service.FindUser(UserPreferences.instance.UserID).Coins);
+        }
+
+        [Fact]
+        public void BuyAllGoesThroughTheGateToTheStoreAndChangesNothing()
+        {
+            BooksM4 books = OpenStore();
+            Click(books.topMenu, "BtnBuyAll");
+            AnswerGate(false);
+            Assert.DoesNotContain(Debug.GetRecentLines(), l => l.Contains("buy_all/clicked"));
+            Click(books.topMenu, "BtnBuyAll");
+            AnswerGate(true);
+            Assert.Contains(Debug.GetRecentLines(), l => l.Contains("buy_all/clicked"));
+            EngineLoop.StepSeconds(1);
+            Assert.False(UserPreferences.instance.BuyAllUsed);
+            Assert.All(Covers(), c => Assert.False(c.bookData.IsPurchased));
+            Assert.Equal(0, UserPreferences.instance.Coins);
+        }
+
+        [Fact]
+        public void RestorePurchasesShowsProcessingAndKeepsTheState()
+        {
+            BooksM4 books = OpenStore();
+            Click(books.topMenu, "BtnSettings");
+            AnswerGate(true);
+            Assert.True(books.settingsView.gameObject.activeSelf);
+            var processing = ScenesManager.instance.processingScreen;
+            Click(books.settingsView, "BtnRestore");
+            Assert.True(processing.gameObject.activeSelf);
+            Assert.True(EngineLoop.StepUntil(() => !processing.gameObject.activeSelf, 3));
+            Assert.All(Covers(), c => Assert.False(c.bookData.IsPurchased));
+            Assert.Equal("0", books.coinsText.text);
+        }
+
+        static string Shown(BuyBookPopupM4 p)
+        {
+            return string.Join(" ", new[] { p.buyButton, p.downloadButton, p.progressGo, p.continueButton, p.readButton, p.arButton }.Where(g => g.activeSelf).Select(g => g.name));
         }
     }
 }

@@ -5,8 +5,8 @@ using UnityEngine;
 namespace BookPlayer
 {
 	/// <summary>
-	/// Loads images that WWW does not decode (.webp) into textures of a given format, one per
-	/// key, with a cache.
+	/// Loads images that WWW does not decode (.webp) into textures of a given format and the
+	/// image's size, one per key, with a cache.
 	/// </summary>
 	public class ImageLoader : MonoBehaviour
 	{
@@ -54,11 +54,13 @@ namespace BookPlayer
 			{
 				if (!ready && www != null && www.isDone)
 				{
-					if (www.error == null)
+					// The image gives the size; the texture keeps the format asked for.
+					var image = new Texture2D(2, 2);
+					if (www.error == null && image.LoadImage(www.bytes))
 					{
-						texture = new Texture2D(2, 2, format, false);
-						texture.LoadImage(www.bytes);
+						texture = new Texture2D(image.width, image.height, format, false);
 					}
+					UnityEngine.Object.Destroy(image);
 					www.Dispose();
 					www = null;
 					ready = true;

@@ -61,8 +61,8 @@ namespace BookPlayer
 		}
 
 		/// <summary>
-		/// Back to the authored transform, visibility and opacity; components reset, then the
-		/// children.
+		/// Back to the authored transform, visibility and opacity; components reset, the mesh's
+		/// place in the draw order taken again, then the children.
 		/// </summary>
 		public void PreparePlaying()
 		{
@@ -74,6 +74,10 @@ namespace BookPlayer
 			foreach (var component in GetComponents<BaseComponent>())
 			{
 				component.Reset();
+			}
+			if (meshComponent != null)
+			{
+				player.renderOrderManager.UpdatePosition(meshComponent);
 			}
 			foreach (var child in children)
 			{

@@ -879,12 +879,14 @@ namespace BookPlayer
 								// busy is cleared first because Unload waits as long as busy is
 								// set.
 								busy = false;
+								string id = projectId;
+								Hashtable savedState = state;
 								Unload(() =>
 								{
-									Load(projectId, path, afterLoad, (error) =>
+									Load(id, path, afterLoad, (error) =>
 									{
 										afterLoad();
-									}, state);
+									}, savedState);
 								});
 							});
 						});

@@ -280,7 +280,7 @@ namespace BookStore
 
 		void Update()
 		{
-			if(Application.platform == RuntimePlatform.Android)
+			if(Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.LinuxPlayer)
 			{
 				if(loading)
 					return;
@@ -838,7 +838,7 @@ namespace BookStore
 				{
 					NDebug.Log("Player load book error: " + error.ToString());
 					SwitchBackToStore ();
-				});
+				}, UserPreferences.instance.prefs.Get<Hashtable>("book-state-" + currentBook.key));
 			}
 		}
 		

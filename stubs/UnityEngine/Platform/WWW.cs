@@ -74,13 +74,16 @@ namespace UnityEngine
             AudioInfo(bytes, out samples, out channels, out freq);
             return AudioClip.Create(Path.GetFileNameWithoutExtension(m_Url), samples, channels, freq, stream);
         }
-        /// No bundle format exists here: a loaded bundle is an empty AssetBundle named after the address.
+        /// A bundle here is a zip of files (AssetBundle.LoadFromMemory); other loaded bytes give an empty AssetBundle.
+        /// Either is named after the address.
         public AssetBundle assetBundle
         {
             get
             {
                 if (!m_Done || m_Error != null || m_Bytes == null || m_Bytes.Length == 0) return null;
-                return new AssetBundle { name = Path.GetFileNameWithoutExtension(m_Url) };
+                var bundle = AssetBundle.LoadFromMemory(m_Bytes) ?? new AssetBundle();
+                bundle.name = Path.GetFileNameWithoutExtension(m_Url);
+                return bundle;
             }
         }
 
