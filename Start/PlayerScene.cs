@@ -1,4 +1,6 @@
 using BookPlayer;
+using BookStore;
+using BookStore.Structure;
 using BookPlayer.Misc;
 using BookPlayer.SceneSwitchEffects;
 using UnityEngine;
@@ -62,8 +64,38 @@ namespace Start
 			player.popupCanvas.gameObject.SetActive(false);
 			player.popupCanvas.fadeCanvas.gameObject.SetActive(false);
 
+			player.onDoneSceneChange += delegate
+			{
+				if (player.GetCurrentScene() != null) Debug.Log("player shows " + player.GetCurrentScene().data["name"]);
+			};
 			AddPrefabs(s);
 			Debug.Log("player scene opened");
+		}
+
+		/// <summary>
+		/// Opens a catalogue book as the store does (Program's --open): downloads it through
+		/// BooksDownloadManager when it is not on disk (native download off, as on a desktop), then
+		/// ScenesManager.SwitchToPlayer, which the book popup's read button calls.
+		/// </summary>
+		public static void Open(string key)
+		{
+			ScenesManager scenes = ScenesManager.instance;
+			Book book = System.Array.Find(scenes.data.CurrentLanguageData.books, b => b.key == key);
+			if (global::BookStore.AssetsManager.instance.IsBookDownloaded(book))
+			{
+				scenes.SwitchToPlayer(book);
+				return;
+			}
+			Preferences.instance.AndroidNativeDownload = false;
+			System.Action<Book> opened = null;
+			opened = b =>
+			{
+				if (b != book) return;
+				BooksDownloadManager.instance.OnBookDownloaded -= opened;
+				scenes.SwitchToPlayer(b);
+			};
+			BooksDownloadManager.instance.OnBookDownloaded += opened;
+			BooksDownloadManager.instance.DownloadBook(book);
 		}
 
 		static GameObject Child(string name, GameObject parent)

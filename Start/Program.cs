@@ -7,18 +7,19 @@ using UnityEngine;
 namespace Start
 {
 	/// <summary>
-	/// The program: the Unity host's part. Args: --url &lt;service url&gt; [--data &lt;data root&gt;].
+	/// The program: the Unity host's part. Args: --url &lt;service url&gt; [--data &lt;data root&gt;] [--open &lt;book key&gt;].
 	/// </summary>
 	public static class Program
 	{
 		public static void Main(string[] args)
 		{
-			string url = "http://127.0.0.1:8085";
+			string url = "http://127.0.0.1:8085", open = null;
 			string root = Path.Combine(Path.GetTempPath(), "bookstore");
 			for (int i = 0; i + 1 < args.Length; i += 2)
 			{
 				if (args[i] == "--url") url = args[i + 1].TrimEnd('/');
 				else if (args[i] == "--data") root = args[i + 1];
+				else if (args[i] == "--open") open = args[i + 1];
 			}
 			Application.SetDataRoot(root);
 			I2.Loc.LocalizationManager.TermTablePath = Path.Combine(AppContext.BaseDirectory, "I2Terms.tsv");
@@ -33,6 +34,7 @@ namespace Start
 					logged = scenes.data;
 					Debug.Log("catalogue loaded: " + logged.CurrentLanguageData.books.Length + " books, " + logged.CurrentLanguageData.categories.Length + " categories (" + logged.LanguageSuffix + ")");
 				}
+				if (open != null && BootScene.StoreLoaded() && !scenes.loadingScreen.gameObject.activeSelf) { PlayerScene.Open(open); open = null; }
 			};
 			Console.CancelKeyPress += delegate(object sender, ConsoleCancelEventArgs e)
 			{

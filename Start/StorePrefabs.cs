@@ -68,7 +68,6 @@ namespace Start
 			Click(b, "OpenBook");
 			b.observerOnCanvas = b.gameObject.AddComponent<ObserverOnCanvas>();
 			b.observerOnCanvas.rect = b.GetComponent<RectTransform>();
-			b.bgGo = Node("Background", b.transform);
 			b.coverGroup = Add<CanvasGroup>("Cover", b.transform);
 			b.coverImage = Add<RawImage>("Image", b.coverGroup.transform);
 			b.itemsGroup = Add<CanvasGroup>("Items", b.transform);

@@ -13,8 +13,8 @@ namespace Start
 	/// <summary>
 	/// The store scene, "EVMETOR_Store", made in code: the store's objects with the fields its jobs
 	/// read, BookStore first (the others' Awake reads BookStore.instance). Windows and popups start
-	/// hidden; buttons are named "Btn..." and call what the inspector would. Another part adds its
-	/// views in AddViews (a partial method: see /tmp/team/STORESCENE_API.md).
+	/// hidden; buttons are named "Btn..." and call what the inspector would. Other parts add their
+	/// views in the partial methods AddViews and AddUserViews.
 	/// </summary>
 	public static partial class StoreScene
 	{
@@ -37,21 +37,25 @@ namespace Start
 			public Transform popups;
 		}
 
+		/// <summary>
+		/// Hooks for other parts of the builder, run at the end of each build (inside
+		/// EngineLoop.Build, so before Awake): each has at most one implementation.
+		/// </summary>
 		static partial void AddViews(Parts parts);
+		static partial void AddUserViews(Parts parts);
 
 		static void Build()
 		{
 			var s = new Parts();
 			s.store = Add<StoreRoot>("BookStore", null);
 			s.store.coversData = s.store.gameObject.AddComponent<CoversData>();
-			s.store.rateUs = new RateUs[0];
-			s.store.canvas = s.store.storeCanvas = Add<Canvas>("Canvas", null);
-			s.store.canvasPopups = Add<Canvas>("PopupsCanvas", null);
+			s.store.canvas = Add<Canvas>("Canvas", null);
 			s.canvas = s.store.canvas.transform;
-			s.popups = s.store.canvasPopups.transform;
+			s.popups = Add<Canvas>("PopupsCanvas", null).transform;
 			s.books = s.store.booksM4View = Shelves(s.canvas);
 			s.windows = Windows(s.popups);
 			AddViews(s);
+			AddUserViews(s);
 			Debug.Log("store scene opened");
 		}
 
@@ -59,8 +63,7 @@ namespace Start
 		{
 			var books = Add<BooksM4>("Books", canvas);
 			Prefabs.Set(books);
-			books.booksScrool = Add<CustomScrollRect>("Scroll", books.transform);
-			books.contentContainer = books.booksScrool.content = Node("Content", books.booksScrool.transform).GetComponent<RectTransform>();
+			books.contentContainer = Node("Content", books.transform).transform;
 			books.searchField = Add<InputField>("Search", books.transform);
 			books.searchField.onValueChanged.AddListener(delegate { books.Search(); });
 			books.deleteText = Hidden(Label("DeleteText", books.transform));
@@ -71,8 +74,6 @@ namespace Start
 			books.languageText = Label("Language", Button("BtnLanguage", top, books.ShowLanguageWindow).transform);
 			Button("BtnSettings", top, () => books.ShowSettings(true));
 			books.buttonBuyAll = Button("BtnBuyAll", top, null);
-			books.lblBuyAll = Label("Text", books.buttonBuyAll.transform);
-			books.lblBuyAllDiscount = Label("Discount", books.buttonBuyAll.transform);
 
 			books.topSettings = Hidden(Add<TopMenu>("TopSettings", books.transform));
 			Button("BtnBack", books.topSettings.transform, books.HideSettings);
@@ -82,7 +83,7 @@ namespace Start
 
 			var settings = books.settingsView = Add<SettingsView>("Settings", canvas);
 			settings.scroll = Add<CustomScrollRect>("Scroll", settings.transform);
-			Transform list = settings.scroll.content = Node("Content", settings.scroll.transform).GetComponent<RectTransform>();
+			Transform list = Node("Content", settings.scroll.transform).transform;
 			settings.banner = BannerView("Banner", list, Banner.BannerPlacement.Settigs);
 			settings.useExternalStorageToggle = Add<Toggle>("ExternalStorage", list);
 			settings.useNativeDownload = Add<Toggle>("NativeDownload", list);
@@ -98,11 +99,9 @@ namespace Start
 		static WindowsController Windows(Transform popups)
 		{
 			var windows = Add<WindowsController>("Windows", popups);
-			windows.settingsSaveChanges = Alert("SettingsSaveChanges", popups);
 			windows.connetionError = Alert("ConnectionError", popups);
 			windows.coinsAward = Alert("CoinsAward", popups);
 			windows.coinsAwardFirst = Alert("CoinsAwardFirst", popups);
-			windows.booksAward = Alert("BooksAward", popups);
 			windows.alertMeassage = Alert("AlertMessage", popups);
 			windows.alertMeassageLogin = Alert("AlertMessageLogin", popups);
 			windows.errorTerms = new[] { new WindowsController.ErrorTerm { findText = "connection_error", term = "no_internet_connection_popup_text" } };
@@ -138,15 +137,13 @@ namespace Start
 			p.titleText = Label("Title", c);
 			p.loadingText = Label("Loading", c);
 			p.screensScrollRect = Add<CustomScrollRect>("Screens", c);
-			p.screensTransform = p.screensScrollRect.content = Node("Content", p.screensScrollRect.transform).GetComponent<RectTransform>();
+			p.screensTransform = Node("Content", p.screensScrollRect.transform).transform;
 			p.screenDotsTransform = Node("Dots", c).transform;
-			p.buttonsGo = Node("Buttons", c);
-			Transform b = p.buttonsGo.transform;
+			Transform b = Node("Buttons", c).transform;
 			p.buyButton = Button("BtnBuy", b, p.Buy).gameObject;
 			p.buyText = Label("Price", p.buyButton.transform);
 			p.buyTextOffline = Label("Offline", p.buyButton.transform);
 			p.downloadButton = Button("BtnDownload", b, p.Download).gameObject;
-			p.downloadText = Label("Text", p.downloadButton.transform);
 			p.readButton = Button("BtnRead", b, p.OpenBook).gameObject;
 			p.arButton = Button("BtnAr", b, p.OpenBook).gameObject;
 			p.continueButton = Button("BtnContinue", b, p.Download).gameObject;
@@ -165,7 +162,6 @@ namespace Start
 		static BuyCoinsPopup CoinsPopup(Transform popups)
 		{
 			var p = Popup<BuyCoinsPopup>("BuyCoinsPopup", popups);
-			p.canvasGroup = p.content.gameObject.AddComponent<CanvasGroup>();
 			p.rectWindow = Node("Window", p.content).GetComponent<RectTransform>();
 			p.backgroundLow = Node("BackgroundLow", p.rectWindow);
 			p.background = Node("Background", p.rectWindow);

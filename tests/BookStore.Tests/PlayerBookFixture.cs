@@ -51,9 +51,11 @@ namespace BookStore.Tests
 
         public override void Dispose()
         {
+            string[] lines = Debug.GetRecentLines();
             base.Dispose();
             BookPlayer.Actions.ChangeLocaleAction.Locale = null;
             BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled = true;
+            Assert.DoesNotContain(lines, l => l.Contains("[Exception]"));
         }
 
         /// <summary>
@@ -67,7 +69,7 @@ namespace BookStore.Tests
             Player.Error? error = null;
             var state = page < 0 ? null : new Hashtable { { "uuid", "1001-1" }, { "current-page-index", page } };
             player.Load("1001", book, () => loaded = true, e => error = e, state);
-            Assert.True(EngineLoop.StepUntil(() => (loaded || error != null) && Idle(), 10), "the book did not load");
+            Assert.True(EngineLoop.StepUntil(() => (loaded || error != null) && Idle(), 10), "the book did not load: " + string.Join("\n", Debug.GetRecentLines()));
             Assert.Null(error);
         }
 

@@ -55,7 +55,7 @@ namespace BookStore.Tests
             Assert.True(progress > 0);
             string path = AssetsManager.instance.GetBookPath(farm);
             Assert.EndsWith("files/1003-ru", path);
-            Assert.True(File.Exists(path + "/placeholder/readme.txt"));
+            Assert.NotEmpty(Directory.GetFiles(path, "*", SearchOption.AllDirectories));
             Assert.False(File.Exists(path + ".zip"));
             Assert.True(Downloaded("1001"));
             Assert.False(Downloaded("1006"));

@@ -16,10 +16,12 @@ namespace BookStore.Tests
     {
         protected static WindowsController Windows { get { return WindowsController.instance; } }
 
+        /// <summary>The store's code threw nothing while the test ran.</summary>
         public override void Dispose()
         {
-            foreach (var l in Debug.GetRecentLines()) if (l.Contains("Exception")) System.Console.WriteLine("EXC " + GetType().Name + " " + l);
+            string[] thrown = Debug.GetRecentLines().Where(l => l.StartsWith("[Exception]")).ToArray();
             base.Dispose();
+            Assert.Empty(thrown);
         }
 
         /// <summary>Boots to the store and waits until the shelves hold their covers.</summary>

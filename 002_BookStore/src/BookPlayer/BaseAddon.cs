@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 
 namespace BookPlayer
@@ -14,9 +15,23 @@ namespace BookPlayer
 		{
 			var player = Player.instance;
 			player.addons.Add(this);
-			if (!player.loading && player.GetCurrentScene() != null)
+			StartCoroutine(InitializeAfterSwitch(player, player.GetCurrentScene()));
+		}
+
+		/// <summary>
+		/// A switch initializes the addons it knows when its new scene plays. When the scene that
+		/// loaded this addon already plays as this starts (it is still the current scene once the
+		/// switch is over), the switch went by without this addon, so it is initialized here.
+		/// </summary>
+		private IEnumerator InitializeAfterSwitch(Player player, Scene scene)
+		{
+			while (player.loading)
 			{
-				SceneInitialize(player.GetCurrentScene());
+				yield return null;
+			}
+			if (scene != null && scene == player.GetCurrentScene())
+			{
+				SceneInitialize(scene);
 			}
 		}
 

@@ -131,6 +131,14 @@ namespace BookPlayer
 					return;
 				}
 				paused = value;
+				if (value)
+				{
+					Tween.Pause("scene-" + id);
+				}
+				else
+				{
+					Tween.Unpause("scene-" + id);
+				}
 				foreach (var a in allSceneActions.ToArray())
 				{
 					if (value)

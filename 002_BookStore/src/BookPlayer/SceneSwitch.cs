@@ -56,7 +56,7 @@ namespace BookPlayer
 		}
 
 		/// <summary>
-		/// onSwitched runs when to plays (or from has stopped, when to is null), onComplete when
+		/// onSwitched runs just before to plays (or from has stopped, when to is null), onComplete when
 		/// the effect has finished too. The HUD's SceneActions and the addons hear of the switch.
 		/// </summary>
 		public void Switch(Scene from, Scene to, Direction direction, Action onSwitched, Action onComplete)
@@ -73,12 +73,12 @@ namespace BookPlayer
 					{
 						from.StopPlaying();
 					}
+					onSwitched();
 					if (to != null)
 					{
 						player.screenOrientationManager.Orientation = to.sceneCamera.screenOrientation;
 						Play(to);
 					}
-					onSwitched();
 					if (to != null)
 					{
 						var hudScene = player.project.hudScene;

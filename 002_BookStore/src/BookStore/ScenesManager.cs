@@ -837,6 +837,7 @@ namespace BookStore
 				}, delegate(Player.Error error) 
 				{
 					NDebug.Log("Player load book error: " + error.ToString());
+					StopLoading ();
 					SwitchBackToStore ();
 				}, UserPreferences.instance.prefs.Get<Hashtable>("book-state-" + currentBook.key));
 			}

@@ -58,6 +58,19 @@ public static partial class Tween
         foreach (Base t in Find(target, tag)) t.Stop();
     }
 
+    /// <summary>Holds the running tweens that carry tag (a paused scene's "scene-&lt;id&gt;") where they are.</summary>
+    public static void Pause(string tag)
+    {
+        foreach (Base t in running)
+            if (t.HasTag(tag)) t.Pause();
+    }
+
+    public static void Unpause(string tag)
+    {
+        foreach (Base t in running)
+            if (t.HasTag(tag)) t.Unpause();
+    }
+
     /// <summary>Jumps the matching tweens to their end and completes them.</summary>
     public static void Finish(object target, string tag)
     {

@@ -1,8 +1,10 @@
 // Stand-in for the Vuforia AR SDK (namespace Vuforia, the 6.x/7.x Unity API the player calls):
 // the base behaviours the project's src/Vuforia wrappers derive from, trackables with their event
 // handlers, the object tracker with data sets, the state manager and the camera device.
-// There is NO CAMERA: Vuforia never starts (its started/pause/trackables-updated callbacks never
-// fire), frame formats cannot be set and GetCameraImage gives null. DataSet.Load reads the
+// The camera sees a blank 640x480 picture: InitVuforia starts it; while it runs, each started
+// callback is called once at the next frame (again after a restart) and the trackables-updated
+// callbacks every frame; RGB888 and RGBA8888 frames can be asked for (GetCameraImage gives a blank
+// frame of an enabled format). The pause callbacks never fire (no app pause). DataSet.Load reads the
 // data set's XML (<ImageTarget name=".." size="w h"/>) and makes one image target behaviour per
 // target, on a GameObject named "New Game Object" as Vuforia does. A target is found or lost only
 // when a caller says so, with the stand-in-only StandInCamera.Find / Lose (see StandInCamera.cs).
@@ -85,20 +87,37 @@ namespace Vuforia
     {
         public static readonly VuforiaRuntime Instance = new VuforiaRuntime();
 
-        public void InitVuforia() { }
+        public void InitVuforia() { CameraDevice.Instance.Start(); }
     }
 
-    // No camera, so Vuforia never starts and none of these callbacks is ever called.
     public class VuforiaARController
     {
         public static readonly VuforiaARController Instance = new VuforiaARController();
 
-        public void RegisterVuforiaStartedCallback(Action callback) { }
-        public void UnregisterVuforiaStartedCallback(Action callback) { }
+        readonly List<Action> started = new List<Action>(), updated = new List<Action>();
+        // Started callbacks already told of the camera's current run.
+        internal readonly List<Action> told = new List<Action>();
+
+        VuforiaARController()
+        {
+            EngineLoop.AfterUpdate += Frame;
+            EngineLoop.Resetting += () => { started.Clear(); updated.Clear(); told.Clear(); };
+        }
+
+        void Frame()
+        {
+            if (!CameraDevice.Instance.running) return;
+            foreach (Action a in started.ToArray())
+                if (!told.Contains(a)) { told.Add(a); a(); }
+            foreach (Action a in updated.ToArray()) a();
+        }
+
+        public void RegisterVuforiaStartedCallback(Action callback) { started.Add(callback); }
+        public void UnregisterVuforiaStartedCallback(Action callback) { started.Remove(callback); told.Remove(callback); }
         public void RegisterOnPauseCallback(Action<bool> callback) { }
         public void UnregisterOnPauseCallback(Action<bool> callback) { }
-        public void RegisterTrackablesUpdatedCallback(Action callback) { }
-        public void UnregisterTrackablesUpdatedCallback(Action callback) { }
+        public void RegisterTrackablesUpdatedCallback(Action callback) { updated.Add(callback); }
+        public void UnregisterTrackablesUpdatedCallback(Action callback) { updated.Remove(callback); }
     }
 
     public abstract class Tracker
@@ -252,23 +271,58 @@ namespace Vuforia
     {
         public enum PIXEL_FORMAT { UNKNOWN_FORMAT, RGB565, RGB888, GRAYSCALE, RGBA8888 }
 
+        internal Image(int width, int height, int bpp)
+        {
+            Width = width;
+            Height = height;
+            Stride = width * bpp;
+            Pixels = new byte[Stride * height];
+        }
+
         public int Width { get; private set; }
         public int Height { get; private set; }
         public int Stride { get; private set; }
         public byte[] Pixels { get; private set; }
     }
 
-    // No camera: nothing can be started, set or captured.
+    // A camera that sees a blank picture of 640x480.
     public class CameraDevice
     {
         public enum FocusMode { FOCUS_MODE_NORMAL, FOCUS_MODE_TRIGGERAUTO, FOCUS_MODE_CONTINUOUSAUTO, FOCUS_MODE_INFINITY, FOCUS_MODE_MACRO }
 
         public static readonly CameraDevice Instance = new CameraDevice();
 
-        public bool Start() { return false; }
-        public bool Stop() { return true; }
-        public bool SetFocusMode(FocusMode mode) { return false; }
-        public bool SetFrameFormat(Image.PIXEL_FORMAT format, bool enabled) { return false; }
-        public Image GetCameraImage(Image.PIXEL_FORMAT format) { return null; }
+        internal bool running;
+        readonly List<Image.PIXEL_FORMAT> formats = new List<Image.PIXEL_FORMAT>();
+
+        CameraDevice()
+        {
+            EngineLoop.Resetting += () => { running = false; formats.Clear(); };
+        }
+
+        public bool Start() { running = true; return true; }
+
+        public bool Stop()
+        {
+            running = false;
+            VuforiaARController.Instance.told.Clear();
+            return true;
+        }
+
+        public bool SetFocusMode(FocusMode mode) { return true; }
+
+        public bool SetFrameFormat(Image.PIXEL_FORMAT format, bool enabled)
+        {
+            if (format != Image.PIXEL_FORMAT.RGB888 && format != Image.PIXEL_FORMAT.RGBA8888) return false;
+            formats.Remove(format);
+            if (enabled) formats.Add(format);
+            return true;
+        }
+
+        public Image GetCameraImage(Image.PIXEL_FORMAT format)
+        {
+            if (!running || !formats.Contains(format)) return null;
+            return new Image(640, 480, format == Image.PIXEL_FORMAT.RGB888 ? 3 : 4);
+        }
     }
 }

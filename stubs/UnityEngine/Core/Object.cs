@@ -120,7 +120,8 @@ namespace UnityEngine
             foreach (var c in src.m_Components)
             {
                 if (c is Transform || IsNull(c)) continue;
-                var nc = go.AddComponent(c.GetType());
+                // A GameObject holds one renderer: one that a required component already added is reused.
+                var nc = c is MeshRenderer && go.GetComponent<MeshRenderer>() != null ? go.GetComponent<MeshRenderer>() : go.AddComponent(c.GetType());
                 if (nc != null) map[c] = nc;
             }
             for (int i = 0; i < st.childCount; i++) CloneTree(st.GetChild(i).gameObject, t, map);

@@ -107,6 +107,8 @@ namespace UnityEngine
 
     public class TextMesh : Component
     {
+        // Like Unity's, a TextMesh brings the MeshRenderer it is drawn by.
+        public TextMesh() { if (gameObject.GetComponent<MeshRenderer>() == null) gameObject.AddComponent<MeshRenderer>(); }
         public string text { get; set; }
         public Font font { get; set; }
         public int fontSize { get; set; }

@@ -26,20 +26,8 @@ namespace BookPlayer.SceneSwitchEffects
 			Fade(0f, 1f, onComplete);
 		}
 
-		/// <summary>
-		/// Fades back in. After a reload, it first switches to the reloaded book's scene with
-		/// newScene's id, if that is not the current scene.
-		/// </summary>
 		public override void PostProcess(Action onComplete)
 		{
-			var player = Player.instance;
-			// newScene belongs to the unloaded book: destroyed, so only its id is read.
-			var target = (object)newScene != null && player.project != null ? player.project.references[newScene.id] as Scene : null;
-			newScene = null;
-			if (target != null && target != player.GetCurrentScene())
-			{
-				player.SwitchToScene(target);
-			}
 			Fade(1f, 0f, () =>
 			{
 				screen.gameObject.SetActive(false);

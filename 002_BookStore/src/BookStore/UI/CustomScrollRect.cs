@@ -7,8 +7,6 @@ namespace UnityEngine.UI
 	/// </summary>
 	public class CustomScrollRect : MonoBehaviour
 	{
-		public RectTransform content;
-
 		public float normalizedPosition;
 
 		/// <summary>

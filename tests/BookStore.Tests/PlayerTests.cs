@@ -1,0 +1,276 @@
+using System.Collections;
+using System.IO;
+using System.Linq;
+using BookPlayer;
+using BookStore.Structure;
+using Start;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using StoreAssets = BookStore.AssetsManager;
+
+namespace BookStore.Tests
+{
+    /// <summary>
+    /// The player jobs: the sample book 1001 downloaded through the store's own download path and
+    /// opened through ScenesManager, as the store's read button does.
+    /// </summary>
+    public class PlayerTests : AppTest
+    {
+        ScenesManager scenes;
+
+        static Player P { get { return Player.instance; } }
+
+        public override void Dispose()
+        {
+            string[] lines = Debug.GetRecentLines().Where(l => l.Contains("[Exception]")).ToArray();
+            base.Dispose();
+            Assert.True(lines.Length == 0, string.Join("\n", lines));
+        }
+
+        Book Book1001 { get { return scenes.data.CurrentLanguageData.books.First(b => b.key == "1001"); } }
+
+        /// <summary>Boots to the store and opens the sample book the way Program's --open does.</summary>
+        Book OpenBook()
+        {
+            scenes = BootToStore();
+            WaitStore();
+            Book book = Book1001;
+            PlayerScene.Open("1001");
+            Downloaded(book);
+            WaitOpen();
+            return book;
+        }
+
+        void Open(Book book)
+        {
+            scenes.SwitchToPlayer(book);
+            WaitOpen();
+        }
+
+        static void WaitOpen()
+        {
+            Assert.True(EngineLoop.StepUntil(() => P != null && P.Loaded && Idle() && P.GetCurrentScene() != null, 30));
+        }
+
+        /// <summary>Waits in real time for the download's HTTP and unzip threads.</summary>
+        static void Downloaded(Book book)
+        {
+            Assert.True(EngineLoop.StepUntil(() => StoreAssets.instance.IsBookDownloaded(book) && !BooksDownloadManager.instance.IsDownloadingBook(book), 30, true));
+        }
+
+        void WaitStore()
+        {
+            Assert.True(EngineLoop.StepUntil(() => BootScene.StoreLoaded() && !scenes.loadingScreen.gameObject.activeSelf, 20));
+        }
+
+        static bool Idle() { return !P.loading && !P.busy; }
+
+        static void Wait() { Assert.True(EngineLoop.StepUntil(Idle, 5)); }
+
+        static string Name(BookPlayer.Scene scene) { return scene == null ? null : (string)scene.data["name"]; }
+
+        static string Current() { return Name(P.GetCurrentScene()); }
+
+        static Node Find(string scene, string node)
+        {
+            IEnumerator e = P.project.scenes.First(s => Name(s) == scene).ChildrenEnumerator();
+            while (e.MoveNext())
+                if (((Node)e.Current).name == node) return (Node)e.Current;
+            throw new System.Exception("no node " + scene + "/" + node);
+        }
+
+        static void Click(string scene, string node)
+        {
+            PointerInput.Click(Find(scene, node).gameObject);
+            Wait();
+        }
+
+        bool Sent(string name)
+        {
+            if (UserPreferences.instance.prefsToSync.GetData().Values.OfType<Hashtable>().Any(e => (string)e["event"] == name))
+                return true;
+            lock (service.State)
+                return service.FindUser(UserPreferences.instance.UserID).Events.Values.Any(e => (string)e["event"] == name);
+        }
+
+        [Fact]
+        public void OpeningFromTheStoreLoadsThePlayerSceneAndCountsTheRead()
+        {
+            Book book = OpenBook();
+            Assert.False(BootScene.StoreLoaded());
+            Assert.True(UnityEngine.SceneManagement.SceneManager.GetSceneByName(PlayerScene.Name).isLoaded);
+            Assert.Same(P, scenes.player);
+            Assert.Same(P.playerStoreBinding, scenes.playerStoreBinding);
+            Assert.Equal("1001", P.projectId);
+            Assert.Equal("ru", P.locale);
+            Assert.Equal("main_menu", Current());
+            Assert.True(P.project.hudScene.gameObject.activeInHierarchy);
+            Assert.False(P.hud.Loading);
+            Assert.IsType<BookPlayer.SceneSwitchEffects.ScreenFadeEffect>(P.defaultSceneSwitchEffect);
+            Assert.True(P.playerStoreBinding.IsBookPurchased());
+            Assert.True(book.IsReadBook);
+            Assert.True(Sent("book/open"));
+            Assert.Equal(new[] { 1, 1, 1 }, new[] { book.ReadsCount, scenes.ReadsBookCount, UserPreferences.instance.BooksReadCount });
+            Assert.Contains("player shows main_menu", Debug.GetRecentLines());
+
+            PointerInput.Click(Find("hud", "exit").gameObject);
+            WaitStore();
+            Open(book);
+            Assert.Equal(new[] { 2, 2, 2 }, new[] { book.ReadsCount, scenes.ReadsBookCount, UserPreferences.instance.BooksReadCount });
+        }
+
+        [Fact]
+        public void AFolderWithoutDataOrPagesFailsAndTheStoreReturns()
+        {
+            scenes = BootToStore();
+            Preferences.instance.AndroidNativeDownload = false;
+            Book book = Book1001;
+            BooksDownloadManager.instance.DownloadBook(book);
+            Downloaded(book);
+            WaitStore();
+            string folder = StoreAssets.instance.GetBookPath(book, string.Empty);
+            File.Delete(Path.Combine(folder, "out.data"));
+            File.Delete(Path.Combine(folder, "out.datalzf"));
+            OpenAndFail(book, Player.Error.FailedToLoad);
+            File.WriteAllBytes(Path.Combine(folder, "out.data"), BookStoreService.Bor.Encode(new Hashtable { { "uuid", "1001-1" }, { "converter_version", 2 }, { "files", new ArrayList() } }));
+            OpenAndFail(book, Player.Error.InvalidProject);
+            NDebug.debugMode = false;
+        }
+
+        void OpenAndFail(Book book, Player.Error error)
+        {
+            NDebug.debugMode = true;
+            scenes.SwitchToPlayer(book);
+            Assert.True(EngineLoop.StepUntil(() => Debug.GetRecentLines().Any(l => l.Contains("Player load book error: " + error)), 20));
+            Assert.Null(P.project);
+            WaitStore();
+            Assert.NotNull(global::BookStore.BookStore.instance);
+            Debug.ClearRecentLines();
+        }
+
+        [Fact]
+        public void ButtonsAndSwitchToPageOpenPagesAndScenes()
+        {
+            OpenBook();
+            Click("main_menu", "read");
+            Assert.Equal("page1", Current());
+            Assert.Equal(0, P.GetCurrentPageIndex());
+            Assert.True(P.project.hudScene.sceneCamera.renderCamera.enabled);
+            Assert.False(Find("hud", "prev").Visible);
+            Assert.False(Find("main_menu", "background").gameObject.activeInHierarchy);
+
+            Click("hud", "next");
+            Assert.Equal("page2", Current());
+            Assert.False(Find("page1", "background").gameObject.activeInHierarchy);
+            Click("hud", "prev");
+            Assert.Equal("page1", Current());
+            P.SwitchToPage(2);
+            Wait();
+            Assert.Equal("page3", Current());
+            Assert.False(Find("hud", "next").Visible);
+
+            Click("hud", "main_menu");
+            Assert.Equal("main_menu", Current());
+            Assert.False(P.project.hudScene.sceneCamera.renderCamera.enabled);
+            Click("main_menu", "contents");
+            Assert.Equal("cover", Current());
+            Click("cover", "page2");
+            Assert.Equal("page2", Current());
+        }
+
+        [Fact]
+        public void APaidPageStaysClosedUntilTheBookIsPurchased()
+        {
+            Book book = OpenBook();
+            Click("main_menu", "read");
+            Click("hud", "next");
+            // This test's catalogue: the book is sold, not free.
+            book.isFree = false;
+            UserPreferences.instance.bookPrefs.Set("book-is-free-1001", false);
+            PlayerStoreBinding.PurchaseType? asked = null;
+            P.playerStoreBinding.onPurchaseBook += (type, done) => asked = type;
+
+            Click("hud", "next");
+            Assert.Equal("page2", Current());
+            Assert.Equal("purchase_popup", Name(P.GetCurrentPopup()));
+            Click("purchase_popup", "coins");
+            Assert.Equal(PlayerStoreBinding.PurchaseType.Coins, asked);
+            Assert.Null(P.GetCurrentPopup());
+            Assert.Equal("page2", Current());
+            Assert.False(book.IsPurchased);
+
+            book.IsPurchased = true;
+            Click("hud", "next");
+            Assert.Equal("page3", Current());
+        }
+
+        [Fact]
+        public void APopupShowsOverThePageAndClosesWithItsButtons()
+        {
+            OpenBook();
+            Click("main_menu", "read");
+            Click("page1", "hint");
+            Assert.True(EngineLoop.StepUntil(() => Idle() && P.GetCurrentPopup() != null, 5));
+            Assert.Equal("hint_popup", Name(P.GetCurrentPopup()));
+            Assert.True(P.GetCurrentScene().IsPaused);
+            Assert.True(P.popupCanvas.gameObject.activeSelf && P.popupCanvas.fadeCanvas.gameObject.activeSelf);
+
+            Click("hint_popup", "close");
+            Assert.Null(P.GetCurrentPopup());
+            Assert.False(P.GetCurrentScene().IsPaused);
+            Assert.False(P.popupCanvas.gameObject.activeSelf);
+            Assert.DoesNotContain(700, P.hud.popupButtons.passedIds);
+
+            Click("page1", "hint");
+            Assert.True(EngineLoop.StepUntil(() => Idle() && P.GetCurrentPopup() != null, 5));
+            Click("hint_popup", "ok");
+            Assert.Null(P.GetCurrentPopup());
+            Assert.Contains(700, P.hud.popupButtons.passedIds);
+            Assert.Equal("page1", Current());
+        }
+
+        [Fact]
+        public void BackToTheStoreSavesThePageAndTheBookResumesThere()
+        {
+            Book book = OpenBook();
+            Click("main_menu", "read");
+            Click("hud", "next");
+            PointerInput.Click(Find("hud", "exit").gameObject);
+            WaitStore();
+            Assert.Null(P.project);
+            Assert.False(P.Loaded);
+            Assert.NotNull(global::BookStore.BookStore.instance);
+            Assert.Equal(1, UserPreferences.instance.prefs.Get<Hashtable>("book-state-1001")["current-page-index"]);
+            Assert.True(Sent("book/close"));
+
+            Open(book);
+            Assert.Equal("page2", Current());
+            Input.PressKey(KeyCode.Escape);
+            WaitStore();
+            Assert.Null(P.project);
+            Assert.True(Sent("back/click"));
+        }
+
+        [Fact]
+        public void ChangeLocaleReloadsTheBookInTheOtherLocale()
+        {
+            OpenBook();
+            Assert.Equal("ru", P.locale);
+            Assert.StartsWith("На краю", PageText());
+            Click("main_menu", "english");
+            Assert.Equal("en", BookPlayer.Actions.ChangeLocaleAction.Locale);
+            PointerInput.Click(Find("main_menu", "read").gameObject);
+            Assert.True(EngineLoop.StepUntil(() => P.Loaded && Idle() && P.locale == "en" && Current() == "page1", 10));
+            Assert.Null(BookPlayer.Actions.ChangeLocaleAction.Locale);
+            Assert.Equal("1001", P.projectId);
+            Assert.StartsWith("A little fox", PageText());
+        }
+
+        static string PageText()
+        {
+            var text = typeof(BookPlayer.Components.UITextComponent).GetField("text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            return (string)text.GetValue(Find("page1", "text").GetComponent<BookPlayer.Components.UITextComponent>());
+        }
+    }
+}

@@ -1,0 +1,214 @@
+using System.Collections.Generic;
+using System.Linq;
+using BookPlayer;
+using FlipBook;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Vuforia;
+using RS = BookPlayer.AugmentedReality.RecognitionState;
+using Xunit;
+
+namespace BookStore.Tests
+{
+    /// <summary>Books opened from the store into the start's player scene.</summary>
+    public abstract class PlayerFromStoreTest : StoreTest
+    {
+        protected Player Player { get { return Player.instance; } }
+
+        /// <summary>Downloads the book from its popup; returns the popup.</summary>
+        protected BuyBookPopupM4 Download(string key)
+        {
+            OpenStore().settingsView.UseNativeDownload(false);
+            BuyBookPopupM4 popup = OpenPopup(key);
+            Click(popup, "BtnDownload");
+            Assert.True(EngineLoop.StepUntil(() => popup.readButton.activeSelf || popup.arButton.activeSelf, 20, true), "not downloaded");
+            return popup;
+        }
+
+        /// <summary>Steps until the camera waits for a page: the AR data sets are loaded.</summary>
+        protected AugmentedReality ArCamera()
+        {
+            Assert.True(EngineLoop.StepUntil(() => TrackerManager.Instance.GetStateManager().GetTrackableBehaviours().Any(), 10), "no AR targets");
+            return Player.augmentedReality;
+        }
+
+        /// <summary>Shows the printed page target to the camera and waits for its scene.</summary>
+        protected void ShowPage(string target, string scene)
+        {
+            Assert.True(StandInCamera.Find(target));
+            Assert.True(EngineLoop.StepUntil(() => NameOf(Player.GetCurrentScene()) == scene && Idle(), 10), "the page did not open");
+        }
+
+        protected bool Idle()
+        {
+            return !Player.loading && !Player.busy && (Player.flipBook == null || !Player.flipBook.processing);
+        }
+
+        protected void StepIdle()
+        {
+            Assert.True(EngineLoop.StepUntil(Idle, 10), "the player stays busy");
+        }
+
+        protected Node Node(string scene, string name)
+        {
+            return Player.project.scenes.First(s => s.data.Get<string>("name") == scene).GetComponentsInChildren<Node>(true).First(n => n.name == name);
+        }
+
+        protected static string NameOf(Scene scene) { return scene == null ? null : scene.data.Get<string>("name"); }
+    }
+
+    public class ThreeDBookTests : PlayerFromStoreTest
+    {
+        [Fact]
+        public void ThreeDBookOpensInTheFlipBookTurnsPagesBothWaysAndTheCameraFollows()
+        {
+            Click(Download("1006"), "BtnRead");
+            Assert.True(EngineLoop.StepUntil(() => Player != null && Player.Loaded && Idle(), 15), "the book did not open");
+            Book book = Player.flipBook;
+            Assert.NotNull(book);
+            CameraControl camera = book.cameraControl;
+            FlipBook.Cover cover = camera.cover;
+            Assert.Equal("main_menu", NameOf(Player.GetCurrentScene()));
+            Assert.Equal(1f, cover.progress);
+            Assert.Equal(CameraView.Top, camera.cameraView);
+
+            // Read: the cover opens on the 3D page, seen from the front.
+            PointerInput.Click(Node("main_menu", "read").gameObject);
+            Assert.True(EngineLoop.StepUntil(() => book.processing, 5));
+            StepIdle();
+            Assert.Equal("rocket", NameOf(Player.GetCurrentScene()));
+            Assert.Equal(0f, cover.progress);
+            Assert.Equal(CameraView.Front, camera.cameraView);
+            Assert.Same(Player.GetCurrentScene().RightPage, cover.pagesMaterialsInstance[2]);
+
+            // Hand movement turns the view in the front view.
+            EngineLoop.StepSeconds(1.5f);
+            Vector3 rest = camera.rotator.localEulerAngles;
+            Input.SetMousePosition(new Vector3(500, 300, 0));
+            Input.SetMouseButton(0, true);
+            EngineLoop.Step();
+            Input.SetMousePosition(new Vector3(800, 300, 0));
+            EngineLoop.Step(10);
+            Assert.True(camera.rotator.localEulerAngles.y - rest.y > 5f);
+            Input.SetMouseButton(0, false);
+            EngineLoop.Step();
+
+            // Next: the right page turns over to the left.
+            PointerInput.Click(Node("hud", "next").gameObject);
+            Assert.True(EngineLoop.StepUntil(() => book.processing && cover.pagesProgress > 0.3f, 5));
+            Assert.Equal(FlipBook.Cover.FlipSide.right2left, cover.flipSide);
+            StepIdle();
+            Assert.Equal("moon", NameOf(Player.GetCurrentScene()));
+            Assert.Equal(1f, cover.bookProgress);
+            Assert.Equal(CameraView.Top, camera.cameraView);
+
+            // Back: the left page turns over to the right.
+            PointerInput.Click(Node("hud", "prev").gameObject);
+            Assert.True(EngineLoop.StepUntil(() => book.processing && cover.pagesProgress > 0.3f, 5));
+            Assert.Equal(FlipBook.Cover.FlipSide.left2right, cover.flipSide);
+            StepIdle();
+            Assert.Equal("rocket", NameOf(Player.GetCurrentScene()));
+            Assert.Equal(0f, cover.bookProgress);
+            Assert.Equal(CameraView.Front, camera.cameraView);
+
+            // Main menu: the cover closes.
+            PointerInput.Click(Node("hud", "main_menu").gameObject);
+            StepIdle();
+            Assert.Equal("main_menu", NameOf(Player.GetCurrentScene()));
+            Assert.Equal(1f, cover.progress);
+        }
+    }
+
+    public class AugmentedRealityTests : PlayerFromStoreTest
+    {
+        [Fact]
+        public void ArBookRecognisesPagesLosesAndFindsThemAndColouringWaitsForTheLibrary()
+        {
+            // The store's camera button: the camera mode looks for the pages of every open colouring
+            // book, after the camera check and the camera permission pass.
+            Click(Download("1003"), "BtnClose");
+            Click(BookStore.instance.canvas, "BtnArCamera");
+            AugmentedReality ar = ArCamera();
+            var states = new List<RS>();
+            ar.onRecognitionState += states.Add;
+            ARHelper helper = ScenesManager.instance.arHelper;
+            Assert.True(helper.gameObject.activeSelf && helper.isColoring);
+            ShowPage("cow-1", "cow");
+            Assert.Equal(new[] { RS.TargetFound, RS.SceneLoaded }, states);
+            Assert.Equal(RS.SceneLoaded, helper.state);
+
+            states.Clear();
+            // The page goes at once (the switch to no scene takes no frame), then the loss is told.
+            StandInCamera.Lose("cow-1");
+            Assert.Null(Player.GetCurrentScene());
+            Assert.Equal(RS.TargetLost, helper.state);
+            Assert.True(StandInCamera.Find("cow-1"));
+            Assert.True(EngineLoop.StepUntil(() => helper.state == RS.SceneLoaded, 5));
+            Assert.Equal(new[] { RS.SceneUnloaded, RS.TargetLost, RS.TargetFound, RS.SceneLoaded }, states);
+            Assert.Equal("cow", NameOf(Player.GetCurrentScene()));
+
+            // A colouring page waits for the colours the library extracts; without it none come.
+            StandInCamera.Lose("cow-1");
+            states.Clear();
+            Assert.True(StandInCamera.Find("pig-1"));
+            EngineLoop.StepSeconds(3);
+            Assert.Equal(new[] { RS.TargetFound, RS.RecognitionReady, RS.RecognitionStarted }, states.Distinct());
+            Assert.Null(Player.GetCurrentScene());
+            Assert.NotNull(ar.GetIndexesTexture());
+            StandInCamera.Lose("pig-1");
+            Assert.Equal(RS.TargetLost, helper.state);
+        }
+    }
+
+    public class LaceTutorialTests : PlayerFromStoreTest
+    {
+        [Fact]
+        public void LaceTutorialOpensFromTheArPageNarratesTurnsTheModelAndReturnsToTheCamera()
+        {
+            Click(Download("1003"), "BtnAr");
+            AugmentedReality ar = ArCamera();
+            ShowPage("AR_Boot", "AR_Boot");
+            Assert.True(EngineLoop.StepUntil(() => Player.addons.Count == 1, 5));
+            var addon = (BookPlayer.Addons.LaceTutorialAddon)Player.addons.Single();
+            Assert.True(addon.bootGo.activeSelf);
+            Assert.False(addon.shipGo.activeSelf);
+
+            // The HUD's instruction button opens the window with the visible boot's texture.
+            PointerInput.Click(Node("hud", "InstructionOpen").gameObject);
+            Assert.True(EngineLoop.StepUntil(() => addon.window.activeSelf, 5));
+            Assert.Equal("boot2", addon.bootMaterial.mainTexture.name);
+            Assert.Null(Player.GetCurrentScene());
+            Assert.True(EngineLoop.StepUntil(() => addon.audioSource.clip == addon.stepsAudio && addon.audioSource.isPlaying, 1));
+            Assert.True(EngineLoop.StepUntil(() => addon.audioSource.clip == addon.lookAudio, 10));
+            Assert.True(EngineLoop.StepUntil(() => addon.viewer.hand.gameObject.activeSelf, 2));
+            Assert.True(EngineLoop.StepUntil(() => !addon.viewer.hand.gameObject.activeSelf, 6));
+            Assert.Equal(0f, addon.viewer.target.localEulerAngles.y, 1);
+
+            // Holding forward plays the lacing animation, letting go stops it.
+            Animator animator = addon.animator.animator;
+            PointerInput.Down(addon.forwardButton.gameObject);
+            EngineLoop.StepSeconds(0.6f);
+            Assert.Equal(1f, animator.GetFloat("play_speed"));
+            PointerInput.Up(addon.forwardButton.gameObject);
+            EngineLoop.StepSeconds(0.6f);
+            Assert.Equal(0f, animator.GetFloat("play_speed"));
+
+            // Dragging over the viewer turns the model.
+            Input.SetMousePosition(new Vector3(600, 300, 0));
+            PointerInput.Down(addon.viewer.gameObject);
+            Input.SetMousePosition(new Vector3(400, 300, 0));
+            EngineLoop.StepSeconds(1);
+            PointerInput.Up(addon.viewer.gameObject);
+            Assert.InRange(addon.viewer.target.localEulerAngles.y, 40f, 80f);
+
+            // Closing returns to the camera.
+            var states = new List<RS>();
+            ar.onRecognitionState += states.Add;
+            Click(addon.window.transform, "BtnClose");
+            Assert.True(EngineLoop.StepUntil(() => !addon.fadeScreen.gameObject.activeSelf, 3));
+            Assert.False(addon.window.activeSelf);
+            Assert.Equal(new[] { RS.SceneUnloaded }, states);
+            Assert.False(ar.IsPaused);
+        }
+    }
+}
