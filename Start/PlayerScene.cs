@@ -1,8 +1,8 @@
 using BookPlayer;
-using BookStore;
-using BookStore.Structure;
 using BookPlayer.Misc;
 using BookPlayer.SceneSwitchEffects;
+using BookStore;
+using BookStore.Structure;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;

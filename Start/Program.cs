@@ -8,6 +8,8 @@ namespace Start
 {
 	/// <summary>
 	/// The program: the Unity host's part. Args: --url &lt;service url&gt; [--data &lt;data root&gt;] [--open &lt;book key&gt;].
+	/// The console stands in for the touch screen: a line "tap NAME" taps the active object of that name,
+	/// "back" presses the back key.
 	/// </summary>
 	public static class Program
 	{
@@ -27,8 +29,20 @@ namespace Start
 
 			ScenesManager scenes = BootScene.Build(url);
 			Data logged = null;
+			var lines = new System.Collections.Concurrent.ConcurrentQueue<string>();
+			new System.Threading.Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Enqueue(l.Trim()); }) { IsBackground = true }.Start();
 			EngineLoop.AfterUpdate += delegate
 			{
+				string line;
+				if (lines.TryDequeue(out line))
+				{
+					if (line == "back") Input.PressKey(KeyCode.Escape);
+					else if (line.StartsWith("tap "))
+					{
+						GameObject target = Array.Find(EngineLoop.AllGameObjects(), g => g.name == line.Substring(4) && g.activeInHierarchy);
+						Debug.Log(line + (target != null && UnityEngine.EventSystems.PointerInput.Click(target) != null ? "" : ": nothing to tap"));
+					}
+				}
 				if (scenes != null && scenes.data != null && scenes.data != logged)
 				{
 					logged = scenes.data;

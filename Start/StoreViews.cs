@@ -75,9 +75,6 @@ namespace Start
 			v.rectTransform = (RectTransform)v.transform;
 			v.inputEmail = Add<InputField>("Email", v.transform);
 			if (password) v.inputPassword = Add<InputField>("Password", v.transform);
-			var fields = v.gameObject.AddComponent<AuthenticationView>();
-			fields.email = v.inputEmail;
-			fields.password = v.inputPassword;
 			v.alertError = Hidden(Add<AlertError>("Error", v.transform));
 			v.alertError.canvasGroup = v.alertError.gameObject.AddComponent<CanvasGroup>();
 			v.alertError.text = Label("Text", v.alertError.transform);

@@ -41,7 +41,8 @@
 //   bonuses/action {platform, action, time (seconds since local midnight)}
 //                 -> {coins_added, coins}. Credits the coins of the bonus' purchasable in-app.
 //                 A "once" bonus is taken once; another is taken again when now >= time + interval,
-//                 where time is the local midnight of the last take (now - the sent time).
+//                 where time is the local midnight of the last take (now - the sent time); asked
+//                 sooner (a device date ahead), it answers coins_added 0 and credits nothing.
 //                 "register" needs an e-mail. Unknown action: -32020. Not available: -32021.
 //   books/link    {key}                -> {key, link: "/books/<token>/"}; the client downloads
 //                 <store url> + link + "ios-<lang>-lowres.zip". Only for free books, books the
@@ -420,8 +421,11 @@ namespace BookStoreService
                     bool once = (bool?)bonus["once"] ?? true;
                     long last;
                     bool taken = u.Bonuses.TryGetValue(action, out last);
-                    if ((once ? taken : taken && now < last + ((int?)bonus["interval"] ?? 0)) || (action == "register" && u.Email == null))
+                    if ((once && taken) || (action == "register" && u.Email == null))
                         throw new RpcError(-32021, "bonus_not_available");
+                    // A repeated bonus asked for too soon (the device's date is ahead) credits nothing.
+                    if (!once && taken && now < last + ((int?)bonus["interval"] ?? 0))
+                        return new JsonObject { ["coins_added"] = 0, ["coins"] = u.Coins };
                     int coins = InAppCoins((string)bonus["purchasable"]);
                     u.Coins += coins;
                     u.Bonuses[action] = once ? now : now - ((int?)p["time"] ?? 0);

@@ -1,0 +1,252 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using BookStore.EVMETOR;
+using BookStore.Structure;
+using Start;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace BookStore.Tests
+{
+    /// <summary>Sign-in, settings, bonuses, banners, the login reminder and the partner glow.</summary>
+    public class StoreViewsTests : StoreTest
+    {
+        static string T(string term) { return I2.Loc.LocalizationManager.GetTermTranslation(term); }
+
+        BooksM4 OpenSettings()
+        {
+            BooksM4 books = OpenStore();
+            Click(books.topMenu, "BtnSettings");
+            AnswerGate(true);
+            Assert.True(books.settingsView.gameObject.activeSelf);
+            return books;
+        }
+
+        static RegistrationView Shown(Registration r)
+        {
+            return r.views.Single(v => v.gameObject.activeSelf);
+        }
+
+        /// <summary>Types into the shown view and presses its button; returns the error shown.</summary>
+        static string Send(Registration r, string email, string password, string button)
+        {
+            RegistrationView v = Shown(r);
+            v.inputEmail.text = email;
+            if (v.inputPassword != null) v.inputPassword.text = password;
+            Click(v, button);
+            EngineLoop.StepUntil(() => !Windows.loading.gameObject.activeSelf && v.alertError.gameObject.activeSelf, 5);
+            return v.alertError.gameObject.activeSelf ? v.alertError.text.text : null;
+        }
+
+        [Fact]
+        public void SignInAndPasswordRecoveryShowEachErrorAndTheAccount()
+        {
+            string key = (string)Rpc("user/device", new JsonObject { ["device_id"] = "other" })["user_key"];
+            string id = (string)Rpc("user/signup", new JsonObject { ["email"] = "mum@home.example", ["password"] = "secret" }, key)["user_id"];
+            Registration r = OpenSettings().settingsView.GetComponentInChildren<Registration>();
+            Assert.Equal("SignUp", Shown(r).name);
+            Assert.Equal(T("error_empty_email_and_password"), Send(r, "", "secret", "BtnRegistration"));
+            Assert.Equal(T("error_notvalid_email"), Send(r, "mum", "secret", "BtnRegistration"));
+            Assert.Equal(T("error_email_exists"), Send(r, "mum@home.example", "secret", "BtnRegistration"));
+            Click(Shown(r), "BtnShowLogin");
+            Assert.Equal("SignIn", Shown(r).name);
+            Assert.Equal("mum@home.example", Shown(r).inputEmail.text);
+            Assert.Equal(T("error_wrong_password"), Send(r, "mum@home.example", "guess", "BtnLogin"));
+            Assert.Equal(T("error_user_not_found"), Send(r, "dad@home.example", "secret", "BtnLogin"));
+
+            Click(Shown(r), "BtnShowLoginForgotPassword");
+            Assert.Equal(T("error_user_not_found"), Send(r, "dad@home.example", null, "BtnForgotPassword"));
+            Assert.Null(Send(r, "mum@home.example", null, "BtnForgotPassword"));
+            Assert.Equal(T("alert_recovery_password"), Windows.alertMeassage.lblTitle.text);
+            Click(Windows.alertMeassage, "BtnOk");
+            Assert.Equal("SignIn", Shown(r).name);
+
+            Assert.Null(Send(r, "mum@home.example", "secret", "BtnLogin"));
+            RegistrationView registered = Shown(r);
+            Assert.Equal("Registered", registered.name);
+            Assert.Equal("mum@home.example", registered.textEmail.text);
+            Assert.Equal(id, registered.textID.text);
+            Assert.True(UserPreferences.instance.isSignedIn);
+        }
+
+        [Fact]
+        public void SettingsOpenThroughTheGateMoveBooksAndStoreChoices()
+        {
+            BooksM4 books = OpenStore();
+            SettingsView settings = books.settingsView;
+            Click(books.topMenu, "BtnSettings");
+            AnswerGate(false);
+            Assert.False(settings.gameObject.activeSelf);
+            Click(books.topMenu, "BtnSettings");
+            AnswerGate(true);
+            Assert.True(settings.gameObject.activeSelf);
+
+            Click(settings, "BtnPrivacy");
+            Click(settings, "BtnEmail");
+            Click(settings, "BtnSite");
+            Assert.Equal(new[] { "https://books.example/privacy-policy?lang=ru", "mailto:support@books.example", StoreScene.SiteUrl }, Application.OpenedURLs);
+            settings.GetComponentsInChildren<Slider>().First(s => s.name == "MusicVolume").value = 0.25f;
+            settings.GetComponentsInChildren<Slider>().First(s => s.name == "SoundVolume").value = 0.5f;
+            Assert.Equal(0.25f, Preferences.instance.MusicVolume);
+            Assert.Equal(0.5f, Prefs.Get<float>("sfx_volume", 1f));
+            // The storage toggles show on Android only; here the panel's handlers are called.
+            Assert.False(settings.useNativeDownload.gameObject.activeSelf);
+            settings.UseNativeDownload(false);
+            Assert.False(Prefs.Get<bool>("android_native_download", true));
+
+            Book book = Cover("1001").bookData;
+            BooksDownloadManager.instance.DownloadBook(book);
+            Assert.True(EngineLoop.StepUntil(() => AssetsManager.instance.IsBookDownloaded(book), 20, true));
+            string[] paths = DiskUtils2.GetFilesPaths();
+            var processing = ScenesManager.instance.processingScreen;
+            foreach (bool external in new[] { true, false })
+            {
+                settings.UseExternalStorageChange(external);
+                Assert.True(processing.gameObject.activeSelf);
+                Assert.True(EngineLoop.StepUntil(() => !processing.gameObject.activeSelf, 10, true));
+                string path = AssetsManager.instance.GetBookPath(book);
+                Assert.StartsWith(paths[external ? 1 : 0], path);
+                Assert.False(Directory.Exists(path.Replace(paths[external ? 1 : 0], paths[external ? 0 : 1])));
+                Assert.True(AssetsManager.instance.IsBookDownloaded(book));
+            }
+        }
+
+        [Fact]
+        public void TheFirstReturnFromThePlayerCreditsTheInstallBonus()
+        {
+            OpenStore();
+            BookStoreService.User user = service.FindUser(UserPreferences.instance.UserID);
+            EngineLoop.StepSeconds(1);
+            Assert.Equal(0, user.Coins);
+            Click(BookStore.instance.canvas, "BtnArCamera");
+            Assert.True(EngineLoop.StepUntil(() => BookPlayer.Player.instance != null && !BootScene.StoreLoaded(), 10));
+            EngineLoop.StepSeconds(1);
+            Input.PressKey(KeyCode.Escape);
+            Assert.True(EngineLoop.StepUntil(() => Windows != null && Windows.coinsAwardFirst.gameObject.activeSelf, 10));
+            Assert.Equal("50", Windows.coinsAwardFirst.lblTitle.text);
+            Assert.Equal(50, user.Coins);
+        }
+
+        [Fact]
+        public void TheDailyGiftCreditsItsCoinsOncePerDay()
+        {
+            // The device's date is two days ahead of the service's: after one gift it thinks the
+            // next is due at once.
+            service.Clock = () => System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 2 * 86400;
+            BooksM4 books = OpenStore();
+            BookStoreService.User user = service.FindUser(UserPreferences.instance.UserID);
+            Gift gift = books.contentContainer.GetComponentInChildren<Gift>();
+            PointerInput.Click(gift.gameObject);
+            Assert.True(EngineLoop.StepUntil(() => gift.canvasGroup.gameObject.activeSelf, 5));
+            Assert.Equal("10", gift.coinsText.text);
+            Assert.Equal(10, user.Coins);
+            Assert.Equal("10", books.coinsText.text);
+            Assert.True(EngineLoop.StepUntil(() => gift == null, 6));
+
+            Click(books.topMenu, "BtnLanguage");
+            Click(Windows.languagesPopup, "Lang-en");
+            EngineLoop.Step(2);
+            gift = books.contentContainer.GetComponentInChildren<Gift>();
+            PointerInput.Click(gift.gameObject);
+            Assert.True(EngineLoop.StepUntil(() => Windows.alertMeassage.gameObject.activeSelf, 5));
+            Assert.Equal(T("alert_dailybonus_wrongdate_title"), Windows.alertMeassage.lblWindowTitle.text);
+            Assert.Equal(10, user.Coins);
+        }
+
+        [Fact]
+        public void BannersFollowTheServiceConfigAndDoTheirTypesAction()
+        {
+            BooksM4 books = OpenStore();
+            BookStoreService.User user = service.FindUser(UserPreferences.instance.UserID);
+            BannerLoader loader = ScenesManager.instance.bannerLoader;
+            Assert.Equal(new[] { "login" }, loader.listSettigs.Select(c => c.Id));
+            Assert.Equal(new[] { "rate" }, loader.listBuyCoins.Select(c => c.Id));
+            Assert.Equal(new[] { "rate", "login" }, loader.listShelf.Select(c => c.Id));
+            Click(books.topMenu, "BtnCoins");
+            Banner shop = Windows.buyCoinsPopup.banner;
+            Assert.True(EngineLoop.StepUntil(() => shop.imgNormal.texture != null, 5));
+            Assert.Equal(Banner.BannerType.Rate, shop.curentBannerType);
+            Click(Windows.buyCoinsPopup, "BtnClose");
+
+            Banner shelf = books.bonusBanner;
+            Assert.True(EngineLoop.StepUntil(() => shelf.imgNormal.texture != null, 5));
+            Assert.Equal(Banner.BannerType.Rate, shelf.curentBannerType);
+            Assert.Equal(128, shelf.imgNormal.texture.width);
+            PointerInput.Click(shelf.gameObject);
+            AnswerGate(true);
+            Assert.Equal(new[] { "https://bookstore-service.example/s/gizdm?lang=ru" }, Application.OpenedURLs);
+            // The app is back from the store page: the reward shows.
+            Assert.True(EngineLoop.StepUntil(() => books.coinsText.text == "30", 5));
+            EngineLoop.StepSeconds(1);
+            EngineLoop.SendApplicationPause(false);
+            Assert.True(Windows.coinsAward.gameObject.activeSelf);
+            Assert.Equal("30", Windows.coinsAward.lblTitle.text);
+            Assert.Equal(30, user.Coins);
+            Click(Windows.coinsAward, "BtnOk");
+
+            // Shown again (as when the store opens again), the shelf offers the sign-in bonus.
+            shelf.gameObject.SetActive(false);
+            shelf.gameObject.SetActive(true);
+            Assert.True(EngineLoop.StepUntil(() => shelf.imgNormal.texture != null, 5));
+            Assert.Equal(Banner.BannerType.Login, shelf.curentBannerType);
+            PointerInput.Click(shelf.gameObject);
+            AnswerGate(true);
+            EngineLoop.StepSeconds(0.6f);
+            AnswerGate(true);
+            Assert.True(books.settingsView.gameObject.activeSelf);
+            Assert.False(books.settingsView.banner.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TheLoginReminderAndThePartnerGlowFollowTheirConditions()
+        {
+            Boot();
+            UserPreferences prefs = UserPreferences.instance;
+            prefs.isStartFromBook = true;
+            prefs.BooksReadCount = 2;
+            prefs.referrerId = UserPreferences.CALRELIA_PARTNER_ID;
+            Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0, 30));
+            BooksM4 books = BookStore.instance.booksM4View;
+            Assert.True(EngineLoop.StepUntil(() => Windows.alertMeassageLogin.gameObject.activeSelf, 3));
+            Assert.Equal(T("alert_message_login_text"), Windows.alertMeassageLogin.lblTitle.text);
+            Assert.False(prefs.CanShowAlertLogin);
+            Click(Windows.alertMeassageLogin, "BtnOk");
+            AnswerGate(true);
+            Assert.True(books.settingsView.gameObject.activeSelf);
+
+            ArPartnersManager partners = ArPartnersManager.instance;
+            Assert.True(partners.arCanvas.activeSelf && partners.partners[0].activeSelf);
+            Assert.True(EngineLoop.StepUntil(() => partners.cameraGlow.glowImage.gameObject.activeSelf, 3));
+            ArBook arBook = books.contentContainer.GetComponentInChildren<ArBook>();
+            Assert.False(arBook.glow.glowImage.gameObject.activeSelf);
+            prefs.referrerId = UserPreferences.ANDANTE_PARTNER_ID;
+            prefs.Language = "en";
+            arBook = books.contentContainer.GetComponentsInChildren<ArBook>().Last();
+            Assert.True(EngineLoop.StepUntil(() => arBook.glow.glowImage.gameObject.activeSelf, 3));
+            PointerInput.Click(arBook.gameObject);
+            Assert.True(Preferences.instance.prefs.Get<bool>("IsShowedGlow", false));
+            Assert.False(arBook.glow.glowImage.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void SigningUpRegistersTheAccountAndRewardsIt()
+        {
+            BooksM4 books = OpenSettings();
+            Registration r = books.settingsView.GetComponentInChildren<Registration>();
+            Assert.Null(Send(r, "kid@home.example", "secret", "BtnRegistration"));
+            Assert.Equal("kid@home.example", Shown(r).textEmail.text);
+            BookStoreService.User user = service.FindUser(UserPreferences.instance.UserID);
+            Assert.Equal("kid@home.example", user.Email);
+            Assert.True(EngineLoop.StepUntil(() => books.coinsText.text == "100", 5));
+            Assert.Equal(100, user.Coins);
+            // The reward waits while the loading window closes; it shows when the app comes back.
+            EngineLoop.StepSeconds(1);
+            EngineLoop.SendApplicationPause(false);
+            Assert.True(Windows.coinsAward.gameObject.activeSelf);
+            Assert.Equal("100", Windows.coinsAward.lblTitle.text);
+        }
+    }
+}
