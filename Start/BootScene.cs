@@ -27,35 +27,35 @@ namespace Start
 			ScenesManager scenes = null;
 			EngineLoop.Build(delegate
 			{
-				Add<Preferences>("Preferences", null);
-				scenes = Add<ScenesManager>("ScenesManager", null);
+				StoreScene.Add<Preferences>("Preferences", null);
+				scenes = StoreScene.Add<ScenesManager>("ScenesManager", null);
 				scenes.serviceUrl = serviceUrl;
 				scenes.storeName = StoreName;
 				scenes.defaultLanguage = ScenesManager.StoreLocale.ru;
-				scenes.assetManager = Add<AssetsManager>("AssetsManager", null);
+				scenes.assetManager = StoreScene.Add<AssetsManager>("AssetsManager", null);
 				scenes.assetManager.streamingBookKeys = new int[0];
-				var user = Add<UserPreferences>("UserPreferences", null);
-				Add<Billing>("Billing", null);
-				Add<BooksDownloadManager>("BooksDownloadManager", null);
-				var account = Add<AccountManager>("AccountManager", null);
+				var user = StoreScene.Add<UserPreferences>("UserPreferences", null);
+				StoreScene.Add<Billing>("Billing", null);
+				StoreScene.Add<BooksDownloadManager>("BooksDownloadManager", null);
+				var account = StoreScene.Add<AccountManager>("AccountManager", null);
 				account.userPreferences = user;
 				account.platform = "desktop";
-				scenes.bannerLoader = Add<BannerLoader>("BannerLoader", null);
+				scenes.bannerLoader = StoreScene.Add<BannerLoader>("BannerLoader", null);
 				scenes.bannerLoader.server = serviceUrl + "/";
-				scenes.arHelper = Add<ARHelper>("ARHelper", null);
-				Add<LocalNotificationsManager>("LocalNotificationsManager", null);
+				scenes.arHelper = StoreScene.Add<ARHelper>("ARHelper", null);
+				StoreScene.Add<LocalNotificationsManager>("LocalNotificationsManager", null);
 
-				Transform canvas = Add<Canvas>("Canvas", null).transform;
-				scenes.loadingScreen = Add<LoadingScreen>("LoadingScreen", canvas);
+				Transform canvas = StoreScene.Add<Canvas>("Canvas", null).transform;
+				scenes.loadingScreen = StoreScene.Add<LoadingScreen>("LoadingScreen", canvas);
 				scenes.loadingScreen.canvasGroup = scenes.loadingScreen.gameObject.AddComponent<CanvasGroup>();
-				scenes.loadingScreen.particle = Add<ParticleSystem>("Particle", scenes.loadingScreen.transform);
+				scenes.loadingScreen.particle = StoreScene.Add<ParticleSystem>("Particle", scenes.loadingScreen.transform);
 				scenes.loadingScreen.gameObject.SetActive(false);
-				scenes.processingScreen = Add<global::BookStore.Misc.LoadingScreen>("ProcessingScreen", canvas);
+				scenes.processingScreen = StoreScene.Add<global::BookStore.Misc.LoadingScreen>("ProcessingScreen", canvas);
 				scenes.processingScreen.canvasGroup = scenes.processingScreen.gameObject.AddComponent<CanvasGroup>();
 				scenes.processingScreen.dots = new Image[0];
 				scenes.processingScreen.gameObject.SetActive(false);
-				scenes.alertInfo = Alert("AlertInfo", canvas);
-				scenes.alertQuestion = Alert("AlertQuestion", canvas);
+				scenes.alertInfo = StoreScene.Alert("AlertInfo", canvas);
+				scenes.alertQuestion = StoreScene.Alert("AlertQuestion", canvas);
 			});
 			return scenes;
 		}
@@ -66,35 +66,6 @@ namespace Start
 		public static bool StoreLoaded()
 		{
 			return SceneManager.GetSceneByName(StoreScene.Name).isLoaded;
-		}
-
-		/// <summary>
-		/// A hidden alert: fade screen, content, labels, and OK and cancel buttons that call
-		/// BtnOkClick and BtnCancelClick.
-		/// </summary>
-		static WindowAlert Alert(string name, Transform parent)
-		{
-			var alert = Add<WindowAlert>(name, parent);
-			alert.fadeScreen = Add<CanvasGroup>("Fade", alert.transform);
-			alert.content = Add<CanvasGroup>("Content", alert.transform);
-			alert.lblWindowTitle = Add<Text>("WindowTitle", alert.content.transform);
-			alert.lblTitle = Add<Text>("Title", alert.content.transform);
-			var ok = Add<Button>("BtnOk", alert.content.transform);
-			ok.onClick.AddListener(alert.BtnOkClick);
-			alert.lblOk = Add<Text>("Text", ok.transform);
-			var cancel = Add<Button>("BtnCancel", alert.content.transform);
-			cancel.onClick.AddListener(alert.BtnCancelClick);
-			alert.lblCancel = Add<Text>("Text", cancel.transform);
-			alert.gameObject.SetActive(false);
-			return alert;
-		}
-
-		static T Add<T>(string name, Transform parent) where T : Component
-		{
-			var go = new GameObject(name);
-			if (parent != null)
-				go.transform.SetParent(parent, false);
-			return go.AddComponent<T>();
 		}
 	}
 }
