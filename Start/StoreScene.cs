@@ -41,8 +41,8 @@ namespace Start
 		/// Hooks for other parts of the builder, run at the end of each build (inside
 		/// EngineLoop.Build, so before Awake): each has at most one implementation.
 		/// </summary>
-		static partial void AddViews(Parts parts);
-		static partial void AddUserViews(Parts parts);
+		static partial void AddViews(Parts s);
+		static partial void AddUserViews(Parts s);
 
 		static void Build()
 		{
