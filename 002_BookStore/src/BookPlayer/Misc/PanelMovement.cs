@@ -14,19 +14,6 @@ namespace BookPlayer.Misc
 		public int[] linkedPanelIds;
 		bool open;
 
-		// ButtonComponent adds the panel before it sets node.
-		public override void OnEnable()
-		{
-			if (node != null)
-				base.OnEnable();
-		}
-
-		public override void OnDisable()
-		{
-			if (node != null)
-				base.OnDisable();
-		}
-
 		public void OnPointerClick(PointerEventData eventData)
 		{
 			if (open)

@@ -18,19 +18,6 @@ namespace BookPlayer.Misc
 		public Type type;
 		bool shown = true;
 
-		// ButtonComponent adds the panel before it sets node.
-		public override void OnEnable()
-		{
-			if (node != null)
-				base.OnEnable();
-		}
-
-		public override void OnDisable()
-		{
-			if (node != null)
-				base.OnDisable();
-		}
-
 		public void OnPointerClick(PointerEventData eventData)
 		{
 			if (shown)
