@@ -17,27 +17,28 @@ namespace BookPlayer
 			Texture texture;
 			if (!cache.TryGetValue(key, out texture))
 			{
-				cache[key] = texture = new Texture { key = key, path = path, format = format, cache = cache };
+				cache[key] = texture = new Texture { path = path, format = format };
 			}
 			return texture;
 		}
 
 		public void ClearCache()
 		{
-			foreach (var texture in new List<Texture>(cache.Values))
+			foreach (var texture in cache.Values)
 			{
 				texture.Unload();
 			}
+			cache.Clear();
 		}
 
 		/// <summary>
-		/// One image being loaded. A failed load is ready with no texture.
+		/// One image being loaded. A failed load is ready with no texture; an unloaded one loads
+		/// again on the next Load.
 		/// </summary>
 		public class Texture
 		{
-			internal string key, path;
+			internal string path;
 			internal TextureFormat format;
-			internal Dictionary<string, Texture> cache;
 			WWW www;
 			Texture2D texture;
 			bool ready;
@@ -86,7 +87,6 @@ namespace BookPlayer
 					texture = null;
 				}
 				ready = false;
-				cache.Remove(key);
 			}
 		}
 	}

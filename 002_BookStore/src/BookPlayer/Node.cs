@@ -52,12 +52,7 @@ namespace BookPlayer
 				meshComponent.shiftSortingOrder = (Array.IndexOf(new[] { Scene.Type.HUD, Scene.Type.Popup, Scene.Type.HUDPopup }, scene.type) + 1) * 500;
 			}
 
-			var list = data.Get("children", new ArrayList());
-			children = new Node[list.Count];
-			for (int i = 0; i < children.Length; i++)
-			{
-				children[i] = CreateChild<Node>((Hashtable)list[i]);
-			}
+			children = Array.ConvertAll(data.Get("children", new Hashtable[0]), CreateChild<Node>);
 		}
 
 		/// <summary>

@@ -62,12 +62,7 @@ namespace BookPlayer
 			id = data.GetInt("id");
 			Is3D = data.Get<bool>("is_3d");
 			IsAugmentedReality = data.Get<bool>("is_ar");
-			var list = data.Get("scenes", new ArrayList());
-			scenes = new Scene[list.Count];
-			for (int i = 0; i < scenes.Length; i++)
-			{
-				scenes[i] = CreateChild<Scene>((Hashtable)list[i]);
-			}
+			scenes = Array.ConvertAll(data.Get("scenes", new Hashtable[0]), CreateChild<Scene>);
 			// Actions come after every node exists, so their targets can be found in any scene.
 			foreach (var s in scenes)
 			{

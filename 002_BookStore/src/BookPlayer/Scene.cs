@@ -90,12 +90,7 @@ namespace BookPlayer
 			sceneCamera.Zoom = data.GetFloat("zoom", 1f);
 			sceneCamera.screenOrientation = Parse(data.Get("orientation", "Landscape"), ScreenOrientationManager.ScreenOrientation.Landscape);
 
-			var list = data.Get("children", new ArrayList());
-			children = new Node[list.Count];
-			for (int i = 0; i < children.Length; i++)
-			{
-				children[i] = CreateChild<Node>((Hashtable)list[i]);
-			}
+			children = Array.ConvertAll(data.Get("children", new Hashtable[0]), CreateChild<Node>);
 		}
 
 		static T Parse<T>(string name, T def) where T : struct

@@ -78,9 +78,6 @@ namespace BookPlayer
 					{
 						player.screenOrientationManager.Orientation = to.sceneCamera.screenOrientation;
 						Play(to);
-					}
-					if (to != null)
-					{
 						var hudScene = player.project.hudScene;
 						if (hudScene != null && hudScene != to)
 						{

@@ -34,13 +34,7 @@ namespace BookPlayer.Actions
 		{
 			id = data.GetInt("id");
 			project.references[id] = this;
-			var list = data.Get("relations", new ArrayList());
-			relations = new Relation[list.Count];
-			for (int i = 0; i < relations.Length; i++)
-			{
-				var r = (Hashtable)list[i];
-				relations[i] = new Relation { exitPoint = r.Get<string>("exit"), actionId = r.GetInt("action", -1), inPoint = r.Get<string>("in") };
-			}
+			relations = Array.ConvertAll(data.Get("relations", new Hashtable[0]), r => new Relation { exitPoint = r.Get<string>("exit"), actionId = r.GetInt("action", -1), inPoint = r.Get<string>("in") });
 			targetObjectIds = data.Get("targets", new int[0]);
 			targetNodes = Array.ConvertAll(targetObjectIds, i => project.references[i] as Node);
 			targetNode = targetNodes.Length > 0 ? targetNodes[0] : null;
@@ -112,12 +106,9 @@ namespace BookPlayer.Actions
 		/// </summary>
 		public void InvokeRelations(string exitPoint)
 		{
-			if (relations == null)
-				return;
-
 			foreach (var relation in relations)
 			{
-				if (relation == null || relation.exitPoint != exitPoint)
+				if (relation.exitPoint != exitPoint)
 					continue;
 
 				var action = project.references[relation.actionId] as BaseAction;
@@ -128,7 +119,7 @@ namespace BookPlayer.Actions
 
 		public bool HasRelation(string exitPoint)
 		{
-			return relations != null && Array.Exists(relations, r => r != null && r.exitPoint == exitPoint);
+			return Array.Exists(relations, r => r.exitPoint == exitPoint);
 		}
 
 		/// <summary>

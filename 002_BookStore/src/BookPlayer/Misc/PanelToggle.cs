@@ -39,9 +39,8 @@ namespace BookPlayer.Misc
 		void Fade(bool show)
 		{
 			shown = show;
-			foreach (var child in node.children)
+			foreach (var n in node.children)
 			{
-				var n = child;
 				Tween.Stop(n, "hud-panel");
 				if (type == Type.Link)
 					n.Visible = show;

@@ -1,13 +1,9 @@
-using UnityEngine;
-
 namespace BookPlayer.UI
 {
 	/// <summary>
-	/// A text that FontUpdateTracker rebuilds when its font's texture changes.
+	/// A text that registers with FontUpdateTracker.
 	/// </summary>
 	public interface ITextTrack
 	{
-		Font GetFont();
-		void FontTextureChanged();
 	}
 }
