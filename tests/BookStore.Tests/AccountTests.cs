@@ -8,11 +8,6 @@ namespace BookStore.Tests
 {
     public class AccountTests : AppTest
     {
-        BookStoreService.User Account()
-        {
-            return service.FindUser(UserPreferences.instance.UserID);
-        }
-
         [Fact]
         public void EventReachesServiceAndLeavesQueueOnceAcknowledged()
         {

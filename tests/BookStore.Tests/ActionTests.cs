@@ -8,6 +8,7 @@ using BookPlayer.Actions.Common;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static BookStore.Tests.BookPages;
 
 namespace BookStore.Tests
 {
@@ -42,11 +43,6 @@ namespace BookStore.Tests
                 action.relations = action.relations.Append(new Relation { exitPoint = exit, actionId = id, inPoint = "In" }).ToArray();
             }
             return log;
-        }
-
-        protected static void Near(float expected, float actual, float tolerance)
-        {
-            Assert.InRange(actual, expected - tolerance, expected + tolerance);
         }
 
         class Probe : BaseAction
@@ -126,13 +122,13 @@ namespace BookStore.Tests
             }
             PointerInput.EndDrag(dial.gameObject, At(page, dial.gameObject, c + Vector3.up));
             PointerInput.Up(dial.gameObject, At(page, dial.gameObject, c + Vector3.up));
-            Near(90, dial.transform.localEulerAngles.z, 1);
+            Assert.Equal(90f, dial.transform.localEulerAngles.z, 1f);
             Assert.Equal(new[] { "Start" }, log);
             Assert.True(EngineLoop.StepUntil(() => log.Count == 2, 3));
             Assert.Equal("Stop", log[1]);
             float angle = dial.transform.localEulerAngles.z;
             Assert.InRange(angle, 120, 300);
-            Near(Mathf.Min(angle, 360 - angle) / 180, influence.progress, 0.01f);
+            Assert.Equal(Mathf.Min(angle, 360 - angle) / 180, influence.progress, 0.01f);
         }
 
         [Fact]
@@ -270,9 +266,9 @@ namespace BookStore.Tests
             Node wheel = Get<Node>(5102);
             var log = Watch(Get<TransformAction>(5151), "Repeat", "Complete");
             EngineLoop.StepSeconds(0.5f);
-            Near(45, wheel.localRotation.z, 1);
+            Assert.Equal(45f, wheel.localRotation.z, 1f);
             EngineLoop.StepSeconds(0.6f);
-            Near(9, wheel.localRotation.z, 1);
+            Assert.Equal(9f, wheel.localRotation.z, 1f);
             Assert.Equal(new[] { "Repeat" }, log);
         }
 
@@ -283,7 +279,7 @@ namespace BookStore.Tests
             Node ball = Get<Node>(5103);
             var log = Watch(Get<TransformAction>(5152), "Reverse", "Complete");
             EngineLoop.StepSeconds(0.5f);
-            Near(1.25f, ball.transform.localScale.x, 0.02f);
+            Assert.Equal(1.25f, ball.transform.localScale.x, 0.02f);
             EngineLoop.StepSeconds(0.6f);
             Assert.Equal(new[] { "Reverse" }, log);
             EngineLoop.StepSeconds(1f);
@@ -299,7 +295,7 @@ namespace BookStore.Tests
             var move = Get<TransformAction>(5153);
             var log = Watch(move, "Stop");
             EngineLoop.StepSeconds(1f);
-            Near(-11.25f, box.transform.localPosition.x, 0.05f);
+            Assert.Equal(-11.25f, box.transform.localPosition.x, 0.05f);
             move.Stop();
             Assert.Equal(new Vector3(-20, -5, 0), box.transform.localPosition);
             Assert.Single(log);
@@ -326,7 +322,7 @@ namespace BookStore.Tests
                 move.Initialize();
                 move.Start();
                 EngineLoop.StepSeconds(1f);
-                Near(10 * half, box.transform.localPosition.x, 0.05f);
+                Assert.Equal(10 * half, box.transform.localPosition.x, 0.05f);
                 move.StopPlaying();
             }
         }
@@ -339,13 +335,13 @@ namespace BookStore.Tests
             var log = Watch(Get<TimelineAction>(5154), "Complete");
             var loopLog = Watch(Get<TimelineAction>(5155), "Complete");
             EngineLoop.StepSeconds(0.5f);
-            Near(4, clock.transform.localPosition.x, 0.1f);
+            Assert.Equal(4f, clock.transform.localPosition.x, 0.1f);
             Assert.True(EngineLoop.StepUntil(() => log.Count == 1, 1));
             Assert.Equal(0, clock.transform.localPosition.x);
             EngineLoop.StepSeconds(1.25f);
-            Near(6, clock.transform.localPosition.x, 0.3f);
+            Assert.Equal(6f, clock.transform.localPosition.x, 0.3f);
             EngineLoop.StepSeconds(1f);
-            Near(2, clock.transform.localPosition.x, 0.3f);
+            Assert.Equal(2f, clock.transform.localPosition.x, 0.3f);
             Assert.Empty(loopLog);
         }
     }
@@ -363,32 +359,12 @@ namespace BookStore.Tests
             float start = narration.audioSource.volume;
             Assert.True(narration.audioSource.isPlaying);
             EngineLoop.StepSeconds(0.5f);
-            Near((start + 0.2f) / 2, narration.audioSource.volume, 0.05f);
+            Assert.Equal((start + 0.2f) / 2, narration.audioSource.volume, 0.05f);
             Assert.Empty(audioLog);
             EngineLoop.StepSeconds(0.6f);
-            Near(0.2f, narration.audioSource.volume, 0.001f);
+            Assert.Equal(0.2f, narration.audioSource.volume, 0.001f);
             Assert.Single(volumeLog);
             Assert.Single(audioLog);
-        }
-
-        [Fact]
-        public void HudPanelsSlideAndToggleAndHideOnASwitch()
-        {
-            Open(0);
-            Node panel = Get<Node>(1901), item = Get<Node>(1902), toggle = Get<Node>(1903), toggled = Get<Node>(1904);
-            Vector3 closed = panel.transform.localPosition;
-            Assert.False(toggled.Visible);
-            PointerInput.Click(panel.gameObject);
-            PointerInput.Click(toggle.gameObject);
-            EngineLoop.StepSeconds(0.4f);
-            Assert.Equal(closed + new Vector3(6, 0, 0), panel.transform.localPosition);
-            Assert.True(item.Visible);
-            Assert.True(toggled.Visible);
-            player.NextPage();
-            EngineLoop.StepSeconds(0.4f);
-            Assert.Equal(closed, panel.transform.localPosition);
-            Assert.False(item.Visible);
-            Assert.False(toggled.Visible);
         }
 
         [Fact]

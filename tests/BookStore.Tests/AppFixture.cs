@@ -1,9 +1,11 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json.Nodes;
 using Start;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace BookStore.Tests
@@ -23,13 +25,12 @@ namespace BookStore.Tests
         {
             url = service.Start(0);
             running = true;
-            Debug.ClearRecentLines();
         }
 
         public override void Dispose()
         {
-            base.Dispose();
-            StopService();
+            try { base.Dispose(); }
+            finally { StopService(); }
         }
 
         protected ScenesManager Boot()
@@ -56,6 +57,20 @@ namespace BookStore.Tests
         {
             service.Start(new Uri(url).Port);
             running = true;
+        }
+
+        /// <summary>The device's account on the service.</summary>
+        protected BookStoreService.User Account()
+        {
+            return service.FindUser(UserPreferences.instance.UserID);
+        }
+
+        protected static string T(string term) { return I2.Loc.LocalizationManager.GetTermTranslation(term); }
+
+        /// <summary>Clicks the object called name under root (it must be shown).</summary>
+        protected static void Click(Component root, string name)
+        {
+            Assert.NotNull(PointerInput.Click(root.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject));
         }
 
         protected byte[] Get(string path)

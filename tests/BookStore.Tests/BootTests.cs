@@ -5,9 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
 using BookStore.Structure;
-using I2.Loc;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace BookStore.Tests
@@ -28,11 +26,6 @@ namespace BookStore.Tests
         int LinesWith(string text)
         {
             return Debug.GetRecentLines().Count(l => l.Contains(text));
-        }
-
-        static void Click(Component window, string button)
-        {
-            window.GetComponentsInChildren<Button>(true).First(b => b.name == button).onClick.Invoke();
         }
 
         [Fact]
@@ -71,7 +64,7 @@ namespace BookStore.Tests
             Assert.Equal(Catalogue("ru")["books"].AsArray().Count, scenes.data.CurrentLanguageData.books.Length);
 
             Assert.Equal(userKey, UserPreferences.instance.userKey);
-            BookStoreService.User user = service.FindUser(UserPreferences.instance.UserID);
+            BookStoreService.User user = Account();
             Assert.NotNull(user);
             Assert.Equal(SystemInfo.deviceUniqueIdentifier, user.Device);
             Assert.Equal(50, UserPreferences.instance.Coins);
@@ -82,7 +75,6 @@ namespace BookStore.Tests
             // The banner server is the service too.
             Assert.True(EngineLoop.StepUntil(() => scenes.bannerLoader.listShelf.Count == 2, 5));
             Assert.Contains(Debug.GetRecentLines(), l => l.Contains("store scene opened"));
-            Assert.DoesNotContain(Debug.GetRecentLines(), l => l.StartsWith("[Exception]"));
         }
 
         [Fact]
@@ -116,7 +108,7 @@ namespace BookStore.Tests
             ScenesManager scenes = Boot();
             var alert = scenes.alertInfo;
             Assert.True(EngineLoop.StepUntil(() => alert.gameObject.activeSelf, 10));
-            Assert.Equal(LocalizationManager.GetTermTranslation("error_no_internet_connection_popup_title"), alert.lblTitle.text);
+            Assert.Equal(T("error_no_internet_connection_popup_title"), alert.lblTitle.text);
             Assert.False(string.IsNullOrEmpty(alert.lblTitle.text));
             Assert.Null(scenes.data);
             Assert.Equal(1, LinesWith("Load streaming data"));

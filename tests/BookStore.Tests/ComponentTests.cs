@@ -5,6 +5,7 @@ using BookPlayer.Components;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static BookStore.Tests.BookPages;
 
 namespace BookStore.Tests
 {
@@ -54,26 +55,35 @@ namespace BookStore.Tests
         }
 
         [Fact]
-        public void PanelToggleAndSettingsButtonsMoveShowAndSwitch()
+        public void PanelToggleAndSettingsButtonsMoveShowSwitchAndCloseOnASwitch()
         {
-            Load("en", 1);
-            Click("hud", "c-panel");
-            EngineLoop.StepSeconds(0.5f);
-            Assert.Equal(-16, Node("hud", "c-panel").transform.localPosition.x, 3);
-            Assert.True(Node("hud", "c-panel-item").Visible);
-
+            Load("en", 0);
+            Node panel = Node("hud", "c-panel"), item = Node("hud", "c-panel-item"), toggled = Node("hud", "c-toggle-item");
+            Vector3 closed = panel.transform.localPosition;
             // Every switch closes the HUD's panels: the toggle's children start hidden.
-            Assert.False(Node("hud", "c-toggle-item").Visible);
+            Assert.False(toggled.Visible);
+            Click("hud", "c-panel");
             Click("hud", "c-toggle");
-            Assert.True(Node("hud", "c-toggle-item").Visible);
+            EngineLoop.StepSeconds(0.4f);
+            Assert.Equal(closed + new Vector3(6, 0, 0), panel.transform.localPosition);
+            Assert.Equal(-16, panel.transform.localPosition.x, 3);
+            Assert.True(item.Visible);
+            Assert.True(toggled.Visible);
             Click("hud", "c-toggle");
-            Assert.False(Node("hud", "c-toggle-item").Visible);
+            Assert.False(toggled.Visible);
 
             Click("hud", "c-settings");
             Assert.False(player.audioManager.Get("music"));
             Assert.Equal(false, player.settings.values["audio-manager-tag-music"]);
             Click("hud", "c-settings");
             Assert.True(player.audioManager.Get("music"));
+
+            Click("hud", "c-toggle");
+            player.NextPage();
+            EngineLoop.StepSeconds(0.4f);
+            Assert.Equal(closed, panel.transform.localPosition);
+            Assert.False(item.Visible);
+            Assert.False(toggled.Visible);
         }
 
         [Fact]
@@ -96,7 +106,7 @@ namespace BookStore.Tests
             pending();
             Assert.True(BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled);
             Assert.Equal(new[] { "https://example.org/little-fox", "social https://example.org/little-fox/friends", "rate" }, asked);
-            Assert.Equal("main_menu", NameOf(player.GetCurrentScene()));
+            Assert.Equal("main_menu", Current());
         }
 
         [Fact]
@@ -122,22 +132,20 @@ namespace BookStore.Tests
         [Fact]
         public void ReadMyselfAndReadToMeButtonsSetTheChannelsAndOpenAPage()
         {
+            void Read(string button, bool myself)
+            {
+                Click("main_menu", button);
+                StepIdle();
+                Assert.Equal(myself, player.readMyself);
+                Assert.Equal(myself, player.audioManager.Get("tips"));
+                Assert.Equal(!myself, player.audioManager.Get("narration"));
+                Assert.Equal(0, player.GetCurrentPageIndex());
+            }
             Load();
-            Click("main_menu", "c-read-myself");
-            StepIdle();
-            Assert.True(player.readMyself);
-            Assert.True(player.audioManager.Get("tips"));
-            Assert.False(player.audioManager.Get("narration"));
-            Assert.Equal(0, player.GetCurrentPageIndex());
-
+            Read("c-read-myself", true);
             player.SwitchToMainMenu();
             StepIdle();
-            Click("main_menu", "c-read-to-me");
-            StepIdle();
-            Assert.False(player.readMyself);
-            Assert.True(player.audioManager.Get("narration"));
-            Assert.False(player.audioManager.Get("tips"));
-            Assert.Equal(0, player.GetCurrentPageIndex());
+            Read("c-read-to-me", false);
         }
 
         [Fact]

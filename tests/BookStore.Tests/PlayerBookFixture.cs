@@ -1,10 +1,12 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using BookPlayer;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static BookStore.Tests.BookPages;
 
 namespace BookStore.Tests
 {
@@ -51,11 +53,9 @@ namespace BookStore.Tests
 
         public override void Dispose()
         {
-            string[] lines = Debug.GetRecentLines();
-            base.Dispose();
             BookPlayer.Actions.ChangeLocaleAction.Locale = null;
             BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled = true;
-            Assert.DoesNotContain(lines, l => l.Contains("[Exception]"));
+            base.Dispose();
         }
 
         /// <summary>
@@ -73,28 +73,33 @@ namespace BookStore.Tests
             Assert.Null(error);
         }
 
-        protected bool Idle() { return !player.loading && !player.busy; }
-
-        /// <summary>Steps until the player is idle (a switch, a popup).</summary>
-        protected void StepIdle() { Assert.True(EngineLoop.StepUntil(Idle, 10), "the player stays busy"); }
-
-        protected static string NameOf(Scene scene) { return scene == null ? null : scene.data.Get<string>("name"); }
-
-        /// <summary>The node named name in the scene named scene.</summary>
-        protected Node Node(string scene, string name)
-        {
-            foreach (var s in player.project.scenes)
-            {
-                if (NameOf(s) != scene) continue;
-                var e = s.ChildrenEnumerator();
-                while (e.MoveNext())
-                    if (((Node)e.Current).name == name) return (Node)e.Current;
-            }
-            throw new ArgumentException("no node " + scene + "/" + name);
-        }
-
         protected T Get<T>(string scene, string name) { return Node(scene, name).GetComponent<T>(); }
 
         protected void Click(string scene, string name) { PointerInput.Click(Node(scene, name).gameObject); }
+    }
+
+    /// <summary>The book open in Player.instance: its scenes and nodes by name, and whether the player is idle.</summary>
+    public static class BookPages
+    {
+        public static string NameOf(Scene scene) { return scene == null ? null : scene.data.Get<string>("name"); }
+
+        /// <summary>The name of the scene shown.</summary>
+        public static string Current() { return NameOf(Player.instance.GetCurrentScene()); }
+
+        /// <summary>The node named name in the scene named scene.</summary>
+        public static Node Node(string scene, string name)
+        {
+            return Player.instance.project.scenes.First(s => NameOf(s) == scene).GetComponentsInChildren<Node>(true).First(n => n.name == name);
+        }
+
+        /// <summary>Not loading, switching or turning a page.</summary>
+        public static bool Idle()
+        {
+            Player p = Player.instance;
+            return !p.loading && !p.busy && (p.flipBook == null || !p.flipBook.processing);
+        }
+
+        /// <summary>Steps until the player is idle (a switch, a popup, a page turn).</summary>
+        public static void StepIdle() { Assert.True(EngineLoop.StepUntil(Idle, 5), "the player stays busy"); }
     }
 }

@@ -7,6 +7,7 @@ using Start;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static BookStore.Tests.BookPages;
 using StoreAssets = BookStore.AssetsManager;
 
 namespace BookStore.Tests
@@ -21,13 +22,6 @@ namespace BookStore.Tests
 
         static Player P { get { return Player.instance; } }
 
-        public override void Dispose()
-        {
-            string[] lines = Debug.GetRecentLines().Where(l => l.Contains("[Exception]")).ToArray();
-            base.Dispose();
-            Assert.True(lines.Length == 0, string.Join("\n", lines));
-        }
-
         Book Book1001 { get { return scenes.data.CurrentLanguageData.books.First(b => b.key == "1001"); } }
 
         /// <summary>Boots to the store and opens the sample book the way Program's --open does.</summary>
@@ -39,6 +33,15 @@ namespace BookStore.Tests
             PlayerScene.Open("1001");
             Downloaded(book);
             WaitOpen();
+            return book;
+        }
+
+        /// <summary>Opens the book and reads from its first page on to page index page.</summary>
+        Book ReadToPage(int page)
+        {
+            Book book = OpenBook();
+            Click("main_menu", "read");
+            for (int i = 0; i < page; i++) Click("hud", "next");
             return book;
         }
 
@@ -64,26 +67,10 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => BootScene.StoreLoaded() && !scenes.loadingScreen.gameObject.activeSelf, 20));
         }
 
-        static bool Idle() { return !P.loading && !P.busy; }
-
-        static void Wait() { Assert.True(EngineLoop.StepUntil(Idle, 5)); }
-
-        static string Name(BookPlayer.Scene scene) { return scene == null ? null : (string)scene.data["name"]; }
-
-        static string Current() { return Name(P.GetCurrentScene()); }
-
-        static Node Find(string scene, string node)
-        {
-            IEnumerator e = P.project.scenes.First(s => Name(s) == scene).ChildrenEnumerator();
-            while (e.MoveNext())
-                if (((Node)e.Current).name == node) return (Node)e.Current;
-            throw new System.Exception("no node " + scene + "/" + node);
-        }
-
         static void Click(string scene, string node)
         {
-            PointerInput.Click(Find(scene, node).gameObject);
-            Wait();
+            PointerInput.Click(Node(scene, node).gameObject);
+            StepIdle();
         }
 
         bool Sent(string name)
@@ -91,7 +78,7 @@ namespace BookStore.Tests
             if (UserPreferences.instance.prefsToSync.GetData().Values.OfType<Hashtable>().Any(e => (string)e["event"] == name))
                 return true;
             lock (service.State)
-                return service.FindUser(UserPreferences.instance.UserID).Events.Values.Any(e => (string)e["event"] == name);
+                return Account().Events.Values.Any(e => (string)e["event"] == name);
         }
 
         [Fact]
@@ -114,7 +101,7 @@ namespace BookStore.Tests
             Assert.Equal(new[] { 1, 1, 1 }, new[] { book.ReadsCount, scenes.ReadsBookCount, UserPreferences.instance.BooksReadCount });
             Assert.Contains("player shows main_menu", Debug.GetRecentLines());
 
-            PointerInput.Click(Find("hud", "exit").gameObject);
+            PointerInput.Click(Node("hud", "exit").gameObject);
             WaitStore();
             Open(book);
             Assert.Equal(new[] { 2, 2, 2 }, new[] { book.ReadsCount, scenes.ReadsBookCount, UserPreferences.instance.BooksReadCount });
@@ -152,23 +139,22 @@ namespace BookStore.Tests
         [Fact]
         public void ButtonsAndSwitchToPageOpenPagesAndScenes()
         {
-            OpenBook();
-            Click("main_menu", "read");
+            ReadToPage(0);
             Assert.Equal("page1", Current());
             Assert.Equal(0, P.GetCurrentPageIndex());
             Assert.True(P.project.hudScene.sceneCamera.renderCamera.enabled);
-            Assert.False(Find("hud", "prev").Visible);
-            Assert.False(Find("main_menu", "background").gameObject.activeInHierarchy);
+            Assert.False(Node("hud", "prev").Visible);
+            Assert.False(Node("main_menu", "background").gameObject.activeInHierarchy);
 
             Click("hud", "next");
             Assert.Equal("page2", Current());
-            Assert.False(Find("page1", "background").gameObject.activeInHierarchy);
+            Assert.False(Node("page1", "background").gameObject.activeInHierarchy);
             Click("hud", "prev");
             Assert.Equal("page1", Current());
             P.SwitchToPage(2);
-            Wait();
+            StepIdle();
             Assert.Equal("page3", Current());
-            Assert.False(Find("hud", "next").Visible);
+            Assert.False(Node("hud", "next").Visible);
 
             Click("hud", "main_menu");
             Assert.Equal("main_menu", Current());
@@ -182,9 +168,7 @@ namespace BookStore.Tests
         [Fact]
         public void APaidPageStaysClosedUntilTheBookIsPurchased()
         {
-            Book book = OpenBook();
-            Click("main_menu", "read");
-            Click("hud", "next");
+            Book book = ReadToPage(1);
             // This test's catalogue: the book is sold, not free.
             book.isFree = false;
             UserPreferences.instance.bookPrefs.Set("book-is-free-1001", false);
@@ -193,7 +177,7 @@ namespace BookStore.Tests
 
             Click("hud", "next");
             Assert.Equal("page2", Current());
-            Assert.Equal("purchase_popup", Name(P.GetCurrentPopup()));
+            Assert.Equal("purchase_popup", NameOf(P.GetCurrentPopup()));
             Click("purchase_popup", "coins");
             Assert.Equal(PlayerStoreBinding.PurchaseType.Coins, asked);
             Assert.Null(P.GetCurrentPopup());
@@ -208,11 +192,10 @@ namespace BookStore.Tests
         [Fact]
         public void APopupShowsOverThePageAndClosesWithItsButtons()
         {
-            OpenBook();
-            Click("main_menu", "read");
+            ReadToPage(0);
             Click("page1", "hint");
             Assert.True(EngineLoop.StepUntil(() => Idle() && P.GetCurrentPopup() != null, 5));
-            Assert.Equal("hint_popup", Name(P.GetCurrentPopup()));
+            Assert.Equal("hint_popup", NameOf(P.GetCurrentPopup()));
             Assert.True(P.GetCurrentScene().IsPaused);
             Assert.True(P.popupCanvas.gameObject.activeSelf && P.popupCanvas.fadeCanvas.gameObject.activeSelf);
 
@@ -233,10 +216,8 @@ namespace BookStore.Tests
         [Fact]
         public void BackToTheStoreSavesThePageAndTheBookResumesThere()
         {
-            Book book = OpenBook();
-            Click("main_menu", "read");
-            Click("hud", "next");
-            PointerInput.Click(Find("hud", "exit").gameObject);
+            Book book = ReadToPage(1);
+            PointerInput.Click(Node("hud", "exit").gameObject);
             WaitStore();
             Assert.Null(P.project);
             Assert.False(P.Loaded);
@@ -260,7 +241,7 @@ namespace BookStore.Tests
             Assert.StartsWith("На краю", PageText());
             Click("main_menu", "english");
             Assert.Equal("en", BookPlayer.Actions.ChangeLocaleAction.Locale);
-            PointerInput.Click(Find("main_menu", "read").gameObject);
+            PointerInput.Click(Node("main_menu", "read").gameObject);
             Assert.True(EngineLoop.StepUntil(() => P.Loaded && Idle() && P.locale == "en" && Current() == "page1", 10));
             Assert.Null(BookPlayer.Actions.ChangeLocaleAction.Locale);
             Assert.Equal("1001", P.projectId);
@@ -270,7 +251,7 @@ namespace BookStore.Tests
         static string PageText()
         {
             var text = typeof(BookPlayer.Components.UITextComponent).GetField("text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            return (string)text.GetValue(Find("page1", "text").GetComponent<BookPlayer.Components.UITextComponent>());
+            return (string)text.GetValue(Node("page1", "text").GetComponent<BookPlayer.Components.UITextComponent>());
         }
     }
 }

@@ -23,14 +23,6 @@ namespace BookStore.Tests
             base.Dispose();
         }
 
-        static T Add<T>(string name, Transform parent = null, bool active = true) where T : Component
-        {
-            var go = new GameObject(name);
-            go.SetActive(active);
-            if (parent != null) go.transform.SetParent(parent, false);
-            return go.AddComponent<T>();
-        }
-
         string WritePng(string relative, int width, int height)
         {
             string path = Path.Combine(root, relative);

@@ -10,13 +10,6 @@ namespace BookStore.Tests
     /// <summary>Downloads with Settings' native download off, as on a desktop.</summary>
     public class StoreDownloadTests : StoreTest
     {
-        BooksM4 OpenStoreForDownloads()
-        {
-            BooksM4 books = OpenStore();
-            books.settingsView.UseNativeDownload(false);
-            return books;
-        }
-
         static bool Downloaded(string key)
         {
             return AssetsManager.instance.IsBookDownloaded(Cover(key).bookData);
@@ -71,7 +64,7 @@ namespace BookStore.Tests
             Click(OpenPopup("1001"), "BtnDownload");
             var alert = ScenesManager.instance.alertInfo;
             Assert.True(EngineLoop.StepUntil(() => alert.gameObject.activeSelf, 5));
-            Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("alert_no_free_space_msg"), alert.lblWindowTitle.text);
+            Assert.Equal(T("alert_no_free_space_msg"), alert.lblWindowTitle.text);
             EngineLoop.StepSeconds(1);
             Assert.False(BooksDownloadManager.instance.IsDownloadingBook(Cover("1001").bookData));
             Assert.False(Downloaded("1001"));
@@ -86,9 +79,7 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => Downloaded("1001") && Downloaded("1003"), 20, true));
             string path = AssetsManager.instance.GetBookPath(Cover("1001").bookData);
 
-            Click(books.topMenu, "BtnSettings");
-            AnswerGate(true);
-            Click(books.settingsView, "BtnDeleteBooks");
+            Click(OpenSettings(books), "BtnDeleteBooks");
             Assert.True(books.DeleteMode);
             Assert.All(Covers(), c => Assert.Equal(Downloaded(c.bookData.key), c.checkBox.transform.parent.gameObject.activeSelf));
             Click(Cover("1001"), "CheckBox");

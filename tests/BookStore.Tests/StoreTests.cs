@@ -16,20 +16,29 @@ namespace BookStore.Tests
     {
         protected static WindowsController Windows { get { return WindowsController.instance; } }
 
-        /// <summary>The store's code threw nothing while the test ran.</summary>
-        public override void Dispose()
-        {
-            string[] thrown = Debug.GetRecentLines().Where(l => l.StartsWith("[Exception]")).ToArray();
-            base.Dispose();
-            Assert.Empty(thrown);
-        }
-
         /// <summary>Boots to the store and waits until the shelves hold their covers.</summary>
         protected BooksM4 OpenStore()
         {
             BootToStore();
             Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0, 10));
             return BookStore.instance.booksM4View;
+        }
+
+        /// <summary>Opens the store with Settings' native download off, as on a desktop.</summary>
+        protected BooksM4 OpenStoreForDownloads()
+        {
+            BooksM4 books = OpenStore();
+            books.settingsView.UseNativeDownload(false);
+            return books;
+        }
+
+        /// <summary>Opens Settings through the parental gate.</summary>
+        protected static SettingsView OpenSettings(BooksM4 books)
+        {
+            Click(books.topMenu, "BtnSettings");
+            AnswerGate(true);
+            Assert.True(books.settingsView.gameObject.activeSelf);
+            return books.settingsView;
         }
 
         protected static BookM4[] Covers()
@@ -40,12 +49,6 @@ namespace BookStore.Tests
         protected static BookM4 Cover(string key)
         {
             return Covers().First(c => c.bookData.key == key);
-        }
-
-        /// <summary>Clicks the object called name under root (it must be shown).</summary>
-        protected static void Click(Component root, string name)
-        {
-            Assert.NotNull(PointerInput.Click(root.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject));
         }
 
         /// <summary>Taps a cover and waits for the book popup.</summary>
@@ -92,8 +95,7 @@ namespace BookStore.Tests
         [Fact]
         public void BookPopupShowsTheBookAndButtonsFollowItsState()
         {
-            BooksM4 books = OpenStore();
-            books.settingsView.UseNativeDownload(false);
+            OpenStoreForDownloads();
             Book paid = Cover("1002").bookData;
             BuyBookPopupM4 popup = OpenPopup("1002");
             Assert.Equal(paid.title, popup.titleText.text);
@@ -123,7 +125,7 @@ namespace BookStore.Tests
             EngineLoop.Step();
             Assert.Equal("en", UserPreferences.instance.Language);
             Assert.Equal("en", books.languageText.text);
-            Assert.Equal("Yes", I2.Loc.LocalizationManager.GetTermTranslation("alert_btn_yes"));
+            Assert.Equal("Yes", T("alert_btn_yes"));
             Language en = ScenesManager.instance.data.CurrentLanguageData;
             Assert.Equal(en.books.Select(b => b.title).OrderBy(t => t), Covers().Select(c => c.bookData.title).Distinct().OrderBy(t => t));
             Assert.True(EngineLoop.StepUntil(() => Covers().All(c => c.coverImage.texture != null), 5));
@@ -137,7 +139,7 @@ namespace BookStore.Tests
             EngineLoop.Step(2);
             WindowAlert ask = ScenesManager.instance.alertQuestion;
             Assert.True(ask.gameObject.activeSelf);
-            Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("are_you_sure_to_exit"), ask.lblTitle.text);
+            Assert.Equal(T("are_you_sure_to_exit"), ask.lblTitle.text);
             Click(ask, "BtnOk");
             Assert.True(EngineLoop.QuitRequested);
         }
@@ -146,12 +148,12 @@ namespace BookStore.Tests
         public void BuyingABookTakesItsCoinsOrLeadsToTheCoinShop()
         {
             BooksM4 books = OpenStore();
-            BookStoreService.User user = service.FindUser(UserPreferences.instance.UserID);
+            BookStoreService.User user = Account();
             Book book = Cover("1002").bookData;
             Click(OpenPopup("1002"), "BtnBuy");
             WindowAlert alert = Windows.connetionError;
             Assert.True(alert.gameObject.activeSelf);
-            Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("alert_buy_book_no_coins_text"), alert.lblWindowTitle.text);
+            Assert.Equal(T("alert_buy_book_no_coins_text"), alert.lblWindowTitle.text);
             Click(alert, "BtnOk");
             Assert.True(Windows.buyCoinsPopup.gameObject.activeSelf);
             Assert.False(book.IsPurchased);
@@ -193,7 +195,7 @@ namespace BookStore.Tests
             Assert.True(processing.gameObject.activeSelf);
             Assert.True(EngineLoop.StepUntil(() => !processing.gameObject.activeSelf, 5));
             Assert.Equal(0, UserPreferences.instance.Coins);
-            Assert.Equal(0, service.FindUser(UserPreferences.instance.UserID).Coins);
+            Assert.Equal(0, Account().Coins);
         }
 
         [Fact]
@@ -216,11 +218,8 @@ namespace BookStore.Tests
         public void RestorePurchasesShowsProcessingAndKeepsTheState()
         {
             BooksM4 books = OpenStore();
-            Click(books.topMenu, "BtnSettings");
-            AnswerGate(true);
-            Assert.True(books.settingsView.gameObject.activeSelf);
             var processing = ScenesManager.instance.processingScreen;
-            Click(books.settingsView, "BtnRestore");
+            Click(OpenSettings(books), "BtnRestore");
             Assert.True(processing.gameObject.activeSelf);
             Assert.True(EngineLoop.StepUntil(() => !processing.gameObject.activeSelf, 3));
             Assert.All(Covers(), c => Assert.False(c.bookData.IsPurchased));

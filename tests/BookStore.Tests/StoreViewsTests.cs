@@ -14,17 +14,6 @@ namespace BookStore.Tests
     /// <summary>Sign-in, settings, bonuses, banners, the login reminder and the partner glow.</summary>
     public class StoreViewsTests : StoreTest
     {
-        static string T(string term) { return I2.Loc.LocalizationManager.GetTermTranslation(term); }
-
-        BooksM4 OpenSettings()
-        {
-            BooksM4 books = OpenStore();
-            Click(books.topMenu, "BtnSettings");
-            AnswerGate(true);
-            Assert.True(books.settingsView.gameObject.activeSelf);
-            return books;
-        }
-
         static RegistrationView Shown(Registration r)
         {
             return r.views.Single(v => v.gameObject.activeSelf);
@@ -46,7 +35,7 @@ namespace BookStore.Tests
         {
             string key = (string)Rpc("user/device", new JsonObject { ["device_id"] = "other" })["user_key"];
             string id = (string)Rpc("user/signup", new JsonObject { ["email"] = "mum@home.example", ["password"] = "secret" }, key)["user_id"];
-            Registration r = OpenSettings().settingsView.GetComponentInChildren<Registration>();
+            Registration r = OpenSettings(OpenStore()).GetComponentInChildren<Registration>();
             Assert.Equal("SignUp", Shown(r).name);
             Assert.Equal(T("error_empty_email_and_password"), Send(r, "", "secret", "BtnRegistration"));
             Assert.Equal(T("error_notvalid_email"), Send(r, "mum", "secret", "BtnRegistration"));
@@ -80,9 +69,7 @@ namespace BookStore.Tests
             Click(books.topMenu, "BtnSettings");
             AnswerGate(false);
             Assert.False(settings.gameObject.activeSelf);
-            Click(books.topMenu, "BtnSettings");
-            AnswerGate(true);
-            Assert.True(settings.gameObject.activeSelf);
+            OpenSettings(books);
 
             Click(settings, "BtnPrivacy");
             Click(settings, "BtnEmail");
@@ -118,7 +105,7 @@ namespace BookStore.Tests
         public void TheFirstReturnFromThePlayerCreditsTheInstallBonus()
         {
             OpenStore();
-            BookStoreService.User user = service.FindUser(UserPreferences.instance.UserID);
+            BookStoreService.User user = Account();
             EngineLoop.StepSeconds(1);
             Assert.Equal(0, user.Coins);
             Click(BookStore.instance.canvas, "BtnArCamera");
@@ -137,7 +124,7 @@ namespace BookStore.Tests
             // next is due at once.
             service.Clock = () => System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 2 * 86400;
             BooksM4 books = OpenStore();
-            BookStoreService.User user = service.FindUser(UserPreferences.instance.UserID);
+            BookStoreService.User user = Account();
             Gift gift = books.contentContainer.GetComponentInChildren<Gift>();
             PointerInput.Click(gift.gameObject);
             Assert.True(EngineLoop.StepUntil(() => gift.canvasGroup.gameObject.activeSelf, 5));
@@ -160,7 +147,7 @@ namespace BookStore.Tests
         public void BannersFollowTheServiceConfigAndDoTheirTypesAction()
         {
             BooksM4 books = OpenStore();
-            BookStoreService.User user = service.FindUser(UserPreferences.instance.UserID);
+            BookStoreService.User user = Account();
             BannerLoader loader = ScenesManager.instance.bannerLoader;
             Assert.Equal(new[] { "login" }, loader.listSettigs.Select(c => c.Id));
             Assert.Equal(new[] { "rate" }, loader.listBuyCoins.Select(c => c.Id));
@@ -234,11 +221,11 @@ namespace BookStore.Tests
         [Fact]
         public void SigningUpRegistersTheAccountAndRewardsIt()
         {
-            BooksM4 books = OpenSettings();
-            Registration r = books.settingsView.GetComponentInChildren<Registration>();
+            BooksM4 books = OpenStore();
+            Registration r = OpenSettings(books).GetComponentInChildren<Registration>();
             Assert.Null(Send(r, "kid@home.example", "secret", "BtnRegistration"));
             Assert.Equal("kid@home.example", Shown(r).textEmail.text);
-            BookStoreService.User user = service.FindUser(UserPreferences.instance.UserID);
+            BookStoreService.User user = Account();
             Assert.Equal("kid@home.example", user.Email);
             Assert.True(EngineLoop.StepUntil(() => books.coinsText.text == "100", 5));
             Assert.Equal(100, user.Coins);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -7,7 +8,7 @@ using Xunit;
 
 namespace BookStore.Tests
 {
-    /// <summary>Each test gets a clean engine and its own data root.</summary>
+    /// <summary>Each test gets a clean engine and its own data root; the code under test must throw nothing.</summary>
     public abstract class EngineTest : IDisposable
     {
         protected readonly string root;
@@ -18,12 +19,15 @@ namespace BookStore.Tests
             EngineLoop.Reset();
             Application.SetDataRoot(root);
             Debug.echo = false;
+            Debug.ClearRecentLines();
         }
 
         public virtual void Dispose()
         {
+            string[] thrown = Debug.GetRecentLines().Where(l => l.Contains("[Exception]")).ToArray();
             EngineLoop.Reset();
             try { Directory.Delete(root, true); } catch (IOException) { }
+            Assert.True(thrown.Length == 0, string.Join("\n", thrown));
         }
 
         protected string WriteFile(string relative, string text)
@@ -32,6 +36,15 @@ namespace BookStore.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, text);
             return path;
+        }
+
+        /// <summary>A new object called name, active or not, under parent, with a T added.</summary>
+        protected static T Add<T>(string name, Transform parent = null, bool active = true) where T : Component
+        {
+            var go = new GameObject(name);
+            go.SetActive(active);
+            if (parent != null) go.transform.SetParent(parent, false);
+            return go.AddComponent<T>();
         }
     }
 }

@@ -7,6 +7,7 @@ using UnityEngine.EventSystems;
 using Vuforia;
 using RS = BookPlayer.AugmentedReality.RecognitionState;
 using Xunit;
+using static BookStore.Tests.BookPages;
 
 namespace BookStore.Tests
 {
@@ -18,7 +19,7 @@ namespace BookStore.Tests
         /// <summary>Downloads the book from its popup; returns the popup.</summary>
         protected BuyBookPopupM4 Download(string key)
         {
-            OpenStore().settingsView.UseNativeDownload(false);
+            OpenStoreForDownloads();
             BuyBookPopupM4 popup = OpenPopup(key);
             Click(popup, "BtnDownload");
             Assert.True(EngineLoop.StepUntil(() => popup.readButton.activeSelf || popup.arButton.activeSelf, 20, true), "not downloaded");
@@ -36,25 +37,8 @@ namespace BookStore.Tests
         protected void ShowPage(string target, string scene)
         {
             Assert.True(StandInCamera.Find(target));
-            Assert.True(EngineLoop.StepUntil(() => NameOf(Player.GetCurrentScene()) == scene && Idle(), 10), "the page did not open");
+            Assert.True(EngineLoop.StepUntil(() => Current() == scene && Idle(), 10), "the page did not open");
         }
-
-        protected bool Idle()
-        {
-            return !Player.loading && !Player.busy && (Player.flipBook == null || !Player.flipBook.processing);
-        }
-
-        protected void StepIdle()
-        {
-            Assert.True(EngineLoop.StepUntil(Idle, 10), "the player stays busy");
-        }
-
-        protected Node Node(string scene, string name)
-        {
-            return Player.project.scenes.First(s => s.data.Get<string>("name") == scene).GetComponentsInChildren<Node>(true).First(n => n.name == name);
-        }
-
-        protected static string NameOf(Scene scene) { return scene == null ? null : scene.data.Get<string>("name"); }
     }
 
     public class ThreeDBookTests : PlayerFromStoreTest
@@ -68,7 +52,7 @@ namespace BookStore.Tests
             Assert.NotNull(book);
             CameraControl camera = book.cameraControl;
             FlipBook.Cover cover = camera.cover;
-            Assert.Equal("main_menu", NameOf(Player.GetCurrentScene()));
+            Assert.Equal("main_menu", Current());
             Assert.Equal(1f, cover.progress);
             Assert.Equal(CameraView.Top, camera.cameraView);
 
@@ -76,7 +60,7 @@ namespace BookStore.Tests
             PointerInput.Click(Node("main_menu", "read").gameObject);
             Assert.True(EngineLoop.StepUntil(() => book.processing, 5));
             StepIdle();
-            Assert.Equal("rocket", NameOf(Player.GetCurrentScene()));
+            Assert.Equal("rocket", Current());
             Assert.Equal(0f, cover.progress);
             Assert.Equal(CameraView.Front, camera.cameraView);
             Assert.Same(Player.GetCurrentScene().RightPage, cover.pagesMaterialsInstance[2]);
@@ -93,28 +77,24 @@ namespace BookStore.Tests
             Input.SetMouseButton(0, false);
             EngineLoop.Step();
 
-            // Next: the right page turns over to the left.
-            PointerInput.Click(Node("hud", "next").gameObject);
-            Assert.True(EngineLoop.StepUntil(() => book.processing && cover.pagesProgress > 0.3f, 5));
-            Assert.Equal(FlipBook.Cover.FlipSide.right2left, cover.flipSide);
-            StepIdle();
-            Assert.Equal("moon", NameOf(Player.GetCurrentScene()));
-            Assert.Equal(1f, cover.bookProgress);
-            Assert.Equal(CameraView.Top, camera.cameraView);
-
-            // Back: the left page turns over to the right.
-            PointerInput.Click(Node("hud", "prev").gameObject);
-            Assert.True(EngineLoop.StepUntil(() => book.processing && cover.pagesProgress > 0.3f, 5));
-            Assert.Equal(FlipBook.Cover.FlipSide.left2right, cover.flipSide);
-            StepIdle();
-            Assert.Equal("rocket", NameOf(Player.GetCurrentScene()));
-            Assert.Equal(0f, cover.bookProgress);
-            Assert.Equal(CameraView.Front, camera.cameraView);
+            void Turn(string button, FlipBook.Cover.FlipSide side, string scene, float bookProgress, CameraView view)
+            {
+                PointerInput.Click(Node("hud", button).gameObject);
+                Assert.True(EngineLoop.StepUntil(() => book.processing && cover.pagesProgress > 0.3f, 5));
+                Assert.Equal(side, cover.flipSide);
+                StepIdle();
+                Assert.Equal(scene, Current());
+                Assert.Equal(bookProgress, cover.bookProgress);
+                Assert.Equal(view, camera.cameraView);
+            }
+            // Next: the right page turns over to the left; back: the left page turns over to the right.
+            Turn("next", FlipBook.Cover.FlipSide.right2left, "moon", 1f, CameraView.Top);
+            Turn("prev", FlipBook.Cover.FlipSide.left2right, "rocket", 0f, CameraView.Front);
 
             // Main menu: the cover closes.
             PointerInput.Click(Node("hud", "main_menu").gameObject);
             StepIdle();
-            Assert.Equal("main_menu", NameOf(Player.GetCurrentScene()));
+            Assert.Equal("main_menu", Current());
             Assert.Equal(1f, cover.progress);
         }
     }
@@ -145,7 +125,7 @@ namespace BookStore.Tests
             Assert.True(StandInCamera.Find("cow-1"));
             Assert.True(EngineLoop.StepUntil(() => helper.state == RS.SceneLoaded, 5));
             Assert.Equal(new[] { RS.SceneUnloaded, RS.TargetLost, RS.TargetFound, RS.SceneLoaded }, states);
-            Assert.Equal("cow", NameOf(Player.GetCurrentScene()));
+            Assert.Equal("cow", Current());
 
             // A colouring page waits for the colours the library extracts; without it none come.
             StandInCamera.Lose("cow-1");

@@ -9,13 +9,6 @@ namespace BookStore.Tests
 {
     public class WindowsAndPrefsTests : EngineTest
     {
-        static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform);
-            return go.AddComponent<T>();
-        }
-
         WindowAlert MakeAlert()
         {
             WindowAlert alert = null;
@@ -23,11 +16,11 @@ namespace BookStore.Tests
             {
                 var go = new GameObject("alert");
                 alert = go.AddComponent<WindowAlert>();
-                alert.fadeScreen = Child<CanvasGroup>(go, "fade");
-                alert.content = Child<CanvasGroup>(go, "content");
-                alert.lblOk = Child<Text>(go, "ok");
-                alert.lblCancel = Child<Text>(go, "cancel");
-                alert.lblTitle = Child<Text>(go, "title");
+                alert.fadeScreen = Add<CanvasGroup>("fade", go.transform);
+                alert.content = Add<CanvasGroup>("content", go.transform);
+                alert.lblOk = Add<Text>("ok", go.transform);
+                alert.lblCancel = Add<Text>("cancel", go.transform);
+                alert.lblTitle = Add<Text>("title", go.transform);
                 go.SetActive(false);
             });
             return alert;
