@@ -16,14 +16,16 @@ namespace Start
 		public const string StoreName = "store";
 
 		/// <summary>
-		/// Registers the store and player scenes and builds the boot scene against the service at
-		/// serviceUrl ("http://127.0.0.1:port"). Awake has run when it returns.
+		/// Registers the builders of the store and player scenes and of the player's lace tutorial
+		/// addon, and builds the boot scene against the service at serviceUrl
+		/// ("http://127.0.0.1:port"). Awake has run when it returns.
 		/// </summary>
 		public static ScenesManager Build(string serviceUrl)
 		{
 			Resources.rootPath = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources");
-			StoreScene.Register();
-			PlayerScene.Register();
+			SceneManager.Register(StoreScene.Name, StoreScene.Build);
+			SceneManager.Register(PlayerScene.Name, PlayerScene.Build);
+			SceneManager.Register(PlayerScene.LaceTutorialAddon, PlayerScene.BuildLaceTutorial);
 			ScenesManager scenes = null;
 			EngineLoop.Build(delegate
 			{

@@ -5,7 +5,6 @@ using BookStore;
 using BookStore.Structure;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 
 namespace Start
 {
@@ -18,11 +17,6 @@ namespace Start
 	public static partial class PlayerScene
 	{
 		public const string Name = "EVMETOR_Player";
-
-		public static void Register()
-		{
-			SceneManager.Register(Name, Build);
-		}
 
 		/// <summary>
 		/// What one build of the scene made, for the parts that add to it.
@@ -37,7 +31,7 @@ namespace Start
 
 		static partial void AddPrefabs(Parts parts);
 
-		static void Build()
+		internal static void Build()
 		{
 			var s = new Parts();
 			new GameObject("EventSystem").AddComponent<EventSystem>();

@@ -5,7 +5,6 @@ using FlipBook;
 using LaceTutorial;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Start
@@ -27,7 +26,6 @@ namespace Start
 			var floor = new GameObject("ARFloor");
 			EngineLoop.MakePrefab(floor);
 			parts.player.arFloorPrefab = floor;
-			SceneManager.Register(LaceTutorialAddon, BuildLaceTutorial);
 		}
 
 		/// <summary>
@@ -108,7 +106,7 @@ namespace Start
 		/// window with the model viewer, its hand hint and the forward, backward and close
 		/// buttons, the fade screen and the narration.
 		/// </summary>
-		static void BuildLaceTutorial()
+		internal static void BuildLaceTutorial()
 		{
 			var addon = new GameObject("LaceTutorial").AddComponent<LaceTutorialAddon>();
 			GameObject go = addon.gameObject;

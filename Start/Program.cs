@@ -43,7 +43,7 @@ namespace Start
 						Debug.Log(line + (target != null && UnityEngine.EventSystems.PointerInput.Click(target) != null ? "" : ": nothing to tap"));
 					}
 				}
-				if (scenes != null && scenes.data != null && scenes.data != logged)
+				if (scenes.data != null && scenes.data != logged)
 				{
 					logged = scenes.data;
 					Debug.Log("catalogue loaded: " + logged.CurrentLanguageData.books.Length + " books, " + logged.CurrentLanguageData.categories.Length + " categories (" + logged.LanguageSuffix + ")");

@@ -80,8 +80,7 @@ namespace Start
 			b.downloadProgressBar = Node("Progress", items);
 			b.downloadProgress = Add<Image>("Fill", b.downloadProgressBar.transform);
 			b.checkBox = Add<Toggle>("CheckBox", Hidden(Node("Check", b.transform)).transform);
-			b.bookGlow = Add<BookGlow>("Glow", b.transform);
-			b.bookGlow.glowImage = Hidden(Add<Image>("GlowImage", b.bookGlow.transform));
+			b.bookGlow = Glow(b.transform);
 			b.bookGlow.presentImage = Hidden(Add<Image>("Present", b.bookGlow.transform));
 			b.presentAnimator = Hidden(Node("PresentAnimation", b.transform));
 			return b;

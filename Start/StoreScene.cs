@@ -4,7 +4,6 @@ using BookStore.EVMETOR;
 using BookStore.UI;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using StoreRoot = BookStore.BookStore;
 
@@ -19,11 +18,6 @@ namespace Start
 	public static partial class StoreScene
 	{
 		public const string Name = "EVMETOR_Store";
-
-		public static void Register()
-		{
-			SceneManager.Register(Name, Build);
-		}
 
 		/// <summary>
 		/// What one build of the scene made, for the parts that add to it.
@@ -44,7 +38,7 @@ namespace Start
 		static partial void AddViews(Parts s);
 		static partial void AddUserViews(Parts s);
 
-		static void Build()
+		internal static void Build()
 		{
 			var s = new Parts();
 			s.store = Add<StoreRoot>("BookStore", null);

@@ -171,18 +171,23 @@ public static class HashtableExtensions
 		return f;
 	}
 
+	/// <summary>
+	/// "RRGGBB" or "RRGGBBAA", with or without '#'; null for anything else.
+	/// </summary>
+	internal static Color32? HexColor32(string hex)
+	{
+		hex = hex.TrimStart('#');
+		uint rgba;
+		if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out rgba)) return null;
+		if (hex.Length == 6) rgba = (rgba << 8) | 0xff;
+		return new Color32((byte)(rgba >> 24), (byte)(rgba >> 16), (byte)(rgba >> 8), (byte)rgba);
+	}
+
 	static object ToColor32(object value)
 	{
 		if (value is Color) return (Color32)(Color)value;
 		var s = value as string;
-		if (s != null)
-		{
-			s = s.TrimStart('#');
-			uint rgba;
-			if ((s.Length != 6 && s.Length != 8) || !uint.TryParse(s, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out rgba)) return null;
-			if (s.Length == 6) rgba = (rgba << 8) | 0xff;
-			return new Color32((byte)(rgba >> 24), (byte)(rgba >> 16), (byte)(rgba >> 8), (byte)rgba);
-		}
+		if (s != null) return HexColor32(s);
 		var list = value as IList;
 		if (list == null || list.Count < 3) return null;
 		var b = new byte[] { 0, 0, 0, 255 };

@@ -4,19 +4,15 @@ using BookPlayer;
 namespace BookStore
 {
 	/// <summary>
-	/// The overlay shown over the AR camera. While no page is recognised it shows the hint for
-	/// the kind of book (coloring or not); a recognised scene that brings its own HUD hides the
-	/// overlay's panel.
+	/// The overlay shown over the AR camera: Show and Hide turn it on and off. ScenesManager
+	/// tells it the kind of book (coloring or not), whether a recognised scene brings its own HUD,
+	/// and each recognition state.
 	/// </summary>
 	public class ARHelper : MonoBehaviour
 	{
 		public bool isColoring;
 
 		public bool hasHUD;
-
-		public GameObject bookHint;
-		public GameObject coloringHint;
-		public GameObject panel;
 
 		public AugmentedReality.RecognitionState state = AugmentedReality.RecognitionState.RecognitionStarted;
 
@@ -25,7 +21,6 @@ namespace BookStore
 			state = AugmentedReality.RecognitionState.RecognitionStarted;
 			hasHUD = false;
 			gameObject.SetActive(true);
-			Refresh();
 		}
 
 		public void Hide()
@@ -36,20 +31,6 @@ namespace BookStore
 		public void OnRecognitionStateChanged(AugmentedReality.RecognitionState state)
 		{
 			this.state = state;
-			Refresh();
-		}
-
-		void Update()
-		{
-			Refresh();
-		}
-
-		private void Refresh()
-		{
-			bool found = state == AugmentedReality.RecognitionState.TargetFound || state == AugmentedReality.RecognitionState.SceneLoaded;
-			if (bookHint != null) bookHint.SetActive(!found && !isColoring);
-			if (coloringHint != null) coloringHint.SetActive(!found && isColoring);
-			if (panel != null) panel.SetActive(!(found && hasHUD));
 		}
 	}
 }

@@ -1,5 +1,3 @@
-using System;
-using System.Globalization;
 using System.Threading;
 using UnityEngine;
 
@@ -16,9 +14,7 @@ namespace BookStore.EVMETOR
 			if (ScenesManager.instance == null) return false;
 			using (var www = new WWW(ScenesManager.instance.Url + "/"))
 			{
-				var end = DateTime.UtcNow.AddSeconds(3);
-				while (!www.isDone && DateTime.UtcNow < end) Thread.Sleep(5);
-				return www.isDone && www.responseHeaders.ContainsKey("STATUS");
+				return SpinWait.SpinUntil(() => www.isDone, 3000) && www.responseHeaders.ContainsKey("STATUS");
 			}
 		}
 
@@ -27,11 +23,8 @@ namespace BookStore.EVMETOR
 		/// </summary>
 		public static Color HexToColor(string hex)
 		{
-			hex = hex.TrimStart('#');
-			uint rgba;
-			if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out rgba)) return Color.black;
-			if (hex.Length == 6) rgba = (rgba << 8) | 0xff;
-			return new Color32((byte)(rgba >> 24), (byte)(rgba >> 16), (byte)(rgba >> 8), (byte)rgba);
+			Color32? color = HashtableExtensions.HexColor32(hex);
+			return color.HasValue ? (Color)color.Value : Color.black;
 		}
 	}
 }
