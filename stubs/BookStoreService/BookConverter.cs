@@ -26,10 +26,10 @@ namespace BookStoreService
             foreach (string f in Directory.GetFiles(sourceDir, "*", SearchOption.AllDirectories))
             {
                 string name = Path.GetRelativePath(sourceDir, f).Replace('\\', '/');
-                if (name.EndsWith(".borlzf.json")) files[name[..^5]] = Lzf(Bor.Encode(Fix(Bor.FromJson(JsonNode.Parse(File.ReadAllText(f))))));
+                if (name.EndsWith(".borlzf.json")) files[name[..^5]] = Lzf(Bor.Encode(Read(f)));
                 else if (name != Source) files[name] = File.ReadAllBytes(f);
             }
-            var root = (Hashtable)Fix(Bor.FromJson(JsonNode.Parse(File.ReadAllText(Path.Combine(sourceDir, Source)))));
+            var root = (Hashtable)Read(Path.Combine(sourceDir, Source));
             root["files"] = new ArrayList(files.Keys);
             if (!root.ContainsKey("converter_version")) root["converter_version"] = 2;
             byte[] data = Bor.Encode(root);
@@ -47,6 +47,12 @@ namespace BookStoreService
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.WriteAllBytes(path, f.Value);
             }
+        }
+
+        // A source file's values: Bor.FromJson, then the two rules at the top.
+        static object Read(string file)
+        {
+            return Fix(Bor.FromJson(JsonNode.Parse(File.ReadAllText(file))));
         }
 
         static object Fix(object value)

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -12,12 +11,9 @@ namespace BookStoreService
 {
     public static class Bor
     {
-        static readonly string[] VectorTypes = { "Vector2", "Vector3", "Vector4", "Color32" };
-        static readonly string[][] VectorFields = { new[] { "x", "y" }, new[] { "x", "y", "z" }, new[] { "x", "y", "z", "w" }, new[] { "r", "g", "b", "a" } };
-
         /// <summary>
-        /// null, bool, int, float/double (float32), string, int[], IDictionary (table), IList (list),
-        /// and any type named Vector2/3/4 or Color32 (its x,y,z,w or r,g,b,a fields, any case).
+        /// null, bool, int, float, string, int[], IDictionary (table) and IList (list): the values
+        /// that FromJson and BookConverter make (the format's vector tags are not written).
         /// </summary>
         public static byte[] Encode(object value)
         {
@@ -36,7 +32,6 @@ namespace BookStoreService
                 case bool b: w.Write((byte)(b ? 2 : 1)); break;
                 case int i: w.Write((byte)3); w.Write(i); break;
                 case float f: w.Write((byte)4); w.Write(f); break;
-                case double d: w.Write((byte)4); w.Write((float)d); break;
                 case string text: w.Write((byte)5); w.Write(text); break;
                 case int[] ints:
                     w.Write((byte)8);
@@ -53,16 +48,7 @@ namespace BookStoreService
                     w.Write7BitEncodedInt(list.Count);
                     foreach (object item in list) Write(w, item);
                     break;
-                default:
-                    int tag = Array.IndexOf(VectorTypes, value.GetType().Name);
-                    if (tag < 0) throw new ArgumentException("BOR: cannot encode " + value.GetType());
-                    w.Write((byte)(9 + tag));
-                    foreach (string name in VectorFields[tag])
-                    {
-                        object field = value.GetType().GetField(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase).GetValue(value);
-                        if (field is byte b) w.Write(b); else w.Write(Convert.ToSingle(field));
-                    }
-                    break;
+                default: throw new ArgumentException("BOR: cannot encode " + value.GetType());
             }
         }
 

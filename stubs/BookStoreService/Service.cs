@@ -121,9 +121,9 @@ namespace BookStoreService
         readonly HashSet<string> bannerImages = new HashSet<string>();
         HttpListener listener;
 
-        public Service(string dataDir = null, string stateDir = null)
+        public Service(string stateDir = null)
         {
-            dataDir = dataDir ?? Path.Combine(AppContext.BaseDirectory, "data");
+            string dataDir = Path.Combine(AppContext.BaseDirectory, "data");
             byte[] source = File.ReadAllBytes(Path.Combine(dataDir, "catalogue.json"));
             catalogue = JsonNode.Parse(source).AsObject();
             dataTime = Convert.ToHexString(SHA256.HashData(source)).Substring(0, 16);
@@ -194,7 +194,7 @@ namespace BookStoreService
             for (int i = 0; i + 1 < args.Length; i += 2)
                 if (args[i] == "--port") port = int.Parse(args[i + 1]);
                 else if (args[i] == "--data") stateDir = args[i + 1];
-            string url = new Service(null, stateDir).Start(port);
+            string url = new Service(stateDir).Start(port);
             Console.WriteLine("Book store service: " + url + "/" + StoreName + " (banners: " + url + "/)");
             Thread.Sleep(Timeout.Infinite);
         }
@@ -351,14 +351,20 @@ namespace BookStoreService
             return new JsonObject { ["user_key"] = u.Key, ["user_id"] = u.Id, ["email"] = u.Email, ["signed_in"] = u.Email != null, ["coins"] = u.Coins };
         }
 
-        JsonObject BookState(User u, string key)
+        // The mean of all users' rates of a book (0 when none).
+        float Rate(string key)
         {
             var rates = State.Users.Values.Where(x => x.Rates.ContainsKey(key)).Select(x => x.Rates[key]).ToList();
+            return rates.Count == 0 ? 0f : (float)rates.Average();
+        }
+
+        JsonObject BookState(User u, string key)
+        {
             int userRate;
             var state = new JsonObject
             {
                 ["key"] = key,
-                ["rate"] = rates.Count == 0 ? 0f : (float)rates.Average(),
+                ["rate"] = Rate(key),
                 ["user_rate"] = u.Rates.TryGetValue(key, out userRate) ? userRate : -1,
                 ["purchased"] = u.Purchased.Contains(key),
                 ["favorite"] = u.Favorites.Contains(key),
@@ -446,8 +452,7 @@ namespace BookStoreService
                     string key = Text(p, "key");
                     Book(key);
                     u.Rates[key] = (int)p["rate"];
-                    JsonObject state = BookState(u, key);
-                    return new JsonObject { ["key"] = key, ["rate"] = state["rate"].DeepClone(), ["user_rate"] = u.Rates[key] };
+                    return new JsonObject { ["key"] = key, ["rate"] = Rate(key), ["user_rate"] = u.Rates[key] };
                 }
                 case "books/favorite":
                 {

@@ -1,9 +1,7 @@
 // Stand-in for the Yandex AppMetrica Unity plugin (AppMetrica.Instance, IYandexAppMetrica,
-// Coordinates). Nothing is sent anywhere: ReportEvent records each event in memory
-// (AppMetrica.Reported, stand-in only; EngineLoop.Reset clears it) and prints it.
+// Coordinates). Nothing is sent anywhere: ReportEvent prints each event.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 
 public interface IYandexAppMetrica
 {
@@ -18,31 +16,17 @@ public class Coordinates
 
 public static class AppMetrica
 {
-    static readonly Recorder recorder = new Recorder();
-
-    static AppMetrica()
-    {
-        UnityEngine.EngineLoop.Resetting += () => { lock (recorder.events) recorder.events.Clear(); };
-    }
+    static readonly Printer printer = new Printer();
 
     public static IYandexAppMetrica Instance
     {
-        get { return recorder; }
+        get { return printer; }
     }
 
-    // Stand-in only: the events reported so far, oldest first.
-    public static List<KeyValuePair<string, Hashtable>> Reported
+    class Printer : IYandexAppMetrica
     {
-        get { return recorder.events; }
-    }
-
-    class Recorder : IYandexAppMetrica
-    {
-        public readonly List<KeyValuePair<string, Hashtable>> events = new List<KeyValuePair<string, Hashtable>>();
-
         public void ReportEvent(string message, Hashtable parameters)
         {
-            lock (events) events.Add(new KeyValuePair<string, Hashtable>(message, parameters));
             Console.WriteLine("[AppMetrica] " + message + " " + JSON.JsonEncode(parameters));
         }
     }

@@ -17,7 +17,6 @@ public class OpusAudioClip
     {
         int channels = 1;
         long samples = 0;
-        if (path.StartsWith("file://")) path = path.Substring(7);
         if (File.Exists(path))
         {
             byte[] data = File.ReadAllBytes(path);

@@ -1,16 +1,13 @@
 // Stand-in for the AugmentedRealityPaint native library (colouring-page extraction for AR books).
-// No native code runs: a marker is a plain handle, it is never busy, and extraction always fails
-// (there are no camera frames to read), so no colouring is ever generated.
+// No native code runs: a marker is a plain non-zero handle, it is never busy, and extraction
+// always fails (there are no camera frames to read), so no colouring is ever generated.
 using System;
-using System.Threading;
 
 public static class AugmentedRealityPaint
 {
-    static long lastMarker;
-
     public static UIntPtr ARCreateMarker()
     {
-        return new UIntPtr((ulong)Interlocked.Increment(ref lastMarker));
+        return new UIntPtr(1);
     }
 
     public static void ARFreeMarker(UIntPtr marker)

@@ -12,15 +12,13 @@ namespace UnityEngine.Purchasing
 {
     public enum ProductType { Consumable, NonConsumable, Subscription }
 
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+    // The stand-in store always initializes, so no failure reason is ever given.
+    public enum InitializationFailureReason { }
 
-    public enum PurchaseFailureReason
-    {
-        PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid,
-        UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown
-    }
+    public enum PurchaseFailureReason { PurchasingUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined }
 
-    public enum PurchaseProcessingResult { Complete, Pending }
+    // The app answers Pending and confirms each purchase itself.
+    public enum PurchaseProcessingResult { Pending }
 
     public interface IStoreListener
     {
@@ -69,12 +67,10 @@ namespace UnityEngine.Purchasing
         public ProductDefinition(string id, string storeSpecificId, ProductType type)
         {
             this.id = id;
-            this.storeSpecificId = storeSpecificId;
             this.type = type;
         }
 
         public string id { get; private set; }
-        public string storeSpecificId { get; private set; }
         public ProductType type { get; private set; }
     }
 
@@ -98,12 +94,11 @@ namespace UnityEngine.Purchasing
         {
             this.definition = definition;
             this.metadata = metadata;
-            availableToPurchase = true;
         }
 
         public ProductDefinition definition { get; private set; }
         public ProductMetadata metadata { get; private set; }
-        public bool availableToPurchase { get; private set; }
+        public bool availableToPurchase { get { return true; } }
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
         public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }

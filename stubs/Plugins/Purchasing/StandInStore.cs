@@ -4,21 +4,17 @@
 // the product gets a receipt and ProcessPurchase is called. Nothing else can make it pay.
 // Receipt (Unity IAP's unified form): {"Store":"StandInStore","TransactionID":"<id>","Payload":"<p>"},
 // where Payload is itself JSON: {"productId":"<catalogue product id>","transactionId":"<id>"}.
-// Prices come from the Prices table (product id -> price); a product without a price has price 0
-// and its id as price string. Results are delivered on a later frame (EngineLoop.AfterUpdate);
-// EngineLoop.Reset drops undelivered results, PayNext calls and Confirmed.
+// Every product has price 0 and its id as price string and title. Results are delivered on a
+// later frame (EngineLoop.AfterUpdate); EngineLoop.Reset drops undelivered results, PayNext calls
+// and Confirmed. Everything here runs on the engine loop's thread.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 
 namespace UnityEngine.Purchasing
 {
     public static class StandInStore
     {
-        // Stand-in price table: product id -> price.
-        public static readonly Dictionary<string, decimal> Prices = new Dictionary<string, decimal>();
-
         // Transaction ids the app confirmed with ConfirmPendingPurchase, oldest first.
         public static readonly List<string> Confirmed = new List<string>();
 
@@ -29,19 +25,14 @@ namespace UnityEngine.Purchasing
         // The next InitiatePurchase of this product id delivers instead of failing.
         public static void PayNext(string productId)
         {
-            lock (payNext) payNext.Add(productId);
+            payNext.Add(productId);
         }
 
         internal static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             var products = new List<Product>();
             foreach (ProductDefinition d in builder.products)
-            {
-                decimal price;
-                bool priced = Prices.TryGetValue(d.id, out price);
-                string priceString = priced ? price.ToString("0.00", CultureInfo.InvariantCulture) : d.id;
-                products.Add(new Product(d, new ProductMetadata(priceString, d.id, price)));
-            }
+                products.Add(new Product(d, new ProductMetadata(d.id, d.id, 0)));
             var controller = new Controller(listener, new ProductCollection(products));
             Post(() => listener.OnInitialized(controller, extensions));
         }
@@ -51,26 +42,22 @@ namespace UnityEngine.Purchasing
             EngineLoop.AfterUpdate += Deliver;
             EngineLoop.Resetting += () =>
             {
-                lock (queue) queue.Clear();
-                lock (payNext) payNext.Clear();
-                lock (Confirmed) Confirmed.Clear();
+                queue.Clear();
+                payNext.Clear();
+                Confirmed.Clear();
             };
         }
 
         static void Post(Action action)
         {
-            lock (queue) queue.Add(action);
+            queue.Add(action);
         }
 
         // Each frame, after Update: the results posted before this frame began.
         static void Deliver()
         {
-            Action[] due;
-            lock (queue)
-            {
-                due = queue.ToArray();
-                queue.Clear();
-            }
+            Action[] due = queue.ToArray();
+            queue.Clear();
             foreach (Action action in due)
             {
                 try { action(); }
@@ -92,14 +79,7 @@ namespace UnityEngine.Purchasing
 
             public void InitiatePurchase(Product product)
             {
-                if (product == null || products.WithID(product.definition.id) != product)
-                {
-                    Post(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable));
-                    return;
-                }
-                bool pays;
-                lock (payNext) pays = payNext.Remove(product.definition.id);
-                if (!pays)
+                if (!payNext.Remove(product.definition.id))
                 {
                     Post(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
                     return;
@@ -111,15 +91,13 @@ namespace UnityEngine.Purchasing
                 {
                     product.transactionID = transactionId;
                     product.receipt = JSON.JsonEncode(receipt);
-                    if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete)
-                        ConfirmPendingPurchase(product);
+                    listener.ProcessPurchase(new PurchaseEventArgs(product));
                 });
             }
 
             public void ConfirmPendingPurchase(Product product)
             {
-                if (product != null && product.transactionID != null)
-                    lock (Confirmed) Confirmed.Add(product.transactionID);
+                Confirmed.Add(product.transactionID);
             }
         }
 

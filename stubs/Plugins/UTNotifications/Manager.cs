@@ -1,5 +1,5 @@
 // Stand-in for the UTNotifications plugin (UTNotifications.Manager and its bundled SimpleJSON
-// JSONNode). Local notifications only, held in memory: ScheduleNotification records them
+// JSONNode). Local notifications only, held in memory: ScheduleNotification records their ids
 // (Scheduled, stand-in only), CancelAllNotifications clears them, nothing is ever shown.
 // Manager.Instance lives on a GameObject of its own, kept across scene loads.
 using System;
@@ -26,20 +26,8 @@ namespace UTNotifications
             }
         }
 
-        // Stand-in only: a scheduled local notification.
-        public class Notification
-        {
-            public DateTime triggerDateTime;
-            public string title;
-            public string text;
-            public int id;
-            public IDictionary<string, string> userData;
-            public string notificationProfile;
-            public int badgeNumber;
-        }
-
-        // Stand-in only: the notifications scheduled and not cancelled, and the badge shown.
-        public readonly List<Notification> Scheduled = new List<Notification>();
+        // Stand-in only: the ids of the notifications scheduled and not cancelled, and the badge shown.
+        public readonly HashSet<int> Scheduled = new HashSet<int>();
         public int Badge { get; private set; }
 
         bool initialized;
@@ -58,8 +46,7 @@ namespace UTNotifications
         // A notification with the id of a scheduled one replaces it.
         public void ScheduleNotification(DateTime triggerDateTime, string title, string text, int id, IDictionary<string, string> userData = null, string notificationProfile = null, int badgeNumber = -1)
         {
-            Scheduled.RemoveAll(n => n.id == id);
-            Scheduled.Add(new Notification { triggerDateTime = triggerDateTime, title = title, text = text, id = id, userData = userData, notificationProfile = notificationProfile, badgeNumber = badgeNumber });
+            Scheduled.Add(id);
         }
 
         public void CancelAllNotifications()

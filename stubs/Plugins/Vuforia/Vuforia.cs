@@ -11,7 +11,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Xml;
 using UnityEngine;
 
@@ -33,13 +32,13 @@ namespace Vuforia
     {
         internal Trackable(string name, DataSet dataSet)
         {
-            Name = name;
+            this.name = name;
             this.dataSet = dataSet;
         }
 
         internal readonly DataSet dataSet;
+        internal readonly string name;
         internal TrackableBehaviour behaviour;
-        public string Name { get; private set; }
     }
 
     public abstract class TrackableBehaviour : MonoBehaviour
@@ -49,7 +48,7 @@ namespace Vuforia
         readonly List<ITrackableEventHandler> handlers = new List<ITrackableEventHandler>();
         Status status = Status.NOT_FOUND;
 
-        public string TrackableName { get { return Trackable.Name; } }
+        public string TrackableName { get { return Trackable.name; } }
         public Trackable Trackable { get; internal set; }
 
         public void RegisterTrackableEventHandler(ITrackableEventHandler trackableEventHandler)
@@ -120,8 +119,10 @@ namespace Vuforia
         public void UnregisterTrackablesUpdatedCallback(Action callback) { updated.Remove(callback); }
     }
 
-    public abstract class Tracker
+    public class ObjectTracker
     {
+        internal readonly List<DataSet> dataSets = new List<DataSet>();
+
         public bool IsActive { get; private set; }
 
         public bool Start()
@@ -134,11 +135,6 @@ namespace Vuforia
         {
             IsActive = false;
         }
-    }
-
-    public class ObjectTracker : Tracker
-    {
-        internal readonly List<DataSet> dataSets = new List<DataSet>();
 
         public DataSet CreateDataSet()
         {
@@ -172,7 +168,6 @@ namespace Vuforia
     {
         internal readonly List<Trackable> trackables = new List<Trackable>();
         internal bool active;
-        static Type imageTargetType;
 
         // Reads the data set XML; APPRESOURCE paths are relative to the streaming assets folder.
         public bool Load(string path, VuforiaUnity.StorageType storageType)
@@ -194,7 +189,7 @@ namespace Vuforia
                 var trackable = new Trackable(e.GetAttribute("name"), this);
                 string[] size = e.GetAttribute("size").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 var go = new GameObject("New Game Object");
-                var tb = (ImageTargetAbstractBehaviour)go.AddComponent(ImageTargetType());
+                var tb = (ImageTargetAbstractBehaviour)go.AddComponent(ImageTargetType);
                 tb.Trackable = trackable;
                 if (size.Length == 2)
                     tb.size = new Vector2(float.Parse(size[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(size[1], System.Globalization.CultureInfo.InvariantCulture));
@@ -205,16 +200,8 @@ namespace Vuforia
             return true;
         }
 
-        // The app's own image target behaviour (Vuforia.ImageTargetBehaviour in the project).
-        static Type ImageTargetType()
-        {
-            if (imageTargetType == null)
-                imageTargetType = AppDomain.CurrentDomain.GetAssemblies()
-                    .Where(a => !a.IsDynamic)
-                    .SelectMany(a => { try { return a.GetExportedTypes(); } catch (Exception) { return Type.EmptyTypes; } })
-                    .First(t => t.IsSubclassOf(typeof(ImageTargetAbstractBehaviour)) && !t.IsAbstract);
-            return imageTargetType;
-        }
+        // The app's own image target behaviour, in the project's assembly.
+        static readonly Type ImageTargetType = Type.GetType("Vuforia.ImageTargetBehaviour, BookStore", true);
     }
 
     public class StateManager
@@ -256,7 +243,7 @@ namespace Vuforia
             };
         }
 
-        public T GetTracker<T>() where T : Tracker
+        public T GetTracker<T>() where T : class
         {
             return objectTracker as T;
         }
@@ -269,6 +256,7 @@ namespace Vuforia
 
     public class Image
     {
+        // UNKNOWN_FORMAT: the default of a format field not yet set.
         public enum PIXEL_FORMAT { UNKNOWN_FORMAT, RGB565, RGB888, GRAYSCALE, RGBA8888 }
 
         internal Image(int width, int height, int bpp)
@@ -288,7 +276,7 @@ namespace Vuforia
     // A camera that sees a blank picture of 640x480.
     public class CameraDevice
     {
-        public enum FocusMode { FOCUS_MODE_NORMAL, FOCUS_MODE_TRIGGERAUTO, FOCUS_MODE_CONTINUOUSAUTO, FOCUS_MODE_INFINITY, FOCUS_MODE_MACRO }
+        public enum FocusMode { FOCUS_MODE_CONTINUOUSAUTO }
 
         public static readonly CameraDevice Instance = new CameraDevice();
 
