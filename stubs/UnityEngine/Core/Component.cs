@@ -18,18 +18,13 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_GameObject; } }
         public Transform transform { get { return m_GameObject != null ? m_GameObject.m_Transform : null; } }
         public override string name { get { return m_GameObject != null ? m_GameObject.name : m_Name; } set { if (m_GameObject != null) m_GameObject.name = value; else m_Name = value; } }
-        public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
+        public string tag { get { return m_GameObject.tag; } }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
-        public Component[] GetComponents(Type type) { return m_GameObject.GetComponents(type); }
         public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { m_GameObject.GetComponentsInChildren(includeInactive, results); }
-        public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
 
         internal virtual bool IsEnabledFlag { get { return true; } }
         internal override void DestroyNow() { EngineLoop.DestroyComponent(this); }
@@ -58,16 +53,15 @@ namespace UnityEngine
         internal List<Coroutine> m_Coroutines = new List<Coroutine>();
 
         public Coroutine StartCoroutine(IEnumerator routine) { return StartCoroutineNamed(routine, null); }
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-        public Coroutine StartCoroutine(string methodName, object value)
+        public Coroutine StartCoroutine(string methodName)
         {
             MethodInfo m = null;
             for (Type t = GetType(); t != null && m == null; t = t.BaseType)
                 foreach (var mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (mi.Name == methodName && mi.ReturnType == typeof(IEnumerator) && mi.GetParameters().Length == (value == null ? 0 : 1)) { m = mi; break; }
+                    if (mi.Name == methodName && mi.ReturnType == typeof(IEnumerator) && mi.GetParameters().Length == 0) { m = mi; break; }
             if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
             IEnumerator e;
-            try { e = (IEnumerator)m.Invoke(this, value == null ? null : new[] { value }); }
+            try { e = (IEnumerator)m.Invoke(this, null); }
             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); return null; }
             return StartCoroutineNamed(e, methodName);
         }
@@ -86,13 +80,6 @@ namespace UnityEngine
         {
             foreach (var c in m_Coroutines.ToArray()) if (c.m_MethodName == methodName) EngineLoop.StopCoroutine(c);
         }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in m_Coroutines.ToArray()) if (c.m_Routine == routine) EngineLoop.StopCoroutine(c);
-        }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) EngineLoop.StopCoroutine(routine); }
         public void StopAllCoroutines() { foreach (var c in m_Coroutines.ToArray()) EngineLoop.StopCoroutine(c); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

@@ -24,13 +24,9 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        internal bool m_IsDone;
-        internal float m_Progress;
-        public virtual bool isDone { get { return m_IsDone; } }
-        public virtual float progress { get { return m_IsDone ? 1f : m_Progress; } }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        internal void Complete() { m_IsDone = true; m_Progress = 1f; }
+        bool m_IsDone;
+        public bool isDone { get { return m_IsDone; } }
+        internal void Complete() { m_IsDone = true; }
     }
 
     public sealed class Coroutine : YieldInstruction

@@ -29,12 +29,8 @@ namespace UnityEngine
         public static void ClearRecentLines() { lock (s_Lines) s_Lines.Clear(); }
 
         public static void Log(object message) { Write(LogType.Log, message == null ? "Null" : message.ToString()); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Write(LogType.Warning, message == null ? "Null" : message.ToString()); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Write(LogType.Error, message == null ? "Null" : message.ToString()); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception == null ? "Null" : exception.ToString()); }
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
     }
 }

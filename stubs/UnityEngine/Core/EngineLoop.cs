@@ -11,21 +11,21 @@ namespace UnityEngine
 {
     public static class EngineLoop
     {
-        /// Game time added by each Step (default 1/30 s).
-        public static float FrameTime = 1f / 30f;
+        /// Game time added by each Step.
+        const float FrameTime = 1f / 30f;
         /// Called every frame after Update and the coroutines, before LateUpdate (for stand-ins such as tweens).
         public static event Action AfterUpdate;
         /// Called by Reset after everything is destroyed (for stand-ins that keep static state).
         public static event Action Resetting;
         public static bool QuitRequested { get; internal set; }
 
-        internal static int s_Defer;
+        static int s_Defer;
         static List<Component> s_Deferred = new List<Component>();
         static List<GameObject> s_All = new List<GameObject>();
         static List<Component> s_Live = new List<Component>();
         static HashSet<Component> s_LiveSet = new HashSet<Component>();
         static List<Coroutine> s_Coroutines = new List<Coroutine>();
-        static List<KeyValuePair<Object, float>> s_Destroy = new List<KeyValuePair<Object, float>>();
+        static List<Object> s_Destroy = new List<Object>();
         static int s_Phase; // 0 idle, 1 fixed, 2 update, 3 late, 4 end of frame
         static bool s_RealTime;
 
@@ -113,7 +113,7 @@ namespace UnityEngine
             }
             foreach (var t in go.m_Transform.m_Children.ToArray()) Deactivate(t.m_GameObject);
         }
-        internal static void EndDefer()
+        static void EndDefer()
         {
             if (--s_Defer > 0) return;
             while (s_Deferred.Count > 0)
@@ -145,35 +145,36 @@ namespace UnityEngine
         }
 
         // ---------------- destruction ----------------
-        internal static void QueueDestroy(Object obj, float delay)
+        internal static void QueueDestroy(Object obj)
         {
-            foreach (var p in s_Destroy) if (ReferenceEquals(p.Key, obj)) return;
-            s_Destroy.Add(new KeyValuePair<Object, float>(obj, delay > 0 ? Time.time + delay : float.NegativeInfinity));
+            foreach (var o in s_Destroy) if (ReferenceEquals(o, obj)) return;
+            s_Destroy.Add(obj);
         }
+        // Destroys queued by OnDestroy/OnDisable run in the same frame.
         static void ProcessDestroys()
         {
-            for (int guard = 0; guard < 100; guard++)
+            for (int guard = 0; guard < 100 && s_Destroy.Count > 0; guard++)
             {
-                var due = s_Destroy.FindAll(p => p.Value <= Time.time);
-                if (due.Count == 0) return;
-                s_Destroy.RemoveAll(p => p.Value <= Time.time);
-                foreach (var p in due) if (!Object.IsNull(p.Key)) p.Key.DestroyNow();
+                var due = s_Destroy;
+                s_Destroy = new List<Object>();
+                foreach (var o in due) if (!Object.IsNull(o)) o.DestroyNow();
             }
         }
 
+        // Stops the component's coroutines and sends OnDestroy if it had its Awake.
+        static void SendDestroy(Component c)
+        {
+            var mb = c as MonoBehaviour;
+            if (mb != null) mb.StopAllCoroutines();
+            if (c.m_Awoken) { c.m_Awoken = false; CallMessage(c, "OnDestroy"); }
+        }
         internal static void DestroyGameObject(GameObject go)
         {
-            if (go.m_Destroyed) return;
             if (go.activeInHierarchy) Deactivate(go);
             var all = new List<GameObject>();
             Collect(go, all);
             foreach (var g in all)
-                foreach (var c in g.m_Components.ToArray())
-                {
-                    var mb = c as MonoBehaviour;
-                    if (mb != null) mb.StopAllCoroutines();
-                    if (c.m_Awoken && !c.m_Destroyed) { c.m_Awoken = false; CallMessage(c, "OnDestroy"); }
-                }
+                foreach (var c in g.m_Components.ToArray()) SendDestroy(c);
             var t = go.m_Transform;
             if (t.m_Parent != null) { t.m_Parent.m_Children.Remove(t); t.m_Parent = null; }
             foreach (var g in all)
@@ -190,11 +191,8 @@ namespace UnityEngine
         }
         internal static void DestroyComponent(Component c)
         {
-            if (c.m_Destroyed || c is Transform) return;
             DisableComponent(c);
-            var mb = c as MonoBehaviour;
-            if (mb != null) mb.StopAllCoroutines();
-            if (c.m_Awoken) { c.m_Awoken = false; CallMessage(c, "OnDestroy"); }
+            SendDestroy(c);
             if (c.m_GameObject != null) c.m_GameObject.m_Components.Remove(c);
             c.m_Destroyed = true;
         }
@@ -327,7 +325,6 @@ namespace UnityEngine
             ProcessDestroys();
             s_Phase = 0;
             CompactLive();
-            Input.EndFrame();
         }
         public static void Step(int frames) { for (int i = 0; i < frames; i++) Step(); }
         /// Steps until game time has advanced by the given seconds (no sleeping unless realTime).
@@ -384,8 +381,7 @@ namespace UnityEngine
         }
         /// Stand-in only: sends OnApplicationPause(paused) to every active component, as when the app goes to background.
         public static void SendApplicationPause(bool paused) { foreach (var c in AwakeComponents()) CallMessage(c, "OnApplicationPause", paused); }
-        /// Stand-in only: sends OnApplicationQuit to every active component.
-        public static void SendApplicationQuit() { foreach (var c in AwakeComponents()) CallMessage(c, "OnApplicationQuit"); }
+        static void SendApplicationQuit() { foreach (var c in AwakeComponents()) CallMessage(c, "OnApplicationQuit"); }
 
         /// Stand-in only: all live GameObjects (any scene, including DontDestroyOnLoad ones and prefabs).
         public static GameObject[] AllGameObjects() { return s_All.ToArray(); }

@@ -14,7 +14,6 @@ namespace UnityEngine
         public int layer;
         string m_Tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
         public GameObject(string name, params Type[] components)
         {
@@ -43,7 +42,6 @@ namespace UnityEngine
         public Transform transform { get { return m_Transform; } }
         public GameObject gameObject { get { return this; } }
         public string tag { get { return m_Tag; } set { m_Tag = value; } }
-        public SceneManagement.Scene scene { get { return new SceneManagement.Scene(transform.root.gameObject.m_Scene); } }
 
         public bool activeSelf { get { return m_ActiveSelf; } }
         public bool activeInHierarchy
@@ -112,35 +110,23 @@ namespace UnityEngine
             return null;
         }
         public T[] GetComponents<T>() { var l = new List<T>(); CollectOwn(typeof(T), l); return l.ToArray(); }
-        public Component[] GetComponents(Type type) { var l = new List<Component>(); CollectOwn(type, l); return l.ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); CollectOwn(typeof(T), results); }
 
-        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            var l = new List<Component>(); CollectTree(type, includeInactive, l, true);
-            return l.Count > 0 ? l[0] : null;
-        }
+        public T GetComponentInChildren<T>() { var l = new List<T>(); CollectTree(typeof(T), false, l, true); return l.Count > 0 ? l[0] : default(T); }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); CollectTree(typeof(T), includeInactive, l, false); return l.ToArray(); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { var l = new List<Component>(); CollectTree(type, includeInactive, l, false); return l.ToArray(); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); CollectTree(typeof(T), includeInactive, results, false); }
 
-        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-        public Component GetComponentInParent(Type type)
+        public T GetComponentInParent<T>()
         {
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
             {
                 if (!t.m_GameObject.ActiveIgnoringPrefab) continue;
-                var c = t.m_GameObject.GetComponent(type);
-                if (c != null) return c;
+                var c = t.m_GameObject.GetComponent(typeof(T));
+                if (c != null) return (T)(object)c;
             }
-            return null;
+            return default(T);
         }
 
-        internal void CollectOwn<T>(Type type, List<T> into)
+        void CollectOwn<T>(Type type, List<T> into)
         {
             foreach (var c in m_Components) if (!IsNull(c) && type.IsInstanceOfType(c)) into.Add((T)(object)c);
         }

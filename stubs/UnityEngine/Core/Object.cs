@@ -12,7 +12,7 @@ namespace UnityEngine
     public class Object
     {
         static int s_NextId;
-        int m_InstanceID = Interlocked.Increment(ref s_NextId);
+        readonly int m_InstanceID = Interlocked.Increment(ref s_NextId);
         internal bool m_Destroyed;
         internal string m_Name = "";
 
@@ -38,19 +38,11 @@ namespace UnityEngine
         public static implicit operator bool(Object o) { return !IsNull(o); }
 
         // ---- destruction ----
-        public static void Destroy(Object obj) { Destroy(obj, 0f); }
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(Object obj)
         {
             if (IsNull(obj)) return;
             if (obj is Transform) { Debug.LogError("Can't destroy Transform component of '" + obj.name + "'. Destroy the GameObject instead."); return; }
-            EngineLoop.QueueDestroy(obj, t);
-        }
-        public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            if (IsNull(obj)) return;
-            if (obj is Transform) { Debug.LogError("Can't destroy Transform component of '" + obj.name + "'. Destroy the GameObject instead."); return; }
-            obj.DestroyNow();
+            EngineLoop.QueueDestroy(obj);
         }
         /// Runs OnDisable/OnDestroy as needed and marks the object destroyed.
         internal virtual void DestroyNow() { m_Destroyed = true; }
@@ -62,47 +54,27 @@ namespace UnityEngine
             go.transform.root.gameObject.m_Scene = SceneManagement.SceneManager.DontDestroyScene;
         }
 
-        // ---- instantiation ----
-        public static Object Instantiate(Object original) { return Clone(original, null, false, false, Vector3.zero, Quaternion.identity); }
-        public static Object Instantiate(Object original, Transform parent) { return Clone(original, parent, false, false, Vector3.zero, Quaternion.identity); }
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Clone(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, null, true, true, position, rotation); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Clone(original, parent, true, true, position, rotation); }
-        public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
+        // ---- instantiation (of a GameObject or a component on one) ----
+        public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false); }
+        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, false); }
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Clone(original, parent, worldPositionStays); }
 
-        static readonly MethodInfo s_MemberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
-
-        static Object Clone(Object original, Transform parent, bool worldSpace, bool hasPose, Vector3 pos, Quaternion rot)
+        static Object Clone(Object original, Transform parent, bool worldSpace)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject srcGo = original as GameObject ?? (original is Component ? ((Component)original).gameObject : null);
-            if (srcGo == null)
-            {
-                var copy = (Object)s_MemberwiseClone.Invoke(original, null);
-                copy.m_InstanceID = Interlocked.Increment(ref s_NextId);
-                copy.m_Name = original.m_Name + "(Clone)";
-                return copy;
-            }
+            GameObject srcGo = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-            GameObject root;
-            EngineLoop.s_Defer++;
-            try
+            EngineLoop.Build(() =>
             {
-                root = CloneTree(srcGo, null, map);
+                GameObject root = CloneTree(srcGo, null, map);
                 foreach (var pair in new List<KeyValuePair<object, object>>(map))
                     if (pair.Key is Component && !(pair.Key is Transform))
                         CopyFields(pair.Key, pair.Value, map, 0);
                 root.m_Name = srcGo.m_Name + "(Clone)";
                 Transform st = srcGo.transform, rt = root.transform;
-                if (hasPose) { rt.position = pos; rt.rotation = rot; }
-                else if (worldSpace || parent == null) { rt.position = st.position; rt.rotation = st.rotation; }
-                if (parent != null) rt.SetParent(parent, worldSpace || hasPose);
-            }
-            finally { EngineLoop.EndDefer(); }
+                if (worldSpace || parent == null) { rt.position = st.position; rt.rotation = st.rotation; }
+                if (parent != null) rt.SetParent(parent, worldSpace);
+            });
             return (Object)map[original];
         }
 
@@ -196,22 +168,5 @@ namespace UnityEngine
         }
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            EngineLoop.CallMessage(so, "Awake");
-            EngineLoop.CallMessage(so, "OnEnable");
-            return so;
-        }
-        internal override void DestroyNow()
-        {
-            if (m_Destroyed) return;
-            EngineLoop.CallMessage(this, "OnDisable");
-            EngineLoop.CallMessage(this, "OnDestroy");
-            m_Destroyed = true;
-        }
-    }
+    public class ScriptableObject : Object { }
 }

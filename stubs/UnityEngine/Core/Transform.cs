@@ -16,7 +16,7 @@ namespace UnityEngine
         protected Transform() { }
 
         // ---- hierarchy ----
-        public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
+        public Transform parent { get { return m_Parent; } }
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -51,7 +51,6 @@ namespace UnityEngine
         public int childCount { get { return m_Children.Count; } }
         public Transform GetChild(int index) { return m_Children[index]; }
         public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }
-        public int GetSiblingIndex() { return m_Parent != null ? m_Parent.m_Children.IndexOf(this) : 0; }
         public void SetSiblingIndex(int index)
         {
             if (m_Parent == null) return;
@@ -60,13 +59,9 @@ namespace UnityEngine
             l.Insert(Math.Max(0, Math.Min(index, l.Count)), this);
         }
         public void SetAsLastSibling() { if (m_Parent != null) SetSiblingIndex(m_Parent.m_Children.Count); }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
         // ---- pose ----
-        internal virtual Vector3 GetLocalPosition() { return m_LocalPosition; }
-        internal virtual void SetLocalPosition(Vector3 v) { m_LocalPosition = v; }
-        public Vector3 localPosition { get { return GetLocalPosition(); } set { SetLocalPosition(value); } }
-        public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
+        public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
         public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { m_LocalRotation = Quaternion.Euler(value); } }
 
@@ -95,7 +90,6 @@ namespace UnityEngine
         public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
         public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
         public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
@@ -103,7 +97,7 @@ namespace UnityEngine
             if (d.sqrMagnitude > 0) rotation = Quaternion.LookRotation(d, worldUp);
         }
 
-        internal virtual void CopyLocalFrom(Transform src)
+        internal void CopyLocalFrom(Transform src)
         {
             m_LocalPosition = src.m_LocalPosition; m_LocalRotation = src.m_LocalRotation; m_LocalScale = src.m_LocalScale;
             var rs = src as RectTransform; var rd = this as RectTransform;
@@ -117,104 +111,47 @@ namespace UnityEngine
             m_Children.AddRange(old.m_Children);
             foreach (var c in m_Children) c.m_Parent = this;
             old.m_Children.Clear();
-            m_LocalRotation = old.m_LocalRotation; m_LocalScale = old.m_LocalScale;
-            localPosition = old.localPosition;
+            m_LocalPosition = old.m_LocalPosition; m_LocalRotation = old.m_LocalRotation; m_LocalScale = old.m_LocalScale;
         }
     }
 
+    // Anchors and pivot stay at Unity's default, the centre (the project sets neither), so the anchored position is
+    // the local position and the rect is centred on it.
     public sealed class RectTransform : Transform
     {
         public enum Axis { Horizontal = 0, Vertical = 1 }
 
-        Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f);
-        Vector2 m_AnchoredPosition, m_SizeDelta = new Vector2(100f, 100f), m_Pivot = new Vector2(0.5f, 0.5f);
+        Vector2 m_SizeDelta = new Vector2(100f, 100f);
 
         RectTransform() { }
 
-        public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; } }
-        public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; } }
-        public Vector2 anchoredPosition { get { return m_AnchoredPosition; } set { m_AnchoredPosition = value; } }
-        public Vector3 anchoredPosition3D
-        {
-            get { return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z); }
-            set { m_AnchoredPosition = value; m_LocalPosition.z = value.z; }
-        }
+        public Vector2 anchoredPosition { get { return m_LocalPosition; } set { m_LocalPosition = new Vector3(value.x, value.y, m_LocalPosition.z); } }
+        public Vector3 anchoredPosition3D { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
         public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
-        public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
-
-        Rect ParentRect { get { var p = m_Parent as RectTransform; return p != null ? p.rect : new Rect(0, 0, 0, 0); } }
-        Vector2 AnchorReference
-        {
-            get
-            {
-                var pr = ParentRect;
-                Vector2 a = m_AnchorMin + Vector2.Scale(m_AnchorMax - m_AnchorMin, m_Pivot);
-                return pr.min + Vector2.Scale(pr.size, a);
-            }
-        }
-        public Rect rect
-        {
-            get
-            {
-                Vector2 size = Vector2.Scale(ParentRect.size, m_AnchorMax - m_AnchorMin) + m_SizeDelta;
-                return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
-            }
-        }
-        internal override Vector3 GetLocalPosition()
-        {
-            Vector2 p = AnchorReference + m_AnchoredPosition;
-            return new Vector3(p.x, p.y, m_LocalPosition.z);
-        }
-        internal override void SetLocalPosition(Vector3 v)
-        {
-            m_AnchoredPosition = (Vector2)v - AnchorReference;
-            m_LocalPosition.z = v.z;
-        }
-        public Vector2 offsetMin
-        {
-            get { return m_AnchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot); }
-            set
-            {
-                Vector2 o = value - offsetMin;
-                m_SizeDelta -= o;
-                m_AnchoredPosition += Vector2.Scale(o, Vector2.one - m_Pivot);
-            }
-        }
+        public Rect rect { get { return new Rect(-0.5f * m_SizeDelta.x, -0.5f * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y); } }
         public Vector2 offsetMax
         {
-            get { return m_AnchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot); }
+            get { return anchoredPosition + m_SizeDelta * 0.5f; }
             set
             {
                 Vector2 o = value - offsetMax;
                 m_SizeDelta += o;
-                m_AnchoredPosition += Vector2.Scale(o, m_Pivot);
+                anchoredPosition += o * 0.5f;
             }
         }
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
-            int i = (int)axis;
-            var s = m_SizeDelta;
-            s[i] = size - ParentRect.size[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
-            m_SizeDelta = s;
-        }
-        public void GetLocalCorners(Vector3[] corners)
-        {
-            var r = rect;
-            corners[0] = new Vector3(r.xMin, r.yMin, 0);
-            corners[1] = new Vector3(r.xMin, r.yMax, 0);
-            corners[2] = new Vector3(r.xMax, r.yMax, 0);
-            corners[3] = new Vector3(r.xMax, r.yMin, 0);
+            if (axis == Axis.Horizontal) m_SizeDelta.x = size; else m_SizeDelta.y = size;
         }
         public void GetWorldCorners(Vector3[] corners)
         {
-            GetLocalCorners(corners);
+            var r = rect;
             var m = localToWorldMatrix;
-            for (int i = 0; i < 4; i++) corners[i] = m.MultiplyPoint3x4(corners[i]);
+            corners[0] = m.MultiplyPoint3x4(new Vector3(r.xMin, r.yMin, 0));
+            corners[1] = m.MultiplyPoint3x4(new Vector3(r.xMin, r.yMax, 0));
+            corners[2] = m.MultiplyPoint3x4(new Vector3(r.xMax, r.yMax, 0));
+            corners[3] = m.MultiplyPoint3x4(new Vector3(r.xMax, r.yMin, 0));
         }
-        internal void CopyRectFrom(RectTransform s)
-        {
-            m_AnchorMin = s.m_AnchorMin; m_AnchorMax = s.m_AnchorMax; m_AnchoredPosition = s.m_AnchoredPosition;
-            m_SizeDelta = s.m_SizeDelta; m_Pivot = s.m_Pivot;
-        }
+        internal void CopyRectFrom(RectTransform s) { m_SizeDelta = s.m_SizeDelta; }
     }
 }

@@ -6,10 +6,8 @@ namespace UnityEngine.EventSystems
 {
     public class UIBehaviour : MonoBehaviour
     {
-        protected virtual void Awake() { }
         protected virtual void OnEnable() { }
         protected virtual void Start() { }
-        protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         public virtual bool IsActive() { return isActiveAndEnabled; }
     }
@@ -79,8 +77,6 @@ namespace UnityEngine.EventSystems
         public static GameObject Click(GameObject go, PointerEventData data = null) { return Raise<IPointerClickHandler>(go, data, (h, d) => h.OnPointerClick(d)); }
         public static GameObject Down(GameObject go, PointerEventData data = null) { return Raise<IPointerDownHandler>(go, data, (h, d) => h.OnPointerDown(d)); }
         public static GameObject Up(GameObject go, PointerEventData data = null) { return Raise<IPointerUpHandler>(go, data, (h, d) => h.OnPointerUp(d)); }
-        public static GameObject Enter(GameObject go, PointerEventData data = null) { return Raise<IPointerEnterHandler>(go, data, (h, d) => h.OnPointerEnter(d)); }
-        public static GameObject Exit(GameObject go, PointerEventData data = null) { return Raise<IPointerExitHandler>(go, data, (h, d) => h.OnPointerExit(d)); }
         public static GameObject BeginDrag(GameObject go, PointerEventData data = null) { return Raise<IBeginDragHandler>(go, data, (h, d) => h.OnBeginDrag(d)); }
         public static GameObject Drag(GameObject go, PointerEventData data = null) { return Raise<IDragHandler>(go, data, (h, d) => h.OnDrag(d)); }
         public static GameObject EndDrag(GameObject go, PointerEventData data = null) { return Raise<IEndDragHandler>(go, data, (h, d) => h.OnEndDrag(d)); }

@@ -20,7 +20,7 @@ namespace UnityEngine.EventSystems
         }
 
         List<Entry> m_Delegates = new List<Entry>();
-        public List<Entry> triggers { get { return m_Delegates; } set { m_Delegates = value; } }
+        public List<Entry> triggers { get { return m_Delegates; } }
 
         void Execute(EventTriggerType id, BaseEventData eventData)
         {

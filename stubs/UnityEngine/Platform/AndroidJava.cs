@@ -1,6 +1,7 @@
-// Stand-in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNI, AndroidJavaException): a small
-// device that answers only the Java calls the project makes, from this machine. Any other class or method throws
-// AndroidJavaException, as a missing Java class or method would.
+// Stand-in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJavaException): a small device that
+// answers only the Java calls the project can make here (the platform is not Android, so calls behind a platform check
+// never come), from this machine. Any other class or method throws AndroidJavaException, as a missing Java class or
+// method would.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,16 +13,10 @@ namespace UnityEngine
         public AndroidJavaException(string message) : base(message) { }
     }
 
-    public static class AndroidJNI
-    {
-        public static int AttachCurrentThread() { return 0; }
-        public static int DetachCurrentThread() { return 0; }
-    }
-
     public class AndroidJavaObject : IDisposable
     {
         /// API level the device reports (android.os.Build$VERSION.SDK_INT).
-        public const int SdkInt = 23;
+        const int SdkInt = 23;
 
         readonly string m_Class;
         readonly Dictionary<string, object> m_State = new Dictionary<string, object>();
@@ -68,10 +63,8 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args) { Invoke(methodName, args ?? new object[0]); }
         public T Call<T>(string methodName, params object[] args) { return To<T>(Invoke(methodName, args ?? new object[0])); }
-        public void CallStatic(string methodName, params object[] args) { InvokeStatic(methodName, args ?? new object[0]); }
-        public T CallStatic<T>(string methodName, params object[] args) { return To<T>(InvokeStatic(methodName, args ?? new object[0])); }
+        public T CallStatic<T>(string methodName, params object[] args) { throw Missing("method", methodName); }
         public T GetStatic<T>(string fieldName) { return To<T>(StaticField(fieldName)); }
-        public T Get<T>(string fieldName) { object v; if (m_State.TryGetValue(fieldName, out v)) return To<T>(v); throw Missing("field", fieldName); }
         public void Dispose() { }
 
         static T To<T>(object v)
@@ -101,11 +94,7 @@ namespace UnityEngine
                     string second = Path.Combine(Application.dataRoot, "sdcard", "files");
                     Directory.CreateDirectory(second);
                     return new[] { FileObject(Application.persistentDataPath), FileObject(second) };
-                case "android.app.Activity.getContentResolver": return new AndroidJavaObject("android.content.ContentResolver", true);
                 case "android.app.Activity.getPackageManager": return new AndroidJavaObject("android.content.pm.PackageManager", true);
-                case "android.app.Activity.startActivity":
-                    if (args.Length == 0 || args[0] == null) throw new AndroidJavaException("java.lang.NullPointerException: intent is null");
-                    return null;
                 // No other app is installed on this device.
                 case "android.content.pm.PackageManager.getLaunchIntentForPackage": return null;
             }
@@ -118,26 +107,12 @@ namespace UnityEngine
             return asLong ? (object)n : (int)Math.Min(n, int.MaxValue);
         }
 
-        object InvokeStatic(string method, object[] args)
-        {
-            switch (m_Class + "." + method)
-            {
-                case "android.provider.Settings$Secure.getString":
-                    if (args.Length == 2 && (args[1] as string) == "android_id") return SystemInfo.deviceUniqueIdentifier.Substring(0, 16);
-                    return null;
-            }
-            throw Missing("method", method);
-        }
-
         object StaticField(string field)
         {
             switch (m_Class + "." + field)
             {
                 case "android.os.Build$VERSION.SDK_INT": return SdkInt;
-                case "com.unity3d.player.UnityPlayer.currentActivity":
-                case "com.alsanix.activity.AlsaNixActivity.context": return new AndroidJavaObject("android.app.Activity", true);
-                // The app was not installed through a referral.
-                case "com.alsanix.activity.AlsaNixActivity.referrer": return null;
+                case "com.unity3d.player.UnityPlayer.currentActivity": return new AndroidJavaObject("android.app.Activity", true);
             }
             throw Missing("field", field);
         }
@@ -145,7 +120,7 @@ namespace UnityEngine
 
     public class AndroidJavaClass : AndroidJavaObject
     {
-        static readonly string[] Known = { "android.os.Build$VERSION", "com.unity3d.player.UnityPlayer", "android.provider.Settings$Secure", "com.alsanix.activity.AlsaNixActivity" };
+        static readonly string[] Known = { "android.os.Build$VERSION", "com.unity3d.player.UnityPlayer" };
         public AndroidJavaClass(string className) : base(className, true)
         {
             if (Array.IndexOf(Known, className) < 0) throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);

@@ -9,18 +9,16 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16
+        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13
     }
 
     public static class Application
     {
         static volatile string s_Root;
         static readonly List<string> s_Urls = new List<string>();
-        static string s_Version = "1.0", s_BundleId = "com.example.bookstore";
 
-        /// Stand-in only: the folder that holds persistentDataPath, temporaryCachePath, streamingAssetsPath and
-        /// dataPath (created on demand). Default: a folder "unity-standin" in the system temp folder.
+        /// Stand-in only: the folder that holds persistentDataPath, temporaryCachePath and streamingAssetsPath
+        /// (created on demand). Default: a folder "unity-standin" in the system temp folder.
         public static void SetDataRoot(string root) { s_Root = Path.GetFullPath(root); }
         public static string dataRoot { get { var r = s_Root; if (r == null) s_Root = r = Path.Combine(Path.GetTempPath(), "unity-standin"); return r; } }
         static volatile string s_Made;
@@ -29,7 +27,7 @@ namespace UnityEngine
             string root = dataRoot;
             if (s_Made != root)
             {
-                foreach (var d in new[] { "persistent", "cache", "streaming", "data" }) Directory.CreateDirectory(Path.Combine(root, d));
+                foreach (var d in new[] { "persistent", "cache", "streaming" }) Directory.CreateDirectory(Path.Combine(root, d));
                 s_Made = root;
             }
             return Path.Combine(root, name);
@@ -38,14 +36,11 @@ namespace UnityEngine
         public static string persistentDataPath { get { return Sub("persistent"); } }
         public static string temporaryCachePath { get { return Sub("cache"); } }
         public static string streamingAssetsPath { get { return Sub("streaming"); } }
-        public static string dataPath { get { return Sub("data"); } }
 
         public static bool isEditor { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static string version { get { return s_Version; } }
-        public static string bundleIdentifier { get { return s_BundleId; } }
-        /// Stand-in only: what version and bundleIdentifier answer.
-        public static void SetVersion(string version, string bundleIdentifier) { s_Version = version; if (bundleIdentifier != null) s_BundleId = bundleIdentifier; }
+        public static string version { get { return "1.0"; } }
+        public static string bundleIdentifier { get { return "com.example.bookstore"; } }
         public static int targetFrameRate { get; set; } = -1;
 
         public static void OpenURL(string url)
@@ -58,6 +53,6 @@ namespace UnityEngine
 
         public static void Quit() { EngineLoop.QuitRequested = true; }
 
-        internal static void ResetState() { lock (s_Urls) s_Urls.Clear(); targetFrameRate = -1; PlayerPrefs.Unload(); }
+        internal static void ResetState() { lock (s_Urls) s_Urls.Clear(); PlayerPrefs.Unload(); }
     }
 }

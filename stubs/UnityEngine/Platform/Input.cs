@@ -5,15 +5,14 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Mouse0 = 323, Mouse1 = 324, Mouse2 = 325 }
+    public enum KeyCode { Escape = 27 }
 
-    public enum DeviceOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, FaceUp = 5, FaceDown = 6 }
+    public enum DeviceOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, FaceUp = 5, FaceDown = 6 }
 
+    // No acceleration event ever happens here (accelerationEventCount is 0).
     public struct AccelerationEvent
     {
-        internal Vector3 m_Acceleration; internal float m_TimeDelta;
-        public Vector3 acceleration { get { return m_Acceleration; } }
-        public float deltaTime { get { return m_TimeDelta; } }
+        public Vector3 acceleration { get { return Vector3.zero; } }
     }
 
     public static class Input
@@ -23,7 +22,7 @@ namespace UnityEngine
         static Vector3 s_Mouse;
         static DeviceOrientation s_Orientation = DeviceOrientation.LandscapeLeft;
 
-        /// Stand-in only: taps a key: GetKeyDown/GetKey in the next frame, GetKeyUp in the frame after.
+        /// Stand-in only: taps a key: it is down in the next frame and GetKeyUp reports it in the frame after.
         public static void PressKey(KeyCode key) { lock (s_ToPress) s_ToPress.Add(key); }
         /// Stand-in only: moves the mouse (screen pixels, origin bottom-left).
         public static void SetMousePosition(Vector3 position) { s_Mouse = position; }
@@ -38,16 +37,13 @@ namespace UnityEngine
             lock (s_ToPress) { s_Down = s_ToPress; s_ToPress = new HashSet<KeyCode>(); }
             for (int i = 0; i < 3; i++) { s_Prev[i] = s_Held[i]; s_Held[i] = s_Target[i]; }
         }
-        internal static void EndFrame() { }
         internal static void ResetState()
         {
             s_ToPress = new HashSet<KeyCode>(); s_Down = new HashSet<KeyCode>(); s_Up = new HashSet<KeyCode>();
             for (int i = 0; i < 3; i++) s_Target[i] = s_Held[i] = s_Prev[i] = false;
-            s_Mouse = Vector3.zero; s_Orientation = DeviceOrientation.LandscapeLeft; multiTouchEnabled = true;
+            s_Mouse = Vector3.zero; s_Orientation = DeviceOrientation.LandscapeLeft;
         }
 
-        public static bool GetKey(KeyCode key) { return s_Down.Contains(key); }
-        public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key); }
         public static Vector3 mousePosition { get { return s_Mouse; } }
         public static bool GetMouseButton(int button) { return s_Held[button]; }
@@ -55,7 +51,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) { return !s_Held[button] && s_Prev[button]; }
         public static bool multiTouchEnabled { get; set; } = true;
         public static DeviceOrientation deviceOrientation { get { return s_Orientation; } }
-        public static Vector3 acceleration { get { return Vector3.zero; } }
         public static int accelerationEventCount { get { return 0; } }
         public static AccelerationEvent GetAccelerationEvent(int index) { throw new System.IndexOutOfRangeException("no acceleration events"); }
     }

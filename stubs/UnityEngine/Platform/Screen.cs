@@ -1,8 +1,8 @@
-// Stand-in for Unity's UnityEngine.Screen with ScreenOrientation and SleepTimeout. The size is set with SetResolution;
+// Stand-in for Unity's UnityEngine.Screen with ScreenOrientation and SleepTimeout. The screen is 1024 x 768;
 // setting a portrait or landscape orientation turns the size to match, as a device does.
 namespace UnityEngine
 {
-    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, Landscape = 3, LandscapeRight = 4, AutoRotation = 5 }
+    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 
     public static class SleepTimeout
     {
@@ -17,9 +17,6 @@ namespace UnityEngine
 
         public static int width { get { return s_Width; } }
         public static int height { get { return s_Height; } }
-        public static float dpi { get; set; } = 160f;
-        public static bool fullScreen { get; set; } = true;
-        public static void SetResolution(int width, int height, bool fullscreen) { s_Width = width; s_Height = height; fullScreen = fullscreen; }
         public static ScreenOrientation orientation
         {
             get { return s_Orientation; }
@@ -39,7 +36,7 @@ namespace UnityEngine
 
         internal static void ResetState()
         {
-            s_Width = 1024; s_Height = 768; s_Orientation = ScreenOrientation.LandscapeLeft; sleepTimeout = SleepTimeout.SystemSetting;
+            s_Width = 1024; s_Height = 768; s_Orientation = ScreenOrientation.LandscapeLeft;
             autorotateToPortrait = autorotateToPortraitUpsideDown = autorotateToLandscapeLeft = autorotateToLandscapeRight = true;
         }
     }

@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         public static string operatingSystem { get { return RuntimeInformation.OSDescription; } }
         public static string deviceModel { get { return "PC (" + RuntimeInformation.OSArchitecture + ")"; } }
-        public static string deviceName { get { return Environment.MachineName; } }
         public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
         public static string graphicsDeviceName { get { return "Stand-in graphics device"; } }
         public static int graphicsMemorySize { get { return 1024; } }

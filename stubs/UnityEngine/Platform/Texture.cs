@@ -1,24 +1,20 @@
-// Stand-in for Unity's UnityEngine.Texture, Texture2D, TextureFormat, FilterMode and TextureWrapMode. Nothing is drawn:
+// Stand-in for Unity's UnityEngine.Texture, Texture2D, TextureFormat and FilterMode. Nothing is drawn:
 // a texture holds its size and a pixel buffer. LoadImage reads the size from a PNG, JPEG or WebP header (pixels are
 // not decoded); EncodeToPNG writes a real PNG of the buffer.
-using System;
 using System.IO;
 using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, RGBA4444 = 13, BGRA32 = 14 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
+    public enum TextureFormat { Alpha8 = 1, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, RGBA4444 = 13 }
+    public enum FilterMode { Point = 0, Bilinear = 1 }
 
     public class Texture : Object
     {
         internal int m_Width, m_Height;
-        public virtual int width { get { return m_Width; } set { m_Width = value; } }
-        public virtual int height { get { return m_Height; } set { m_Height = value; } }
+        public virtual int width { get { return m_Width; } }
+        public virtual int height { get { return m_Height; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
     }
 
     public sealed class Texture2D : Texture
@@ -28,8 +24,7 @@ namespace UnityEngine
         Color32[] m_Pixels;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height, format, mipmap, false) { }
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear)
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap)
         {
             m_Width = width; m_Height = height; m_Format = format; m_Name = "";
         }
@@ -37,7 +32,7 @@ namespace UnityEngine
         public TextureFormat format { get { return m_Format; } }
         static int BytesPerPixel(TextureFormat f)
         {
-            switch (f) { case TextureFormat.Alpha8: return 1; case TextureFormat.RGB565: case TextureFormat.RGBA4444: case TextureFormat.ARGB4444: return 2; case TextureFormat.RGB24: return 3; default: return 4; }
+            switch (f) { case TextureFormat.Alpha8: return 1; case TextureFormat.RGB565: case TextureFormat.RGBA4444: return 2; default: return 4; }
         }
 
         public byte[] GetRawTextureData()
@@ -49,7 +44,6 @@ namespace UnityEngine
         public void LoadRawTextureData(byte[] data) { m_Raw = data; }
         public Color32[] GetPixels32() { return (Color32[])Pixels.Clone(); }
         public void SetPixels32(Color32[] colors) { m_Pixels = (Color32[])colors.Clone(); }
-        public Color32 GetPixel32(int x, int y) { return Pixels[y * m_Width + x]; }
         Color32[] Pixels
         {
             get
@@ -59,13 +53,9 @@ namespace UnityEngine
             }
         }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public bool Resize(int width, int height) { m_Width = width; m_Height = height; m_Pixels = null; m_Raw = null; return true; }
 
         /// Takes the image size from the header; false (and an 8x8 texture, as Unity) when the data is no PNG/JPEG/WebP.
-        public bool LoadImage(byte[] data) { return LoadImage(data, false); }
-        public bool LoadImage(byte[] data, bool markNonReadable)
+        public bool LoadImage(byte[] data)
         {
             int w, h;
             m_Pixels = null; m_Raw = null;
@@ -74,7 +64,7 @@ namespace UnityEngine
             return true;
         }
 
-        internal static bool ImageSize(byte[] d, out int w, out int h)
+        static bool ImageSize(byte[] d, out int w, out int h)
         {
             w = h = 0;
             if (d == null || d.Length < 16) return false;

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -27,7 +26,6 @@ namespace UnityEngine
         long m_Received, m_Total = -1;
 
         public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             m_Url = url;
@@ -37,7 +35,6 @@ namespace UnityEngine
             Task.Run(() => Load(postData, h));
         }
 
-        public string url { get { return m_Url; } }
         public bool isDone { get { return m_Done; } }
         public override bool keepWaiting { get { return !m_Done; } }
         public float progress
@@ -49,8 +46,6 @@ namespace UnityEngine
                 return total > 0 ? Math.Min(0.99f, (float)got / total) : 0f;
             }
         }
-        public float uploadProgress { get { return m_Done ? 1f : 0f; } }
-        public int bytesDownloaded { get { return (int)Interlocked.Read(ref m_Received); } }
         public string error { get { return m_Done ? m_Error : null; } }
         public byte[] bytes { get { return m_Done && m_Bytes != null ? m_Bytes : new byte[0]; } }
         public string text
@@ -67,7 +62,6 @@ namespace UnityEngine
         public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
         public Texture2D textureNonReadable { get { return texture; } }
         public void LoadImageIntoTexture(Texture2D tex) { if (tex != null) tex.LoadImage(bytes); }
-        public AudioClip GetAudioClip(bool threeD) { return GetAudioClip(threeD, false); }
         public AudioClip GetAudioClip(bool threeD, bool stream)
         {
             int samples, channels, freq;
@@ -75,7 +69,7 @@ namespace UnityEngine
             return AudioClip.Create(Path.GetFileNameWithoutExtension(m_Url), samples, channels, freq, stream);
         }
         /// A bundle here is a zip of files (AssetBundle.LoadFromMemory); other loaded bytes give an empty AssetBundle.
-        /// Either is named after the address.
+        /// Either is named after the file name in the address, without its extension.
         public AssetBundle assetBundle
         {
             get
@@ -92,9 +86,6 @@ namespace UnityEngine
             m_Cancel.Cancel();
             m_Bytes = null;
         }
-
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
-        public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
 
         // ---- loading ----
         void Load(byte[] postData, Dictionary<string, string> headers)

@@ -12,7 +12,6 @@ namespace UnityEngine
         byte[] m_Bytes;
         public TextAsset(byte[] bytes) { m_Bytes = bytes ?? new byte[0]; }
         public byte[] bytes { get { return m_Bytes; } }
-        public string text { get { return System.Text.Encoding.UTF8.GetString(m_Bytes); } }
     }
 
     public static class Resources
@@ -35,11 +34,8 @@ namespace UnityEngine
             return asset;
         }
 
-        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
-
         // A path names a file without its extension, relative to rootPath; null when nothing fits.
-        public static Object Load(string path, Type type)
+        public static T Load<T>(string path) where T : Object
         {
             if (string.IsNullOrEmpty(rootPath) || string.IsNullOrEmpty(path)) return null;
             string dir = Path.Combine(rootPath, Path.GetDirectoryName(path) ?? "");
@@ -47,7 +43,7 @@ namespace UnityEngine
             foreach (string file in Directory.GetFiles(dir))
             {
                 if (Path.GetFileNameWithoutExtension(file) != Path.GetFileName(path)) continue;
-                var asset = FromBytes(file, File.ReadAllBytes(file), type);
+                var asset = FromBytes(file, File.ReadAllBytes(file), typeof(T)) as T;
                 if (asset != null) return asset;
             }
             return null;
@@ -59,8 +55,8 @@ namespace UnityEngine
 
     public class AssetBundle : Object
     {
-        // Stand-in only: the named assets the bundle holds (names compared without case).
-        public readonly Dictionary<string, Object> assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+        // The named assets the bundle holds (names compared without case).
+        readonly Dictionary<string, Object> m_Assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
         // Each zip entry becomes an asset named by its path in the zip; null when the bytes are not a zip.
         public static AssetBundle LoadFromMemory(byte[] binary)
@@ -74,25 +70,22 @@ namespace UnityEngine
                         if (e.FullName.EndsWith("/")) continue;
                         var data = new MemoryStream();
                         using (var s = e.Open()) s.CopyTo(data);
-                        bundle.assets[e.FullName] = Resources.FromBytes(e.Name, data.ToArray(), typeof(Object));
+                        bundle.m_Assets[e.FullName] = Resources.FromBytes(e.Name, data.ToArray(), typeof(Object));
                     }
                 return bundle;
             }
             catch (InvalidDataException) { return null; }
         }
 
-        public Object LoadAsset(string name) { Object o; return name != null && assets.TryGetValue(name, out o) ? o : null; }
+        public Object LoadAsset(string name) { Object o; return name != null && m_Assets.TryGetValue(name, out o) ? o : null; }
         public void Unload(bool unloadAllLoadedObjects)
         {
-            if (unloadAllLoadedObjects) foreach (var o in assets.Values) Destroy(o);
-            assets.Clear();
+            if (unloadAllLoadedObjects) foreach (var o in m_Assets.Values) Destroy(o);
+            m_Assets.Clear();
         }
     }
 
-    public class AssetBundleRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
-    }
+    public class AssetBundleRequest : AsyncOperation { }
 
     public class Sprite : Object { }
 
@@ -106,12 +99,7 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public bool loop { get; set; } = true;
-        public bool isPlaying { get; private set; }
-        public void Play(bool withChildren = true) { Set(withChildren, true); }
-        public void Stop(bool withChildren = true) { Set(withChildren, false); }
-        void Set(bool withChildren, bool playing)
-        {
-            foreach (var p in withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this }) p.isPlaying = playing;
-        }
+        public void Play(bool withChildren = true) { }
+        public void Stop(bool withChildren = true) { }
     }
 }

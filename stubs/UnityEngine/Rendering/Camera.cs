@@ -2,16 +2,16 @@
 // Canvas and CanvasGroup hold their values. Nothing is rendered.
 namespace UnityEngine
 {
-    [System.Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2 }
-    public enum TransparencySortMode { Default, Perspective, Orthographic }
+    public enum DepthTextureMode { Depth = 1 }
+    public enum TransparencySortMode { Orthographic = 2 }
 
     public class Camera : Behaviour
     {
         public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
+        public float orthographicSize { get; } = 5f;
+        public float fieldOfView { get; } = 60f;
+        public float nearClipPlane { get; } = 0.3f;
+        public float farClipPlane { get; } = 1000f;
         public float aspect { get { return Screen.height > 0 ? (float)Screen.width / Screen.height : 1f; } }
         public TransparencySortMode transparencySortMode { get; set; }
         public DepthTextureMode depthTextureMode { get; set; }

@@ -1,4 +1,4 @@
-// Part of the Unity engine stand-in: materials and shaders hold named values; nothing is drawn.
+// Part of the Unity engine stand-in: materials and shaders hold named values; nothing is drawn, so keywords are not kept.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -23,7 +23,6 @@ namespace UnityEngine
     public class Material : Object
     {
         Dictionary<string, object> m_Values = new Dictionary<string, object>();
-        HashSet<string> m_Keywords = new HashSet<string>();
 
         public Material(Shader shader) { this.shader = shader; renderQueue = 2000; name = shader != null ? shader.name : ""; }
         public Material(Material source) { shader = source.shader; name = source.name; CopyPropertiesFromMaterial(source); }
@@ -31,7 +30,6 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get; set; }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
         public bool HasProperty(string name) { return m_Values.ContainsKey(name); }
         public void SetTexture(string name, Texture value) { m_Values[name] = value; }
@@ -40,16 +38,12 @@ namespace UnityEngine
         public float GetFloat(string name) { return Get<float>(name); }
         public void SetVector(string name, Vector4 value) { m_Values[name] = value; }
         public Vector4 GetVector(string name) { return Get<Vector4>(name); }
-        public void SetColor(string name, Color value) { m_Values[name] = value; }
-        public Color GetColor(string name) { object v; return m_Values.TryGetValue(name, out v) && v is Color ? (Color)v : Color.white; }
-        public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
+        public void EnableKeyword(string keyword) { }
+        public void DisableKeyword(string keyword) { }
 
         public void CopyPropertiesFromMaterial(Material source)
         {
             m_Values = new Dictionary<string, object>(source.m_Values);
-            m_Keywords = new HashSet<string>(source.m_Keywords);
             renderQueue = source.renderQueue;
         }
 

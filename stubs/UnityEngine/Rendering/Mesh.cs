@@ -58,7 +58,7 @@ namespace UnityEngine
     {
         Mesh m_Mesh;
         public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
-        public Mesh mesh { get { return m_Mesh != null ? m_Mesh : (m_Mesh = new Mesh()); } set { m_Mesh = value; } }
+        public Mesh mesh { get { return m_Mesh != null ? m_Mesh : (m_Mesh = new Mesh()); } }
     }
 
     public class Renderer : Component

@@ -4,11 +4,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum TextAlignment { Left, Center, Right }
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
+    public enum FontStyle { Normal = 0 }
+    // Unity's values: column = value % 3, row = value / 3.
+    public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleCenter = 4 }
+    public enum TextAlignment { Center = 1 }
+    public enum HorizontalWrapMode { Wrap = 0 }
+    public enum VerticalWrapMode { Overflow = 1 }
 
     public class Font : Object
     {
@@ -51,13 +52,10 @@ namespace UnityEngine
         readonly List<UIVertex> m_Verts = new List<UIVertex>();
 
         public IList<UIVertex> verts { get { return m_Verts; } }
-        public int characterCount { get; private set; }
-        public int lineCount { get; private set; }
-
-        public void Invalidate() { m_Verts.Clear(); characterCount = 0; lineCount = 0; }
+        public void Invalidate() { m_Verts.Clear(); }
 
         // One quad (4 vertices, clockwise from top-left) per character other than '\n'. Lines wrap at
-        // spaces (or mid-word when a word is wider than the box) when horizontalOverflow is Wrap.
+        // spaces (or mid-word when a word is wider than the box), as horizontalOverflow is always Wrap.
         public bool Populate(string str, TextGenerationSettings s)
         {
             Invalidate();
@@ -65,7 +63,7 @@ namespace UnityEngine
             float size = s.fontSize > 0 ? s.fontSize : 14;
             float cw = size * 0.5f, lh = size * (s.lineSpacing > 0 ? s.lineSpacing : 1f);
             float w = s.generationExtents.x, h = s.generationExtents.y;
-            int perLine = s.horizontalOverflow == HorizontalWrapMode.Wrap && w > 0 ? Mathf.Max(1, (int)(w / cw)) : int.MaxValue;
+            int perLine = w > 0 ? Mathf.Max(1, (int)(w / cw)) : int.MaxValue;
 
             var lines = new List<string>();
             foreach (string para in str.Split('\n'))
@@ -89,10 +87,8 @@ namespace UnityEngine
             {
                 float x = left + (w - line.Length * cw) * col * 0.5f;
                 for (int i = 0; i < line.Length; i++, x += cw) Quad(x, y, cw, size, c);
-                characterCount += line.Length;
                 y -= lh;
             }
-            lineCount = lines.Count;
             return true;
         }
 

@@ -10,9 +10,7 @@ namespace UnityEngine.SceneManagement
 
     internal sealed class SceneData
     {
-        static int s_NextHandle;
         public readonly string name;
-        public readonly int handle = ++s_NextHandle;
         public bool isLoaded;
         public SceneData(string name) { this.name = name; }
     }
@@ -22,20 +20,7 @@ namespace UnityEngine.SceneManagement
         readonly SceneData m_Data;
         internal Scene(SceneData data) { m_Data = data; }
         public string name { get { return m_Data != null ? m_Data.name : null; } }
-        public int handle { get { return m_Data != null ? m_Data.handle : 0; } }
         public bool isLoaded { get { return m_Data != null && m_Data.isLoaded; } }
-        public bool IsValid() { return m_Data != null; }
-        public GameObject[] GetRootGameObjects()
-        {
-            var l = new List<GameObject>();
-            foreach (var go in EngineLoop.AllGameObjects())
-                if (go.transform.parent == null && go.m_Scene == m_Data && m_Data != null) l.Add(go);
-            return l.ToArray();
-        }
-        public static bool operator ==(Scene a, Scene b) { return a.m_Data == b.m_Data; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_Data != b.m_Data; }
-        public override bool Equals(object o) { return o is Scene && ((Scene)o).m_Data == m_Data; }
-        public override int GetHashCode() { return handle; }
     }
 
     public static class SceneManager
@@ -64,16 +49,9 @@ namespace UnityEngine.SceneManagement
             foreach (var s in s_Loaded) if (s.name == name) return new Scene(s);
             return new Scene(null);
         }
-        public static bool SetActiveScene(Scene scene)
-        {
-            foreach (var s in s_Loaded) if (new Scene(s) == scene) { s_Active = s; return true; }
-            return false;
-        }
 
         /// Loads at the start of the next frame, as Unity does.
-        public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Queue(sceneName, mode); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Queue(sceneName, mode); }
 
         static AsyncOperation Queue(string name, LoadSceneMode mode)
@@ -109,23 +87,10 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        [Obsolete("Use SceneManager.UnloadSceneAsync.")]
         public static bool UnloadScene(string sceneName)
         {
             foreach (var s in s_Loaded) if (s.name == sceneName) { Unload(s, false); return true; }
             return false;
-        }
-        [Obsolete("Use SceneManager.UnloadSceneAsync.")]
-        public static bool UnloadScene(Scene scene)
-        {
-            foreach (var s in s_Loaded) if (new Scene(s) == scene) { Unload(s, false); return true; }
-            return false;
-        }
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            var op = new AsyncOperation();
-            foreach (var s in s_Loaded) if (s.name == sceneName) { Unload(s, false); op.Complete(); return op; }
-            return null;
         }
 
         /// Destroys the scene's root objects (at end of frame, or now for a single-mode load) and drops it from the loaded list.
@@ -134,7 +99,7 @@ namespace UnityEngine.SceneManagement
             foreach (var go in EngineLoop.AllGameObjects())
                 if (!go.m_Destroyed && go.transform.parent == null && go.m_Scene == sd)
                 {
-                    if (now) Object.DestroyImmediate(go); else Object.Destroy(go);
+                    if (now) go.DestroyNow(); else Object.Destroy(go);
                 }
             sd.isLoaded = false;
             s_Loaded.Remove(sd);

@@ -12,8 +12,8 @@ namespace UnityEngine.UI
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
-        public virtual Material material { get; set; }
-        public virtual Texture mainTexture { get { return material != null ? material.mainTexture : null; } }
+        // No material is set on a graphic here, so it has no texture of its own.
+        public virtual Texture mainTexture { get { return null; } }
 
         // UI objects carry a RectTransform; one made with a plain Transform gets it on first use.
         public RectTransform rectTransform
@@ -22,8 +22,7 @@ namespace UnityEngine.UI
         }
 
         // No canvas rebuilds: marking dirty has nothing to schedule.
-        public virtual void SetAllDirty() { SetVerticesDirty(); }
-        public virtual void SetVerticesDirty() { }
+        public virtual void SetAllDirty() { }
 
         protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
     }

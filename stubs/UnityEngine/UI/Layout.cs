@@ -10,7 +10,7 @@ namespace UnityEngine.UI
     public abstract class LayoutGroup : EventSystems.UIBehaviour
     {
         RectOffset m_Padding = new RectOffset();
-        public RectOffset padding { get { return m_Padding; } set { m_Padding = value; } }
+        public RectOffset padding { get { return m_Padding; } }
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup { }
