@@ -10,9 +10,9 @@ namespace Start
 {
 	/// <summary>
 	/// The player scene, "EVMETOR_Player", made in code: the Player with its binding to the store,
-	/// HUD, popup canvas, fonts and switch effect, the render and ray cameras and an EventSystem,
-	/// wired as the inspector would. The 3D and AR prefabs are added in AddPrefabs (a partial
-	/// method: see /tmp/team/PLAYERSCENE_API.md).
+	/// HUD, popup canvas, fonts and switch effect, and an EventSystem, wired as the inspector
+	/// would. Each book scene brings its own camera (SceneCamera). The 3D and AR prefabs are added
+	/// in AddPrefabs (a partial method).
 	/// </summary>
 	public static partial class PlayerScene
 	{
@@ -25,8 +25,6 @@ namespace Start
 		{
 			public Player player;
 			public PlayerStoreBinding binding;
-			public Camera renderCamera;
-			public Camera rayCamera;
 		}
 
 		static partial void AddPrefabs(Parts parts);
@@ -35,9 +33,6 @@ namespace Start
 		{
 			var s = new Parts();
 			new GameObject("EventSystem").AddComponent<EventSystem>();
-			s.renderCamera = new GameObject("RenderCamera").AddComponent<Camera>();
-			s.rayCamera = new GameObject("RayCamera").AddComponent<Camera>();
-			s.rayCamera.gameObject.AddComponent<PhysicsRaycaster2D>();
 
 			var go = new GameObject("Player");
 			var player = s.player = go.AddComponent<Player>();

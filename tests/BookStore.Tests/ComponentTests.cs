@@ -19,8 +19,11 @@ namespace BookStore.Tests
 
         Material MaterialOf(string scene, string name) { return Get<MeshRenderer>(scene, name).sharedMaterial; }
 
-        /// <summary>A pointer event at a screen point (the scene cameras see 10 units in 768 pixels).</summary>
+        /// <summary>A pointer event at a screen point.</summary>
         static PointerEventData At(float x, float y) { return new PointerEventData(EventSystem.current) { position = new Vector2(x, y) }; }
+
+        /// <summary>Screen pixels per page unit, as the shown scene's camera sees it.</summary>
+        static float Unit { get { return Screen.height / (2 * Player.instance.GetCurrentScene().sceneCamera.renderCamera.orthographicSize); } }
 
         static void Drag(GameObject go, float fromY, float toY)
         {
@@ -157,7 +160,7 @@ namespace BookStore.Tests
             Assert.Equal(-6, material.GetFloat("_Scroll"));
             Assert.Equal(new Vector4(-5, -3, 5, 3), material.GetVector("_ScrollTextClipRect"));
 
-            Drag(scroll.gameObject, 384, 384 + 3 * 76.8f);
+            Drag(scroll.gameObject, 384, 384 + 3 * Unit);
             Assert.Equal(0.25f, scroll.progress, 3);
             Assert.Equal(-3, material.GetFloat("_Scroll"), 3);
             Assert.Equal(1.5f, Node("page2", "c-scroll-button").transform.localPosition.y, 3);
@@ -177,7 +180,7 @@ namespace BookStore.Tests
             Assert.Same(Get<ScrollComponent>("page2", "c-scroll"), handle.parentScroll);
             Assert.Same(Get<ScrollComponent>("page2", "c-scroll-panel"), handle.scrollPanel);
 
-            Drag(handle.gameObject, 384, 384 - 3 * 76.8f);
+            Drag(handle.gameObject, 384, 384 - 3 * Unit);
             Assert.Equal(0.5f, handle.parentScroll.progress, 3);
             Assert.Equal(0, MaterialOf("page2", "c-scroll").GetFloat("_Scroll"), 3);
             Assert.Equal(0, handle.transform.localPosition.y, 3);

@@ -89,6 +89,12 @@ namespace BookPlayer
 			sceneCamera.renderCamera.orthographic = type != Type.Scene3D;
 			sceneCamera.Zoom = data.GetFloat("zoom", 1f);
 			sceneCamera.screenOrientation = Parse(data.Get("orientation", "Landscape"), ScreenOrientationManager.ScreenOrientation.Landscape);
+			// Flat scenes take taps through their own camera; the pages and popups of a 3D or AR
+			// book through the flip book's or the AR camera (Player.SetGlobalRaycasterScene).
+			if (type == Type.HUD || !(project.Is3D || project.IsAugmentedReality))
+			{
+				cameraGo.AddComponent<Misc.PhysicsRaycaster2D>().scene = this;
+			}
 
 			children = Array.ConvertAll(data.Get("children", new Hashtable[0]), CreateChild<Node>);
 		}

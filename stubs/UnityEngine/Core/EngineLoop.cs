@@ -17,6 +17,8 @@ namespace UnityEngine
         public static event Action AfterUpdate;
         /// Called by Reset after everything is destroyed (for stand-ins that keep static state).
         public static event Action Resetting;
+        /// Called by SendApplicationPause before the components hear it (for stand-ins such as a plugin's camera).
+        public static event Action<bool> ApplicationPausing;
         public static bool QuitRequested { get; internal set; }
 
         static int s_Defer;
@@ -380,7 +382,12 @@ namespace UnityEngine
                         if (c.m_Awoken && !c.m_Destroyed) yield return c;
         }
         /// Stand-in only: sends OnApplicationPause(paused) to every active component, as when the app goes to background.
-        public static void SendApplicationPause(bool paused) { foreach (var c in AwakeComponents()) CallMessage(c, "OnApplicationPause", paused); }
+        public static void SendApplicationPause(bool paused)
+        {
+            var pausing = ApplicationPausing;
+            if (pausing != null) pausing(paused);
+            foreach (var c in AwakeComponents()) CallMessage(c, "OnApplicationPause", paused);
+        }
         static void SendApplicationQuit() { foreach (var c in AwakeComponents()) CallMessage(c, "OnApplicationQuit"); }
 
         /// Stand-in only: all live GameObjects (any scene, including DontDestroyOnLoad ones and prefabs).

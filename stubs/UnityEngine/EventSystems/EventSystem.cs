@@ -1,6 +1,8 @@
 // Part of the Unity engine stand-in: UnityEngine.EventSystems. No input module runs: pointer events are raised
-// by callers through PointerInput (stand-in only), and RaycastAll returns the hits a caller put in raycastHits.
+// by callers through PointerInput (stand-in only). RaycastAll asks every active raycaster (BaseRaycaster) and
+// sorts their hits: highest sortingOrder first, then the nearest.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.EventSystems
 {
@@ -27,17 +29,29 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        // Stand-in only: what RaycastAll reports (no real picking).
-        public List<RaycastResult> raycastHits = new List<RaycastResult>();
-
         protected override void OnEnable() { s_Systems.Remove(this); s_Systems.Add(this); }
         protected override void OnDestroy() { s_Systems.Remove(this); }
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
+            var hits = new List<RaycastResult>();
+            foreach (BaseRaycaster r in BaseRaycaster.s_Raycasters.ToArray())
+                if (r != null && r.isActiveAndEnabled) r.Raycast(eventData, hits);
             raycastResults.Clear();
-            raycastResults.AddRange(raycastHits);
+            raycastResults.AddRange(hits.OrderByDescending(h => h.sortingOrder).ThenBy(h => h.distance));
         }
+    }
+
+    // Casts pointer rays from its eventCamera; active ones are asked by EventSystem.RaycastAll.
+    public abstract class BaseRaycaster : UIBehaviour
+    {
+        internal static readonly List<BaseRaycaster> s_Raycasters = new List<BaseRaycaster>();
+
+        public abstract Camera eventCamera { get; }
+        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+
+        protected override void OnEnable() { s_Raycasters.Add(this); }
+        protected virtual void OnDisable() { s_Raycasters.Remove(this); }
     }
 
     public class BaseEventData
@@ -48,6 +62,9 @@ namespace UnityEngine.EventSystems
     public struct RaycastResult
     {
         public GameObject gameObject;
+        public BaseRaycaster module;
+        public float distance;
+        public int sortingOrder;
         public Vector3 worldPosition;
     }
 

@@ -8,7 +8,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public bool orthographic { get; set; }
-        public float orthographicSize { get; } = 5f;
+        public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; } = 60f;
         public float nearClipPlane { get; } = 0.3f;
         public float farClipPlane { get; } = 1000f;
@@ -28,6 +28,12 @@ namespace UnityEngine
             Vector3 c = Quaternion.Inverse(transform.rotation) * (position - transform.position);
             Vector2 e = HalfExtents(c.z);
             return new Vector3(0.5f + 0.5f * c.x / e.x, 0.5f + 0.5f * c.y / e.y, c.z);
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 v = WorldToViewportPoint(position);
+            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
         }
 
         public Vector3 ScreenToViewportPoint(Vector3 position)

@@ -1,4 +1,5 @@
-// Part of the Unity engine stand-in: meshes, renderers and colliders hold their data; nothing is drawn or hit.
+// Part of the Unity engine stand-in: meshes and renderers hold their data (nothing is drawn); colliders answer
+// Raycast from their shape: a mesh collider's triangles (either face) or a box, placed by the object's transform.
 using System;
 using System.Collections.Generic;
 
@@ -77,11 +78,35 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public class Collider : Component
+    public struct RaycastHit
+    {
+        public Vector3 point { get; internal set; }
+        public float distance { get; internal set; }
+    }
+
+    public abstract class Collider : Component
     {
         bool m_Enabled = true;
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public bool isTrigger { get; set; }
+
+        // The nearest point where the ray meets the collider, within maxDistance.
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            Transform t = transform;
+            Vector3 o = t.InverseTransformPoint(ray.origin), d = t.InverseTransformPoint(ray.origin + ray.direction) - o;
+            float k;
+            hitInfo = new RaycastHit();
+            if (!LocalHit(o, d, out k)) return false;
+            Vector3 point = t.TransformPoint(o + d * k);
+            float distance = Vector3.Distance(ray.origin, point);
+            if (distance > maxDistance) return false;
+            hitInfo = new RaycastHit { point = point, distance = distance };
+            return true;
+        }
+
+        // In local space: the least k >= 0 where o + d * k is on the shape.
+        internal abstract bool LocalHit(Vector3 o, Vector3 d, out float k);
     }
 
     public class BoxCollider : Collider
@@ -89,11 +114,49 @@ namespace UnityEngine
         Vector3 m_Size = Vector3.one;
         public Vector3 center { get; set; }
         public Vector3 size { get { return m_Size; } set { m_Size = value; } }
+
+        internal override bool LocalHit(Vector3 o, Vector3 d, out float k)
+        {
+            float near = 0f, far = float.PositiveInfinity;
+            for (int i = 0; i < 3; i++)
+            {
+                float min = center[i] - size[i] / 2, max = center[i] + size[i] / 2;
+                if (Mathf.Approximately(d[i], 0f))
+                {
+                    if (o[i] < min || o[i] > max) { k = 0; return false; }
+                    continue;
+                }
+                float a = (min - o[i]) / d[i], b = (max - o[i]) / d[i];
+                near = Mathf.Max(near, Mathf.Min(a, b));
+                far = Mathf.Min(far, Mathf.Max(a, b));
+            }
+            k = near;
+            return near <= far;
+        }
     }
 
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
         public bool convex { get; set; }
+
+        internal override bool LocalHit(Vector3 o, Vector3 d, out float k)
+        {
+            k = float.PositiveInfinity;
+            if (sharedMesh == null) return false;
+            Vector3[] v = sharedMesh.vertices;
+            int[] tri = sharedMesh.triangles;
+            for (int i = 0; i + 2 < tri.Length; i += 3)
+            {
+                // Moller-Trumbore, either face.
+                Vector3 e1 = v[tri[i + 1]] - v[tri[i]], e2 = v[tri[i + 2]] - v[tri[i]], p = Vector3.Cross(d, e2);
+                float det = Vector3.Dot(e1, p);
+                if (Mathf.Approximately(det, 0f)) continue;
+                Vector3 s = o - v[tri[i]], q = Vector3.Cross(s, e1);
+                float u = Vector3.Dot(s, p) / det, w = Vector3.Dot(d, q) / det, t = Vector3.Dot(e2, q) / det;
+                if (u >= 0 && w >= 0 && u + w <= 1 && t >= 0 && t < k) k = t;
+            }
+            return !float.IsPositiveInfinity(k);
+        }
     }
 }
