@@ -8,8 +8,7 @@ namespace Start
 {
 	/// <summary>
 	/// The program: the Unity host's part. Args: --url &lt;service url&gt; [--data &lt;data root&gt;] [--open &lt;book key&gt;].
-	/// The console stands in for the touch screen: a line "tap NAME" taps the active object of that name,
-	/// "back" presses the back key.
+	/// The console's lines and [--camera denied] stand in for the phone (see Phone).
 	/// </summary>
 	public static class Program
 	{
@@ -19,7 +18,8 @@ namespace Start
 			string root = Path.Combine(Path.GetTempPath(), "bookstore");
 			for (int i = 0; i + 1 < args.Length; i += 2)
 			{
-				if (args[i] == "--url") url = args[i + 1].TrimEnd('/');
+				if (args[i] == "--camera") Phone.Camera(args[i + 1]);
+				else if (args[i] == "--url") url = args[i + 1].TrimEnd('/');
 				else if (args[i] == "--data") root = args[i + 1];
 				else if (args[i] == "--open") open = args[i + 1];
 			}
@@ -34,15 +34,7 @@ namespace Start
 			EngineLoop.AfterUpdate += delegate
 			{
 				string line;
-				if (lines.TryDequeue(out line))
-				{
-					if (line == "back") Input.PressKey(KeyCode.Escape);
-					else if (line.StartsWith("tap "))
-					{
-						GameObject target = Array.Find(EngineLoop.AllGameObjects(), g => g.name == line.Substring(4) && g.activeInHierarchy);
-						Debug.Log(line + (target != null && UnityEngine.EventSystems.PointerInput.Click(target) != null ? "" : ": nothing to tap"));
-					}
-				}
+				if (lines.TryDequeue(out line)) Debug.Log(Phone.Type(line));
 				if (scenes.data != null && scenes.data != logged)
 				{
 					logged = scenes.data;

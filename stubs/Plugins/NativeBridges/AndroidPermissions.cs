@@ -1,16 +1,26 @@
 // Stand-in for the Android permission bridges (AndroidPermissions, AndroidCheckPermission).
-// It answers as a desktop would: there is no runtime permission system, so no permission request
-// can be shown and every permission is held; the app's own "permission granted" path runs.
-// OnCameraDialogWitchCallback (a request dialog) grants at once; OnCameraDecline, the answer to a
-// refused camera, goes straight to the app's repeated-decline handler.
+// It answers as a phone whose permissions were settled before: no permission request is left to
+// show, and every permission is held, but the camera when CameraDenied (the start's
+// --camera denied: the user refused it for good). OnCameraDialogWitchCallback (a request dialog)
+// grants at once; OnCameraDecline, the answer to a refused camera, goes straight to the app's
+// repeated-decline handler.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 public class AndroidPermissions
 {
     public static readonly AndroidPermissions instance = new AndroidPermissions();
 
+    /// Stand-in only: the phone holds no camera permission (also read by ShareImage); false again after EngineLoop.Reset.
+    public static bool CameraDenied;
+
     readonly List<Action> successCallbacks = new List<Action>();
+
+    static AndroidPermissions()
+    {
+        EngineLoop.Resetting += () => CameraDenied = false;
+    }
 
     public bool CanShowPermissionRequest(string permission)
     {
@@ -19,7 +29,7 @@ public class AndroidPermissions
 
     public bool HasPermission(string permission)
     {
-        return true;
+        return !(CameraDenied && permission == "CAMERA");
     }
 
     public void AddSuccessCallback(Action callback)

@@ -1,8 +1,8 @@
 // Stand-in for the ShareImage native bridge (share sheet, camera access status, native alert).
-// It answers as a desktop would: there is no camera-permission gate, so hasCameraAccessStatus
-// gives 1 (access not refused) and the app's own camera path runs; the share sheet and the alert
-// do not exist, so those calls print what they were asked to show (and Shared records the
-// paths until EngineLoop.Reset).
+// hasCameraAccessStatus gives 1 (camera access not refused), or 0 when the phone holds no camera
+// permission (AndroidPermissions.CameraDenied). The share sheet and the alert do not exist, so those
+// calls print what they were asked to show (the alert to the log; Shared records the share paths
+// until EngineLoop.Reset).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -25,11 +25,11 @@ public class ShareImage : MonoBehaviour
 
     public static int hasCameraAccessStatus()
     {
-        return 1;
+        return AndroidPermissions.CameraDenied ? 0 : 1;
     }
 
     public static void showAlertMessage(string title, string message, string okButton, string cancelButton)
     {
-        Console.WriteLine("[ShareImage] alert: " + title + ": " + message + " [" + okButton + "] [" + cancelButton + "]");
+        Debug.Log("[ShareImage] alert: " + title + ": " + message + " [" + okButton + "] [" + cancelButton + "]");
     }
 }

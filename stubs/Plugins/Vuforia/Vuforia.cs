@@ -1,13 +1,15 @@
 // Stand-in for the Vuforia AR SDK (namespace Vuforia, the 6.x/7.x Unity API the player calls):
 // the base behaviours the project's src/Vuforia wrappers derive from, trackables with their event
 // handlers, the object tracker with data sets, the state manager and the camera device.
-// The camera sees a blank 640x480 picture: InitVuforia starts it; while it runs, each started
-// callback is called once at the next frame (again after a restart) and the trackables-updated
-// callbacks every frame; RGB888 and RGBA8888 frames can be asked for (GetCameraImage gives a blank
-// frame of an enabled format). The pause callbacks never fire (no app pause). DataSet.Load reads the
-// data set's XML (<ImageTarget name=".." size="w h"/>) and makes one image target behaviour per
-// target, on a GameObject named "New Game Object" as Vuforia does. A target is found or lost only
-// when a caller says so, with the stand-in-only StandInCamera.Find / Lose (see StandInCamera.cs).
+// The camera looks at a blank sheet of paper: a white 640x480 picture. InitVuforia starts it;
+// while it runs, each started callback is called once at the next frame (again after a restart)
+// and the trackables-updated callbacks every frame; RGB888 and RGBA8888 frames can be asked for
+// (GetCameraImage gives the picture in an enabled format). When the app goes to the background
+// (EngineLoop.SendApplicationPause) the pause callbacks hear it and the camera gives no frames
+// until the app comes back. DataSet.Load reads the data set's XML (<ImageTarget name=".."
+// size="w h"/>) and makes one image target behaviour per target, on a GameObject named
+// "New Game Object" as Vuforia does. A target is found or lost only when a caller says so, with
+// the stand-in-only StandInCamera.Find / Lose (see StandInCamera.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -94,18 +96,24 @@ namespace Vuforia
         public static readonly VuforiaARController Instance = new VuforiaARController();
 
         readonly List<Action> started = new List<Action>(), updated = new List<Action>();
+        readonly List<Action<bool>> pausing = new List<Action<bool>>();
         // Started callbacks already told of the camera's current run.
         internal readonly List<Action> told = new List<Action>();
 
         VuforiaARController()
         {
             EngineLoop.AfterUpdate += Frame;
-            EngineLoop.Resetting += () => { started.Clear(); updated.Clear(); told.Clear(); };
+            EngineLoop.ApplicationPausing += paused =>
+            {
+                CameraDevice.Instance.paused = paused;
+                foreach (Action<bool> a in pausing.ToArray()) a(paused);
+            };
+            EngineLoop.Resetting += () => { started.Clear(); updated.Clear(); pausing.Clear(); told.Clear(); };
         }
 
         void Frame()
         {
-            if (!CameraDevice.Instance.running) return;
+            if (!CameraDevice.Instance.running || CameraDevice.Instance.paused) return;
             foreach (Action a in started.ToArray())
                 if (!told.Contains(a)) { told.Add(a); a(); }
             foreach (Action a in updated.ToArray()) a();
@@ -113,8 +121,8 @@ namespace Vuforia
 
         public void RegisterVuforiaStartedCallback(Action callback) { started.Add(callback); }
         public void UnregisterVuforiaStartedCallback(Action callback) { started.Remove(callback); told.Remove(callback); }
-        public void RegisterOnPauseCallback(Action<bool> callback) { }
-        public void UnregisterOnPauseCallback(Action<bool> callback) { }
+        public void RegisterOnPauseCallback(Action<bool> callback) { pausing.Add(callback); }
+        public void UnregisterOnPauseCallback(Action<bool> callback) { pausing.Remove(callback); }
         public void RegisterTrackablesUpdatedCallback(Action callback) { updated.Add(callback); }
         public void UnregisterTrackablesUpdatedCallback(Action callback) { updated.Remove(callback); }
     }
@@ -265,6 +273,7 @@ namespace Vuforia
             Height = height;
             Stride = width * bpp;
             Pixels = new byte[Stride * height];
+            for (int i = 0; i < Pixels.Length; i++) Pixels[i] = 255;
         }
 
         public int Width { get; private set; }
@@ -273,19 +282,19 @@ namespace Vuforia
         public byte[] Pixels { get; private set; }
     }
 
-    // A camera that sees a blank picture of 640x480.
+    // A camera that sees a blank sheet: a white picture of 640x480. It gives no frames while the app is paused.
     public class CameraDevice
     {
         public enum FocusMode { FOCUS_MODE_CONTINUOUSAUTO }
 
         public static readonly CameraDevice Instance = new CameraDevice();
 
-        internal bool running;
+        internal bool running, paused;
         readonly List<Image.PIXEL_FORMAT> formats = new List<Image.PIXEL_FORMAT>();
 
         CameraDevice()
         {
-            EngineLoop.Resetting += () => { running = false; formats.Clear(); };
+            EngineLoop.Resetting += () => { running = paused = false; formats.Clear(); };
         }
 
         public bool Start() { running = true; return true; }
@@ -309,7 +318,7 @@ namespace Vuforia
 
         public Image GetCameraImage(Image.PIXEL_FORMAT format)
         {
-            if (!running || !formats.Contains(format)) return null;
+            if (!running || paused || !formats.Contains(format)) return null;
             return new Image(640, 480, format == Image.PIXEL_FORMAT.RGB888 ? 3 : 4);
         }
     }
