@@ -4,7 +4,9 @@ using BookPlayer;
 using FlipBook;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Start;
 using Vuforia;
+using BookPlayer.Addons;
 using RS = BookPlayer.AugmentedReality.RecognitionState;
 using Xunit;
 using static BookStore.Tests.BookPages;
@@ -33,11 +35,17 @@ namespace BookStore.Tests
             return Player.augmentedReality;
         }
 
-        /// <summary>Shows the printed page target to the camera and waits for its scene.</summary>
+        /// <summary>Types a console line that does what it says.</summary>
+        protected static void Type(string line)
+        {
+            Assert.Equal(line, Phone.Type(line));
+        }
+
+        /// <summary>Shows the printed page target to the camera and waits (in real time, for the colouring's thread) for its scene.</summary>
         protected void ShowPage(string target, string scene)
         {
-            Assert.True(StandInCamera.Find(target));
-            Assert.True(EngineLoop.StepUntil(() => Current() == scene && Idle(), 10), "the page did not open");
+            Type("show " + target);
+            Assert.True(EngineLoop.StepUntil(() => Current() == scene && Idle(), 10, true), "the page did not open");
         }
     }
 
@@ -102,12 +110,13 @@ namespace BookStore.Tests
     public class AugmentedRealityTests : PlayerFromStoreTest
     {
         [Fact]
-        public void ArBookRecognisesPagesLosesAndFindsThemAndColouringWaitsForTheLibrary()
+        public void CameraModeFindsTheDownloadedBooksPagesLosesAndFindsThemAgain()
         {
             // The store's camera button: the camera mode looks for the pages of every open colouring
             // book, after the camera check and the camera permission pass.
-            Click(Download("1003"), "BtnClose");
-            Click(BookStore.instance.canvas, "BtnArCamera");
+            Download("1003");
+            Type("tap BtnClose");
+            Type("tap BtnArCamera");
             AugmentedReality ar = ArCamera();
             var states = new List<RS>();
             ar.onRecognitionState += states.Add;
@@ -119,42 +128,76 @@ namespace BookStore.Tests
 
             states.Clear();
             // The page goes at once (the switch to no scene takes no frame), then the loss is told.
-            StandInCamera.Lose("cow-1");
-            Assert.Null(Player.GetCurrentScene());
+            Type("hide cow-1");
             Assert.Equal(RS.TargetLost, helper.state);
-            Assert.True(StandInCamera.Find("cow-1"));
-            Assert.True(EngineLoop.StepUntil(() => helper.state == RS.SceneLoaded, 5));
+            ShowPage("cow-1", "cow");
             Assert.Equal(new[] { RS.SceneUnloaded, RS.TargetLost, RS.TargetFound, RS.SceneLoaded }, states);
-            Assert.Equal("cow", Current());
+            Type("hide cow-1");
 
-            // A colouring page waits for the colours the library extracts; without it none come.
-            StandInCamera.Lose("cow-1");
+            // A colouring page opens once its colours are read from the camera's picture.
             states.Clear();
-            Assert.True(StandInCamera.Find("pig-1"));
-            EngineLoop.StepSeconds(3);
-            Assert.Equal(new[] { RS.TargetFound, RS.RecognitionReady, RS.RecognitionStarted }, states.Distinct());
-            Assert.Null(Player.GetCurrentScene());
-            Assert.NotNull(ar.GetIndexesTexture());
-            StandInCamera.Lose("pig-1");
-            Assert.Equal(RS.TargetLost, helper.state);
+            ShowPage("pig-1", "pig");
+            Assert.Equal(new[] { RS.TargetFound, RS.RecognitionReady, RS.RecognitionStarted, RS.RecognitionComplete, RS.SceneLoaded }, states.Distinct());
+            Type("hide pig-1");
+            ShowPage("AR_Boot", "AR_Boot");
         }
-    }
 
-    public class LaceTutorialTests : PlayerFromStoreTest
-    {
         [Fact]
-        public void LaceTutorialOpensFromTheArPageNarratesTurnsTheModelAndReturnsToTheCamera()
+        public void WithoutTheCameraPermissionTheArBookAndCameraModeDeclineInTheStore()
         {
-            Click(Download("1003"), "BtnAr");
+            Phone.Camera("denied");
+            Download("1003");
+            foreach (string button in new[] { "BtnAr", "BtnArCamera" })
+            {
+                Debug.ClearRecentLines();
+                Type("tap " + button);
+                EngineLoop.Step(10);
+                Assert.Contains(Debug.GetRecentLines(), l => l.Contains("[ShareImage] alert: Камера недоступна"));
+                Assert.True(BootScene.StoreLoaded());
+                Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName(PlayerScene.Name).isLoaded);
+                Type("tap BtnClose");
+            }
+        }
+
+        [Fact]
+        public void PauseHoldsTheColouringUntilResume()
+        {
+            Download("1003");
+            Type("tap BtnAr");
             AugmentedReality ar = ArCamera();
+            var states = new List<RS>();
+            ar.onRecognitionState += states.Add;
+            Type("show pig-1");
+            Assert.True(EngineLoop.StepUntil(() => states.Contains(RS.RecognitionReady), 5, true));
+            Type("pause");
+            EngineLoop.StepSeconds(2);
+            Assert.DoesNotContain(RS.RecognitionStarted, states);
+            Assert.Null(Player.GetCurrentScene());
+            Type("resume");
+            Assert.True(EngineLoop.StepUntil(() => Current() == "pig" && Idle(), 10, true), "the colouring did not go on");
+        }
+
+        [Fact]
+        public void ArBookOpensItsPagesAndTheLaceTutorialNarratesTurnsTheModelAndReturnsToTheCamera()
+        {
+            Download("1003");
+            Type("tap BtnAr");
+            AugmentedReality ar = ArCamera();
+            ShowPage("cow-1", "cow");
+            Type("hide cow-1");
+            Assert.Null(Player.GetCurrentScene());
+            // A colouring page opens coloured as the camera sees it: a blank sheet, all white.
+            ShowPage("pig-1", "pig");
+            Assert.Equal(new byte[] { 255, 255, 255, 255 }, ((Texture2D)ar.GetColorsTexture()).GetRawTextureData().Take(4));
+            Type("hide pig-1");
             ShowPage("AR_Boot", "AR_Boot");
             Assert.True(EngineLoop.StepUntil(() => Player.addons.Count == 1, 5));
-            var addon = (BookPlayer.Addons.LaceTutorialAddon)Player.addons.Single();
+            var addon = (LaceTutorialAddon)Player.addons.Single();
             Assert.True(addon.bootGo.activeSelf);
             Assert.False(addon.shipGo.activeSelf);
 
             // The HUD's instruction button opens the window with the visible boot's texture.
-            PointerInput.Click(Node("hud", "InstructionOpen").gameObject);
+            Type("tap InstructionOpen");
             Assert.True(EngineLoop.StepUntil(() => addon.window.activeSelf, 5));
             Assert.Equal("boot2", addon.bootMaterial.mainTexture.name);
             Assert.Null(Player.GetCurrentScene());
