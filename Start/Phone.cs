@@ -37,7 +37,7 @@ namespace Start
 					Input.PressKey(KeyCode.Escape);
 					return line;
 				case "show":
-					return line + (Vuforia.StandInCamera.Find(name) ? "" : ": no such target in view");
+					return line + (Vuforia.StandInCamera.Find(name) ? "" : ": no such target");
 				case "hide":
 					return line + (Vuforia.StandInCamera.Lose(name) ? "" : ": no such target");
 				case "pause":

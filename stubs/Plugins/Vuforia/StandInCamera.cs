@@ -1,6 +1,7 @@
-// Stand-in only (no such type in Vuforia): the camera's view, told by a caller. Find(name) makes
-// the image target of that name report TRACKED to its event handlers, Lose(name) NOT_FOUND.
-// A target can be found only while the object tracker runs and its data set is active.
+// Stand-in only (no such type in Vuforia): what the camera sees, told by the start's console
+// (show / hide NAME). Find(name) makes the image target of that name report TRACKED to its event
+// handlers, Lose(name) NOT_FOUND. A target can be found only while the object tracker runs and its
+// data set is active.
 using UnityEngine;
 
 namespace Vuforia

@@ -8,8 +8,8 @@
 // (EngineLoop.SendApplicationPause) the pause callbacks hear it and the camera gives no frames
 // until the app comes back. DataSet.Load reads the data set's XML (<ImageTarget name=".."
 // size="w h"/>) and makes one image target behaviour per target, on a GameObject named
-// "New Game Object" as Vuforia does. A target is found or lost only when a caller says so, with
-// the stand-in-only StandInCamera.Find / Lose (see StandInCamera.cs).
+// "New Game Object" as Vuforia does. A target is found or lost only when the start's console shows
+// or hides it, through the stand-in-only StandInCamera.Find / Lose (see StandInCamera.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
