@@ -22,7 +22,6 @@ namespace Start
 		/// </summary>
 		public static ScenesManager Build(string serviceUrl)
 		{
-			Resources.rootPath = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources");
 			SceneManager.Register(StoreScene.Name, StoreScene.Build);
 			SceneManager.Register(PlayerScene.Name, PlayerScene.Build);
 			SceneManager.Register(PlayerScene.LaceTutorialAddon, PlayerScene.BuildLaceTutorial);

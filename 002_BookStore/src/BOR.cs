@@ -4,8 +4,7 @@ using System.IO;
 using UnityEngine;
 
 /// <summary>
-/// BOR, the project's binary format of catalogue and book data (data.bor, out.data, *.borlzf,
-/// LoadingSWF/*.bor). A BOR file is the four bytes 'B' 'O' 'R' 1, then one value.
+/// BOR, the project's binary format of catalogue and book data (data.bor, out.data, *.borlzf). A BOR file is the four bytes 'B' 'O' 'R' 1, then one value.
 /// A value is a tag byte and its payload. Numbers are little-endian. N is a count written as an
 /// unsigned LEB128 varint (7 bits a byte, low bits first, high bit set on all but the last byte).
 ///   0 null          1 false          2 true

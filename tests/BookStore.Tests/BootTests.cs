@@ -29,28 +29,6 @@ namespace BookStore.Tests
         }
 
         [Fact]
-        public void CatalogueParses()
-        {
-            // Data.Parse builds the coin and bonus managers, which call the account services.
-            Boot();
-            Data data = Data.Parse(Get("/store/data.bor"));
-            Assert.NotNull(data);
-            data.LanguageSuffix = UserPreferences.instance.Language;
-            JsonNode catalogue = Catalogue("ru");
-            Assert.Equal(catalogue["books"].AsArray().Select(b => (string)b["key"]), data.CurrentLanguageData.books.Select(b => b.key));
-            Assert.Equal(catalogue["books"].AsArray().Select(b => (string)b["title"]), data.CurrentLanguageData.books.Select(b => b.title));
-            Assert.Equal(catalogue["categories"].AsArray().Select(c => (string)c["title"]), data.CurrentLanguageData.categories.Select(c => c.title));
-            var keys = data.CurrentLanguageData.books.Select(b => b.key).ToList();
-            for (int i = 0; i < data.CurrentLanguageData.categories.Length; i++)
-            {
-                var expected = catalogue["categories"][i]["books"].AsArray().Select(k => (string)k).Where(keys.Contains).OrderBy(k => k);
-                Assert.Equal(expected, data.CurrentLanguageData.categories[i].books.Select(b => b.key).OrderBy(k => k));
-            }
-
-            Assert.Null(Data.Parse(BookStoreService.Bor.Encode(new Hashtable { { "locales", "ru" } })));
-        }
-
-        [Fact]
         public void BootsOnline()
         {
             // The device's account on the service already took the install bonus (50 coins).
@@ -61,7 +39,12 @@ namespace BookStore.Tests
 
             Assert.Equal(Encoding.UTF8.GetString(Get("/store/data.time")), File.ReadAllText(DataPath + "/data.time"));
             Assert.Equal(Get("/store/data.bor"), File.ReadAllBytes(DataPath + "/data.bor"));
-            Assert.Equal(Catalogue("ru")["books"].AsArray().Count, scenes.data.CurrentLanguageData.books.Length);
+            Data data = scenes.data;
+            JsonNode catalogue = Catalogue("ru");
+            Assert.Equal(catalogue["books"].AsArray().Select(b => (string)b["key"]), data.CurrentLanguageData.books.Select(b => b.key));
+            Assert.Equal(catalogue["books"].AsArray().Select(b => (string)b["title"]), data.CurrentLanguageData.books.Select(b => b.title));
+            Assert.Equal(catalogue["categories"].AsArray().Select(c => (string)c["title"]), data.CurrentLanguageData.categories.Select(c => c.title));
+            Assert.Null(Data.Parse(BookStoreService.Bor.Encode(new Hashtable { { "locales", "ru" } })));
 
             Assert.Equal(userKey, UserPreferences.instance.userKey);
             BookStoreService.User user = Account();

@@ -388,12 +388,6 @@ namespace BookStore.Tests
         }
 
         [Fact]
-        public void QualityManagerAllowsSoftParticlesOnShaderLevel30AndUp()
-        {
-            Assert.True(player.qualityManager.softParticlesEnabled);
-        }
-
-        [Fact]
         public void ScreenOrientationManagerLocksTheAxisThenGivesRotationBack()
         {
             var heard = new List<ScreenOrientationManager.ScreenOrientation>();

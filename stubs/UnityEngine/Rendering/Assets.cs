@@ -1,5 +1,6 @@
-// Part of the Unity engine stand-in: Resources loads from a folder the start chooses (Resources.rootPath, stand-in
-// only); an AssetBundle here is a zip of files; TextAsset, Sprite, Animator and ParticleSystem hold data only.
+// Part of the Unity engine stand-in: the build's Resources folders hold no assets (the art is not part of the
+// project), so Resources.Load finds nothing; an AssetBundle here is a zip of files; TextAsset, Sprite, Animator
+// and ParticleSystem hold data only.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,9 +17,6 @@ namespace UnityEngine
 
     public static class Resources
     {
-        // Stand-in only: the folder that plays the part of the project's Resources folders.
-        public static string rootPath;
-
         static readonly string[] s_ImageExtensions = { ".png", ".jpg", ".jpeg" };
 
         // Images become Texture2D, other files TextAsset; null when the type asked for does not fit.
@@ -34,20 +32,8 @@ namespace UnityEngine
             return asset;
         }
 
-        // A path names a file without its extension, relative to rootPath; null when nothing fits.
-        public static T Load<T>(string path) where T : Object
-        {
-            if (string.IsNullOrEmpty(rootPath) || string.IsNullOrEmpty(path)) return null;
-            string dir = Path.Combine(rootPath, Path.GetDirectoryName(path) ?? "");
-            if (!Directory.Exists(dir)) return null;
-            foreach (string file in Directory.GetFiles(dir))
-            {
-                if (Path.GetFileNameWithoutExtension(file) != Path.GetFileName(path)) continue;
-                var asset = FromBytes(file, File.ReadAllBytes(file), typeof(T)) as T;
-                if (asset != null) return asset;
-            }
-            return null;
-        }
+        // No asset is in the build's Resources folders.
+        public static T Load<T>(string path) where T : Object { return null; }
 
         public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
