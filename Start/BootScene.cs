@@ -9,7 +9,9 @@ namespace Start
 	/// <summary>
 	/// The boot scene, made in code: the objects that live for the whole run, in the Awake order the
 	/// code needs (Preferences, ScenesManager, AssetsManager, UserPreferences, then the services the
-	/// delayed catalogue load calls), with the fields the inspector would wire on the boot path.
+	/// delayed catalogue load calls), with the fields the inspector would wire on the boot path:
+	/// the reminders' terms, and the windows and popups (WindowsController, with the parental gate
+	/// that the store and the books' rate, link and social buttons show).
 	/// </summary>
 	public static class BootScene
 	{
@@ -45,7 +47,13 @@ namespace Start
 				scenes.bannerLoader = StoreScene.Add<BannerLoader>("BannerLoader", null);
 				scenes.bannerLoader.server = serviceUrl + "/";
 				scenes.arHelper = StoreScene.Add<ARHelper>("ARHelper", null);
-				StoreScene.Add<LocalNotificationsManager>("LocalNotificationsManager", null);
+				var reminders = StoreScene.Add<LocalNotificationsManager>("LocalNotificationsManager", null);
+				reminders.m_Title24 = new[] { "notification_title_24" };
+				reminders.m_Title48 = new[] { "notification_title_48" };
+				reminders.m_Title72 = new[] { "notification_title_72" };
+				reminders.m_Text24 = new[] { "notification_text_24" };
+				reminders.m_Text48 = new[] { "notification_text_48" };
+				reminders.m_Text72 = new[] { "notification_text_72" };
 
 				Transform canvas = StoreScene.Add<Canvas>("Canvas", null).transform;
 				scenes.loadingScreen = StoreScene.Add<LoadingScreen>("LoadingScreen", canvas);
@@ -58,6 +66,7 @@ namespace Start
 				scenes.processingScreen.gameObject.SetActive(false);
 				scenes.alertInfo = StoreScene.Alert("AlertInfo", canvas);
 				scenes.alertQuestion = StoreScene.Alert("AlertQuestion", canvas);
+				StoreScene.Windows(StoreScene.Add<Canvas>("PopupsCanvas", null).transform);
 			});
 			return scenes;
 		}

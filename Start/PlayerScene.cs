@@ -44,6 +44,7 @@ namespace Start
 			player.materialPool = go.AddComponent<MaterialPool>();
 			player.defaultSceneSwitchEffect = go.AddComponent<ScreenFadeEffect>();
 			player.fonts = new[] { new Font("Default") };
+			player.clickSound = Clip("click");
 			s.binding = player.playerStoreBinding = go.AddComponent<PlayerStoreBinding>();
 			s.binding.player = player;
 

@@ -148,7 +148,7 @@ namespace Start
 		}
 
 		// 0.5 s of silence.
-		static AudioClip Clip(string name)
+		internal static AudioClip Clip(string name)
 		{
 			return AudioClip.Create(name, 22050, 1, 44100, false);
 		}

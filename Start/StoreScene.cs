@@ -11,9 +11,10 @@ namespace Start
 {
 	/// <summary>
 	/// The store scene, "EVMETOR_Store", made in code: the store's objects with the fields its jobs
-	/// read, BookStore first (the others' Awake reads BookStore.instance). Windows and popups start
-	/// hidden; buttons are named "Btn..." and call what the inspector would. Other parts add their
-	/// views in the partial methods AddViews and AddUserViews.
+	/// read, BookStore first (the others' Awake reads BookStore.instance). The windows and popups
+	/// (WindowsController) are made by the boot scene, as they serve the player too; they start
+	/// hidden. Buttons are named "Btn..." and call what the inspector would, with the click sound.
+	/// Other parts add their views in the partial methods AddViews and AddUserViews.
 	/// </summary>
 	public static partial class StoreScene
 	{
@@ -26,7 +27,6 @@ namespace Start
 		{
 			public StoreRoot store;
 			public BooksM4 books;
-			public WindowsController windows;
 			public Transform canvas;
 			public Transform popups;
 		}
@@ -47,7 +47,7 @@ namespace Start
 			s.canvas = s.store.canvas.transform;
 			s.popups = Add<Canvas>("PopupsCanvas", null).transform;
 			s.books = s.store.booksM4View = Shelves(s.canvas);
-			s.windows = Windows(s.popups);
+			CatalogueItems(WindowsController.instance);
 			AddViews(s);
 			AddUserViews(s);
 			Debug.Log("store scene opened");
@@ -90,7 +90,12 @@ namespace Start
 			return books;
 		}
 
-		static WindowsController Windows(Transform popups)
+		/// <summary>
+		/// The windows and popups, under popups (a canvas of the boot scene). The language list
+		/// and the coin packs come from the catalogue: CatalogueItems adds them, once, when the
+		/// store first opens.
+		/// </summary>
+		internal static WindowsController Windows(Transform popups)
 		{
 			var windows = Add<WindowsController>("Windows", popups);
 			windows.connetionError = Alert("ConnectionError", popups);
@@ -98,7 +103,8 @@ namespace Start
 			windows.coinsAwardFirst = Alert("CoinsAwardFirst", popups);
 			windows.alertMeassage = Alert("AlertMessage", popups);
 			windows.alertMeassageLogin = Alert("AlertMessageLogin", popups);
-			windows.errorTerms = new[] { new WindowsController.ErrorTerm { findText = "connection_error", term = "no_internet_connection_popup_text" } };
+			var accountErrors = new[] { "email_exists", "user_not_found", "wrong_password" }.Select(e => new WindowsController.ErrorTerm { findText = e, term = e });
+			windows.errorTerms = new[] { new WindowsController.ErrorTerm { findText = "connection_error", term = "no_internet_connection_popup_text" } }.Concat(accountErrors).ToArray();
 
 			var gate = windows.parentGate = Window<ParentGate>("ParentGate", popups);
 			gate.questionText = Label("Question", gate.content.transform);
@@ -110,19 +116,38 @@ namespace Start
 
 			windows.buyBookWindow = BookPopup(popups);
 			windows.buyCoinsPopup = CoinsPopup(popups);
-			var languages = windows.languagesPopup = Popup<LanguagePopup>("LanguagePopup", popups);
+			windows.languagesPopup = Popup<LanguagePopup>("LanguagePopup", popups);
+			return windows;
+		}
+
+		static void CatalogueItems(WindowsController windows)
+		{
+			LanguagePopup languages = windows.languagesPopup;
+			if (languages.languages != null) return;
 			languages.languages = ScenesManager.instance.data.languages.Keys.OrderBy(code => code).Select(code =>
 			{
 				var img = Add<Image>("Lang-" + code, languages.content);
 				img.gameObject.AddComponent<Button>().onClick.AddListener(() => languages.SelectLanguage(code));
 				return new LanguagePopup.Language { code = code, img = img };
 			}).ToArray();
-			return windows;
+			BuyCoinsPopup p = windows.buyCoinsPopup;
+			p.purchasableItems = ScenesManager.instance.data.inApps.Values.Where(i => i.type == "consumable").OrderBy(i => i.coins).Select(i =>
+			{
+				var item = Add<PurchasableItem>("Pack-" + i.id, p.rectWindow);
+				item.inapID = item.inapID_b = i.id;
+				item.goPopular = Node("Popular", item.transform);
+				item.goProfitably = Node("Profitably", item.transform);
+				item.coinsText = Label("Coins", item.transform);
+				item.priceText = Label("Price", item.transform);
+				item.gameObject.AddComponent<Button>().onClick.AddListener(item.BuyCoins);
+				return item;
+			}).ToArray();
 		}
 
 		/// <summary>
 		/// The book popup: title, price, screenshots, and the buttons of each book state; the
-		/// progress row has pause and cancel (cancel takes the book out of the queue).
+		/// progress row has pause and cancel (cancel takes the book out of the queue). The share
+		/// button sits on the AR button, so it shows for a downloaded colouring book.
 		/// </summary>
 		static BuyBookPopupM4 BookPopup(Transform popups)
 		{
@@ -140,6 +165,8 @@ namespace Start
 			p.downloadButton = Button("BtnDownload", b, p.Download).gameObject;
 			p.readButton = Button("BtnRead", b, p.OpenBook).gameObject;
 			p.arButton = Button("BtnAr", b, p.OpenBook).gameObject;
+			p.shareToPrint = p.gameObject.AddComponent<ShareImage>();
+			Button("BtnShare", p.arButton.transform, p.ShareColoring);
 			p.continueButton = Button("BtnContinue", b, p.Download).gameObject;
 			p.progressGo = Node("Progress", c);
 			p.progressSlider = Add<Slider>("Slider", p.progressGo.transform);
@@ -150,8 +177,8 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The coin shop: one PurchasableItem per consumable in-app of the catalogue (both A/B ids
-		/// are the catalogue id), and its banner.
+		/// The coin shop and its banner; CatalogueItems adds one PurchasableItem per consumable
+		/// in-app of the catalogue (both A/B ids are the catalogue id).
 		/// </summary>
 		static BuyCoinsPopup CoinsPopup(Transform popups)
 		{
@@ -161,17 +188,6 @@ namespace Start
 			p.background = Node("Background", p.rectWindow);
 			p.banner = BannerView("Banner", p.rectWindow, Banner.BannerPlacement.BuyCoins);
 			p.banner.gameObject.AddComponent<Button>().onClick.AddListener(p.BannerClick);
-			p.purchasableItems = ScenesManager.instance.data.inApps.Values.Where(i => i.type == "consumable").OrderBy(i => i.coins).Select(i =>
-			{
-				var item = Add<PurchasableItem>("Pack-" + i.id, p.rectWindow);
-				item.inapID = item.inapID_b = i.id;
-				item.goPopular = Node("Popular", item.transform);
-				item.goProfitably = Node("Profitably", item.transform);
-				item.coinsText = Label("Coins", item.transform);
-				item.priceText = Label("Price", item.transform);
-				item.gameObject.AddComponent<Button>().onClick.AddListener(item.BuyCoins);
-				return item;
-			}).ToArray();
 			return p;
 		}
 
@@ -226,6 +242,7 @@ namespace Start
 		{
 			var button = Add<Button>(name, parent);
 			if (onClick != null) button.onClick.AddListener(onClick);
+			button.gameObject.AddComponent<global::BookStore.Misc.ButtonSound>().audioClip = PlayerScene.Clip("click");
 			return button;
 		}
 

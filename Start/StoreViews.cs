@@ -13,8 +13,8 @@ namespace Start
 {
 	/// <summary>
 	/// The store's views beside the shelves: sign-in in Settings with the volumes and the site
-	/// link, the shelf banner, the glow of the AR camera button (StoreArCamera.cs makes the
-	/// button), and the error terms of the account calls. The AR category prefab gets the AR book.
+	/// link, the shelf banner and the glow of the AR camera button (StoreArCamera.cs makes the
+	/// button). The AR category prefab gets the AR book.
 	/// </summary>
 	public static partial class StoreScene
 	{
@@ -30,8 +30,6 @@ namespace Start
 			Volume("SoundVolume", list, Preferences.instance.SoundFXVolume, v => Preferences.instance.SoundFXVolume = v);
 			Button("BtnSite", list, () => settings.OpenURL(SiteUrl));
 			settings.banner.gameObject.AddComponent<SettingsBanner>().glow = Add<Image>("Glow", settings.banner.transform);
-			s.windows.errorTerms = s.windows.errorTerms.Concat(new[] { "email_exists", "user_not_found", "wrong_password" }
-				.Select(e => new WindowsController.ErrorTerm { findText = e, term = e })).ToArray();
 
 			var space = Add<BannerLayoutElement>("Banners", s.books.contentContainer);
 			space.scrollContent = (RectTransform)s.books.contentContainer;

@@ -106,7 +106,7 @@ public class LocalNotificationsManager : MonoBehaviour
             GetManager().SetBadge(0);
         }
     }
-    void GotoPause(bool pause)
+    void OnApplicationPause(bool pause)
     {
         // Backgrounding schedules the reminders; returning clears them and the badge.
         if (pause)

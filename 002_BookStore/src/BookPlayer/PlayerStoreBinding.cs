@@ -179,14 +179,18 @@ namespace BookPlayer
 		void OnEnable()
 		{
 			OnStoreVolumeChange();
+			BookStore.Preferences.instance.onAudioVolumeChange += OnStoreVolumeChange;
 		}
 
 		void OnDisable()
 		{
+			BookStore.Preferences.instance.onAudioVolumeChange -= OnStoreVolumeChange;
 		}
 
 		private void OnStoreVolumeChange()
 		{
+			SoundFXVolume = BookStore.Preferences.instance.SoundFXVolume;
+			MusicVolume = BookStore.Preferences.instance.MusicVolume;
 		}
     }
 }

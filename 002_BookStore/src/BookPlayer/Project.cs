@@ -75,7 +75,9 @@ namespace BookPlayer
 		}
 
 		/// <summary>
-		/// Rebuilds pages from the enabled scenes, the reading mode and the rating.
+		/// Rebuilds pages from the enabled scenes, the reading mode and the rating. The player's
+		/// state keeps the ids of the enabled scenes as "pages" (Player.Load restores them) and the
+		/// shown page's index in the new list.
 		/// </summary>
 		public void UpdatePages()
 		{
@@ -83,6 +85,10 @@ namespace BookPlayer
 			pages = Array.FindAll(scenes, s => s.isEnabled
 				&& (s.type == Scene.Type.Scene2D || s.type == Scene.Type.Scene3D || (s.type == Scene.Type.ReadPage && player.readMyself))
 				&& (s.filter != Scene.Filter.RateBefore || !rated) && (s.filter != Scene.Filter.RateAfter || rated));
+			player.state["pages"] = Array.ConvertAll(Array.FindAll(scenes, s => s.isEnabled), s => s.id);
+			int index = Array.IndexOf(pages, player.GetCurrentScene());
+			if (index >= 0)
+				player.state["current-page-index"] = index;
 		}
 	}
 }

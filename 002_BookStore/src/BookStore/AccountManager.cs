@@ -174,6 +174,7 @@ namespace BookStore
 			// The server assigns no A/B group: the account keeps its own ("a" until set), stored
 			// once so that the group is reported.
 			userPreferences.InAppAbTest = userPreferences.InAppAbTest;
+			AppVersions.instance.SetVersions(account["app_versions"] as ArrayList);
 			userPreferences.NeedToUpdateApp = AppVersions.CurrentAppVersion < AppVersions.instance.GetMinVersion();
 			userPreferences.Coins = account.GetInt("coins", 0);
 		}

@@ -35,7 +35,7 @@ namespace BookStore
 		{
 			get
 			{
-				return Prefs.Get<string>("language", ScenesManager.instance.defaultLanguage.ToString());
+				return string.IsNullOrEmpty(curLanguage) ? ScenesManager.instance.defaultLanguage.ToString() : curLanguage;
 			}
 			set
 			{
