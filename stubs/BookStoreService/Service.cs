@@ -13,7 +13,9 @@
 //   /store/data.bor                           the catalogue (data/catalogue.json) in BOR
 //   /store/covers/<lang>/<key>[@2x].jpg       64x64 (128x128) placeholder JPEG
 //   /store/screens/<lang>/<key>-<i>[@2x].jpg  128x72 (256x144) placeholder JPEG, i < screens_count
-//   /store/books/<token>/[<prefix>-]<lang>-lowres.zip   the book's zip; <token> comes from books/link
+//   /store/books/<token>/[<prefix>-]<lang>-lowres.zip   the book's zip; <token> comes from books/link.
+//                                             A book is converted from data/books/<key>, or from the
+//                                             folder that the catalogue's "book_sources" names for it
 //   /adv/m4_ar/BannerConfig.plist             XML plist made from data/banners.json
 //   /adv/m4_ar/<id>/<imageNormal>[@2x].png    128x64 (256x128) placeholder PNG
 //
@@ -24,8 +26,10 @@
 // Every method except user/device needs the header "Authorization: Bearer <user_key>", the key
 // that user/device, user/signup or user/signin returned. Times are Unix seconds (UTC).
 //
-//   user/device   {device_id}          -> account: {user_key, user_id, email, signed_in, coins}
+//   user/device   {device_id}          -> account: {user_key, user_id, email, signed_in, coins, app_versions}
 //                 restores the account last used on that device, or creates one (0 coins).
+//                 app_versions: the catalogue's "app_versions", [{platform, version}], the lowest
+//                 app version accepted on each platform (AppVersion entries).
 //   user/info     {}                   -> account
 //   user/signup   {email, password}    -> account. Gives the caller's account this e-mail and
 //                 password; a caller that already has an e-mail gets a new account. E-mail in use: -32010.
@@ -136,7 +140,7 @@ namespace BookStoreService
                     if (!books.ContainsKey(key)) books[key] = book;
                 }
             foreach (string key in books.Keys)
-                zips[key] = Content.Zip(Path.Combine(dataDir, "books", key), key);
+                zips[key] = Content.Zip(Path.Combine(dataDir, "books", (string)catalogue["book_sources"]?[key] ?? key), key);
             JsonNode banners = JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, "banners.json")));
             bannerPlist = Content.Plist(banners);
             foreach (var list in banners.AsObject())
@@ -346,9 +350,10 @@ namespace BookStoreService
             return u;
         }
 
-        static JsonObject Account(User u)
+        JsonObject Account(User u)
         {
-            return new JsonObject { ["user_key"] = u.Key, ["user_id"] = u.Id, ["email"] = u.Email, ["signed_in"] = u.Email != null, ["coins"] = u.Coins };
+            return new JsonObject { ["user_key"] = u.Key, ["user_id"] = u.Id, ["email"] = u.Email, ["signed_in"] = u.Email != null, ["coins"] = u.Coins,
+                ["app_versions"] = catalogue["app_versions"]?.DeepClone() };
         }
 
         // The mean of all users' rates of a book (0 when none).
