@@ -132,16 +132,23 @@ namespace BookStore.Tests
         }
 
         [Fact]
-        public void UITextStateRelaysExpandCollapseAndTheAnimationsEnd()
+        public void UITextStateStopsTheMoveOnExpandAndPlaysTheTimelinesOnCollapse()
         {
-            Open(0);
-            var text = Get<Node>(402).GetComponent<BookPlayer.Components.UITextComponent>();
-            var log = Watch(Get<UITextStateAction>(4166), "Expanded", "Collapsed", "Complete");
-            text.IsExpanded = true;
-            EngineLoop.Step(3);
-            text.IsExpanded = false;
-            EngineLoop.Step(3);
-            Assert.Equal(new[] { "Expanded", "Complete", "Collapsed", "Complete" }, log);
+            Open(1);
+            Node box = Get<Node>(5104);
+            var swf = Get<Node>(5911).GetComponent<BookPlayer.Components.TimelineComponent>();
+            EngineLoop.StepSeconds(0.5f);
+            Assert.NotEqual(new Vector3(-20, -5, 0), box.transform.localPosition);
+            PointerInput.Click(Get<Node>(5902).gameObject);
+            EngineLoop.StepSeconds(0.3f);
+            Assert.Equal(new Vector3(-20, -5, 0), box.transform.localPosition);
+            Assert.Equal(0, Get<Node>(5910).transform.localPosition.x);
+            Assert.Equal(-1, swf.CurrentFrame);
+
+            PointerInput.Click(Get<Node>(5903).gameObject);
+            EngineLoop.StepSeconds(0.3f);
+            Assert.Equal(1, swf.CurrentFrame);
+            Assert.True(Get<Node>(5910).transform.localPosition.x > 0);
         }
 
         static PointerEventData At(Scene page, GameObject go, Vector3 world)
@@ -156,7 +163,7 @@ namespace BookStore.Tests
             };
         }
 
-        static void Drag(Scene page, GameObject go, Vector3 to)
+        internal static void Drag(Scene page, GameObject go, Vector3 to)
         {
             PointerInput.Down(go, At(page, go, go.transform.position));
             PointerInput.BeginDrag(go, At(page, go, go.transform.position));

@@ -28,6 +28,9 @@ namespace BookStore.Tests
             BookStoreService.BookConverter.Build(Path.Combine(AppContext.BaseDirectory, "data", "books", "1001"), book);
             EngineLoop.Build(() =>
             {
+                // The store's objects that the player's binding reads: the saved volumes.
+                new GameObject("Preferences").AddComponent<Preferences>();
+                new GameObject("BooksDownloadManager").AddComponent<BooksDownloadManager>();
                 new GameObject("EventSystem").AddComponent<EventSystem>();
                 var go = new GameObject("Player");
                 player = go.AddComponent<Player>();

@@ -6,6 +6,7 @@ using BookStore.Structure;
 using Start;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using static BookStore.Tests.BookPages;
 using StoreAssets = BookStore.AssetsManager;
@@ -13,10 +14,10 @@ using StoreAssets = BookStore.AssetsManager;
 namespace BookStore.Tests
 {
     /// <summary>
-    /// The player jobs: the sample book 1001 downloaded through the store's own download path and
+    /// The player jobs: the sample books downloaded through the store's own download path and
     /// opened through ScenesManager, as the store's read button does.
     /// </summary>
-    public class PlayerTests : AppTest
+    public class PlayerTests : StoreTest
     {
         ScenesManager scenes;
 
@@ -28,6 +29,11 @@ namespace BookStore.Tests
         Book OpenBook()
         {
             scenes = BootToStore();
+            return ReadBook();
+        }
+
+        Book ReadBook()
+        {
             WaitStore();
             Book book = Book1001;
             PlayerScene.Open("1001");
@@ -166,27 +172,46 @@ namespace BookStore.Tests
         }
 
         [Fact]
-        public void APaidPageStaysClosedUntilTheBookIsPurchased()
+        public void ATrialStopsAtItsPaidPageUntilItsFullVersionIsBoughtWithCoins()
         {
-            Book book = ReadToPage(1);
-            // This test's catalogue: the book is sold, not free.
-            book.isFree = false;
-            UserPreferences.instance.bookPrefs.Set("book-is-free-1001", false);
-            PlayerStoreBinding.PurchaseType? asked = null;
-            P.playerStoreBinding.onPurchaseBook += (type, done) => asked = type;
-
+            OpenStore();
+            scenes = ScenesManager.instance;
+            PlayerScene.Open("1006");
+            Assert.True(EngineLoop.StepUntil(() => P != null && P.Loaded && P.projectId == "1006", 30, true));
+            WaitOpen();
+            Click("main_menu", "read");
             Click("hud", "next");
-            Assert.Equal("page2", Current());
+            Click("hud", "next");
+            Assert.Equal("moon", Current());
             Assert.Equal("purchase_popup", NameOf(P.GetCurrentPopup()));
+            // The in-app store answers unpaid.
             Click("purchase_popup", "coins");
-            Assert.Equal(PlayerStoreBinding.PurchaseType.Coins, asked);
             Assert.Null(P.GetCurrentPopup());
-            Assert.Equal("page2", Current());
-            Assert.False(book.IsPurchased);
+            Assert.Equal("moon", Current());
 
-            book.IsPurchased = true;
+            // The first return to the store credits the install bonus: the full version's price.
+            PointerInput.Click(Node("hud", "exit").gameObject);
+            WaitStore();
+            Assert.True(EngineLoop.StepUntil(() => BookStore.instance.booksM4View.coinsText.text == "50", 5));
+            EngineLoop.StepSeconds(1);
+            Book full = Cover("1002").bookData;
+            Click(OpenPopup("1002"), "BtnBuy");
+            Assert.True(EngineLoop.StepUntil(() => full.IsPurchased, 5));
+            Assert.Equal(0, Account().Coins);
+            // Bought, the full version downloads and opens.
+            Assert.True(EngineLoop.StepUntil(() => P != null && P.Loaded && P.projectId == "1002", 30, true));
+            WaitOpen();
+            PointerInput.Click(Node("hud", "exit").gameObject);
+            WaitStore();
+
+            // A downloaded book opens from its cover, at the page where it was left.
+            PointerInput.Click(Cover("1006").gameObject);
+            Assert.True(EngineLoop.StepUntil(() => P != null && P.Loaded && P.projectId == "1006", 10));
+            WaitOpen();
+            Assert.Equal("moon", Current());
             Click("hud", "next");
-            Assert.Equal("page3", Current());
+            Assert.Null(P.GetCurrentPopup());
+            Assert.Equal("stars", Current());
         }
 
         [Fact]
@@ -231,6 +256,66 @@ namespace BookStore.Tests
             WaitStore();
             Assert.Null(P.project);
             Assert.True(Sent("back/click"));
+        }
+
+        [Fact]
+        public void PagesAScenarioLeavesSurviveExitAndReopen()
+        {
+            Book book = ReadToPage(2);
+            InputActionTests.Drag(P.GetCurrentScene(), Node("page3", "a-block").gameObject, Node("page3", "a-drop").transform.position);
+            Assert.Equal(new[] { "page1", "page3" }, P.project.pages.Select(NameOf));
+            PointerInput.Click(Node("hud", "exit").gameObject);
+            WaitStore();
+
+            Open(book);
+            Assert.Equal("page3", Current());
+            Assert.Equal(new[] { "page1", "page3" }, P.project.pages.Select(NameOf));
+            Click("hud", "prev");
+            Assert.Equal("page1", Current());
+        }
+
+        [Fact]
+        public void TheRateButtonShowsTheGateAndOnlyTheRightAnswerOpensTheStorePage()
+        {
+            OpenBook();
+            PointerInput.Click(Node("main_menu", "c-rate").gameObject);
+            AnswerGate(false);
+            Assert.Empty(Application.OpenedURLs);
+            Assert.False(Preferences.instance.RateUs);
+            EngineLoop.StepSeconds(1);
+            PointerInput.Click(Node("main_menu", "c-rate").gameObject);
+            AnswerGate(true);
+            Assert.Equal(new[] { "https://bookstore-service.example/s/gizdm?lang=ru" }, Application.OpenedURLs);
+            Assert.True(Preferences.instance.RateUs);
+        }
+
+        [Fact]
+        public void TheBookAndTheStoreButtonsPlayAtTheVolumesSetInSettings()
+        {
+            BooksM4 books = OpenStore();
+            scenes = ScenesManager.instance;
+            SettingsView settings = OpenSettings(books);
+            settings.GetComponentsInChildren<Slider>().First(s => s.name == "MusicVolume").value = 0.25f;
+            settings.GetComponentsInChildren<Slider>().First(s => s.name == "SoundVolume").value = 0.5f;
+            Click(books.topSettings, "BtnBack");
+            AudioSource click = books.topSettings.GetComponentInChildren<AudioSource>();
+            Assert.True(click.isPlaying);
+            Assert.Equal(0.5f, click.volume);
+
+            ReadBook();
+            Assert.Equal(new[] { 0.25f, 0.5f }, new[] { P.audioManager.MusicVolume, P.audioManager.SoundFXVolume });
+            PointerInput.Click(Node("main_menu", "read").gameObject);
+            var narration = Node("page1", "narration").GetComponent<BookPlayer.Components.AudioComponent>().audioSource;
+            Assert.True(EngineLoop.StepUntil(() => narration.isPlaying, 5));
+            Assert.InRange(narration.volume, 0.45f, 0.5f);
+            StepIdle();
+            PointerInput.Click(Node("page1", "a-star").gameObject);
+            Assert.Equal(0.5f, P.GetCurrentScene().GetComponentsInChildren<AudioSource>().Single(a => a.name == "audio" && a.isPlaying).volume);
+            // The book's buttons scale the binding's sound volume by the player's own.
+            PointerInput.Click(Node("hud", "next").gameObject);
+            AudioSource hudClick = P.GetComponents<AudioSource>().Single(a => a.clip == P.clickSound);
+            Assert.True(hudClick.isPlaying);
+            Assert.Equal(0.25f, hudClick.volume);
         }
 
         [Fact]

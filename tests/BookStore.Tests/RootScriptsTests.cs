@@ -12,7 +12,7 @@ using Xunit;
 
 namespace BookStore.Tests
 {
-    /// <summary>The misc root scripts: loading animation, frame animators, coloring share, language, notifications, mail, plugin pieces.</summary>
+    /// <summary>The misc root scripts: loading animation, frame animators, language, reminders, mail, plugin pieces.</summary>
     public class RootScriptsTests : AppTest
     {
         readonly string resources = Resources.rootPath;
@@ -124,38 +124,6 @@ namespace BookStore.Tests
         }
 
         [Fact]
-        public void ShareColoringSharesTheColoringImageWrittenFromTheBook()
-        {
-            ScenesManager scenes = BootToStore();
-            var book = scenes.data.CurrentLanguageData.books.First(b => b.key == "1003");
-            string bookPath = AssetsManager.instance.GetBookPath(book);
-            WritePng(Path.Combine(bookPath, "p1-ar-paint.png"), 6, 4);
-            var index = new Hashtable { { "files", new ArrayList { "p1.png", "p1-ar-paint.png" } } };
-            File.WriteAllBytes(Path.Combine(bookPath, "out.datalzf"), BookStoreService.BookConverter.Lzf(BookStoreService.Bor.Encode(index)));
-
-            var windows = Add<WindowsController>("Windows");
-            var gate = windows.parentGate = Add<ParentGate>("ParentGate", windows.transform, false);
-            gate.fadeScreen = Add<CanvasGroup>("Fade", gate.transform);
-            gate.content = Add<CanvasGroup>("Content", gate.transform);
-            gate.questionText = Add<Text>("Question", gate.content.transform);
-            gate.answerField = Add<InputField>("Answer", gate.content.transform);
-            var popup = Add<BuyBookPopupM4>("BuyBookPopup");
-            popup.shareToPrint = popup.gameObject.AddComponent<ShareImage>();
-            typeof(BuyBookPopupM4).GetField("bookData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(popup, book);
-
-            popup.ShareColoring();
-            int[] ab = gate.questionText.text.Split(" x =?".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
-            gate.answerField.text = (ab[0] * ab[1]).ToString();
-            gate.BtnOkClick();
-            string mask = Application.persistentDataPath + "/mask_1003.png";
-            Assert.Equal(new[] { mask }, ShareImage.Shared);
-            var written = new Texture2D(1, 1);
-            Assert.True(written.LoadImage(File.ReadAllBytes(mask)));
-            Assert.Equal(6, written.width);
-            Assert.Equal(4, written.height);
-        }
-
-        [Fact]
         public void LocalizedObjectsAndFontsFollowTheLanguage()
         {
             Boot();
@@ -176,14 +144,16 @@ namespace BookStore.Tests
         }
 
         [Fact]
-        public void LocalNotificationsManagerInitialisesAndClears()
+        public void LeavingTheAppSchedulesThreeRemindersAndComingBackClearsThem()
         {
+            // A reminder of the last run is cleared at start.
             var manager = UTNotifications.Manager.Instance;
             manager.ScheduleNotification(DateTime.Now.AddHours(1), "t", "x", 1, null, null, 1);
-            manager.SetBadge(1);
-            Add<LocalNotificationsManager>("LocalNotificationsManager");
-            EngineLoop.Step();
-            Assert.True(manager.NotificationsEnabled());
+            BootToStore();
+            Assert.Empty(manager.Scheduled);
+            EngineLoop.SendApplicationPause(true);
+            Assert.Equal(new[] { 24, 48, 72 }, manager.Scheduled.OrderBy(id => id));
+            EngineLoop.SendApplicationPause(false);
             Assert.Empty(manager.Scheduled);
             Assert.Equal(0, manager.Badge);
         }

@@ -6,6 +6,7 @@ using BookStore.EVMETOR;
 using BookStore.Structure;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Start;
 using UnityEngine.UI;
 using Xunit;
 
@@ -104,10 +105,6 @@ namespace BookStore.Tests
             Assert.Equal(128, popup.screensTransform.GetComponentInChildren<RawImage>().texture.width);
             Assert.Equal("BtnBuy", Shown(popup));
 
-            paid.IsPurchased = true;
-            OpenPopup("1002");
-            Assert.Equal("BtnDownload", Shown(popup));
-
             OpenPopup("1003");
             Assert.Equal("BtnDownload", Shown(popup));
             Click(popup, "BtnDownload");
@@ -116,7 +113,7 @@ namespace BookStore.Tests
         }
 
         [Fact]
-        public void ChoosingAnotherLanguageSwitchesTermsAndShelves()
+        public void ChoosingAnotherLanguageSwitchesTermsAndShelvesUntilTheNextStart()
         {
             BooksM4 books = OpenStore();
             Click(books.topMenu, "BtnLanguage");
@@ -129,6 +126,40 @@ namespace BookStore.Tests
             Language en = ScenesManager.instance.data.CurrentLanguageData;
             Assert.Equal(en.books.Select(b => b.title).OrderBy(t => t), Covers().Select(c => c.bookData.title).Distinct().OrderBy(t => t));
             Assert.True(EngineLoop.StepUntil(() => Covers().All(c => c.coverImage.texture != null), 5));
+
+            // The app starts again in its default language, terms and shelves alike.
+            EngineLoop.Reset();
+            books = OpenStore();
+            Assert.Equal("ru", UserPreferences.instance.Language);
+            Assert.Equal("Да", T("alert_btn_yes"));
+            Language ru = ScenesManager.instance.data.CurrentLanguageData;
+            Assert.Equal(ru.books.Select(b => b.title).OrderBy(t => t), Covers().Select(c => c.bookData.title).Distinct().OrderBy(t => t));
+        }
+
+        [Fact]
+        public void ADownloadedColouringBookSharesItsColouringThroughTheGate()
+        {
+            OpenStore();
+            // Downloaded and coloured, as the popup's colour button opens it.
+            PlayerScene.Open("1003");
+            GameObject loading = ScenesManager.instance.loadingScreen.gameObject;
+            Assert.True(EngineLoop.StepUntil(() => BookPlayer.Player.instance != null && BookPlayer.Player.instance.augmentedReality != null && !loading.activeSelf, 30, true));
+            Input.PressKey(KeyCode.Escape);
+            Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !loading.activeSelf, 15));
+            BuyBookPopupM4 popup = OpenPopup("1003");
+            Click(popup, "BtnShare");
+            AnswerGate(false);
+            Assert.Empty(ShareImage.Shared);
+            EngineLoop.StepSeconds(1);
+            Click(popup, "BtnShare");
+            AnswerGate(true);
+            string mask = Application.persistentDataPath + "/mask_1003.png";
+            Assert.Equal(new[] { mask }, ShareImage.Shared);
+            var written = new Texture2D(1, 1);
+            Assert.True(written.LoadImage(File.ReadAllBytes(mask)));
+            var painted = new Texture2D(1, 1);
+            painted.LoadImage(File.ReadAllBytes(Path.Combine(AssetsManager.instance.GetBookPath(Cover("1003").bookData), "400-ar-paint.png")));
+            Assert.Equal(new[] { painted.width, painted.height }, new[] { written.width, written.height });
         }
 
         [Fact]

@@ -150,7 +150,7 @@ namespace BookStore.Tests
             BookStoreService.User user = Account();
             BannerLoader loader = ScenesManager.instance.bannerLoader;
             Assert.Equal(new[] { "login" }, loader.listSettigs.Select(c => c.Id));
-            Assert.Equal(new[] { "rate" }, loader.listBuyCoins.Select(c => c.Id));
+            Assert.Equal(new[] { "rate", "login" }, loader.listBuyCoins.Select(c => c.Id));
             Assert.Equal(new[] { "rate", "login" }, loader.listShelf.Select(c => c.Id));
             Click(books.topMenu, "BtnCoins");
             Banner shop = Windows.buyCoinsPopup.banner;
@@ -173,6 +173,10 @@ namespace BookStore.Tests
             Assert.Equal("30", Windows.coinsAward.lblTitle.text);
             Assert.Equal(30, user.Coins);
             Click(Windows.coinsAward, "BtnOk");
+            Click(books.topMenu, "BtnCoins");
+            Assert.True(EngineLoop.StepUntil(() => shop.imgNormal.texture != null, 5));
+            Assert.Equal(Banner.BannerType.Login, shop.curentBannerType);
+            Click(Windows.buyCoinsPopup, "BtnClose");
 
             // Shown again (as when the store opens again), the shelf offers the sign-in bonus.
             shelf.gameObject.SetActive(false);

@@ -88,7 +88,7 @@ namespace BookStore.Tests
                 Assert.Equal(view, camera.cameraView);
             }
             // Next: the right page turns over to the left; back: the left page turns over to the right.
-            Turn("next", FlipBook.Cover.FlipSide.right2left, "moon", 1f, CameraView.Top);
+            Turn("next", FlipBook.Cover.FlipSide.right2left, "moon", 0.5f, CameraView.Top);
             Turn("prev", FlipBook.Cover.FlipSide.left2right, "rocket", 0f, CameraView.Front);
 
             // Main menu: the cover closes.
