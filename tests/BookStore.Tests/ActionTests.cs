@@ -134,11 +134,13 @@ namespace BookStore.Tests
         [Fact]
         public void UITextStateStopsTheMoveOnExpandAndPlaysTheTimelinesOnCollapse()
         {
-            Open(1);
+            Load("en", 1);
             Node box = Get<Node>(5104);
             var swf = Get<Node>(5911).GetComponent<BookPlayer.Components.TimelineComponent>();
             EngineLoop.StepSeconds(0.5f);
             Assert.NotEqual(new Vector3(-20, -5, 0), box.transform.localPosition);
+            // Expanded, the text stops the box's move, which puts the box back; collapsed, it plays
+            // the timeline and the swf nodes.
             PointerInput.Click(Get<Node>(5902).gameObject);
             EngineLoop.StepSeconds(0.3f);
             Assert.Equal(new Vector3(-20, -5, 0), box.transform.localPosition);
