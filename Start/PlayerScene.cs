@@ -68,8 +68,8 @@ namespace Start
 
 		/// <summary>
 		/// Opens a catalogue book as the store does (Program's --open): downloads it through
-		/// BooksDownloadManager when it is not on disk (native download off, as on a desktop), then
-		/// ScenesManager.SwitchToPlayer, which the book popup's read button calls.
+		/// BooksDownloadManager when it is not on disk, as the book popup's download button does (with
+		/// Settings' choice of downloader), then ScenesManager.SwitchToPlayer, which the read button calls.
 		/// </summary>
 		public static void Open(string key)
 		{
@@ -80,7 +80,6 @@ namespace Start
 				scenes.SwitchToPlayer(book);
 				return;
 			}
-			Preferences.instance.AndroidNativeDownload = false;
 			System.Action<Book> opened = null;
 			opened = b =>
 			{

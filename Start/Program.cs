@@ -22,6 +22,7 @@ namespace Start
 				if (args[i] == "--url") url = args[i + 1].TrimEnd('/');
 				else if (args[i] == "--data") root = args[i + 1];
 				else if (args[i] == "--open") open = args[i + 1];
+				else if (args[i] == "--referrer") AndroidJavaClass.InstallReferrer = args[i + 1];
 			}
 			Application.SetDataRoot(root);
 			I2.Loc.LocalizationManager.TermTablePath = Path.Combine(AppContext.BaseDirectory, "I2Terms.tsv");

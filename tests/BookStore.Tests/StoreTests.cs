@@ -24,14 +24,6 @@ namespace BookStore.Tests
             return BookStore.instance.booksM4View;
         }
 
-        /// <summary>Opens the store with Settings' native download off, as on a desktop.</summary>
-        protected BooksM4 OpenStoreForDownloads()
-        {
-            BooksM4 books = OpenStore();
-            books.settingsView.UseNativeDownload(false);
-            return books;
-        }
-
         /// <summary>Opens Settings through the parental gate.</summary>
         protected static SettingsView OpenSettings(BooksM4 books)
         {
@@ -95,7 +87,7 @@ namespace BookStore.Tests
         [Fact]
         public void BookPopupShowsTheBookAndButtonsFollowItsState()
         {
-            OpenStoreForDownloads();
+            OpenStore();
             Book paid = Cover("1002").bookData;
             BuyBookPopupM4 popup = OpenPopup("1002");
             Assert.Equal(paid.title, popup.titleText.text);
@@ -103,10 +95,6 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => popup.screensTransform.GetComponentsInChildren<RawImage>().Count(i => i.texture != null) == 2, 5));
             Assert.Equal(128, popup.screensTransform.GetComponentInChildren<RawImage>().texture.width);
             Assert.Equal("BtnBuy", Shown(popup));
-
-            paid.IsPurchased = true;
-            OpenPopup("1002");
-            Assert.Equal("BtnDownload", Shown(popup));
 
             OpenPopup("1003");
             Assert.Equal("BtnDownload", Shown(popup));

@@ -79,26 +79,52 @@ namespace BookStore.Tests
             settings.GetComponentsInChildren<Slider>().First(s => s.name == "SoundVolume").value = 0.5f;
             Assert.Equal(0.25f, Preferences.instance.MusicVolume);
             Assert.Equal(0.5f, Prefs.Get<float>("sfx_volume", 1f));
-            // The storage toggles show on Android only; here the panel's handlers are called.
-            Assert.False(settings.useNativeDownload.gameObject.activeSelf);
-            settings.UseNativeDownload(false);
-            Assert.False(Prefs.Get<bool>("android_native_download", true));
+            // On the phone both storage switches show, with the stored choices.
+            Assert.True(settings.useNativeDownload.gameObject.activeSelf && settings.useNativeDownload.isOn);
+            Assert.True(settings.useExternalStorageToggle.gameObject.activeSelf && !settings.useExternalStorageToggle.isOn);
+            CloseSettings(books);
 
-            Book book = Cover("1001").bookData;
-            BooksDownloadManager.instance.DownloadBook(book);
-            Assert.True(EngineLoop.StepUntil(() => AssetsManager.instance.IsBookDownloaded(book), 20, true));
+            // The memory card takes the downloaded book, then the next download; the phone's memory takes both back.
+            Book farm = Cover("1003").bookData, fox = Cover("1001").bookData;
+            BuyBookPopupM4 popup = OpenPopup("1003");
+            Click(popup, "BtnDownload");
+            Click(popup, "BtnClose");
+            Assert.True(EngineLoop.StepUntil(() => AssetsManager.instance.IsBookDownloaded(farm) && !BooksDownloadManager.instance.InDownloadQueue(farm), 10));
             string[] paths = DiskUtils2.GetFilesPaths();
+            UseMemoryCard(books, paths, farm);
+            popup = OpenPopup("1001");
+            Click(popup, "BtnDownload");
+            Click(popup, "BtnClose");
+            Assert.True(EngineLoop.StepUntil(() => AssetsManager.instance.IsBookDownloaded(fox) && !BooksDownloadManager.instance.InDownloadQueue(fox), 10));
+            Assert.StartsWith(paths[1], AssetsManager.instance.GetBookPath(fox));
+            UseMemoryCard(books, paths, farm, fox);
+        }
+
+        /// <summary>Taps the memory-card switch in Settings and checks that the books moved.</summary>
+        static void UseMemoryCard(BooksM4 books, string[] paths, params Book[] moved)
+        {
+            SettingsView settings = OpenSettings(books);
+            bool card = !settings.useExternalStorageToggle.isOn;
+            Click(settings, "ExternalStorage");
             var processing = ScenesManager.instance.processingScreen;
-            foreach (bool external in new[] { true, false })
+            Assert.True(processing.gameObject.activeSelf);
+            Assert.True(EngineLoop.StepUntil(() => !processing.gameObject.activeSelf, 10, true));
+            foreach (Book book in moved)
             {
-                settings.UseExternalStorageChange(external);
-                Assert.True(processing.gameObject.activeSelf);
-                Assert.True(EngineLoop.StepUntil(() => !processing.gameObject.activeSelf, 10, true));
                 string path = AssetsManager.instance.GetBookPath(book);
-                Assert.StartsWith(paths[external ? 1 : 0], path);
-                Assert.False(Directory.Exists(path.Replace(paths[external ? 1 : 0], paths[external ? 0 : 1])));
+                Assert.StartsWith(paths[card ? 1 : 0], path);
+                Assert.False(Directory.Exists(path.Replace(paths[card ? 1 : 0], paths[card ? 0 : 1])));
                 Assert.True(AssetsManager.instance.IsBookDownloaded(book));
             }
+            CloseSettings(books);
+        }
+
+        /// <summary>Leaves Settings once its slide in has ended, and waits for the slide out.</summary>
+        static void CloseSettings(BooksM4 books)
+        {
+            EngineLoop.StepSeconds(1);
+            Click(books.topSettings, "BtnBack");
+            EngineLoop.StepSeconds(1);
         }
 
         [Fact]

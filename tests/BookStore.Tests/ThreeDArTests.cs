@@ -19,7 +19,7 @@ namespace BookStore.Tests
         /// <summary>Downloads the book from its popup; returns the popup.</summary>
         protected BuyBookPopupM4 Download(string key)
         {
-            OpenStoreForDownloads();
+            OpenStore();
             BuyBookPopupM4 popup = OpenPopup(key);
             Click(popup, "BtnDownload");
             Assert.True(EngineLoop.StepUntil(() => popup.readButton.activeSelf || popup.arButton.activeSelf, 20, true), "not downloaded");

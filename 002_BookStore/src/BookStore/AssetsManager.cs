@@ -83,7 +83,6 @@ namespace BookStore
 
             if (fallbackMutableParams.Get<bool>("cancel") || notEnoughSpace) {
                 _pauseDownloadBook();
-                if (fallbackOnCancel != null) fallbackOnCancel();
                 if (notEnoughSpace) {
                     OnEnoughtSpace(null, null, false);
                 }

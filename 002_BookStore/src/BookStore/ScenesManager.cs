@@ -280,7 +280,7 @@ namespace BookStore
 
 		void Update()
 		{
-			if(Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.LinuxPlayer)
+			if(Application.platform == RuntimePlatform.Android)
 			{
 				if(loading)
 					return;

@@ -1,5 +1,6 @@
 // Stand-in only (no Unity counterpart): the frame loop that plays Unity's player loop. It calls the engine messages
-// (found by reflection, any access, base classes included), runs coroutines, and destroys objects at end of frame.
+// (found by reflection, any access, base classes included), runs coroutines and actions sent from other threads, and
+// destroys objects at end of frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,6 +29,11 @@ namespace UnityEngine
         static List<Object> s_Destroy = new List<Object>();
         static int s_Phase; // 0 idle, 1 fixed, 2 update, 3 late, 4 end of frame
         static bool s_RealTime;
+        static readonly System.Collections.Concurrent.ConcurrentQueue<Action> s_MainThread = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+
+        /// Runs an action from another thread on the main thread, at the start of the next frame (as a device
+        /// plugin's UnitySendMessage arrives).
+        internal static void RunOnMainThread(Action action) { s_MainThread.Enqueue(action); }
 
         // ---------------- messages ----------------
         static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
@@ -305,13 +311,18 @@ namespace UnityEngine
             s_Live.RemoveAll(c => { bool gone = !c.m_Live || c.m_Destroyed; if (gone) s_LiveSet.Remove(c); return gone; });
         }
 
-        /// Plays one frame: time advances by FrameTime; pending scene loads, WaitForFixedUpdate, Start, Update,
+        /// Plays one frame: time advances by FrameTime; actions sent from other threads, pending scene loads, WaitForFixedUpdate, Start, Update,
         /// coroutines, AfterUpdate, LateUpdate, end-of-frame coroutines, then pending destroys.
         public static void Step()
         {
             Time.Advance(FrameTime);
-            if (!s_RealTime) WWW.WaitForEarlierLoads(TimeSpan.FromSeconds(30));
+            if (!s_RealTime) { WWW.WaitForEarlierLoads(TimeSpan.FromSeconds(30)); AndroidJavaObject.WaitForDevice(TimeSpan.FromSeconds(30)); }
             Input.BeginFrame();
+            Action posted;
+            for (int n = s_MainThread.Count; n > 0 && s_MainThread.TryDequeue(out posted); n--)
+            {
+                try { posted(); } catch (Exception e) { Debug.LogException(e); }
+            }
             SceneManagement.SceneManager.ProcessPending();
             s_Phase = 1; RunCoroutines(1);
             RunStarts();
@@ -386,10 +397,14 @@ namespace UnityEngine
         /// Stand-in only: all live GameObjects (any scene, including DontDestroyOnLoad ones and prefabs).
         public static GameObject[] AllGameObjects() { return s_All.ToArray(); }
 
-        /// Stand-in only: destroys every object immediately and resets time, scenes, input, the OpenURL log and Quit.
+        /// Stand-in only: destroys every object immediately and resets time, scenes, input, the OpenURL log, Quit and the
+        /// device (its downloads and install referrer).
         public static void Reset()
         {
             s_Defer = 0; s_Deferred.Clear();
+            AndroidJavaObject.ResetDevice();
+            Action dropped;
+            while (s_MainThread.TryDequeue(out dropped)) { }
             foreach (var go in s_All.ToArray())
                 if (!go.m_Destroyed && go.m_Transform.m_Parent == null)
                 {

@@ -1,6 +1,6 @@
-// Stand-in for Unity's UnityEngine.Application and RuntimePlatform: a desktop player whose data folders all live
-// under one root that the start chooses (Application.SetDataRoot, stand-in only). OpenURL records and prints the
-// address (Application.OpenedURLs, stand-in only); Quit ends EngineLoop.Run.
+// Stand-in for Unity's UnityEngine.Application and RuntimePlatform: the player of an Android phone (not the editor),
+// whose data folders all live under one root that the start chooses (Application.SetDataRoot, stand-in only). OpenURL
+// records and prints the address (Application.OpenedURLs, stand-in only); Quit ends EngineLoop.Run.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13
+        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11
     }
 
     public static class Application
@@ -38,7 +38,7 @@ namespace UnityEngine
         public static string streamingAssetsPath { get { return Sub("streaming"); } }
 
         public static bool isEditor { get { return false; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static string version { get { return "1.0"; } }
         public static string bundleIdentifier { get { return "com.example.bookstore"; } }
         public static int targetFrameRate { get; set; } = -1;
