@@ -45,7 +45,7 @@
 //                 sooner (a device date ahead), it answers coins_added 0 and credits nothing.
 //                 "register" needs an e-mail. Unknown action: -32020. Not available: -32021.
 //   books/link    {key}                -> {key, link: "/books/<token>/"}; the client downloads
-//                 <store url> + link + "ios-<lang>-lowres.zip". Only for free books, books the
+//                 <store url> + link + "android-<lang>-lowres.zip". Only for free books, books the
 //                 user bought, and temp-free books. Unknown book: -32030. Not open: -32031.
 //   books/rate    {key, rate (int)}    -> {key, rate, user_rate}
 //   books/favorite {key, favorite}     -> {key, favorite}

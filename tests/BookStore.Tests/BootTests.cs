@@ -23,6 +23,13 @@ namespace BookStore.Tests
             get { return DiskUtils2.GetFilesPaths()[0]; }
         }
 
+        /// <summary>The phone's android_id, as its Settings$Secure answers it.</summary>
+        static string AndroidId()
+        {
+            AndroidJavaObject activity = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
+            return new AndroidJavaClass("android.provider.Settings$Secure").CallStatic<string>("getString", activity.Call<AndroidJavaObject>("getContentResolver"), "android_id");
+        }
+
         int LinesWith(string text)
         {
             return Debug.GetRecentLines().Count(l => l.Contains(text));
@@ -54,7 +61,7 @@ namespace BookStore.Tests
         public void BootsOnline()
         {
             // The device's account on the service already took the install bonus (50 coins).
-            string userKey = (string)Rpc("user/device", new JsonObject { ["device_id"] = SystemInfo.deviceUniqueIdentifier })["user_key"];
+            string userKey = (string)Rpc("user/device", new JsonObject { ["device_id"] = AndroidId() })["user_key"];
             Rpc("bonuses/action", new JsonObject { ["platform"] = "desktop", ["action"] = "install", ["time"] = 0 }, userKey);
 
             ScenesManager scenes = BootToStore();
@@ -66,7 +73,7 @@ namespace BookStore.Tests
             Assert.Equal(userKey, UserPreferences.instance.userKey);
             BookStoreService.User user = Account();
             Assert.NotNull(user);
-            Assert.Equal(SystemInfo.deviceUniqueIdentifier, user.Device);
+            Assert.Equal(AndroidId(), user.Device);
             Assert.Equal(50, UserPreferences.instance.Coins);
             BonusManager bonuses = scenes.data.bonusManager;
             Assert.True(EngineLoop.StepUntil(() => bonuses.GetCoins(BonusManager.BonusType.Rate) == 30, 5));
@@ -75,6 +82,21 @@ namespace BookStore.Tests
             // The banner server is the service too.
             Assert.True(EngineLoop.StepUntil(() => scenes.bannerLoader.listShelf.Count == 2, 5));
             Assert.Contains(Debug.GetRecentLines(), l => l.Contains("store scene opened"));
+        }
+
+        [Fact]
+        public void TheAccountKeepsThePhonesAndroidIdAcrossRestarts()
+        {
+            BootToStore();
+            BookStoreService.User user = Account();
+            Assert.Equal(AndroidId(), user.Device);
+            Assert.NotEqual(SystemInfo.deviceUniqueIdentifier, user.Device);
+
+            // The app is closed and started again on the same phone.
+            EngineLoop.Reset();
+            BootToStore();
+            Assert.Same(user, Account());
+            lock (service.State) Assert.Single(service.State.Users);
         }
 
         [Fact]

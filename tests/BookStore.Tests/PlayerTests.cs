@@ -110,11 +110,8 @@ namespace BookStore.Tests
         [Fact]
         public void AFolderWithoutDataOrPagesFailsAndTheStoreReturns()
         {
-            scenes = BootToStore();
-            Preferences.instance.AndroidNativeDownload = false;
-            Book book = Book1001;
-            BooksDownloadManager.instance.DownloadBook(book);
-            Downloaded(book);
+            Book book = OpenBook();
+            PointerInput.Click(Node("hud", "exit").gameObject);
             WaitStore();
             string folder = StoreAssets.instance.GetBookPath(book, string.Empty);
             File.Delete(Path.Combine(folder, "out.data"));
@@ -128,7 +125,7 @@ namespace BookStore.Tests
         void OpenAndFail(Book book, Player.Error error)
         {
             NDebug.debugMode = true;
-            scenes.SwitchToPlayer(book);
+            PlayerScene.Open(book.key);
             Assert.True(EngineLoop.StepUntil(() => Debug.GetRecentLines().Any(l => l.Contains("Player load book error: " + error)), 20));
             Assert.Null(P.project);
             WaitStore();

@@ -244,6 +244,20 @@ namespace BookStore.Tests
             Assert.False(arBook.glow.glowImage.gameObject.activeSelf);
         }
 
+        [Theory]
+        [InlineData("p=213403", true)]
+        [InlineData(null, false)]
+        public void AnInstallReferrerOfThePartnerGivesItsFlowAtFirstStart(string referrer, bool partner)
+        {
+            // What the start's --referrer hands the phone.
+            AndroidJavaClass.InstallReferrer = referrer;
+            OpenStore();
+            ArPartnersManager partners = ArPartnersManager.instance;
+            Assert.Equal(partner ? UserPreferences.CALRELIA_PARTNER_ID : 0, UserPreferences.instance.referrerId);
+            Assert.Equal(partner, partners.arCanvas.activeSelf && partners.partners[0].activeSelf);
+            Assert.Equal(partner, EngineLoop.StepUntil(() => partners.cameraGlow.glowImage.gameObject.activeSelf, 3));
+        }
+
         [Fact]
         public void SigningUpRegistersTheAccountAndRewardsIt()
         {

@@ -9,8 +9,9 @@
 // - com.alsanix.activity.AlsaNixActivity.referrer: the install referrer (AndroidJavaClass.InstallReferrer, stand-in
 //   only, which the start's --referrer sets), empty if none.
 // - com.alsanix.BookLoader.LoadManager(context, objectName), the book downloader: see BookLoader below.
+// - android.location.Location holds the latitude and longitude set on it; java.io.File gives its absolute path.
 // - AndroidJNI.AttachCurrentThread/DetachCurrentThread: Java calls here work from any thread, so both answer JNI_OK.
-// The device has no telephony, camera, notifications screen or other apps. Any other class or method throws
+// The device has no camera, telephony or other apps; its notifications go to the log. Any other class or method throws
 // AndroidJavaException, as a missing Java class or method would.
 using System;
 using System.Collections.Generic;
