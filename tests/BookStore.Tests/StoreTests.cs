@@ -25,14 +25,6 @@ namespace BookStore.Tests
             return BookStore.instance.booksM4View;
         }
 
-        /// <summary>Opens the store with Settings' native download off, as on a desktop.</summary>
-        protected BooksM4 OpenStoreForDownloads()
-        {
-            BooksM4 books = OpenStore();
-            books.settingsView.UseNativeDownload(false);
-            return books;
-        }
-
         /// <summary>Opens Settings through the parental gate.</summary>
         protected static SettingsView OpenSettings(BooksM4 books)
         {
@@ -96,7 +88,7 @@ namespace BookStore.Tests
         [Fact]
         public void BookPopupShowsTheBookAndButtonsFollowItsState()
         {
-            OpenStoreForDownloads();
+            OpenStore();
             Book paid = Cover("1002").bookData;
             BuyBookPopupM4 popup = OpenPopup("1002");
             Assert.Equal(paid.title, popup.titleText.text);
