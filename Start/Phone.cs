@@ -74,7 +74,7 @@ namespace Start
 				return Press(target, null);
 			}
 			PhysicsRaycaster2D eye = shown.Select(g => g.GetComponent<PhysicsRaycaster2D>()).FirstOrDefault(r => r != null && r.isActiveAndEnabled && r.scene == node.scene);
-			if (eye == null)
+			if (eye == null || EventSystem.current == null)
 			{
 				return false;
 			}

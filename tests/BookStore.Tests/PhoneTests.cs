@@ -30,6 +30,14 @@ namespace BookStore.Tests
             Type("tap BtnRead");
             Assert.True(EngineLoop.StepUntil(() => Player != null && Player.Loaded && Idle() && Current() == "main_menu", 30));
 
+            // While the parental gate of the rate button shows, the book takes no tap.
+            Type("tap c-rate");
+            Assert.True(Windows.parentGate.gameObject.activeSelf);
+            EngineLoop.StepSeconds(1);
+            Assert.Equal("tap read: nothing to tap", Phone.Type("tap read"));
+            AnswerGate(false);
+            Assert.True(EngineLoop.StepUntil(() => !Windows.parentGate.gameObject.activeSelf, 3));
+
             // The HUD is not drawn over the main menu: its next button takes no tap.
             Assert.Equal("tap next: nothing to tap", Phone.Type("tap next"));
             Type("tap read");

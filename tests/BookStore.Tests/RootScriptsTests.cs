@@ -16,9 +16,9 @@ namespace BookStore.Tests
             manager.ScheduleNotification(DateTime.Now.AddHours(1), "t", "x", 1, null, null, 1);
             BootToStore();
             Assert.Empty(manager.Scheduled);
-            EngineLoop.SendApplicationPause(true);
+            Assert.Equal("pause", Start.Phone.Type("pause"));
             Assert.Equal(new[] { 24, 48, 72 }, manager.Scheduled.OrderBy(id => id));
-            EngineLoop.SendApplicationPause(false);
+            Assert.Equal("resume", Start.Phone.Type("resume"));
             Assert.Empty(manager.Scheduled);
             Assert.Equal(0, manager.Badge);
         }
