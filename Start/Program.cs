@@ -7,8 +7,8 @@ using UnityEngine;
 namespace Start
 {
 	/// <summary>
-	/// The program: the Unity host's part. Args: --url &lt;service url&gt; [--data &lt;data root&gt;] [--open &lt;book key&gt;].
-	/// The console's lines and [--camera denied] stand in for the phone (see Phone).
+	/// The program: the Unity host's part. Args: --url &lt;service url&gt; [--data &lt;data root&gt;] [--open &lt;book key&gt;]
+	/// [--referrer &lt;install referrer&gt;] [--camera denied]. The console's lines stand in for the phone (see Phone).
 	/// </summary>
 	public static class Program
 	{
