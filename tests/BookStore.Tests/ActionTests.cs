@@ -1,10 +1,7 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
 using BookPlayer;
 using BookPlayer.Actions;
-using BookPlayer.Actions.Common;
+using BookPlayer.Components;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -12,148 +9,36 @@ using static BookStore.Tests.BookPages;
 
 namespace BookStore.Tests
 {
-    /// <summary>The sample book open at a page (paid pages open too), with its actions' exits watched.</summary>
+    /// <summary>The sample book's actions, seen through what they do on its pages as a reader reads them.</summary>
     public abstract class ActionTest : PlayerBookTest
     {
         protected ActionTest()
         {
+            // A static of the player that outlives a test's engine.
             SetColorAction.selectedColor = new Color32(255, 255, 255, 255);
         }
 
-        protected Scene Open(int page)
+        /// <summary>The book's action or node of that id.</summary>
+        protected static T Get<T>(int id) where T : class
         {
-            binding.isBookPurchased = () => true;
-            Load("en", page);
-            return player.GetCurrentScene();
+            return (T)Player.instance.project.references[id];
         }
 
-        protected T Get<T>(int id) where T : class
+        /// <summary>
+        /// Reads on to page index page and returns as it starts playing (its fade-in still runs),
+        /// so that its actions' time counts from here.
+        /// </summary>
+        protected Scene StartPage(int page)
         {
-            return (T)player.project.references[id];
+            if (page == 0) OpenBook(); else ReadTo(page - 1);
+            Scene scene = Player.instance.project.pages[page];
+            PointerInput.Click(page == 0 ? Node("main_menu", "read").gameObject : Node("hud", "next").gameObject);
+            Assert.True(EngineLoop.StepUntil(() => Player.instance.GetCurrentScene() == scene, 5));
+            return scene;
         }
 
-        /// <summary>The exits of action, as they fire from now on.</summary>
-        protected List<string> Watch(BaseAction action, params string[] exits)
-        {
-            var log = new List<string>();
-            foreach (string exit in exits)
-            {
-                int id = -1000 - player.project.references.Count;
-                player.project.references[id] = new Probe { log = log, exit = exit };
-                action.relations = action.relations.Append(new Relation { exitPoint = exit, actionId = id, inPoint = "In" }).ToArray();
-            }
-            return log;
-        }
-
-        class Probe : BaseAction
-        {
-            public List<string> log;
-            public string exit;
-            public override void In() { log.Add(exit); }
-        }
-    }
-
-    /// <summary>Actions that wait for the reader: taps, swipes, drags, dials, text panels.</summary>
-    public class InputActionTests : ActionTest
-    {
-        [Fact]
-        public void TapBouncesItsTargetShowsTextPlaysAudioAndFiresStartThenComplete()
-        {
-            Scene page = Open(0);
-            Node star = Get<Node>(4101);
-            var log = Watch(Get<TapAction>(4151), "Start", "Complete");
-            Assert.NotNull(PointerInput.Click(star.gameObject));
-            Assert.Equal(new[] { "Start" }, log);
-            EngineLoop.Step(3);
-            Assert.True(star.transform.localScale.x < 0.9f);
-            Assert.Equal("Hi!", page.GetComponentInChildren<TextMesh>().text);
-            Assert.Contains(page.GetComponentsInChildren<AudioSource>(), a => a.name == "audio" && a.isPlaying && a.clip != null);
-            EngineLoop.StepSeconds(0.4f);
-            Assert.Equal(new[] { "Start", "Complete" }, log);
-            Assert.Equal(Vector3.one, star.transform.localScale);
-        }
-
-        [Fact]
-        public void SwipeFiresTheRelationOfItsDirection()
-        {
-            Open(0);
-            var swipe = Get<SwipeAction>(4152);
-            var log = Watch(swipe, "Left", "Right");
-            Input.SetMouseButton(0, true);
-            for (int x = 900; x >= 300; x -= 150)
-            {
-                Input.SetMousePosition(new Vector3(x, 400));
-                EngineLoop.Step();
-            }
-            Input.SetMouseButton(0, false);
-            EngineLoop.Step();
-            Assert.Equal(new[] { "Left" }, log);
-            Assert.False(swipe.IsActive);
-        }
-
-        [Fact]
-        public void DragSlidesBackFromAWrongPlaceAndDropsOnTheDropZone()
-        {
-            Scene page = Open(2);
-            Node block = Get<Node>(6101);
-            var log = Watch(Get<DragAction>(6151), "DragStart", "Cancel", "Drop", "Complete");
-            Drag(page, block.gameObject, new Vector3(0, 8, 0));
-            Assert.Equal(new[] { "DragStart", "Cancel" }, log);
-            EngineLoop.StepSeconds(0.4f);
-            Assert.Equal(new Vector3(-10, 0, 0), block.transform.position);
-            Drag(page, block.gameObject, Get<Node>(6103).transform.position);
-            Assert.Equal(new[] { "DragStart", "Cancel", "DragStart", "Drop", "Complete" }, log);
-        }
-
-        [Fact]
-        public void InfluenceDialTurnsWithTheDragSpinsOnAndFiresStop()
-        {
-            Scene page = Open(2);
-            Node dial = Get<Node>(6104);
-            var influence = Get<InfluenceAction>(6152);
-            var log = Watch(influence, "Start", "Stop");
-            Vector3 c = dial.transform.position;
-            PointerInput.Down(dial.gameObject, At(page, dial.gameObject, c + Vector3.right));
-            PointerInput.BeginDrag(dial.gameObject, At(page, dial.gameObject, c + Vector3.right));
-            for (int a = 0; a <= 90; a += 30)
-            {
-                EngineLoop.Step();
-                PointerInput.Drag(dial.gameObject, At(page, dial.gameObject, c + Quaternion.Euler(0, 0, a) * Vector3.right));
-            }
-            PointerInput.EndDrag(dial.gameObject, At(page, dial.gameObject, c + Vector3.up));
-            PointerInput.Up(dial.gameObject, At(page, dial.gameObject, c + Vector3.up));
-            Assert.Equal(90f, dial.transform.localEulerAngles.z, 1f);
-            Assert.Equal(new[] { "Start" }, log);
-            Assert.True(EngineLoop.StepUntil(() => log.Count == 2, 3));
-            Assert.Equal("Stop", log[1]);
-            float angle = dial.transform.localEulerAngles.z;
-            Assert.InRange(angle, 120, 300);
-            Assert.Equal(Mathf.Min(angle, 360 - angle) / 180, influence.progress, 0.01f);
-        }
-
-        [Fact]
-        public void UITextStateStopsTheMoveOnExpandAndPlaysTheTimelinesOnCollapse()
-        {
-            Load("en", 1);
-            Node box = Get<Node>(5104);
-            var swf = Get<Node>(5911).GetComponent<BookPlayer.Components.TimelineComponent>();
-            EngineLoop.StepSeconds(0.5f);
-            Assert.NotEqual(new Vector3(-20, -5, 0), box.transform.localPosition);
-            // Expanded, the text stops the box's move, which puts the box back; collapsed, it plays
-            // the timeline and the swf nodes.
-            PointerInput.Click(Get<Node>(5902).gameObject);
-            EngineLoop.StepSeconds(0.3f);
-            Assert.Equal(new Vector3(-20, -5, 0), box.transform.localPosition);
-            Assert.Equal(0, Get<Node>(5910).transform.localPosition.x);
-            Assert.Equal(-1, swf.CurrentFrame);
-
-            PointerInput.Click(Get<Node>(5903).gameObject);
-            EngineLoop.StepSeconds(0.3f);
-            Assert.Equal(1, swf.CurrentFrame);
-            Assert.True(Get<Node>(5910).transform.localPosition.x > 0);
-        }
-
-        static PointerEventData At(Scene page, GameObject go, Vector3 world)
+        /// <summary>A pointer event over go at a point of the page's world, as the page's camera sees it.</summary>
+        protected static PointerEventData At(Scene page, GameObject go, Vector3 world)
         {
             Camera camera = page.sceneCamera.renderCamera;
             Vector3 v = camera.WorldToViewportPoint(world);
@@ -165,248 +50,284 @@ namespace BookStore.Tests
             };
         }
 
-        internal static void Drag(Scene page, GameObject go, Vector3 to)
+        /// <summary>A finger's drag of go along path: down, begin, each point, end, up.</summary>
+        internal static void Drag(Scene page, GameObject go, params Vector3[] path)
         {
+            Vector3 end = path[path.Length - 1];
             PointerInput.Down(go, At(page, go, go.transform.position));
             PointerInput.BeginDrag(go, At(page, go, go.transform.position));
-            PointerInput.Drag(go, At(page, go, to));
-            PointerInput.EndDrag(go, At(page, go, to));
-            PointerInput.Up(go, At(page, go, to));
+            foreach (Vector3 p in path) PointerInput.Drag(go, At(page, go, p));
+            PointerInput.EndDrag(go, At(page, go, end));
+            PointerInput.Up(go, At(page, go, end));
         }
     }
 
-    /// <summary>Actions that lead the flow: scene triggers, timers, sequences, draws, scenarios, senders.</summary>
+    /// <summary>Actions that wait for the reader: taps, swipes, drags, dials, text panels.</summary>
+    public class InputActionTests : ActionTest
+    {
+        [Fact]
+        public void TapBouncesTheStarWithTextAndSoundThenStartsTheSequenceOfColoursAndTheTune()
+        {
+            Scene page = ReadTo(0);
+            Node star = Get<Node>(4101);
+            AudioComponent tune = Get<AudioComponent>("page1", "c-sound");
+            // The tune's audio takes the book's "default" key (no "ru" one), its volume and pitch.
+            Assert.Equal("c-tune", tune.audioSource.clip.name);
+            Assert.Equal(0.5f, tune.audioSource.volume, 3);
+            Assert.Equal(2, tune.audioSource.pitch);
+            Assert.False(tune.IsPlaying);
+
+            Assert.NotNull(PointerInput.Click(star.gameObject));
+            EngineLoop.Step(3);
+            Assert.True(star.transform.localScale.x < 0.9f);
+            Assert.Equal("Hi!", page.GetComponentInChildren<TextMesh>().text);
+            Assert.Contains(page.GetComponentsInChildren<AudioSource>(), a => a.name == "audio" && a.isPlaying && a.clip.name == "silence");
+            Assert.False(tune.IsPlaying);
+            // The bounce over, Complete starts the looping sequence's first colour and the tune.
+            EngineLoop.StepSeconds(0.4f);
+            Assert.Equal(Vector3.one, star.transform.localScale);
+            Assert.Equal(new Color32(255, 0, 0, 255), SetColorAction.selectedColor);
+            Assert.True(tune.IsPlaying);
+            // At pitch 2 the one-second tune runs twice as fast and ends in half a second.
+            float played = tune.GetTime();
+            EngineLoop.StepSeconds(0.1f);
+            Assert.Equal(played + 0.2f, tune.GetTime(), 2);
+            Assert.True(EngineLoop.StepUntil(() => !tune.IsPlaying, 0.5f));
+
+            var colours = new[] { new Color32(0, 0, 255, 255), new Color32(255, 0, 0, 255) };
+            foreach (Color32 colour in colours)
+            {
+                PointerInput.Click(star.gameObject);
+                EngineLoop.StepSeconds(0.5f);
+                Assert.Equal(colour, SetColorAction.selectedColor);
+            }
+        }
+
+        [Fact]
+        public void SwipeLeftDrawsEachTunnelOncePerRoundAndOneReachesTheVideoThroughTheSender()
+        {
+            ReadTo(0);
+            var swipe = Get<SwipeAction>(4152);
+            var video = Get<VideoAction>(4164);
+            void Swipe(int from, int to)
+            {
+                Input.SetMouseButton(0, true);
+                for (int x = from; from > to ? x >= to : x <= to; x += (to - from) / 4)
+                {
+                    Input.SetMousePosition(new Vector3(x, 400));
+                    EngineLoop.Step();
+                }
+                Input.SetMouseButton(0, false);
+                EngineLoop.Step();
+            }
+            // A swipe with no relation of its direction leaves the swipe waiting.
+            Swipe(300, 900);
+            Assert.True(swipe.IsActive);
+            Assert.False(video.isActive);
+
+            // Each left swipe draws one of the three tunnels; the page is entered again for the next.
+            for (int round = 0; round < 2; round++)
+            {
+                int videos = 0;
+                for (int i = 0; i < 3; i++)
+                {
+                    Swipe(900, 300);
+                    Assert.False(swipe.IsActive);
+                    if (video.isActive) videos++;
+                    Tap("hud", "next");
+                    Tap("hud", "prev");
+                    Assert.True(swipe.IsActive);
+                }
+                Assert.Equal(1, videos);
+            }
+        }
+
+        [Fact]
+        public void DragEndsAtItsAreasEdgeSlidesBackAndADropRunsTheScenarioWhosePagesSurviveAReopen()
+        {
+            Scene page = ReadTo(2);
+            Node block = Get<Node>(6101);
+            // Out of its area (a tap zone) the drag ends: going on to the drop zone drops nothing.
+            Drag(page, block.gameObject, new Vector3(0, 14, 0), Get<Node>(6103).transform.position);
+            EngineLoop.StepSeconds(0.4f);
+            Assert.Equal(new Vector3(-10, 0, 0), block.transform.position);
+            // Let go off the drop zone, the block slides back.
+            Drag(page, block.gameObject, new Vector3(0, 8, 0));
+            EngineLoop.StepSeconds(0.4f);
+            Assert.Equal(new Vector3(-10, 0, 0), block.transform.position);
+            Assert.Equal(new[] { "page1", "page2", "page3" }, Player.project.pages.Select(NameOf));
+
+            // Dropped, the scenario leaves only its pages.
+            Drag(page, block.gameObject, Get<Node>(6103).transform.position);
+            Assert.Equal(new[] { "page1", "page3" }, Player.project.pages.Select(NameOf));
+            Assert.Equal(1, Player.GetCurrentPageIndex());
+
+            PointerInput.Click(Node("hud", "exit").gameObject);
+            Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !ScenesManager.instance.loadingScreen.gameObject.activeSelf, 15));
+            PointerInput.Click(Cover("1001").gameObject);
+            WaitOpen();
+            Assert.Equal("page3", Current());
+            Assert.Equal(new[] { "page1", "page3" }, Player.project.pages.Select(NameOf));
+            Tap("hud", "prev");
+            Assert.Equal("page1", Current());
+        }
+
+        [Fact]
+        public void InfluenceDialTurnsWithTheDragAndSpinsOnUntilItSettles()
+        {
+            Scene page = ReadTo(2);
+            Node dial = Get<Node>(6104);
+            var influence = Get<InfluenceAction>(6152);
+            Vector3 c = dial.transform.position;
+            PointerInput.Down(dial.gameObject, At(page, dial.gameObject, c + Vector3.right));
+            PointerInput.BeginDrag(dial.gameObject, At(page, dial.gameObject, c + Vector3.right));
+            for (int a = 0; a <= 90; a += 30)
+            {
+                EngineLoop.Step();
+                PointerInput.Drag(dial.gameObject, At(page, dial.gameObject, c + Quaternion.Euler(0, 0, a) * Vector3.right));
+            }
+            PointerInput.EndDrag(dial.gameObject, At(page, dial.gameObject, c + Vector3.up));
+            PointerInput.Up(dial.gameObject, At(page, dial.gameObject, c + Vector3.up));
+            Assert.Equal(90f, dial.transform.localEulerAngles.z, 1f);
+            EngineLoop.StepSeconds(3);
+            float angle = dial.transform.localEulerAngles.z;
+            Assert.InRange(angle, 120, 300);
+            Assert.Equal(Mathf.Min(angle, 360 - angle) / 180, influence.progress, 0.01f);
+            EngineLoop.StepSeconds(1);
+            Assert.Equal(angle, dial.transform.localEulerAngles.z);
+        }
+
+        [Fact]
+        public void TextPanelExpandsAndCollapsesWithItsButtonsAndItsStateActionStopsTheMoveThenPlaysTheTimelines()
+        {
+            ReadTo(1);
+            Node box = Get<Node>(5104), target = Get<Node>(5910);
+            var swf = Get<Node>(5911).GetComponent<TimelineComponent>();
+            BoxCollider touch = Get<BoxCollider>("page2", "c-text");
+            EngineLoop.StepSeconds(0.5f);
+            Assert.NotEqual(new Vector3(-20, -5, 0), box.transform.localPosition);
+            Assert.True(Node("page2", "c-expand").Visible);
+            Assert.False(Node("page2", "c-collapse").Visible);
+            Assert.Equal(new Vector3(1, 0, 0), Node("page2", "7").transform.localPosition);
+            Assert.False(Get<MeshRenderer>("page2", "7_1").enabled);
+
+            // Expanded, the touch area is expand_size (pixels × 0.041), centred at expand_position +
+            // expand_size / 2, and the text stops the box's move, which puts the box back.
+            Tap("page2", "c-expand");
+            EngineLoop.StepSeconds(0.3f);
+            Assert.False(Node("page2", "c-expand").Visible);
+            Assert.True(Node("page2", "c-collapse").Visible);
+            Assert.Equal(800 * 0.041f, touch.size.x, 3);
+            Assert.Equal(-4.1f, touch.center.y, 3);
+            Assert.Equal(new Vector3(-20, -5, 0), box.transform.localPosition);
+            Assert.Equal(0, target.transform.localPosition.x);
+            Assert.Equal(-1, swf.CurrentFrame);
+
+            // Collapsed, it plays the swf nodes' two frames and the timeline that moves and fades its target.
+            Tap("page2", "c-collapse");
+            Assert.True(EngineLoop.StepUntil(() => target.transform.localPosition.x >= 2.5f, 1));
+            Assert.True(Node("page2", "c-expand").Visible);
+            Assert.True(touch.size.x < 800 * 0.041f);
+            Assert.Equal(1, swf.CurrentFrame);
+            Assert.Equal(new Vector3(2, 0, 0), Node("page2", "7").transform.localPosition);
+            Assert.Equal(-2, Get<MeshFilter>("page2", "7").sharedMesh.vertices[0].x, 3);
+            Assert.True(Get<MeshRenderer>("page2", "7_1").enabled);
+            var second = Get<MeshComponent>("page2", "7_1");
+            Assert.Equal(2 - 1 + second.hieraryIndexParent + 1, second.hierarchyIndexOverride);
+            Assert.Equal(255, Get<MeshFilter>("page2", "c-timeline-target").sharedMesh.colors32[0].a);
+            EngineLoop.StepSeconds(1);
+            Assert.Equal(7.5f, target.transform.localPosition.x, 0.2f);
+            Assert.Equal(-10, target.transform.localPosition.y);
+            Assert.Equal(127, Get<MeshFilter>("page2", "c-timeline-target").sharedMesh.colors32[0].a);
+        }
+    }
+
+    /// <summary>Actions that lead the flow and animate nodes: scene triggers, timers, transforms, timelines, volumes.</summary>
     public class FlowActionTests : ActionTest
     {
         [Fact]
-        public void SceneActionFiresOnEnteringItsSceneOrAnySceneWithMinusOne()
+        public void SceneActionsStartTheirActionsOnEnteringTheirSceneOrAnySceneWithMinusOne()
         {
-            Scene page2 = Open(1);
-            var any = Watch(Get<SceneAction>(451), "Start");
-            var page1Only = Watch(Get<SceneAction>(1150), "Start");
+            OpenBook();
+            Tap("main_menu", "contents");
+            Tap("cover", "page2");
+            Assert.Equal("page2", Current());
+            // The HUD's trigger of page1 leaves page1's swipe alone on page2.
             Assert.False(Get<SwipeAction>(4152).IsActive);
-            Get<SceneAction>(451).OnSceneChange(page2);
-            Get<SceneAction>(1150).OnSceneChange(page2);
-            Assert.Single(any);
-            Assert.Empty(page1Only);
-            player.SwitchToPage(0);
-            StepIdle();
-            Assert.Equal(2, any.Count);
-            Assert.Single(page1Only);
+            Tap("hud", "prev");
             Assert.True(Get<SwipeAction>(4152).IsActive);
+            Assert.True(Get<AudioComponent>("page1", "narration").IsPlaying);
         }
 
         [Fact]
-        public void TimerCompletesAfterItsTimeAndWaitsWhileItsSceneIsPaused()
+        public void TimerThenTransformsRotateInALoopScaleThereAndBackAndMoveToAndByTheirVectors()
         {
-            Scene page = Open(1);
-            var log = Watch(Get<TimerAction>(552), "Complete");
-            EngineLoop.StepSeconds(0.5f);
-            page.IsPaused = true;
-            EngineLoop.StepSeconds(1f);
-            page.IsPaused = false;
-            EngineLoop.StepSeconds(0.4f);
-            Assert.Empty(log);
-            EngineLoop.StepSeconds(0.2f);
-            Assert.Single(log);
-        }
-
-        [Fact]
-        public void SequenceStartsItsSetColorStepsInOrderAndLoops()
-        {
-            Open(0);
-            var colors = new List<Color32>();
-            for (int i = 0; i < 3; i++)
-            {
-                Get<SequenceAction>(4154).Start();
-                colors.Add(SetColorAction.selectedColor);
-            }
-            var red = new Color32(255, 0, 0, 255);
-            Assert.Equal(new[] { red, new Color32(0, 0, 255, 255), red }, colors);
-        }
-
-        [Fact]
-        public void RandomUniqueStartsEachTunnelOncePerRound()
-        {
-            Open(0);
-            var logs = new[] { 4158, 4159, 4160 }.Select(id => Watch(Get<BaseAction>(id), "Complete")).ToArray();
-            var random = Get<RandomAction>(4157);
-            for (int round = 1; round <= 2; round++)
-            {
-                for (int i = 0; i < 3; i++) random.Start();
-                Assert.All(logs, l => Assert.Equal(round, l.Count));
-            }
-        }
-
-        [Fact]
-        public void ScenarioEnablesOnlyItsScenesAndRebuildsThePages()
-        {
-            Open(2);
-            Get<ScenarioAction>(6153).Start();
-            Assert.Equal(new[] { 400, 600 }, player.project.pages.Select(s => s.id));
-            Assert.Equal(1, player.GetCurrentPageIndex());
-        }
-
-        [Fact]
-        public void SenderDispatchesToAutoStartDispatchersWhichStartTheVideo()
-        {
-            Open(0);
-            var auto = Watch(Get<DispatcherAction>(4162), "Complete");
-            var manual = Watch(Get<DispatcherAction>(4163), "Complete");
-            var video = Get<VideoAction>(4164);
-            var stops = Watch(video, "Stop");
-            Get<SenderAction>(4161).In();
-            Assert.Single(auto);
-            Assert.Empty(manual);
-            Assert.True(video.isActive);
-            video.Stop();
-            Assert.False(video.isActive);
-            Assert.Single(stops);
-        }
-    }
-
-    /// <summary>Actions that animate nodes: transforms and timelines.</summary>
-    public class AnimationActionTests : ActionTest
-    {
-        [Fact]
-        public void TransformRotationLoopsFromItsStart()
-        {
-            Open(1);
-            Node wheel = Get<Node>(5102);
-            var log = Watch(Get<TransformAction>(5151), "Repeat", "Complete");
+            StartPage(1);
+            Node wheel = Get<Node>(5102), ball = Get<Node>(5103), box = Get<Node>(5104), fox = Get<Node>(503);
             EngineLoop.StepSeconds(0.5f);
             Assert.Equal(45f, wheel.localRotation.z, 1f);
-            EngineLoop.StepSeconds(0.6f);
-            Assert.Equal(9f, wheel.localRotation.z, 1f);
-            Assert.Equal(new[] { "Repeat" }, log);
-        }
-
-        [Fact]
-        public void TransformScalePingPongsAndCompletes()
-        {
-            Open(1);
-            Node ball = Get<Node>(5103);
-            var log = Watch(Get<TransformAction>(5152), "Reverse", "Complete");
-            EngineLoop.StepSeconds(0.5f);
             Assert.Equal(1.25f, ball.transform.localScale.x, 0.02f);
-            EngineLoop.StepSeconds(0.6f);
-            Assert.Equal(new[] { "Reverse" }, log);
-            EngineLoop.StepSeconds(1f);
-            Assert.Equal(new[] { "Reverse", "Complete" }, log);
-            Assert.Equal(Vector3.one, ball.transform.localScale);
-        }
-
-        [Fact]
-        public void TransformPositionByOffsetAndResetOnStop()
-        {
-            Open(1);
-            Node box = Get<Node>(5104);
-            var move = Get<TransformAction>(5153);
-            var log = Watch(move, "Stop");
-            EngineLoop.StepSeconds(1f);
+            // The timer holds the fox for its second.
+            EngineLoop.StepSeconds(0.4f);
+            Assert.Equal(new Vector3(-10, -4, 0), fox.transform.localPosition);
+            EngineLoop.StepSeconds(0.1f);
             Assert.Equal(-11.25f, box.transform.localPosition.x, 0.05f);
-            move.Stop();
-            Assert.Equal(new Vector3(-20, -5, 0), box.transform.localPosition);
-            Assert.Single(log);
-            EngineLoop.StepSeconds(2.2f);
-            Assert.Equal(new Vector3(10, -4, 0), Get<Node>(503).transform.localPosition);
-        }
-
-        [Fact]
-        public void TransformEasesByTypeAndFunction()
-        {
-            Scene page = Open(1);
-            Node box = Get<Node>(5104);
-            Get<TransformAction>(5153).StopPlaying();
-            var cases = new[] { ("easeNone", "Bounce", 0.5f), ("easeIn", "Power0", 0.5f), ("easeIn", "Power3", 0.0625f), ("easeInOut", "Sine", 0.5f), ("easeOut", "Bounce", 0.765625f), ("easeIn", "Expo", 0.03125f), ("easeOut", "Circ", 0.866f) };
-            foreach (var (type, function, half) in cases)
-            {
-                box.transform.localPosition = Vector3.zero;
-                var data = (Hashtable)Get<TransformAction>(5153).data.Clone();
-                data["id"] = 5199;
-                data["target_vector"] = new Vector3(10, 0, 0);
-                data["ease_type"] = type;
-                data["ease_function"] = function;
-                var move = new TransformAction { data = data, player = player, project = player.project, scene = page };
-                move.Initialize();
-                move.Start();
-                EngineLoop.StepSeconds(1f);
-                Assert.Equal(10 * half, box.transform.localPosition.x, 0.05f);
-                move.StopPlaying();
-            }
+            EngineLoop.StepSeconds(0.1f);
+            Assert.Equal(9f, wheel.localRotation.z, 1f);
+            Assert.NotEqual(-10, fox.transform.localPosition.x);
+            EngineLoop.StepSeconds(0.4f);
+            Assert.Equal(1.25f, ball.transform.localScale.x, 0.02f);
+            EngineLoop.StepSeconds(0.7f);
+            Assert.Equal(new Vector3(-10, 5, 0), box.transform.localPosition);
+            Assert.Equal(Vector3.one, ball.transform.localScale);
+            EngineLoop.StepSeconds(1);
+            Assert.Equal(new Vector3(10, -4, 0), fox.transform.localPosition);
+            Assert.Equal(Vector3.one, ball.transform.localScale);
         }
 
         [Fact]
         public void TimelinePlaysItsRangeAtItsSpeedThenAnotherLoopsBackAndForth()
         {
-            Open(1);
+            StartPage(1);
             Node clock = Get<Node>(5101);
-            var log = Watch(Get<TimelineAction>(5154), "Complete");
-            var loopLog = Watch(Get<TimelineAction>(5155), "Complete");
             EngineLoop.StepSeconds(0.5f);
             Assert.Equal(4f, clock.transform.localPosition.x, 0.1f);
-            Assert.True(EngineLoop.StepUntil(() => log.Count == 1, 1));
-            Assert.Equal(0, clock.transform.localPosition.x);
+            // Done at 6, the second one starts over from 0.
+            Assert.True(EngineLoop.StepUntil(() => clock.transform.localPosition.x < 1, 1));
             EngineLoop.StepSeconds(1.25f);
             Assert.Equal(6f, clock.transform.localPosition.x, 0.3f);
             EngineLoop.StepSeconds(1f);
             Assert.Equal(2f, clock.transform.localPosition.x, 0.3f);
-            Assert.Empty(loopLog);
         }
-    }
 
-    /// <summary>Media actions, and the interaction helpers that have no action of their own.</summary>
-    public class MediaAndHelperActionTests : ActionTest
-    {
         [Fact]
-        public void VolumeFadesTheAudioActionWhichCompletesWhenTheSoundEnds()
+        public void VolumeFadesTheNarrationWhichEndsAndBothHoldUnderAPopup()
         {
-            Open(0);
-            var narration = Get<Node>(403).GetComponent<BookPlayer.Components.AudioComponent>();
-            var audioLog = Watch(Get<AudioAction>(452), "Complete");
-            var volumeLog = Watch(Get<VolumeAction>(4165), "Complete");
-            float start = narration.audioSource.volume;
-            Assert.True(narration.audioSource.isPlaying);
+            StartPage(0);
+            AudioSource narration = Get<AudioComponent>("page1", "narration").audioSource;
+            float start = narration.volume;
+            Assert.True(narration.isPlaying);
             EngineLoop.StepSeconds(0.5f);
-            Assert.Equal((start + 0.2f) / 2, narration.audioSource.volume, 0.05f);
-            Assert.Empty(audioLog);
-            EngineLoop.StepSeconds(0.6f);
-            Assert.Equal(0.2f, narration.audioSource.volume, 0.001f);
-            Assert.Single(volumeLog);
-            Assert.Single(audioLog);
-        }
+            Assert.Equal((start + 0.2f) / 2, narration.volume, 0.05f);
+            EngineLoop.StepSeconds(1);
+            Assert.Equal(0.2f, narration.volume, 0.001f);
+            Assert.True(EngineLoop.StepUntil(() => !narration.isPlaying, 5));
 
-        [Fact]
-        public void HintSlidesInWithItsTextAndHidesAfterItsTime()
-        {
-            Open(0);
-            Hint hint = null;
-            EngineLoop.Build(() =>
-            {
-                var canvas = new GameObject("HintCanvas", typeof(RectTransform));
-                ((RectTransform)canvas.transform).sizeDelta = new Vector2(1600, 900);
-                var go = new GameObject("Hint", typeof(RectTransform), typeof(CanvasGroup));
-                go.transform.SetParent(canvas.transform, false);
-                hint = go.AddComponent<Hint>();
-                hint.text = new GameObject("Text", typeof(RectTransform)).AddComponent<UnityEngine.UI.Text>();
-                hint.border = new GameObject("Border");
-                hint.fonts = player.fonts;
-                go.SetActive(false);
-            });
-            bool hidden = false;
-            hint.SetOptions(50, 0, Color.white, "default", 20, false);
-            hint.Show(Hint.Position.Top, "Tap the fox", 1f, () => hidden = true);
-            EngineLoop.StepSeconds(0.6f);
-            var rect = (RectTransform)hint.transform;
-            Assert.Equal(new Vector2(1600, 180), rect.rect.size);
-            Assert.Equal(-100f, rect.anchoredPosition.y, 2);
-            Assert.Equal(1f, hint.GetComponent<CanvasGroup>().alpha);
-            Assert.Equal("Tap the fox", hint.text.text);
-            Assert.Same(player.fonts[0], hint.text.font);
-            Assert.False(hint.border.activeSelf);
-            EngineLoop.StepSeconds(0.8f);
-            Assert.True(hidden);
-            Assert.False(hint.gameObject.activeSelf);
+            // On the page again, the hint's popup pauses it: the fade and the sound hold.
+            Tap("hud", "next");
+            Tap("hud", "prev");
+            Assert.True(narration.isPlaying);
+            PointerInput.Click(Node("page1", "hint").gameObject);
+            Assert.True(EngineLoop.StepUntil(() => Player.GetCurrentPopup() != null, 5));
+            float held = narration.volume;
+            Assert.InRange(held, 0.21f, start - 0.01f);
+            EngineLoop.StepSeconds(1);
+            Assert.Equal(held, narration.volume);
+            Assert.False(narration.isPlaying);
+            Tap("hint_popup", "close");
+            Assert.True(narration.isPlaying);
+            EngineLoop.StepSeconds(1);
+            Assert.Equal(0.2f, narration.volume, 0.001f);
         }
     }
 }

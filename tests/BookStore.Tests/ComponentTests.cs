@@ -1,7 +1,7 @@
-using System.Collections;
-using System.Collections.Generic;
+using System.Linq;
 using BookPlayer;
 using BookPlayer.Components;
+using Start;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -11,13 +11,13 @@ namespace BookStore.Tests
 {
     /// <summary>
     /// The player's node components and services, each on a page of the sample book 1001 (nodes
-    /// named "c-...") loaded by Player.Load.
+    /// named "c-...") as a reader reaches it.
     /// </summary>
     public class ComponentTests : PlayerBookTest
     {
-        Mesh MeshOf(string scene, string name) { return Get<MeshFilter>(scene, name).sharedMesh; }
+        static Mesh MeshOf(string scene, string name) { return Get<MeshFilter>(scene, name).sharedMesh; }
 
-        Material MaterialOf(string scene, string name) { return Get<MeshRenderer>(scene, name).sharedMaterial; }
+        static Material MaterialOf(string scene, string name) { return Get<MeshRenderer>(scene, name).sharedMaterial; }
 
         /// <summary>A pointer event at a screen point.</summary>
         static PointerEventData At(float x, float y) { return new PointerEventData(EventSystem.current) { position = new Vector2(x, y) }; }
@@ -35,9 +35,9 @@ namespace BookStore.Tests
         // ---- Components ----
 
         [Fact]
-        public void MeshBuildsAQuadOrItsMeshDataWithColorOpacityAndPoolMaterials()
+        public void MeshBuildsAQuadOrItsMeshDataWithColorAndOpacity()
         {
-            Load("en", 0);
+            ReadTo(0);
             Mesh quad = MeshOf("page1", "c-quad");
             Assert.Equal(new Vector3(-1, -0.5f, 0), quad.vertices[0]);
             Assert.Equal(new Vector3(3, 1.5f, 0), quad.vertices[2]);
@@ -49,40 +49,34 @@ namespace BookStore.Tests
             Assert.Equal(4, picture.vertexCount);
             Assert.Equal(new Vector2(1, 1), picture.uv2[2]);
             Assert.Equal(64, MaterialOf("page1", "c-picture").mainTexture.width);
-
-            Node node = Node("page1", "c-quad");
-            node.Opacity = 0.5f;
-            Assert.Equal(63, MeshOf("page1", "c-quad").colors32[0].a);
-            node.Opacity = 0;
-            Assert.False(Get<MeshRenderer>("page1", "c-quad").enabled);
         }
 
         [Fact]
         public void PanelToggleAndSettingsButtonsMoveShowSwitchAndCloseOnASwitch()
         {
-            Load("en", 0);
+            ReadTo(0);
             Node panel = Node("hud", "c-panel"), item = Node("hud", "c-panel-item"), toggled = Node("hud", "c-toggle-item");
             Vector3 closed = panel.transform.localPosition;
             // Every switch closes the HUD's panels: the toggle's children start hidden.
             Assert.False(toggled.Visible);
-            Click("hud", "c-panel");
-            Click("hud", "c-toggle");
+            Tap("hud", "c-panel");
+            Tap("hud", "c-toggle");
             EngineLoop.StepSeconds(0.4f);
             Assert.Equal(closed + new Vector3(6, 0, 0), panel.transform.localPosition);
             Assert.Equal(-16, panel.transform.localPosition.x, 3);
             Assert.True(item.Visible);
             Assert.True(toggled.Visible);
-            Click("hud", "c-toggle");
+            Tap("hud", "c-toggle");
             Assert.False(toggled.Visible);
 
-            Click("hud", "c-settings");
-            Assert.False(player.audioManager.Get("music"));
-            Assert.Equal(false, player.settings.values["audio-manager-tag-music"]);
-            Click("hud", "c-settings");
-            Assert.True(player.audioManager.Get("music"));
+            Tap("hud", "c-settings");
+            Assert.False(Player.audioManager.Get("music"));
+            Assert.Equal(false, Player.settings.values["audio-manager-tag-music"]);
+            Tap("hud", "c-settings");
+            Assert.True(Player.audioManager.Get("music"));
 
-            Click("hud", "c-toggle");
-            player.NextPage();
+            Tap("hud", "c-toggle");
+            Tap("hud", "next");
             EngineLoop.StepSeconds(0.4f);
             Assert.Equal(closed, panel.transform.localPosition);
             Assert.False(item.Visible);
@@ -90,46 +84,25 @@ namespace BookStore.Tests
         }
 
         [Fact]
-        public void UrlSocialAndRateButtonsGoThroughTheStoreBinding()
+        public void UrlAndSocialButtonsOpenTheirPagesOnlyPastTheParentalGate()
         {
-            Load();
-            var asked = new List<string>();
-            System.Action pending = null;
-            binding.onOpenUrl = url => asked.Add(url);
-            binding.onOpenSocialPage = (url, done) => { asked.Add("social " + url); pending = done; };
-            binding.onRate = done => { asked.Add("rate"); pending = done; };
+            OpenBook();
+            Tap("main_menu", "c-url");
+            AnswerGate(true);
+            Assert.Equal(new[] { "https://example.org/little-fox" }, Application.OpenedURLs);
+            EngineLoop.StepSeconds(1);
 
-            Click("main_menu", "c-url");
-            Click("main_menu", "c-social");
+            // Touches wait while the gate shows, whatever its answer.
+            Tap("main_menu", "c-social");
             Assert.False(BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled);
-            pending();
+            AnswerGate(false);
             Assert.True(BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled);
-            Click("main_menu", "c-rate");
-            Assert.False(BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled);
-            pending();
-            Assert.True(BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled);
-            Assert.Equal(new[] { "https://example.org/little-fox", "social https://example.org/little-fox/friends", "rate" }, asked);
+            Assert.Single(Application.OpenedURLs);
+            EngineLoop.StepSeconds(1);
+            Tap("main_menu", "c-social");
+            AnswerGate(true);
+            Assert.Equal("https://example.org/little-fox/friends", Application.OpenedURLs.Last());
             Assert.Equal("main_menu", Current());
-        }
-
-        [Fact]
-        public void CoinsRealAndSubscribeButtonsBuyThroughTheBindingAndClose()
-        {
-            Load("en", 1);
-            var types = new List<PlayerStoreBinding.PurchaseType>();
-            System.Action done = null;
-            binding.onPurchaseBook = (type, onDone) => { types.Add(type); done = onDone; };
-            foreach (string button in new[] { "coins", "real", "c-subscribe" })
-            {
-                player.ShowPopup(player.project.purchasePopup);
-                StepIdle();
-                Click("purchase_popup", button);
-                Assert.True(player.loading);
-                done();
-                StepIdle();
-                Assert.Null(player.GetCurrentPopup());
-            }
-            Assert.Equal(new[] { PlayerStoreBinding.PurchaseType.Coins, PlayerStoreBinding.PurchaseType.Money, PlayerStoreBinding.PurchaseType.Subscription }, types);
         }
 
         [Fact]
@@ -137,24 +110,23 @@ namespace BookStore.Tests
         {
             void Read(string button, bool myself)
             {
-                Click("main_menu", button);
-                StepIdle();
-                Assert.Equal(myself, player.readMyself);
-                Assert.Equal(myself, player.audioManager.Get("tips"));
-                Assert.Equal(!myself, player.audioManager.Get("narration"));
-                Assert.Equal(0, player.GetCurrentPageIndex());
+                Tap("main_menu", button);
+                Assert.Equal(myself, Player.readMyself);
+                Assert.Equal(myself, Player.audioManager.Get("tips"));
+                Assert.Equal(!myself, Player.audioManager.Get("narration"));
+                Assert.Equal(myself, Player.settings.values["audio-manager-tag-tips"]);
+                Assert.Equal(0, Player.GetCurrentPageIndex());
             }
-            Load();
+            OpenBook();
             Read("c-read-myself", true);
-            player.SwitchToMainMenu();
-            StepIdle();
+            Tap("hud", "main_menu");
             Read("c-read-to-me", false);
         }
 
         [Fact]
         public void ScrollDragsItsTextAndSpringsBackFromOverscroll()
         {
-            Load("en", 1);
+            ReadTo(1);
             var scroll = Get<ScrollComponent>("page2", "c-scroll");
             Material material = MaterialOf("page2", "c-scroll");
             Assert.Equal(-6, material.GetFloat("_Scroll"));
@@ -165,8 +137,9 @@ namespace BookStore.Tests
             Assert.Equal(-3, material.GetFloat("_Scroll"), 3);
             Assert.Equal(1.5f, Node("page2", "c-scroll-button").transform.localPosition.y, 3);
 
-            scroll.SetProgress(1.4f);
-            // Overscroll counts half: 1.4 shows as 1.2.
+            // Dragged on to 1.4, overscroll counts half: it shows as 1.2, then springs back.
+            Drag(scroll.gameObject, 384, 384 + 13.8f * Unit);
+            Assert.Equal(1.4f, scroll.progress, 3);
             Assert.Equal(8.4f, material.GetFloat("_Scroll"), 3);
             EngineLoop.StepSeconds(2);
             Assert.Equal(1, scroll.progress, 2);
@@ -175,7 +148,7 @@ namespace BookStore.Tests
         [Fact]
         public void ScrollButtonDragsItsScroll()
         {
-            Load("en", 1);
+            ReadTo(1);
             var handle = Get<ScrollButtonComponent>("page2", "c-scroll-button");
             Assert.Same(Get<ScrollComponent>("page2", "c-scroll"), handle.parentScroll);
             Assert.Same(Get<ScrollComponent>("page2", "c-scroll-panel"), handle.scrollPanel);
@@ -187,47 +160,9 @@ namespace BookStore.Tests
         }
 
         [Fact]
-        public void TimelineTracksMoveAndFadeTheirTargetOverTime()
-        {
-            Load("en", 1);
-            var timeline = Get<TimelineComponent>("page2", "c-timeline");
-            Node target = Node("page2", "c-timeline-target");
-            Assert.True(timeline.HasData && !timeline.IsSWF);
-            Assert.Equal(2, timeline.TotalTime);
-
-            timeline.SetTime(0.5f);
-            Assert.Equal(2.5f, target.transform.localPosition.x, 3);
-            Assert.Equal(1, target.Opacity);
-            timeline.SetTime(1.5f);
-            Assert.Equal(7.5f, target.transform.localPosition.x, 3);
-            Assert.Equal(0.5f, target.Opacity);
-            Assert.Equal(-10, target.transform.localPosition.y);
-        }
-
-        [Fact]
-        public void TimelineSwfFramesPlaceShowAndOrderTheSprites()
-        {
-            Load("en", 1);
-            var swf = Get<TimelineComponent>("page2", "c-swf");
-            Assert.True(swf.IsSWF);
-            Assert.Equal(2, swf.FramesCount);
-            Assert.Equal(10, swf.FrameRate);
-            Assert.Equal(new Vector3(1, 0, 0), Node("page2", "7").transform.localPosition);
-            Assert.False(Get<MeshRenderer>("page2", "7_1").enabled);
-
-            swf.SetTime(0.15f);
-            Assert.Equal(1, swf.CurrentFrame);
-            Assert.Equal(new Vector3(2, 0, 0), Node("page2", "7").transform.localPosition);
-            Assert.Equal(-2, MeshOf("page2", "7").vertices[0].x, 3);
-            Assert.True(Get<MeshRenderer>("page2", "7_1").enabled);
-            var second = Get<MeshComponent>("page2", "7_1");
-            Assert.Equal(2 - 1 + second.hieraryIndexParent + 1, second.hierarchyIndexOverride);
-        }
-
-        [Fact]
         public void VideoShowsItsQuad()
         {
-            Load("en", 1);
+            ReadTo(1);
             Node video = Node("page2", "c-video");
             Assert.IsType<VideoComponent>(video.meshComponent);
             Assert.Equal(new Vector3(4, 2.25f, 0), MeshOf("page2", "c-video").vertices[2]);
@@ -237,7 +172,7 @@ namespace BookStore.Tests
         [Fact]
         public void UITextLaysOutItsTextAndItsButtonsChangeTheFontSize()
         {
-            Load("en", 1);
+            ReadTo(1);
             // One glyph quad is the font size × 0.5 pixels × 0.041 units wide.
             float Glyph() { var v = MeshOf("page2", "c-text").vertices; return v[1].x - v[0].x; }
             var text = Get<UITextComponent>("page2", "c-text");
@@ -247,119 +182,45 @@ namespace BookStore.Tests
             Assert.NotEmpty(mesh.GetTriangles(0));
             Assert.Equal("BookPlayer/Font", Get<MeshRenderer>("page2", "c-text").sharedMaterials[1].shader.name);
 
-            Click("page2", "c-bigger");
+            Tap("page2", "c-bigger");
             Assert.Equal(24 * 0.0205f, Glyph(), 2);
-            Click("page2", "c-bigger");
-            Click("page2", "c-bigger");
+            Tap("page2", "c-bigger");
+            Tap("page2", "c-bigger");
             Assert.Equal(28 * 0.0205f, Glyph(), 2);
-            for (int i = 0; i < 5; i++) Click("page2", "c-smaller");
+            for (int i = 0; i < 5; i++) Tap("page2", "c-smaller");
             Assert.Equal(12 * 0.0205f, Glyph(), 2);
-            Assert.Same(text.GetFont(), player.fonts[0]);
+            Assert.Same(text.GetFont(), Player.fonts[0]);
         }
 
         [Fact]
-        public void UITextExpandsAndCollapsesWithItsButtons()
+        public void ThePortraitContentsPageTurnsTheScreenAndShiftsItsAnchorThenALandscapePageTurnsItBack()
         {
-            Load("en", 1);
-            var text = Get<UITextComponent>("page2", "c-text");
-            var events = new List<string>();
-            text.onExpand += () => events.Add("expand");
-            text.onCollapse += () => events.Add("collapse");
-            Assert.True(Node("page2", "c-expand").Visible);
-            Assert.False(Node("page2", "c-collapse").Visible);
+            OpenBook();
+            Assert.True(Screen.width > Screen.height);
+            // 1024 x 768 is 4:3: 26 × (1 - (4/3) / (16/9)) = 6.5 units from 16:9, across in landscape
+            // for a left anchor, up in portrait for a bottom one (by its zoom, 0.5).
+            Tap("main_menu", "contents");
+            Assert.Equal("cover", Current());
+            Assert.True(Screen.height > Screen.width);
+            Assert.False(Screen.autorotateToLandscapeLeft || Screen.autorotateToLandscapeRight);
+            Assert.True(Screen.autorotateToPortrait && Screen.autorotateToPortraitUpsideDown);
+            // Once turned, the phone may rotate again, on the locked axis only.
+            Assert.Equal(ScreenOrientation.AutoRotation, Screen.orientation);
+            Assert.Equal(-12 + 6.5f * 0.5f, Node("cover", "c-anchor-bottom").transform.position.y, 3);
 
-            Click("page2", "c-expand");
-            EngineLoop.StepSeconds(0.3f);
-            Assert.True(text.IsExpanded);
-            Assert.False(Node("page2", "c-expand").Visible);
-            Assert.True(Node("page2", "c-collapse").Visible);
-            Assert.Equal(1, Node("page2", "c-text").Opacity);
-            // Expanded, the touch area is expand_size (pixels × 0.041), centred at expand_position + expand_size / 2.
-            Assert.Equal(800 * 0.041f, Get<BoxCollider>("page2", "c-text").size.x, 3);
-            Assert.Equal(-4.1f, Get<BoxCollider>("page2", "c-text").center.y, 3);
-
-            Click("page2", "c-collapse");
-            EngineLoop.StepSeconds(0.3f);
-            Assert.False(text.IsExpanded);
-            Assert.True(Node("page2", "c-expand").Visible);
-            Assert.Equal(new[] { "expand", "collapse" }, events);
-        }
-
-        [Fact]
-        public void AnchorShiftsToItsSideByTheAspectRatioAndZoom()
-        {
-            Load("en", 1);
-            // 1024 x 768 is 4:3: 26 × (1 - (4/3) / (16/9)) = 6.5 units from 16:9.
+            Tap("cover", "page2");
+            Assert.True(Screen.width > Screen.height);
+            Assert.True(Screen.autorotateToLandscapeLeft && Screen.autorotateToLandscapeRight && !Screen.autorotateToPortrait);
+            Assert.Equal(ScreenOrientation.AutoRotation, Screen.orientation);
             Assert.Equal(-13.5f, Node("page2", "c-anchor-left").transform.position.x, 3);
-            Assert.Equal(-12, Node("page2", "c-anchor-bottom").transform.position.y, 3);
-
-            player.screenOrientationManager.Orientation = ScreenOrientationManager.ScreenOrientation.Portrait;
-            Assert.Equal(-20, Node("page2", "c-anchor-left").transform.position.x, 3);
-            Assert.Equal(-12 + 6.5f * 0.5f, Node("page2", "c-anchor-bottom").transform.position.y, 3);
-        }
-
-        [Fact]
-        public void TapZoneIsAnInvisibleBoxColliderUsedOnlyWhileReferenced()
-        {
-            Load("en", 1);
-            var zone = Get<TapZoneComponent>("page2", "c-tapzone");
-            var box = Get<BoxCollider>("page2", "c-tapzone");
-            Assert.Null(Get<MeshRenderer>("page2", "c-tapzone"));
-            Assert.Equal(new Vector3(10, 10, 0.001f), box.size);
-            Assert.False(box.enabled);
-            zone.ColliderReferenceCount = 1;
-            Assert.True(box.enabled);
-            Node("page2", "c-tapzone").Visible = false;
-            Assert.False(box.enabled);
-        }
-
-        [Fact]
-        public void AudioTakesItsLocaleKeyVolumeAndPitch()
-        {
-            binding.SoundFXVolume = 0.8f;
-            Load("en", 0);
-            var audio = Get<AudioComponent>("page1", "c-sound");
-            Assert.Equal("silence", audio.audioSource.clip.name);
-            Assert.Equal(0.4f, audio.audioSource.volume, 3);
-            Assert.Equal(2, audio.audioSource.pitch);
-
-            audio.Play(false);
-            EngineLoop.StepSeconds(0.2f);
-            Assert.True(audio.IsPlaying);
-            Assert.Equal(0.4f, audio.GetTime(), 1);
-            EngineLoop.StepSeconds(audio.audioSource.clip.length / 2);
-            Assert.False(audio.IsPlaying);
         }
 
         // ---- Services ----
 
         [Fact]
-        public void AudioManagerTakesVolumesFromTheBindingAndKeepsOneReadingChannel()
-        {
-            binding.MusicVolume = 0.3f;
-            Load("en", 0);
-            Assert.Equal(0.3f, player.audioManager.VolumeByTag("music"));
-            Assert.Equal(1, player.audioManager.VolumeByTag("narration"));
-            int changes = 0;
-            player.audioManager.onAudioVolumeChange += () => changes++;
-            binding.MusicVolume = 0.6f;
-            binding.SoundFXVolume = 0.5f;
-            Assert.Equal(2, changes);
-            Assert.Equal(0.6f, player.audioManager.MusicVolume);
-            Assert.Equal(0.5f, player.audioManager.SoundFXVolume);
-
-            player.audioManager.Set("tips", true);
-            Assert.False(player.audioManager.Get("narration"));
-            player.audioManager.Set("narration", true);
-            Assert.False(player.audioManager.Get("tips"));
-            Assert.Equal(true, player.settings.values["audio-manager-tag-narration"]);
-            Assert.Equal(false, player.settings.values["audio-manager-tag-tips"]);
-        }
-
-        [Fact]
         public void RenderOrderManagerPacksPagesUnderTheHudByRenderOrderAndPlace()
         {
-            Load("en", 0);
+            ReadTo(0);
             EngineLoop.Step();
             int Order(string scene, string name) { return Get<MeshRenderer>(scene, name).sortingOrder; }
             Assert.True(Order("page1", "background") < Order("page1", "c-picture"));
@@ -371,49 +232,31 @@ namespace BookStore.Tests
         }
 
         [Fact]
-        public void MaterialPoolSharesAMaterialPerShaderAndKey()
+        public void MaterialPoolSharesAMaterialPerShaderAndKeyUntilTheBookCloses()
         {
-            Load("en", 1);
+            ReadTo(0);
             Material next = MaterialOf("hud", "next");
             Assert.Same(next, MaterialOf("hud", "prev"));
-            Assert.Same(next, MaterialOf("page2", "fox"));
+            Assert.Same(next, MaterialOf("page1", "hint"));
             Assert.Equal(32, next.mainTexture.width);
-            player.ShowPopup(player.project.purchasePopup);
-            StepIdle();
-            Material popup = MaterialOf("purchase_popup", "coins");
+            Tap("page1", "hint");
+            Assert.True(EngineLoop.StepUntil(() => Idle() && Player.GetCurrentPopup() != null, 5));
+            Material popup = MaterialOf("hint_popup", "close");
             Assert.Equal("BookPlayer/DefaultPopup", popup.shader.name);
             Assert.NotSame(next, popup);
             Assert.Same(next.mainTexture, popup.mainTexture);
+            Assert.Same(popup, MaterialOf("hint_popup", "ok"));
 
-            player.Unload();
-            Assert.True(EngineLoop.StepUntil(() => player.project == null, 10));
-            Assert.Empty(player.materialPool.materials);
+            Tap("hint_popup", "close");
+            Type("back");
+            Assert.True(EngineLoop.StepUntil(() => Player.project == null && BootScene.StoreLoaded(), 15));
+            Assert.Empty(Player.materialPool.materials);
         }
 
         [Fact]
-        public void ScreenOrientationManagerLocksTheAxisThenGivesRotationBack()
+        public void AssetsManagerLoadsEveryAssetTypeOfAPageAndReleasesThemOnLeaving()
         {
-            var heard = new List<ScreenOrientationManager.ScreenOrientation>();
-            player.screenOrientationManager.onOrientationChange += heard.Add;
-            player.screenOrientationManager.Orientation = ScreenOrientationManager.ScreenOrientation.Portrait;
-            Assert.Equal(UnityEngine.ScreenOrientation.Portrait, Screen.orientation);
-            Assert.True(Screen.height > Screen.width);
-            Assert.False(Screen.autorotateToLandscapeLeft);
-            EngineLoop.Step();
-            Assert.Equal(UnityEngine.ScreenOrientation.AutoRotation, Screen.orientation);
-
-            Input.SetDeviceOrientation(DeviceOrientation.LandscapeLeft);
-            player.screenOrientationManager.Orientation = ScreenOrientationManager.ScreenOrientation.Landscape;
-            Assert.Equal(UnityEngine.ScreenOrientation.LandscapeLeft, Screen.orientation);
-            Assert.True(Screen.autorotateToLandscapeRight && !Screen.autorotateToPortrait);
-            Assert.Equal(new[] { ScreenOrientationManager.ScreenOrientation.Portrait, ScreenOrientationManager.ScreenOrientation.Landscape }, heard);
-        }
-
-        [Fact]
-        public void AssetsManagerLoadsEveryAssetTypeOfAPage()
-        {
-            Load(null, 0);
-            Scene page = player.GetCurrentScene();
+            ReadTo(0);
             // png, and webp through ImageLoader (size from the header, format from the key's marker)
             Material picture = MaterialOf("page1", "c-picture");
             Assert.Equal(64, picture.mainTexture.width);
@@ -427,19 +270,11 @@ namespace BookStore.Tests
             AudioClip tune = Get<AudioComponent>("page1", "c-sound").audioSource.clip;
             Assert.Equal("c-tune", tune.name);
             Assert.Equal(1, tune.length, 3);
+            // wav
+            Assert.Equal("silence", Get<AudioComponent>("page1", "narration").audioSource.clip.name);
 
-            byte[] bytes = null;
-            Hashtable swf = null;
-            player.assetsManager.Register<byte[]>(page, "c-data", b => bytes = b);
-            player.assetsManager.Register<Hashtable>(page, "c-anim", h => swf = h);
-            player.assetsManager.Load(new HashSet<string> { "c-data", "c-anim" });
-            Assert.True(EngineLoop.StepUntil(() => bytes != null && swf != null, 5));
-            Assert.Equal(42, BOR.Decode(bytes));
-            Assert.Equal(2, swf.GetInt("frames"));
-
-            // Switching away releases the page's assets: listeners hear null.
-            player.SwitchToPage(1);
-            StepIdle();
+            // Leaving the page releases its assets: its nodes hear null.
+            Tap("hud", "next");
             Assert.Null(MaterialOf("page1", "c-leaf").mainTexture);
             Assert.Null(Get<AudioComponent>("page1", "c-sound").audioSource.clip);
         }

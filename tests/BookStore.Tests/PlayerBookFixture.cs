@@ -1,6 +1,3 @@
-using System;
-using System.Collections;
-using System.IO;
 using System.Linq;
 using BookPlayer;
 using UnityEngine;
@@ -11,47 +8,17 @@ using static BookStore.Tests.BookPages;
 namespace BookStore.Tests
 {
     /// <summary>
-    /// A test with the book player built as /tmp/team/PLAYER_API.md shows (no store) and the sample
-    /// book 1001 converted into the test's data root, ready for Player.Load.
+    /// A test with the sample book 1001 as a reader gets it: the store booted from the start, the
+    /// book downloaded from its cover's popup and opened with the read button into the start's own
+    /// player scene, bound to the store. The store speaks Russian, its default, so the book does too.
     /// </summary>
-    public abstract class PlayerBookTest : EngineTest
+    public abstract class PlayerBookTest : PlayerFromStoreTest
     {
-        protected Player player;
-        protected PlayerStoreBinding binding;
-        protected readonly string book;
-
         protected PlayerBookTest()
         {
+            // The player's statics outlive a test's engine.
             BookPlayer.Actions.ChangeLocaleAction.Locale = null;
             BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled = true;
-            book = Path.Combine(root, "book");
-            BookStoreService.BookConverter.Build(Path.Combine(AppContext.BaseDirectory, "data", "books", "1001"), book);
-            EngineLoop.Build(() =>
-            {
-                // The store's objects that the player's binding reads: the saved volumes.
-                new GameObject("Preferences").AddComponent<Preferences>();
-                new GameObject("BooksDownloadManager").AddComponent<BooksDownloadManager>();
-                new GameObject("EventSystem").AddComponent<EventSystem>();
-                var go = new GameObject("Player");
-                player = go.AddComponent<Player>();
-                player.materialPool = go.AddComponent<MaterialPool>();
-                player.fonts = new[] { new Font("Default") };
-                player.hud = go.AddComponent<HUD>();
-                player.hud.popupButtons = go.AddComponent<PopupButtons>();
-                var canvasGo = new GameObject("PopupCanvas");
-                canvasGo.transform.SetParent(go.transform);
-                player.popupCanvas = canvasGo.AddComponent<PopupCanvas>();
-                player.popupCanvas.canvas = canvasGo.AddComponent<Canvas>();
-                var fadeGo = new GameObject("Fade");
-                fadeGo.transform.SetParent(go.transform);
-                player.popupCanvas.fadeCanvas = fadeGo.AddComponent<Canvas>();
-                canvasGo.SetActive(false);
-                fadeGo.SetActive(false);
-                player.defaultSceneSwitchEffect = go.AddComponent<BookPlayer.SceneSwitchEffects.ScreenFadeEffect>();
-                binding = go.AddComponent<PlayerStoreBinding>();
-                binding.player = player;
-                player.playerStoreBinding = binding;
-            });
         }
 
         public override void Dispose()
@@ -61,24 +28,37 @@ namespace BookStore.Tests
             base.Dispose();
         }
 
-        /// <summary>
-        /// Loads the book in locale (null keeps the player's "default") at page index page (-1: the
-        /// main menu, where a book without a saved page opens) and steps until the player is idle.
-        /// </summary>
-        protected void Load(string locale = "en", int page = -1)
+        /// <summary>Downloads 1001 from its popup and opens it with the read button: its main menu shows.</summary>
+        protected void OpenBook()
         {
-            if (locale != null) player.locale = locale;
-            bool loaded = false;
-            Player.Error? error = null;
-            var state = page < 0 ? null : new Hashtable { { "uuid", "1001-1" }, { "current-page-index", page } };
-            player.Load("1001", book, () => loaded = true, e => error = e, state);
-            Assert.True(EngineLoop.StepUntil(() => (loaded || error != null) && Idle(), 10), "the book did not load: " + string.Join("\n", Debug.GetRecentLines()));
-            Assert.Null(error);
+            Click(Download("1001"), "BtnRead");
+            WaitOpen();
+            Assert.Equal("main_menu", Current());
         }
 
-        protected T Get<T>(string scene, string name) { return Node(scene, name).GetComponent<T>(); }
+        /// <summary>Opens the book and reads on to page index page: read on the main menu, then the HUD's next.</summary>
+        protected Scene ReadTo(int page)
+        {
+            OpenBook();
+            Tap("main_menu", "read");
+            for (int i = 0; i < page; i++) Tap("hud", "next");
+            return Player.GetCurrentScene();
+        }
 
-        protected void Click(string scene, string name) { PointerInput.Click(Node(scene, name).gameObject); }
+        /// <summary>Waits until the player shows a scene of a loaded book.</summary>
+        protected static void WaitOpen()
+        {
+            Assert.True(EngineLoop.StepUntil(() => Player.instance != null && Player.instance.Loaded && Idle() && Player.instance.GetCurrentScene() != null, 30), "the book did not open");
+        }
+
+        /// <summary>A reader's tap on the node called name in scene; steps until the player is idle.</summary>
+        protected static void Tap(string scene, string name)
+        {
+            Assert.NotNull(PointerInput.Click(Node(scene, name).gameObject));
+            StepIdle();
+        }
+
+        protected static T Get<T>(string scene, string name) { return Node(scene, name).GetComponent<T>(); }
     }
 
     /// <summary>The book open in Player.instance: its scenes and nodes by name, and whether the player is idle.</summary>

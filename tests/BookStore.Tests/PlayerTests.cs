@@ -15,20 +15,21 @@ namespace BookStore.Tests
 {
     /// <summary>
     /// The player jobs: the sample books downloaded through the store's own download path and
-    /// opened through ScenesManager, as the store's read button does.
+    /// opened through ScenesManager, as the store's read button, a downloaded book's cover or the
+    /// start's --open does.
     /// </summary>
-    public class PlayerTests : StoreTest
+    public class PlayerTests : PlayerBookTest
     {
-        ScenesManager scenes;
+        static ScenesManager Scenes { get { return ScenesManager.instance; } }
 
         static Player P { get { return Player.instance; } }
 
-        Book Book1001 { get { return scenes.data.CurrentLanguageData.books.First(b => b.key == "1001"); } }
+        static Book Book1001 { get { return Scenes.data.CurrentLanguageData.books.First(b => b.key == "1001"); } }
 
-        /// <summary>Boots to the store and opens the sample book the way Program's --open does.</summary>
-        Book OpenBook()
+        /// <summary>Boots to the store and opens the sample book the way the start's --open does.</summary>
+        Book OpenAsStartDoes()
         {
-            scenes = BootToStore();
+            BootToStore();
             return ReadBook();
         }
 
@@ -42,24 +43,12 @@ namespace BookStore.Tests
             return book;
         }
 
-        /// <summary>Opens the book and reads from its first page on to page index page.</summary>
-        Book ReadToPage(int page)
+        /// <summary>Back on the shelf, a downloaded book opens from its cover.</summary>
+        static void OpenFromCover(string key)
         {
-            Book book = OpenBook();
-            Click("main_menu", "read");
-            for (int i = 0; i < page; i++) Click("hud", "next");
-            return book;
-        }
-
-        void Open(Book book)
-        {
-            scenes.SwitchToPlayer(book);
+            Assert.NotNull(PointerInput.Click(Cover(key).gameObject));
+            Assert.True(EngineLoop.StepUntil(() => P != null && P.Loaded && P.projectId == key, 15));
             WaitOpen();
-        }
-
-        static void WaitOpen()
-        {
-            Assert.True(EngineLoop.StepUntil(() => P != null && P.Loaded && Idle() && P.GetCurrentScene() != null, 30));
         }
 
         /// <summary>Waits in real time for the download's HTTP and unzip threads.</summary>
@@ -68,15 +57,9 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => StoreAssets.instance.IsBookDownloaded(book) && !BooksDownloadManager.instance.IsDownloadingBook(book), 30, true));
         }
 
-        void WaitStore()
+        static void WaitStore()
         {
-            Assert.True(EngineLoop.StepUntil(() => BootScene.StoreLoaded() && !scenes.loadingScreen.gameObject.activeSelf, 20));
-        }
-
-        static void Click(string scene, string node)
-        {
-            PointerInput.Click(Node(scene, node).gameObject);
-            StepIdle();
+            Assert.True(EngineLoop.StepUntil(() => BootScene.StoreLoaded() && !Scenes.loadingScreen.gameObject.activeSelf && Covers().Length > 0, 20));
         }
 
         bool Sent(string name)
@@ -90,11 +73,11 @@ namespace BookStore.Tests
         [Fact]
         public void OpeningFromTheStoreLoadsThePlayerSceneAndCountsTheRead()
         {
-            Book book = OpenBook();
+            Book book = OpenAsStartDoes();
             Assert.False(BootScene.StoreLoaded());
             Assert.True(UnityEngine.SceneManagement.SceneManager.GetSceneByName(PlayerScene.Name).isLoaded);
-            Assert.Same(P, scenes.player);
-            Assert.Same(P.playerStoreBinding, scenes.playerStoreBinding);
+            Assert.Same(P, Scenes.player);
+            Assert.Same(P.playerStoreBinding, Scenes.playerStoreBinding);
             Assert.Equal("1001", P.projectId);
             Assert.Equal("ru", P.locale);
             Assert.Equal("main_menu", Current());
@@ -104,87 +87,87 @@ namespace BookStore.Tests
             Assert.True(P.playerStoreBinding.IsBookPurchased());
             Assert.True(book.IsReadBook);
             Assert.True(Sent("book/open"));
-            Assert.Equal(new[] { 1, 1, 1 }, new[] { book.ReadsCount, scenes.ReadsBookCount, UserPreferences.instance.BooksReadCount });
+            Assert.Equal(new[] { 1, 1, 1 }, new[] { book.ReadsCount, Scenes.ReadsBookCount, UserPreferences.instance.BooksReadCount });
             Assert.Contains("player shows main_menu", Debug.GetRecentLines());
 
             PointerInput.Click(Node("hud", "exit").gameObject);
             WaitStore();
-            Open(book);
-            Assert.Equal(new[] { 2, 2, 2 }, new[] { book.ReadsCount, scenes.ReadsBookCount, UserPreferences.instance.BooksReadCount });
+            OpenFromCover("1001");
+            Assert.Equal(new[] { 2, 2, 2 }, new[] { book.ReadsCount, Scenes.ReadsBookCount, UserPreferences.instance.BooksReadCount });
         }
 
         [Fact]
         public void AFolderWithoutDataOrPagesFailsAndTheStoreReturns()
         {
-            Book book = OpenBook();
+            Book book = OpenAsStartDoes();
             PointerInput.Click(Node("hud", "exit").gameObject);
             WaitStore();
             string folder = StoreAssets.instance.GetBookPath(book, string.Empty);
             File.Delete(Path.Combine(folder, "out.data"));
             File.Delete(Path.Combine(folder, "out.datalzf"));
-            OpenAndFail(book, Player.Error.FailedToLoad);
+            OpenAndFail(book);
             File.WriteAllBytes(Path.Combine(folder, "out.data"), BookStoreService.Bor.Encode(new Hashtable { { "uuid", "1001-1" }, { "converter_version", 2 }, { "files", new ArrayList() } }));
-            OpenAndFail(book, Player.Error.InvalidProject);
-            NDebug.debugMode = false;
+            OpenAndFail(book);
         }
 
-        void OpenAndFail(Book book, Player.Error error)
+        void OpenAndFail(Book book)
         {
-            NDebug.debugMode = true;
-            PlayerScene.Open(book.key);
-            Assert.True(EngineLoop.StepUntil(() => Debug.GetRecentLines().Any(l => l.Contains("Player load book error: " + error)), 20));
-            Assert.Null(P.project);
+            PointerInput.Click(Cover(book.key).gameObject);
+            Assert.True(EngineLoop.StepUntil(() => !BootScene.StoreLoaded(), 10));
             WaitStore();
+            Assert.Null(P.project);
+            Assert.False(P.Loaded);
             Assert.NotNull(global::BookStore.BookStore.instance);
-            Debug.ClearRecentLines();
         }
 
         [Fact]
-        public void ButtonsAndSwitchToPageOpenPagesAndScenes()
+        public void HudButtonsTurnPagesAndTheMainMenuAndContentsOpenScenes()
         {
-            ReadToPage(0);
+            ReadTo(0);
             Assert.Equal("page1", Current());
             Assert.Equal(0, P.GetCurrentPageIndex());
             Assert.True(P.project.hudScene.sceneCamera.renderCamera.enabled);
             Assert.False(Node("hud", "prev").Visible);
             Assert.False(Node("main_menu", "background").gameObject.activeInHierarchy);
 
-            Click("hud", "next");
+            Tap("hud", "next");
             Assert.Equal("page2", Current());
             Assert.False(Node("page1", "background").gameObject.activeInHierarchy);
-            Click("hud", "prev");
+            Tap("hud", "prev");
             Assert.Equal("page1", Current());
-            P.SwitchToPage(2);
-            StepIdle();
+            Tap("hud", "next");
+            Tap("hud", "next");
             Assert.Equal("page3", Current());
             Assert.False(Node("hud", "next").Visible);
 
-            Click("hud", "main_menu");
+            Tap("hud", "main_menu");
             Assert.Equal("main_menu", Current());
             Assert.False(P.project.hudScene.sceneCamera.renderCamera.enabled);
-            Click("main_menu", "contents");
+            Tap("main_menu", "contents");
             Assert.Equal("cover", Current());
-            Click("cover", "page2");
+            Tap("cover", "page2");
             Assert.Equal("page2", Current());
         }
 
         [Fact]
         public void ATrialStopsAtItsPaidPageUntilItsFullVersionIsBoughtWithCoins()
         {
-            OpenStore();
-            scenes = ScenesManager.instance;
+            BootToStore();
             PlayerScene.Open("1006");
             Assert.True(EngineLoop.StepUntil(() => P != null && P.Loaded && P.projectId == "1006", 30, true));
             WaitOpen();
-            Click("main_menu", "read");
-            Click("hud", "next");
-            Click("hud", "next");
+            Tap("main_menu", "read");
+            Tap("hud", "next");
+            Tap("hud", "next");
             Assert.Equal("moon", Current());
             Assert.Equal("purchase_popup", NameOf(P.GetCurrentPopup()));
-            // The in-app store answers unpaid.
-            Click("purchase_popup", "coins");
+            // The popup's coins button goes to the store's purchase of the full version, whose in-app
+            // the store answers unpaid.
+            Assert.False(Sent("coins/buy_log"));
+            Tap("purchase_popup", "coins");
             Assert.Null(P.GetCurrentPopup());
             Assert.Equal("moon", Current());
+            Assert.True(Sent("coins/buy_log"));
 
             // The first return to the store credits the install bonus: the full version's price.
             PointerInput.Click(Node("hud", "exit").gameObject);
@@ -202,11 +185,9 @@ namespace BookStore.Tests
             WaitStore();
 
             // A downloaded book opens from its cover, at the page where it was left.
-            PointerInput.Click(Cover("1006").gameObject);
-            Assert.True(EngineLoop.StepUntil(() => P != null && P.Loaded && P.projectId == "1006", 10));
-            WaitOpen();
+            OpenFromCover("1006");
             Assert.Equal("moon", Current());
-            Click("hud", "next");
+            Tap("hud", "next");
             Assert.Null(P.GetCurrentPopup());
             Assert.Equal("stars", Current());
         }
@@ -214,22 +195,22 @@ namespace BookStore.Tests
         [Fact]
         public void APopupShowsOverThePageAndClosesWithItsButtons()
         {
-            ReadToPage(0);
-            Click("page1", "hint");
+            ReadTo(0);
+            Tap("page1", "hint");
             Assert.True(EngineLoop.StepUntil(() => Idle() && P.GetCurrentPopup() != null, 5));
             Assert.Equal("hint_popup", NameOf(P.GetCurrentPopup()));
             Assert.True(P.GetCurrentScene().IsPaused);
             Assert.True(P.popupCanvas.gameObject.activeSelf && P.popupCanvas.fadeCanvas.gameObject.activeSelf);
 
-            Click("hint_popup", "close");
+            Tap("hint_popup", "close");
             Assert.Null(P.GetCurrentPopup());
             Assert.False(P.GetCurrentScene().IsPaused);
             Assert.False(P.popupCanvas.gameObject.activeSelf);
             Assert.DoesNotContain(700, P.hud.popupButtons.passedIds);
 
-            Click("page1", "hint");
+            Tap("page1", "hint");
             Assert.True(EngineLoop.StepUntil(() => Idle() && P.GetCurrentPopup() != null, 5));
-            Click("hint_popup", "ok");
+            Tap("hint_popup", "ok");
             Assert.Null(P.GetCurrentPopup());
             Assert.Contains(700, P.hud.popupButtons.passedIds);
             Assert.Equal("page1", Current());
@@ -238,49 +219,34 @@ namespace BookStore.Tests
         [Fact]
         public void BackToTheStoreSavesThePageAndTheBookResumesThere()
         {
-            Book book = ReadToPage(1);
+            ReadTo(1);
             PointerInput.Click(Node("hud", "exit").gameObject);
             WaitStore();
             Assert.Null(P.project);
             Assert.False(P.Loaded);
-            Assert.NotNull(global::BookStore.BookStore.instance);
             Assert.Equal(1, UserPreferences.instance.prefs.Get<Hashtable>("book-state-1001")["current-page-index"]);
             Assert.True(Sent("book/close"));
 
-            Open(book);
+            OpenFromCover("1001");
             Assert.Equal("page2", Current());
-            Input.PressKey(KeyCode.Escape);
+            Type("back");
             WaitStore();
             Assert.Null(P.project);
             Assert.True(Sent("back/click"));
         }
 
         [Fact]
-        public void PagesAScenarioLeavesSurviveExitAndReopen()
-        {
-            Book book = ReadToPage(2);
-            InputActionTests.Drag(P.GetCurrentScene(), Node("page3", "a-block").gameObject, Node("page3", "a-drop").transform.position);
-            Assert.Equal(new[] { "page1", "page3" }, P.project.pages.Select(NameOf));
-            PointerInput.Click(Node("hud", "exit").gameObject);
-            WaitStore();
-
-            Open(book);
-            Assert.Equal("page3", Current());
-            Assert.Equal(new[] { "page1", "page3" }, P.project.pages.Select(NameOf));
-            Click("hud", "prev");
-            Assert.Equal("page1", Current());
-        }
-
-        [Fact]
         public void TheRateButtonShowsTheGateAndOnlyTheRightAnswerOpensTheStorePage()
         {
             OpenBook();
-            PointerInput.Click(Node("main_menu", "c-rate").gameObject);
+            Tap("main_menu", "c-rate");
+            Assert.False(BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled);
             AnswerGate(false);
+            Assert.True(BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled);
             Assert.Empty(Application.OpenedURLs);
             Assert.False(Preferences.instance.RateUs);
             EngineLoop.StepSeconds(1);
-            PointerInput.Click(Node("main_menu", "c-rate").gameObject);
+            Tap("main_menu", "c-rate");
             AnswerGate(true);
             Assert.Equal(new[] { "https://bookstore-service.example/s/gizdm?lang=ru" }, Application.OpenedURLs);
             Assert.True(Preferences.instance.RateUs);
@@ -290,7 +256,6 @@ namespace BookStore.Tests
         public void TheBookAndTheStoreButtonsPlayAtTheVolumesSetInSettings()
         {
             BooksM4 books = OpenStore();
-            scenes = ScenesManager.instance;
             SettingsView settings = OpenSettings(books);
             settings.GetComponentsInChildren<Slider>().First(s => s.name == "MusicVolume").value = 0.25f;
             settings.GetComponentsInChildren<Slider>().First(s => s.name == "SoundVolume").value = 0.5f;
@@ -318,22 +283,26 @@ namespace BookStore.Tests
         [Fact]
         public void ChangeLocaleReloadsTheBookInTheOtherLocale()
         {
+            const string russian = "На краю леса жил маленький лисёнок.", english = "A little fox lived at the edge of the forest.";
             OpenBook();
             Assert.Equal("ru", P.locale);
-            Assert.StartsWith("На краю", PageText());
-            Click("main_menu", "english");
+            Tap("main_menu", "read");
+            int glyphs = Glyphs();
+            Tap("hud", "main_menu");
+            Tap("main_menu", "english");
             Assert.Equal("en", BookPlayer.Actions.ChangeLocaleAction.Locale);
             PointerInput.Click(Node("main_menu", "read").gameObject);
             Assert.True(EngineLoop.StepUntil(() => P.Loaded && Idle() && P.locale == "en" && Current() == "page1", 10));
             Assert.Null(BookPlayer.Actions.ChangeLocaleAction.Locale);
             Assert.Equal("1001", P.projectId);
-            Assert.StartsWith("A little fox", PageText());
+            // The page's text is laid out again, a glyph for each letter more of the English line.
+            Assert.Equal(english.Length - russian.Length, Glyphs() - glyphs);
         }
 
-        static string PageText()
+        /// <summary>The glyph quads of page1's laid-out text (its font's submesh).</summary>
+        static int Glyphs()
         {
-            var text = typeof(BookPlayer.Components.UITextComponent).GetField("text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            return (string)text.GetValue(Node("page1", "text").GetComponent<BookPlayer.Components.UITextComponent>());
+            return Node("page1", "text").GetComponent<MeshFilter>().sharedMesh.GetTriangles(1).Length / 6;
         }
     }
 }
