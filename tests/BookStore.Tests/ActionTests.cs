@@ -12,12 +12,6 @@ namespace BookStore.Tests
     /// <summary>The sample book's actions, seen through what they do on its pages as a reader reads them.</summary>
     public abstract class ActionTest : PlayerBookTest
     {
-        protected ActionTest()
-        {
-            // A static of the player that outlives a test's engine.
-            SetColorAction.selectedColor = new Color32(255, 255, 255, 255);
-        }
-
         /// <summary>The book's action or node of that id.</summary>
         protected static T Get<T>(int id) where T : class
         {

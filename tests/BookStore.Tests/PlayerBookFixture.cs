@@ -16,7 +16,7 @@ namespace BookStore.Tests
     {
         protected PlayerBookTest()
         {
-            // The player's statics outlive a test's engine.
+            // The player's statics outlive a test's engine; a new start of the app has them at their defaults.
             BookPlayer.Actions.ChangeLocaleAction.Locale = null;
             BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled = true;
         }
