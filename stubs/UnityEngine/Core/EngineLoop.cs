@@ -404,8 +404,8 @@ namespace UnityEngine
         /// Stand-in only: all live GameObjects (any scene, including DontDestroyOnLoad ones and prefabs).
         public static GameObject[] AllGameObjects() { return s_All.ToArray(); }
 
-        /// Stand-in only: destroys every object immediately and resets time, scenes, input, the OpenURL log, Quit and the
-        /// device (its downloads and install referrer).
+        /// Stand-in only: a new process. Destroys every object immediately and resets time, scenes, input, the OpenURL log,
+        /// Quit, the device (its downloads and install referrer) and the static fields of the code built on the engine.
         public static void Reset()
         {
             s_Defer = 0; s_Deferred.Clear();
@@ -425,8 +425,39 @@ namespace UnityEngine
             Screen.ResetState();
             SceneManagement.SceneManager.ResetState();
             Application.ResetState();
+            RestoreStatics();
             var r = Resetting;
             if (r != null) r();
+        }
+
+        // The static fields (but readonly ones) of the code built on the engine (the app, its plugins, its host), as they
+        // were before any of it ran: read at the first Reset, which comes first, and put back by each Reset, as a new
+        // process starts them afresh. An object that a field held at first is put back as it is now.
+        static List<KeyValuePair<FieldInfo, object>> s_FirstStatics;
+        static void RestoreStatics()
+        {
+            if (s_FirstStatics == null)
+            {
+                s_FirstStatics = new List<KeyValuePair<FieldInfo, object>>();
+                Assembly engine = typeof(EngineLoop).Assembly;
+                var seen = new HashSet<string> { engine.FullName };
+                var todo = new Queue<Assembly>(AppDomain.CurrentDomain.GetAssemblies());
+                while (todo.Count > 0)
+                {
+                    Assembly a = todo.Dequeue();
+                    if (a.IsDynamic || !seen.Add(a.FullName) || !Array.Exists(a.GetReferencedAssemblies(), n => n.Name == engine.GetName().Name)) continue;
+                    foreach (AssemblyName n in a.GetReferencedAssemblies())
+                        try { todo.Enqueue(Assembly.Load(n)); } catch (Exception) { }
+                    Type[] types;
+                    try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types; }
+                    foreach (Type t in types)
+                        if (t != null && !t.ContainsGenericParameters)
+                            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                                if (!f.IsLiteral && !f.IsInitOnly)
+                                    try { s_FirstStatics.Add(new KeyValuePair<FieldInfo, object>(f, f.GetValue(null))); } catch (Exception) { }
+                }
+            }
+            foreach (var s in s_FirstStatics) s.Key.SetValue(null, s.Value);
         }
     }
 }
