@@ -12,7 +12,7 @@ namespace BookStore.Tests
 {
     /// <summary>
     /// A test with the book store service running in-process on a free port; Boot builds the boot
-    /// scene against it (see /tmp/team/START_API.md).
+    /// scene against it.
     /// </summary>
     public abstract class AppTest : EngineTest
     {

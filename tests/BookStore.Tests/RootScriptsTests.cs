@@ -26,10 +26,12 @@ namespace BookStore.Tests
         [Fact]
         public void ContactUsOpensAMailtoAddressWithTheUsersDetails()
         {
-            Boot();
-            UserPreferences.instance.UserID = "u 42";
+            // The user's id is the one the service gave the device's account.
+            BootToStore();
+            string id;
+            lock (service.State) id = service.State.Users.Values.Single().Id;
             Mail.OpenContactUs();
-            string body = "ID пользователя: u 42\nПриложение: Магазин книг\nВерсия: " + Application.version + " (" + SystemInfo.operatingSystem + ")\n";
+            string body = "ID пользователя: " + id + "\nПриложение: Магазин книг\nВерсия: " + Application.version + " (" + SystemInfo.operatingSystem + ")\n";
             Assert.Equal("mailto:info@support-contact.example?subject=" + Uri.EscapeDataString("Магазин книг") + "&body=" + Uri.EscapeDataString(body), Application.OpenedURLs.Last());
         }
 

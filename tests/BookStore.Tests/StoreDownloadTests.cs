@@ -4,6 +4,7 @@ using System.Linq;
 using BookStore.Structure;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Start;
 using Xunit;
 
 namespace BookStore.Tests
@@ -43,7 +44,7 @@ namespace BookStore.Tests
             Assert.False(File.Exists(path + ".zip"));
 
             // Back on the shelf, the cover of the downloaded book opens it at once.
-            Input.PressKey(KeyCode.Escape);
+            Assert.Equal("back", Phone.Type("back"));
             Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !ScenesManager.instance.loadingScreen.gameObject.activeSelf, 10));
             Assert.NotNull(PointerInput.Click(Cover("1001").gameObject));
             Assert.True(EngineLoop.StepUntil(PlayerShown, 10));

@@ -6,6 +6,7 @@ using BookStore.EVMETOR;
 using BookStore.Structure;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.Purchasing;
 using Start;
 using UnityEngine.UI;
 using Xunit;
@@ -132,13 +133,16 @@ namespace BookStore.Tests
         public void ADownloadedColouringBookSharesItsColouringThroughTheGate()
         {
             OpenStore();
-            // Downloaded and coloured, as the popup's colour button opens it.
-            PlayerScene.Open("1003");
+            // Downloaded, and opened with the popup's colour button.
+            BuyBookPopupM4 popup = OpenPopup("1003");
+            Click(popup, "BtnDownload");
+            Assert.True(EngineLoop.StepUntil(() => popup.arButton.activeSelf, 20, true));
+            Click(popup, "BtnAr");
             GameObject loading = ScenesManager.instance.loadingScreen.gameObject;
             Assert.True(EngineLoop.StepUntil(() => BookPlayer.Player.instance != null && BookPlayer.Player.instance.augmentedReality != null && !loading.activeSelf, 30, true));
-            Input.PressKey(KeyCode.Escape);
+            Assert.Equal("back", Phone.Type("back"));
             Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !loading.activeSelf, 15));
-            BuyBookPopupM4 popup = OpenPopup("1003");
+            popup = OpenPopup("1003");
             Click(popup, "BtnShare");
             AnswerGate(false);
             Assert.Empty(ShareImage.Shared);
@@ -155,20 +159,37 @@ namespace BookStore.Tests
         }
 
         [Fact]
-        public void BackKeyAsksAndYesQuits()
+        public void BackKeyAsksToQuitCancelStaysAndYesQuits()
         {
             OpenStore();
-            Input.PressKey(KeyCode.Escape);
-            EngineLoop.Step(2);
             WindowAlert ask = ScenesManager.instance.alertQuestion;
+            Assert.Equal("back", Phone.Type("back"));
+            EngineLoop.Step(2);
             Assert.True(ask.gameObject.activeSelf);
             Assert.Equal(T("are_you_sure_to_exit"), ask.lblTitle.text);
+            Assert.Equal(T("alert_btn_yes"), ask.lblOk.text);
+            Assert.Equal(T("alert_btn_cancel"), ask.lblCancel.text);
+            // It fades and grows in.
+            EngineLoop.StepSeconds(0.2f);
+            Assert.InRange(ask.content.alpha, 0.01f, 0.99f);
+            EngineLoop.StepSeconds(ask.animationTime);
+            Assert.Equal(1f, ask.content.alpha);
+            Assert.Equal(Vector3.one, ask.content.transform.localScale);
+
+            Click(ask, "BtnCancel");
+            EngineLoop.StepSeconds(ask.animationTime + 0.2f);
+            Assert.False(ask.gameObject.activeSelf);
+            Assert.False(EngineLoop.QuitRequested);
+            Assert.True(BootScene.StoreLoaded());
+
+            Assert.Equal("back", Phone.Type("back"));
+            EngineLoop.Step(2);
             Click(ask, "BtnOk");
             Assert.True(EngineLoop.QuitRequested);
         }
 
         [Fact]
-        public void BuyingABookTakesItsCoinsOrLeadsToTheCoinShop()
+        public void BuyingABookTakesItsCoinsOrLeadsToTheCoinShopWhereAPaidPackAddsThem()
         {
             BooksM4 books = OpenStore();
             BookStoreService.User user = Account();
@@ -178,19 +199,26 @@ namespace BookStore.Tests
             Assert.True(alert.gameObject.activeSelf);
             Assert.Equal(T("alert_buy_book_no_coins_text"), alert.lblWindowTitle.text);
             Click(alert, "BtnOk");
-            Assert.True(Windows.buyCoinsPopup.gameObject.activeSelf);
+            BuyCoinsPopup shop = Windows.buyCoinsPopup;
+            Assert.True(shop.gameObject.activeSelf);
             Assert.False(book.IsPurchased);
             Assert.Empty(user.Purchased);
 
-            lock (service.State) user.Coins = 70;
-            books.RefreshCoins(true);
-            Assert.True(EngineLoop.StepUntil(() => books.coinsText.text == "70", 5));
-            Click(Windows.buyCoinsPopup, "BtnClose");
+            // The store delivers the pack of 100 (this test's own call), the service checks its receipt and adds the coins.
+            StandInStore.PayNext(shop.purchasableItems[0].InapID);
+            PointerInput.Click(shop.purchasableItems[0].gameObject);
+            AnswerGate(true);
+            Assert.True(EngineLoop.StepUntil(() => books.coinsText.text == "100", 5));
+            Assert.Equal(100, user.Coins);
+            Assert.Single(StandInStore.Confirmed);
+            lock (service.State) Assert.Single(service.State.Receipts);
+
+            Click(shop, "BtnClose");
             Click(OpenPopup("1002"), "BtnBuy");
             Assert.True(EngineLoop.StepUntil(() => book.IsPurchased, 5));
-            Assert.Equal(20, user.Coins);
+            Assert.Equal(50, user.Coins);
             Assert.Contains("1002", user.Purchased);
-            Assert.Equal("20", books.coinsText.text);
+            Assert.Equal("50", books.coinsText.text);
             Assert.True(EngineLoop.StepUntil(() => BooksDownloadManager.instance.IsDownloadingBook(book), 5));
         }
 
@@ -209,6 +237,7 @@ namespace BookStore.Tests
             Assert.True(shop.gameObject.activeSelf);
             Assert.Equal(new[] { "100", "300", "1000" }, shop.purchasableItems.Select(i => i.coinsText.text));
 
+            // The store answers unpaid: no receipt, no coins.
             var processing = ScenesManager.instance.processingScreen;
             PointerInput.Click(shop.purchasableItems[1].gameObject);
             AnswerGate(false);
@@ -219,6 +248,8 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => !processing.gameObject.activeSelf, 5));
             Assert.Equal(0, UserPreferences.instance.Coins);
             Assert.Equal(0, Account().Coins);
+            Assert.Empty(StandInStore.Confirmed);
+            lock (service.State) Assert.Empty(service.State.Receipts);
         }
 
         [Fact]

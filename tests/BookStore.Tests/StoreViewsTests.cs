@@ -62,7 +62,27 @@ namespace BookStore.Tests
         }
 
         [Fact]
-        public void SettingsOpenThroughTheGateMoveBooksAndStoreChoices()
+        public void SignInTellsOfAnAccountTheServiceLostAndOfNoConnection()
+        {
+            Registration r = OpenSettings(OpenStore()).GetComponentInChildren<Registration>();
+            Click(Shown(r), "BtnShowLogin");
+            // The service no longer knows the device's account: the reader is asked to sign up.
+            lock (service.State) service.State.Users.Remove(UserPreferences.instance.userKey);
+            Assert.Null(Send(r, "mum@home.example", "secret", "BtnLogin"));
+            WindowAlert alert = Windows.connetionError;
+            Assert.True(alert.gameObject.activeSelf);
+            Assert.Equal(T("alert_need_auth"), alert.lblWindowTitle.text);
+            EngineLoop.StepSeconds(1);
+            Click(alert, "BtnOk");
+            Assert.Equal("SignUp", Shown(r).name);
+
+            StopService();
+            Click(Shown(r), "BtnShowLogin");
+            Assert.Equal(T("error_login_connection"), Send(r, "mum@home.example", "secret", "BtnLogin"));
+        }
+
+        [Fact]
+        public void SettingsOpenThroughTheGateMoveBooksAndKeepTheVolumesAfterARestart()
         {
             BooksM4 books = OpenStore();
             SettingsView settings = books.settingsView;
@@ -75,10 +95,8 @@ namespace BookStore.Tests
             Click(settings, "BtnEmail");
             Click(settings, "BtnSite");
             Assert.Equal(new[] { "https://books.example/privacy-policy?lang=ru", "mailto:support@books.example", StoreScene.SiteUrl }, Application.OpenedURLs);
-            settings.GetComponentsInChildren<Slider>().First(s => s.name == "MusicVolume").value = 0.25f;
-            settings.GetComponentsInChildren<Slider>().First(s => s.name == "SoundVolume").value = 0.5f;
-            Assert.Equal(0.25f, Preferences.instance.MusicVolume);
-            Assert.Equal(0.5f, Prefs.Get<float>("sfx_volume", 1f));
+            Volumes(settings)[0].value = 0.25f;
+            Volumes(settings)[1].value = 0.5f;
             // On the phone both storage switches show, with the stored choices.
             Assert.True(settings.useNativeDownload.gameObject.activeSelf && settings.useNativeDownload.isOn);
             Assert.True(settings.useExternalStorageToggle.gameObject.activeSelf && !settings.useExternalStorageToggle.isOn);
@@ -98,6 +116,17 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => AssetsManager.instance.IsBookDownloaded(fox) && !BooksDownloadManager.instance.InDownloadQueue(fox), 10));
             Assert.StartsWith(paths[1], AssetsManager.instance.GetBookPath(fox));
             UseMemoryCard(books, paths, farm, fox);
+
+            // Closed and started again, the app keeps the volumes.
+            EngineLoop.Reset();
+            settings = OpenSettings(OpenStore());
+            Assert.Equal(new[] { 0.25f, 0.5f }, Volumes(settings).Select(v => v.value));
+            Assert.Equal(new[] { 0.25f, 0.5f }, new[] { Preferences.instance.MusicVolume, Preferences.instance.SoundFXVolume });
+        }
+
+        static Slider[] Volumes(SettingsView settings)
+        {
+            return new[] { "MusicVolume", "SoundVolume" }.Select(n => settings.GetComponentsInChildren<Slider>().Single(s => s.name == n)).ToArray();
         }
 
         /// <summary>Taps the memory-card switch in Settings and checks that the books moved.</summary>
@@ -137,7 +166,7 @@ namespace BookStore.Tests
             Click(BookStore.instance.canvas, "BtnArCamera");
             Assert.True(EngineLoop.StepUntil(() => BookPlayer.Player.instance != null && !BootScene.StoreLoaded(), 10));
             EngineLoop.StepSeconds(1);
-            Input.PressKey(KeyCode.Escape);
+            Assert.Equal("back", Phone.Type("back"));
             Assert.True(EngineLoop.StepUntil(() => Windows != null && Windows.coinsAwardFirst.gameObject.activeSelf, 10));
             Assert.Equal("50", Windows.coinsAwardFirst.lblTitle.text);
             Assert.Equal(50, user.Coins);
@@ -194,7 +223,8 @@ namespace BookStore.Tests
             // The app is back from the store page: the reward shows.
             Assert.True(EngineLoop.StepUntil(() => books.coinsText.text == "30", 5));
             EngineLoop.StepSeconds(1);
-            EngineLoop.SendApplicationPause(false);
+            Assert.Equal("pause", Phone.Type("pause"));
+            Assert.Equal("resume", Phone.Type("resume"));
             Assert.True(Windows.coinsAward.gameObject.activeSelf);
             Assert.Equal("30", Windows.coinsAward.lblTitle.text);
             Assert.Equal(30, user.Coins);
@@ -204,9 +234,10 @@ namespace BookStore.Tests
             Assert.Equal(Banner.BannerType.Login, shop.curentBannerType);
             Click(Windows.buyCoinsPopup, "BtnClose");
 
-            // Shown again (as when the store opens again), the shelf offers the sign-in bonus.
-            shelf.gameObject.SetActive(false);
-            shelf.gameObject.SetActive(true);
+            // When the app starts again, the shelf offers the sign-in bonus.
+            EngineLoop.Reset();
+            books = OpenStore();
+            shelf = books.bonusBanner;
             Assert.True(EngineLoop.StepUntil(() => shelf.imgNormal.texture != null, 5));
             Assert.Equal(Banner.BannerType.Login, shelf.curentBannerType);
             PointerInput.Click(shelf.gameObject);
@@ -217,35 +248,46 @@ namespace BookStore.Tests
             Assert.False(books.settingsView.banner.gameObject.activeSelf);
         }
 
-        [Fact]
-        public void TheLoginReminderAndThePartnerGlowFollowTheirConditions()
+        /// <summary>Waits for the book's first page, then goes back to the store.</summary>
+        static void ReadAndComeBack()
         {
-            Boot();
-            UserPreferences prefs = UserPreferences.instance;
-            prefs.isStartFromBook = true;
-            prefs.BooksReadCount = 2;
-            prefs.referrerId = UserPreferences.CALRELIA_PARTNER_ID;
-            Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0, 30));
-            BooksM4 books = BookStore.instance.booksM4View;
+            GameObject loading = ScenesManager.instance.loadingScreen.gameObject;
+            Assert.True(EngineLoop.StepUntil(() => BookPlayer.Player.instance != null && BookPlayer.Player.instance.Loaded && !loading.activeSelf, 20, true));
+            Assert.Equal("back", Phone.Type("back"));
+            Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !loading.activeSelf, 10));
+        }
+
+        [Fact]
+        public void TheLoginReminderFollowsTheSecondBookReadAndThePartnersArBookGlowsUntilTapped()
+        {
+            // Installed from the link of the partner whose users see the AR book glow (the start's --referrer).
+            AndroidJavaClass.InstallReferrer = "p=213404";
+            BooksM4 books = OpenStore();
+            ArBook arBook = books.contentContainer.GetComponentInChildren<ArBook>();
+            Assert.True(EngineLoop.StepUntil(() => arBook.glow.glowImage.gameObject.activeSelf, 3));
+            Assert.NotNull(PointerInput.Click(arBook.gameObject));
+            Assert.False(arBook.glow.glowImage.gameObject.activeSelf);
+
+            // The first book read (downloaded, it opens by itself) brings the install bonus, not the reminder.
+            Click(OpenPopup("1001"), "BtnDownload");
+            ReadAndComeBack();
+            Assert.True(EngineLoop.StepUntil(() => Windows.coinsAwardFirst.gameObject.activeSelf, 5));
+            Click(Windows.coinsAwardFirst, "BtnOk");
+            EngineLoop.StepSeconds(2);
+            Assert.False(Windows.alertMeassageLogin.gameObject.activeSelf);
+            // Tapped once, the AR book glows no more.
+            Assert.False(BookStore.instance.booksM4View.contentContainer.GetComponentInChildren<ArBook>().glow.glowImage.gameObject.activeSelf);
+
+            // Back from the second book read, the signed-out reader is asked to sign in: OK leads to Settings.
+            Assert.NotNull(PointerInput.Click(Cover("1001").gameObject));
+            ReadAndComeBack();
             Assert.True(EngineLoop.StepUntil(() => Windows.alertMeassageLogin.gameObject.activeSelf, 3));
             Assert.Equal(T("alert_message_login_text"), Windows.alertMeassageLogin.lblTitle.text);
-            Assert.False(prefs.CanShowAlertLogin);
+            Assert.False(UserPreferences.instance.CanShowAlertLogin);
+            EngineLoop.StepSeconds(1);
             Click(Windows.alertMeassageLogin, "BtnOk");
             AnswerGate(true);
-            Assert.True(books.settingsView.gameObject.activeSelf);
-
-            ArPartnersManager partners = ArPartnersManager.instance;
-            Assert.True(partners.arCanvas.activeSelf && partners.partners[0].activeSelf);
-            Assert.True(EngineLoop.StepUntil(() => partners.cameraGlow.glowImage.gameObject.activeSelf, 3));
-            ArBook arBook = books.contentContainer.GetComponentInChildren<ArBook>();
-            Assert.False(arBook.glow.glowImage.gameObject.activeSelf);
-            prefs.referrerId = UserPreferences.ANDANTE_PARTNER_ID;
-            prefs.Language = "en";
-            arBook = books.contentContainer.GetComponentsInChildren<ArBook>().Last();
-            Assert.True(EngineLoop.StepUntil(() => arBook.glow.glowImage.gameObject.activeSelf, 3));
-            PointerInput.Click(arBook.gameObject);
-            Assert.True(Preferences.instance.prefs.Get<bool>("IsShowedGlow", false));
-            Assert.False(arBook.glow.glowImage.gameObject.activeSelf);
+            Assert.True(BookStore.instance.booksM4View.settingsView.gameObject.activeSelf);
         }
 
         [Theory]
@@ -275,7 +317,8 @@ namespace BookStore.Tests
             Assert.Equal(100, user.Coins);
             // The reward waits while the loading window closes; it shows when the app comes back.
             EngineLoop.StepSeconds(1);
-            EngineLoop.SendApplicationPause(false);
+            Assert.Equal("pause", Phone.Type("pause"));
+            Assert.Equal("resume", Phone.Type("resume"));
             Assert.True(Windows.coinsAward.gameObject.activeSelf);
             Assert.Equal("100", Windows.coinsAward.lblTitle.text);
         }

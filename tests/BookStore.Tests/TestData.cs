@@ -37,14 +37,5 @@ namespace BookStore.Tests
             File.WriteAllText(path, text);
             return path;
         }
-
-        /// <summary>A new object called name, active or not, under parent, with a T added.</summary>
-        protected static T Add<T>(string name, Transform parent = null, bool active = true) where T : Component
-        {
-            var go = new GameObject(name);
-            go.SetActive(active);
-            if (parent != null) go.transform.SetParent(parent, false);
-            return go.AddComponent<T>();
-        }
     }
 }
