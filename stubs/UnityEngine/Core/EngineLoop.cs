@@ -430,9 +430,9 @@ namespace UnityEngine
             if (r != null) r();
         }
 
-        // The static fields (but readonly ones) of the code built on the engine (the app, its plugins, its host), as they
-        // were before any of it ran: read at the first Reset, which comes first, and put back by each Reset, as a new
-        // process starts them afresh. An object that a field held at first is put back as it is now.
+        // The static fields, readonly ones aside, of the code built on the engine (the app, its plugins, its host) as they
+        // were before any of it ran: read at the first Reset (which comes before it runs) and put back by each Reset, as a
+        // new process starts them afresh. A field gets back the object it first held, with what that object holds now.
         static List<KeyValuePair<FieldInfo, object>> s_FirstStatics;
         static void RestoreStatics()
         {
