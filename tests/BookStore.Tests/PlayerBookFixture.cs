@@ -14,20 +14,6 @@ namespace BookStore.Tests
     /// </summary>
     public abstract class PlayerBookTest : PlayerFromStoreTest
     {
-        protected PlayerBookTest()
-        {
-            // The player's statics outlive a test's engine; a new start of the app has them at their defaults.
-            BookPlayer.Actions.ChangeLocaleAction.Locale = null;
-            BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled = true;
-        }
-
-        public override void Dispose()
-        {
-            BookPlayer.Actions.ChangeLocaleAction.Locale = null;
-            BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled = true;
-            base.Dispose();
-        }
-
         /// <summary>Downloads 1001 from its popup and opens it with the read button: its main menu shows.</summary>
         protected void OpenBook()
         {
