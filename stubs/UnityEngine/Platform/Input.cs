@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.Input (mouse, keys, device orientation, acceleration) with KeyCode, AccelerationEvent and
-// DeviceOrientation. Stand-in only: PressKey, SetMousePosition, SetMouseButton and SetDeviceOrientation let a test or the
-// start drive the input; a change shows from the next EngineLoop.Step.
+// DeviceOrientation. Stand-in only: PressKey, SetMousePosition and SetMouseButton let a test or the start drive the
+// input; a change shows from the next EngineLoop.Step. The phone is held landscape, turned left.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -20,7 +20,6 @@ namespace UnityEngine
         static HashSet<KeyCode> s_ToPress = new HashSet<KeyCode>(), s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
         static readonly bool[] s_Target = new bool[3], s_Held = new bool[3], s_Prev = new bool[3];
         static Vector3 s_Mouse;
-        static DeviceOrientation s_Orientation = DeviceOrientation.LandscapeLeft;
 
         /// Stand-in only: taps a key: it is down in the next frame and GetKeyUp reports it in the frame after.
         public static void PressKey(KeyCode key) { lock (s_ToPress) s_ToPress.Add(key); }
@@ -28,8 +27,6 @@ namespace UnityEngine
         public static void SetMousePosition(Vector3 position) { s_Mouse = position; }
         /// Stand-in only: holds or releases a mouse button from the next frame.
         public static void SetMouseButton(int button, bool down) { s_Target[button] = down; }
-        /// Stand-in only: what deviceOrientation answers.
-        public static void SetDeviceOrientation(DeviceOrientation o) { s_Orientation = o; }
 
         internal static void BeginFrame()
         {
@@ -41,7 +38,7 @@ namespace UnityEngine
         {
             s_ToPress = new HashSet<KeyCode>(); s_Down = new HashSet<KeyCode>(); s_Up = new HashSet<KeyCode>();
             for (int i = 0; i < 3; i++) s_Target[i] = s_Held[i] = s_Prev[i] = false;
-            s_Mouse = Vector3.zero; s_Orientation = DeviceOrientation.LandscapeLeft;
+            s_Mouse = Vector3.zero;
         }
 
         public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key); }
@@ -50,7 +47,7 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return s_Held[button] && !s_Prev[button]; }
         public static bool GetMouseButtonUp(int button) { return !s_Held[button] && s_Prev[button]; }
         public static bool multiTouchEnabled { get; set; } = true;
-        public static DeviceOrientation deviceOrientation { get { return s_Orientation; } }
+        public static DeviceOrientation deviceOrientation { get { return DeviceOrientation.LandscapeLeft; } }
         public static int accelerationEventCount { get { return 0; } }
         public static AccelerationEvent GetAccelerationEvent(int index) { throw new System.IndexOutOfRangeException("no acceleration events"); }
     }
