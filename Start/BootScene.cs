@@ -10,8 +10,10 @@ namespace Start
 	/// The boot scene, made in code: the objects that live for the whole run, in the Awake order the
 	/// code needs (Preferences, ScenesManager, AssetsManager, UserPreferences, then the services the
 	/// delayed catalogue load calls), with the fields the inspector would wire on the boot path:
-	/// the reminders' terms, and the windows and popups (WindowsController, with the parental gate
-	/// that the store and the books' rate, link and social buttons show).
+	/// the reminders' terms, the EventSystem that takes the screen's touches, and the windows and
+	/// popups (WindowsController, with the parental gate that the store and the books' rate, link
+	/// and social buttons show), drawn over the store and the book, the alerts and loading screen
+	/// over them.
 	/// </summary>
 	public static class BootScene
 	{
@@ -54,7 +56,10 @@ namespace Start
 				reminders.m_Text48 = new[] { "notification_text_48" };
 				reminders.m_Text72 = new[] { "notification_text_72" };
 
-				Transform canvas = StoreScene.Add<Canvas>("Canvas", null).transform;
+				new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+				Canvas top = StoreScene.Add<Canvas>("Canvas", null);
+				top.sortingOrder = 20;
+				Transform canvas = top.transform;
 				scenes.loadingScreen = StoreScene.Add<LoadingScreen>("LoadingScreen", canvas);
 				scenes.loadingScreen.canvasGroup = scenes.loadingScreen.gameObject.AddComponent<CanvasGroup>();
 				scenes.loadingScreen.particle = StoreScene.Add<ParticleSystem>("Particle", scenes.loadingScreen.transform);
@@ -65,7 +70,9 @@ namespace Start
 				scenes.processingScreen.gameObject.SetActive(false);
 				scenes.alertInfo = StoreScene.Alert("AlertInfo", canvas);
 				scenes.alertQuestion = StoreScene.Alert("AlertQuestion", canvas);
-				StoreScene.Windows(StoreScene.Add<Canvas>("PopupsCanvas", null).transform);
+				Canvas popups = StoreScene.Add<Canvas>("PopupsCanvas", null);
+				popups.sortingOrder = 10;
+				StoreScene.Windows(popups.transform);
 			});
 			return scenes;
 		}

@@ -35,7 +35,7 @@ namespace Start
 			EngineLoop.AfterUpdate += delegate
 			{
 				string line;
-				if (lines.TryDequeue(out line)) Debug.Log(Phone.Type(line));
+				if (!Phone.Touching && lines.TryDequeue(out line)) Debug.Log(Phone.Type(line));
 				if (scenes.data != null && scenes.data != logged)
 				{
 					logged = scenes.data;

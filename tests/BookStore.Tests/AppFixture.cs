@@ -65,6 +65,17 @@ namespace BookStore.Tests
             return service.FindUser(UserPreferences.instance.UserID);
         }
 
+        /// <summary>
+        /// Types a console line that does what it says, once the screen takes touches (no window is
+        /// sliding in or out), and steps until the finger has lifted.
+        /// </summary>
+        protected static void Type(string line)
+        {
+            EngineLoop.StepUntil(() => EventSystem.current != null, 3);
+            Assert.Equal(line, Phone.Type(line));
+            Assert.True(EngineLoop.StepUntil(() => !Phone.Touching, 2), "the finger stays down");
+        }
+
         protected static string T(string term) { return I2.Loc.LocalizationManager.GetTermTranslation(term); }
 
         /// <summary>Clicks the object called name under root (it must be shown).</summary>

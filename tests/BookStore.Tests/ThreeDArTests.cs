@@ -35,12 +35,6 @@ namespace BookStore.Tests
             return Player.augmentedReality;
         }
 
-        /// <summary>Types a console line that does what it says.</summary>
-        protected static void Type(string line)
-        {
-            Assert.Equal(line, Phone.Type(line));
-        }
-
         /// <summary>Shows the printed page target to the camera and waits (in real time, for the colouring's thread) for its scene.</summary>
         protected void ShowPage(string target, string scene)
         {
