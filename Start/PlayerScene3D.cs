@@ -39,6 +39,9 @@ namespace Start
 			var control = book.cameraControl = Child("CameraControl", root).AddComponent<CameraControl>();
 			control.rotator = Child("Rotator", control.gameObject).transform;
 			control.cameraWrapper = Child("CameraWrapper", control.rotator.gameObject).transform;
+			// At the top view, as the prefab holds it: Awake's CameraView.Top is already the view and moves nothing.
+			control.cameraWrapper.position = new Vector3(0, 71.7f, -2.9f);
+			control.cameraWrapper.LookAt(new Vector3(0, 1.7f, -2.9f));
 			var camera = Child("Camera", control.cameraWrapper.gameObject);
 			control.cameraTransform = camera.transform;
 			control.rayCamera = camera.AddComponent<Camera>();

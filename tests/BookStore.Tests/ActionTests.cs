@@ -26,7 +26,7 @@ namespace BookStore.Tests
         {
             if (page == 0) OpenBook(); else ReadTo(page - 1);
             Scene scene = Player.instance.project.pages[page];
-            PointerInput.Click(page == 0 ? Node("main_menu", "read").gameObject : Node("hud", "next").gameObject);
+            Type(page == 0 ? "tap read" : "tap next");
             Assert.True(EngineLoop.StepUntil(() => Player.instance.GetCurrentScene() == scene, 5));
             return scene;
         }
@@ -71,7 +71,7 @@ namespace BookStore.Tests
             Assert.Equal(2, tune.audioSource.pitch);
             Assert.False(tune.IsPlaying);
 
-            Assert.NotNull(PointerInput.Click(star.gameObject));
+            Type("tap a-star");
             EngineLoop.Step(3);
             Assert.True(star.transform.localScale.x < 0.9f);
             Assert.Equal("Hi!", page.GetComponentInChildren<TextMesh>().text);
@@ -91,7 +91,7 @@ namespace BookStore.Tests
             var colours = new[] { new Color32(0, 0, 255, 255), new Color32(255, 0, 0, 255) };
             foreach (Color32 colour in colours)
             {
-                PointerInput.Click(star.gameObject);
+                Type("tap a-star");
                 EngineLoop.StepSeconds(0.5f);
                 Assert.Equal(colour, SetColorAction.selectedColor);
             }
@@ -128,8 +128,8 @@ namespace BookStore.Tests
                     Swipe(900, 300);
                     Assert.False(swipe.IsActive);
                     if (video.isActive) videos++;
-                    Tap("hud", "next");
-                    Tap("hud", "prev");
+                    Tap("next");
+                    Tap("prev");
                     Assert.True(swipe.IsActive);
                 }
                 Assert.Equal(1, videos);
@@ -156,13 +156,13 @@ namespace BookStore.Tests
             Assert.Equal(new[] { "page1", "page3" }, Player.project.pages.Select(NameOf));
             Assert.Equal(1, Player.GetCurrentPageIndex());
 
-            PointerInput.Click(Node("hud", "exit").gameObject);
+            Type("tap exit");
             Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !ScenesManager.instance.loadingScreen.gameObject.activeSelf, 15));
             PointerInput.Click(Cover("1001").gameObject);
             WaitOpen();
             Assert.Equal("page3", Current());
             Assert.Equal(new[] { "page1", "page3" }, Player.project.pages.Select(NameOf));
-            Tap("hud", "prev");
+            Tap("prev");
             Assert.Equal("page1", Current());
         }
 
@@ -207,7 +207,7 @@ namespace BookStore.Tests
 
             // Expanded, the touch area is expand_size (pixels × 0.041), centred at expand_position +
             // expand_size / 2, and the text stops the box's move, which puts the box back.
-            Tap("page2", "c-expand");
+            Tap("c-expand");
             EngineLoop.StepSeconds(0.3f);
             Assert.False(Node("page2", "c-expand").Visible);
             Assert.True(Node("page2", "c-collapse").Visible);
@@ -218,7 +218,7 @@ namespace BookStore.Tests
             Assert.Equal(-1, swf.CurrentFrame);
 
             // Collapsed, it plays the swf nodes' two frames and the timeline that moves and fades its target.
-            Tap("page2", "c-collapse");
+            Tap("c-collapse");
             Assert.True(EngineLoop.StepUntil(() => target.transform.localPosition.x >= 2.5f, 1));
             Assert.True(Node("page2", "c-expand").Visible);
             Assert.True(touch.size.x < 800 * 0.041f);
@@ -243,12 +243,12 @@ namespace BookStore.Tests
         public void SceneActionsStartTheirActionsOnEnteringTheirSceneOrAnySceneWithMinusOne()
         {
             OpenBook();
-            Tap("main_menu", "contents");
-            Tap("cover", "page2");
+            Tap("contents");
+            Tap("page2");
             Assert.Equal("page2", Current());
             // The HUD's trigger of page1 leaves page1's swipe alone on page2.
             Assert.False(Get<SwipeAction>(4152).IsActive);
-            Tap("hud", "prev");
+            Tap("prev");
             Assert.True(Get<SwipeAction>(4152).IsActive);
             Assert.True(Get<AudioComponent>("page1", "narration").IsPlaying);
         }
@@ -308,17 +308,17 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => !narration.isPlaying, 5));
 
             // On the page again, the hint's popup pauses it: the fade and the sound hold.
-            Tap("hud", "next");
-            Tap("hud", "prev");
+            Tap("next");
+            Tap("prev");
             Assert.True(narration.isPlaying);
-            PointerInput.Click(Node("page1", "hint").gameObject);
+            Type("tap hint");
             Assert.True(EngineLoop.StepUntil(() => Player.GetCurrentPopup() != null, 5));
             float held = narration.volume;
             Assert.InRange(held, 0.21f, start - 0.01f);
             EngineLoop.StepSeconds(1);
             Assert.Equal(held, narration.volume);
             Assert.False(narration.isPlaying);
-            Tap("hint_popup", "close");
+            Tap("close");
             Assert.True(narration.isPlaying);
             EngineLoop.StepSeconds(1);
             Assert.Equal(0.2f, narration.volume, 0.001f);

@@ -59,24 +59,24 @@ namespace BookStore.Tests
             Vector3 closed = panel.transform.localPosition;
             // Every switch closes the HUD's panels: the toggle's children start hidden.
             Assert.False(toggled.Visible);
-            Tap("hud", "c-panel");
-            Tap("hud", "c-toggle");
+            Tap("c-panel");
+            Tap("c-toggle");
             EngineLoop.StepSeconds(0.4f);
             Assert.Equal(closed + new Vector3(6, 0, 0), panel.transform.localPosition);
             Assert.Equal(-16, panel.transform.localPosition.x, 3);
             Assert.True(item.Visible);
             Assert.True(toggled.Visible);
-            Tap("hud", "c-toggle");
+            Tap("c-toggle");
             Assert.False(toggled.Visible);
 
-            Tap("hud", "c-settings");
+            Tap("c-settings");
             Assert.False(Player.audioManager.Get("music"));
             Assert.Equal(false, Player.settings.values["audio-manager-tag-music"]);
-            Tap("hud", "c-settings");
+            Tap("c-settings");
             Assert.True(Player.audioManager.Get("music"));
 
-            Tap("hud", "c-toggle");
-            Tap("hud", "next");
+            Tap("c-toggle");
+            Tap("next");
             EngineLoop.StepSeconds(0.4f);
             Assert.Equal(closed, panel.transform.localPosition);
             Assert.False(item.Visible);
@@ -87,19 +87,19 @@ namespace BookStore.Tests
         public void UrlAndSocialButtonsOpenTheirPagesOnlyPastTheParentalGate()
         {
             OpenBook();
-            Tap("main_menu", "c-url");
+            Tap("c-url");
             AnswerGate(true);
             Assert.Equal(new[] { "https://example.org/little-fox" }, Application.OpenedURLs);
             EngineLoop.StepSeconds(1);
 
             // Touches wait while the gate shows, whatever its answer.
-            Tap("main_menu", "c-social");
+            Tap("c-social");
             Assert.False(BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled);
             AnswerGate(false);
             Assert.True(BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled);
             Assert.Single(Application.OpenedURLs);
             EngineLoop.StepSeconds(1);
-            Tap("main_menu", "c-social");
+            Tap("c-social");
             AnswerGate(true);
             Assert.Equal("https://example.org/little-fox/friends", Application.OpenedURLs.Last());
             Assert.Equal("main_menu", Current());
@@ -110,7 +110,7 @@ namespace BookStore.Tests
         {
             void Read(string button, bool myself)
             {
-                Tap("main_menu", button);
+                Tap(button);
                 Assert.Equal(myself, Player.readMyself);
                 Assert.Equal(myself, Player.audioManager.Get("tips"));
                 Assert.Equal(!myself, Player.audioManager.Get("narration"));
@@ -119,7 +119,7 @@ namespace BookStore.Tests
             }
             OpenBook();
             Read("c-read-myself", true);
-            Tap("hud", "main_menu");
+            Tap("main_menu");
             Read("c-read-to-me", false);
         }
 
@@ -170,6 +170,15 @@ namespace BookStore.Tests
         }
 
         [Fact]
+        public void TapZoneDrawsNothingYetTakesATap()
+        {
+            ReadTo(1);
+            Assert.Null(Get<MeshRenderer>("page2", "c-tapzone"));
+            Tap("c-tapzone");
+            Assert.Equal("Boo!", Player.GetCurrentScene().GetComponentInChildren<TextMesh>().text);
+        }
+
+        [Fact]
         public void UITextLaysOutItsTextAndItsButtonsChangeTheFontSize()
         {
             ReadTo(1);
@@ -182,12 +191,12 @@ namespace BookStore.Tests
             Assert.NotEmpty(mesh.GetTriangles(0));
             Assert.Equal("BookPlayer/Font", Get<MeshRenderer>("page2", "c-text").sharedMaterials[1].shader.name);
 
-            Tap("page2", "c-bigger");
+            Tap("c-bigger");
             Assert.Equal(24 * 0.0205f, Glyph(), 2);
-            Tap("page2", "c-bigger");
-            Tap("page2", "c-bigger");
+            Tap("c-bigger");
+            Tap("c-bigger");
             Assert.Equal(28 * 0.0205f, Glyph(), 2);
-            for (int i = 0; i < 5; i++) Tap("page2", "c-smaller");
+            for (int i = 0; i < 5; i++) Tap("c-smaller");
             Assert.Equal(12 * 0.0205f, Glyph(), 2);
             Assert.Same(text.GetFont(), Player.fonts[0]);
         }
@@ -199,7 +208,7 @@ namespace BookStore.Tests
             Assert.True(Screen.width > Screen.height);
             // 1024 x 768 is 4:3: 26 × (1 - (4/3) / (16/9)) = 6.5 units from 16:9, across in landscape
             // for a left anchor, up in portrait for a bottom one (by its zoom, 0.5).
-            Tap("main_menu", "contents");
+            Tap("contents");
             Assert.Equal("cover", Current());
             Assert.True(Screen.height > Screen.width);
             Assert.False(Screen.autorotateToLandscapeLeft || Screen.autorotateToLandscapeRight);
@@ -208,7 +217,7 @@ namespace BookStore.Tests
             Assert.Equal(ScreenOrientation.AutoRotation, Screen.orientation);
             Assert.Equal(-12 + 6.5f * 0.5f, Node("cover", "c-anchor-bottom").transform.position.y, 3);
 
-            Tap("cover", "page2");
+            Tap("page2");
             Assert.True(Screen.width > Screen.height);
             Assert.True(Screen.autorotateToLandscapeLeft && Screen.autorotateToLandscapeRight && !Screen.autorotateToPortrait);
             Assert.Equal(ScreenOrientation.AutoRotation, Screen.orientation);
@@ -239,7 +248,7 @@ namespace BookStore.Tests
             Assert.Same(next, MaterialOf("hud", "prev"));
             Assert.Same(next, MaterialOf("page1", "hint"));
             Assert.Equal(32, next.mainTexture.width);
-            Tap("page1", "hint");
+            Tap("hint");
             Assert.True(EngineLoop.StepUntil(() => Idle() && Player.GetCurrentPopup() != null, 5));
             Material popup = MaterialOf("hint_popup", "close");
             Assert.Equal("BookPlayer/DefaultPopup", popup.shader.name);
@@ -247,7 +256,7 @@ namespace BookStore.Tests
             Assert.Same(next.mainTexture, popup.mainTexture);
             Assert.Same(popup, MaterialOf("hint_popup", "ok"));
 
-            Tap("hint_popup", "close");
+            Tap("close");
             Type("back");
             Assert.True(EngineLoop.StepUntil(() => Player.project == null && BootScene.StoreLoaded(), 15));
             Assert.Empty(Player.materialPool.materials);
@@ -274,7 +283,7 @@ namespace BookStore.Tests
             Assert.Equal("silence", Get<AudioComponent>("page1", "narration").audioSource.clip.name);
 
             // Leaving the page releases its assets: its nodes hear null.
-            Tap("hud", "next");
+            Tap("next");
             Assert.Null(MaterialOf("page1", "c-leaf").mainTexture);
             Assert.Null(Get<AudioComponent>("page1", "c-sound").audioSource.clip);
         }

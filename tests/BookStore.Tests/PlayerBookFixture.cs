@@ -26,8 +26,8 @@ namespace BookStore.Tests
         protected Scene ReadTo(int page)
         {
             OpenBook();
-            Tap("main_menu", "read");
-            for (int i = 0; i < page; i++) Tap("hud", "next");
+            Tap("read");
+            for (int i = 0; i < page; i++) Tap("next");
             return Player.GetCurrentScene();
         }
 
@@ -37,10 +37,10 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => Player.instance != null && Player.instance.Loaded && Idle() && Player.instance.GetCurrentScene() != null, 30), "the book did not open");
         }
 
-        /// <summary>A reader's tap on the node called name in scene; steps until the player is idle.</summary>
-        protected static void Tap(string scene, string name)
+        /// <summary>A reader's tap on the shown node called name, typed as the console's line; steps until the player is idle.</summary>
+        protected static void Tap(string name)
         {
-            Assert.NotNull(PointerInput.Click(Node(scene, name).gameObject));
+            Type("tap " + name);
             StepIdle();
         }
 

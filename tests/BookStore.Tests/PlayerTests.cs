@@ -90,7 +90,7 @@ namespace BookStore.Tests
             Assert.Equal(new[] { 1, 1, 1 }, new[] { book.ReadsCount, Scenes.ReadsBookCount, UserPreferences.instance.BooksReadCount });
             Assert.Contains("player shows main_menu", Debug.GetRecentLines());
 
-            PointerInput.Click(Node("hud", "exit").gameObject);
+            Type("tap exit");
             WaitStore();
             OpenFromCover("1001");
             Assert.Equal(new[] { 2, 2, 2 }, new[] { book.ReadsCount, Scenes.ReadsBookCount, UserPreferences.instance.BooksReadCount });
@@ -100,7 +100,7 @@ namespace BookStore.Tests
         public void AFolderWithoutDataOrPagesFailsAndTheStoreReturns()
         {
             Book book = OpenAsStartDoes();
-            PointerInput.Click(Node("hud", "exit").gameObject);
+            Type("tap exit");
             WaitStore();
             string folder = StoreAssets.instance.GetBookPath(book, string.Empty);
             File.Delete(Path.Combine(folder, "out.data"));
@@ -130,22 +130,22 @@ namespace BookStore.Tests
             Assert.False(Node("hud", "prev").Visible);
             Assert.False(Node("main_menu", "background").gameObject.activeInHierarchy);
 
-            Tap("hud", "next");
+            Tap("next");
             Assert.Equal("page2", Current());
             Assert.False(Node("page1", "background").gameObject.activeInHierarchy);
-            Tap("hud", "prev");
+            Tap("prev");
             Assert.Equal("page1", Current());
-            Tap("hud", "next");
-            Tap("hud", "next");
+            Tap("next");
+            Tap("next");
             Assert.Equal("page3", Current());
             Assert.False(Node("hud", "next").Visible);
 
-            Tap("hud", "main_menu");
+            Tap("main_menu");
             Assert.Equal("main_menu", Current());
             Assert.False(P.project.hudScene.sceneCamera.renderCamera.enabled);
-            Tap("main_menu", "contents");
+            Tap("contents");
             Assert.Equal("cover", Current());
-            Tap("cover", "page2");
+            Tap("page2");
             Assert.Equal("page2", Current());
         }
 
@@ -156,21 +156,21 @@ namespace BookStore.Tests
             PlayerScene.Open("1006");
             Assert.True(EngineLoop.StepUntil(() => P != null && P.Loaded && P.projectId == "1006", 30, true));
             WaitOpen();
-            Tap("main_menu", "read");
-            Tap("hud", "next");
-            Tap("hud", "next");
+            Tap("read");
+            Tap("next");
+            Tap("next");
             Assert.Equal("moon", Current());
             Assert.Equal("purchase_popup", NameOf(P.GetCurrentPopup()));
             // The popup's coins button goes to the store's purchase of the full version, whose in-app
             // the store answers unpaid.
             Assert.False(Sent("coins/buy_log"));
-            Tap("purchase_popup", "coins");
+            Tap("coins");
             Assert.Null(P.GetCurrentPopup());
             Assert.Equal("moon", Current());
             Assert.True(Sent("coins/buy_log"));
 
             // The first return to the store credits the install bonus: the full version's price.
-            PointerInput.Click(Node("hud", "exit").gameObject);
+            Type("tap exit");
             WaitStore();
             Assert.True(EngineLoop.StepUntil(() => BookStore.instance.booksM4View.coinsText.text == "50", 5));
             EngineLoop.StepSeconds(1);
@@ -181,13 +181,13 @@ namespace BookStore.Tests
             // Bought, the full version downloads and opens.
             Assert.True(EngineLoop.StepUntil(() => P != null && P.Loaded && P.projectId == "1002", 30, true));
             WaitOpen();
-            PointerInput.Click(Node("hud", "exit").gameObject);
+            Type("back");
             WaitStore();
 
-            // A downloaded book opens from its cover, at the page where it was left.
+            // The trial, reopened where it was left, goes on to its paid page.
             OpenFromCover("1006");
             Assert.Equal("moon", Current());
-            Tap("hud", "next");
+            Tap("next");
             Assert.Null(P.GetCurrentPopup());
             Assert.Equal("stars", Current());
         }
@@ -196,21 +196,21 @@ namespace BookStore.Tests
         public void APopupShowsOverThePageAndClosesWithItsButtons()
         {
             ReadTo(0);
-            Tap("page1", "hint");
+            Tap("hint");
             Assert.True(EngineLoop.StepUntil(() => Idle() && P.GetCurrentPopup() != null, 5));
             Assert.Equal("hint_popup", NameOf(P.GetCurrentPopup()));
             Assert.True(P.GetCurrentScene().IsPaused);
             Assert.True(P.popupCanvas.gameObject.activeSelf && P.popupCanvas.fadeCanvas.gameObject.activeSelf);
 
-            Tap("hint_popup", "close");
+            Tap("close");
             Assert.Null(P.GetCurrentPopup());
             Assert.False(P.GetCurrentScene().IsPaused);
             Assert.False(P.popupCanvas.gameObject.activeSelf);
             Assert.DoesNotContain(700, P.hud.popupButtons.passedIds);
 
-            Tap("page1", "hint");
+            Tap("hint");
             Assert.True(EngineLoop.StepUntil(() => Idle() && P.GetCurrentPopup() != null, 5));
-            Tap("hint_popup", "ok");
+            Tap("ok");
             Assert.Null(P.GetCurrentPopup());
             Assert.Contains(700, P.hud.popupButtons.passedIds);
             Assert.Equal("page1", Current());
@@ -220,7 +220,7 @@ namespace BookStore.Tests
         public void BackToTheStoreSavesThePageAndTheBookResumesThere()
         {
             ReadTo(1);
-            PointerInput.Click(Node("hud", "exit").gameObject);
+            Type("tap exit");
             WaitStore();
             Assert.Null(P.project);
             Assert.False(P.Loaded);
@@ -239,14 +239,14 @@ namespace BookStore.Tests
         public void TheRateButtonShowsTheGateAndOnlyTheRightAnswerOpensTheStorePage()
         {
             OpenBook();
-            Tap("main_menu", "c-rate");
+            Tap("c-rate");
             Assert.False(BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled);
             AnswerGate(false);
             Assert.True(BookPlayer.Misc.PhysicsRaycaster2D.touchesEnabled);
             Assert.Empty(Application.OpenedURLs);
             Assert.False(Preferences.instance.RateUs);
             EngineLoop.StepSeconds(1);
-            Tap("main_menu", "c-rate");
+            Tap("c-rate");
             AnswerGate(true);
             Assert.Equal(new[] { "https://bookstore-service.example/s/gizdm?lang=ru" }, Application.OpenedURLs);
             Assert.True(Preferences.instance.RateUs);
@@ -266,15 +266,15 @@ namespace BookStore.Tests
 
             ReadBook();
             Assert.Equal(new[] { 0.25f, 0.5f }, new[] { P.audioManager.MusicVolume, P.audioManager.SoundFXVolume });
-            PointerInput.Click(Node("main_menu", "read").gameObject);
+            Type("tap read");
             var narration = Node("page1", "narration").GetComponent<BookPlayer.Components.AudioComponent>().audioSource;
             Assert.True(EngineLoop.StepUntil(() => narration.isPlaying, 5));
             Assert.InRange(narration.volume, 0.45f, 0.5f);
             StepIdle();
-            PointerInput.Click(Node("page1", "a-star").gameObject);
+            Type("tap a-star");
             Assert.Equal(0.5f, P.GetCurrentScene().GetComponentsInChildren<AudioSource>().Single(a => a.name == "audio" && a.isPlaying).volume);
             // The book's buttons scale the binding's sound volume by the player's own.
-            PointerInput.Click(Node("hud", "next").gameObject);
+            Type("tap next");
             AudioSource hudClick = P.GetComponents<AudioSource>().Single(a => a.clip == P.clickSound);
             Assert.True(hudClick.isPlaying);
             Assert.Equal(0.25f, hudClick.volume);
@@ -286,12 +286,12 @@ namespace BookStore.Tests
             const string russian = "На краю леса жил маленький лисёнок.", english = "A little fox lived at the edge of the forest.";
             OpenBook();
             Assert.Equal("ru", P.locale);
-            Tap("main_menu", "read");
+            Tap("read");
             int glyphs = Glyphs();
-            Tap("hud", "main_menu");
-            Tap("main_menu", "english");
+            Tap("main_menu");
+            Tap("english");
             Assert.Equal("en", BookPlayer.Actions.ChangeLocaleAction.Locale);
-            PointerInput.Click(Node("main_menu", "read").gameObject);
+            Type("tap read");
             Assert.True(EngineLoop.StepUntil(() => P.Loaded && Idle() && P.locale == "en" && Current() == "page1", 10));
             Assert.Null(BookPlayer.Actions.ChangeLocaleAction.Locale);
             Assert.Equal("1001", P.projectId);

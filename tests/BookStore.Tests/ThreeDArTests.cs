@@ -52,7 +52,7 @@ namespace BookStore.Tests
     public class ThreeDBookTests : PlayerFromStoreTest
     {
         [Fact]
-        public void ThreeDBookOpensInTheFlipBookTurnsPagesBothWaysAndTheCameraFollows()
+        public void ThreeDBookOpensInTheFlipBookTurnsPagesBothWaysTheCameraFollowsAndAReopenResumes()
         {
             Click(Download("1006"), "BtnRead");
             Assert.True(EngineLoop.StepUntil(() => Player != null && Player.Loaded && Idle(), 15), "the book did not open");
@@ -64,8 +64,8 @@ namespace BookStore.Tests
             Assert.Equal(1f, cover.progress);
             Assert.Equal(CameraView.Top, camera.cameraView);
 
-            // Read: the cover opens on the 3D page, seen from the front.
-            PointerInput.Click(Node("main_menu", "read").gameObject);
+            // Read, tapped through the flip book's camera: the cover opens on the 3D page, seen from the front.
+            Type("tap read");
             Assert.True(EngineLoop.StepUntil(() => book.processing, 5));
             StepIdle();
             Assert.Equal("rocket", Current());
@@ -87,7 +87,7 @@ namespace BookStore.Tests
 
             void Turn(string button, FlipBook.Cover.FlipSide side, string scene, float bookProgress, CameraView view)
             {
-                PointerInput.Click(Node("hud", button).gameObject);
+                Type("tap " + button);
                 Assert.True(EngineLoop.StepUntil(() => book.processing && cover.pagesProgress > 0.3f, 5));
                 Assert.Equal(side, cover.flipSide);
                 StepIdle();
@@ -100,10 +100,31 @@ namespace BookStore.Tests
             Turn("prev", FlipBook.Cover.FlipSide.left2right, "rocket", 0f, CameraView.Front);
 
             // Main menu: the cover closes.
-            PointerInput.Click(Node("hud", "main_menu").gameObject);
+            Type("tap main_menu");
             StepIdle();
             Assert.Equal("main_menu", Current());
             Assert.Equal(1f, cover.progress);
+
+            // The third page is paid: the purchase popup shows over the second.
+            Type("tap read");
+            StepIdle();
+            Turn("next", FlipBook.Cover.FlipSide.right2left, "moon", 0.5f, CameraView.Top);
+            Type("tap next");
+            StepIdle();
+            Assert.Equal("moon", Current());
+            Assert.Equal("purchase_popup", NameOf(Player.GetCurrentPopup()));
+
+            // Back to the store; reopened from its cover, the book resumes there and its main menu takes taps again.
+            Type("back");
+            Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !ScenesManager.instance.loadingScreen.gameObject.activeSelf, 15));
+            Assert.NotNull(PointerInput.Click(Cover("1006").gameObject));
+            Assert.True(EngineLoop.StepUntil(() => Player.project != null && Player.Loaded && Idle() && Current() == "moon", 15), "the book did not resume");
+            Type("tap main_menu");
+            StepIdle();
+            Assert.Equal("main_menu", Current());
+            Type("tap read");
+            StepIdle();
+            Assert.Equal("rocket", Current());
         }
     }
 
@@ -189,6 +210,9 @@ namespace BookStore.Tests
             // A colouring page opens coloured as the camera sees it: a blank sheet, all white.
             ShowPage("pig-1", "pig");
             Assert.Equal(new byte[] { 255, 255, 255, 255 }, ((Texture2D)ar.GetColorsTexture()).GetRawTextureData().Take(4));
+            // The pig's mesh draws those colours, its second uvs in its region of the page's (32 x 36 at 16, 0 of 64 x 36).
+            Assert.Same(ar.GetColorsTexture(), Node("pig", "pig").GetComponent<MeshRenderer>().sharedMaterial.GetTexture("_ARColors"));
+            Assert.Equal(new Vector2(47 / 64f, 1), Node("pig", "pig").GetComponent<MeshFilter>().sharedMesh.uv2[2]);
             Type("hide pig-1");
             ShowPage("AR_Boot", "AR_Boot");
             Assert.True(EngineLoop.StepUntil(() => Player.addons.Count == 1, 5));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using UnityEngine;
 using BookPlayer.Components;
 
@@ -32,12 +33,14 @@ namespace BookPlayer
 			parent = transform.parent.GetComponent<Node>();
 			hierarchyIndex = scene.nodeCount++;
 
+			// The mesh kind first, as the others set its collider count in their Reset; then by name,
+			// the same order in every run.
 			var components = data.Get("components", new Hashtable());
-			foreach (DictionaryEntry entry in components)
+			foreach (string key in components.Keys.Cast<string>().OrderBy(k => typeof(MeshComponent).IsAssignableFrom(ComponentType(k)) ? "" : k, StringComparer.Ordinal))
 			{
-				var component = (BaseComponent)gameObject.AddComponent(Type.GetType("BookPlayer.Components." + entry.Key + "Component", true));
+				var component = (BaseComponent)gameObject.AddComponent(ComponentType(key));
 				component.node = this;
-				component.data = (Hashtable)entry.Value;
+				component.data = (Hashtable)components[key];
 				component.Initialize();
 			}
 			meshComponent = GetComponent<MeshComponent>();
@@ -53,6 +56,11 @@ namespace BookPlayer
 			}
 
 			children = Array.ConvertAll(data.Get("children", new Hashtable[0]), CreateChild<Node>);
+		}
+
+		static Type ComponentType(string key)
+		{
+			return Type.GetType("BookPlayer.Components." + key + "Component", true);
 		}
 
 		/// <summary>

@@ -7,8 +7,8 @@ namespace BookPlayer.Misc
 {
 	/// <summary>
 	/// Picks the nodes of one scene under the pointer, from the camera on its object: the
-	/// IPhysicsRaycastable nodes of the scene that show (VisibleInHierarchy) and whose collider the
-	/// pointer's ray meets, topmost (highest GetSortingOrder) first. It picks nothing while
+	/// IPhysicsRaycastable nodes of the scene that show (VisibleInHierarchy; a tap zone, which draws
+	/// nothing, while its collider is on) and whose collider the pointer's ray meets, topmost (highest GetSortingOrder) first. It picks nothing while
 	/// touchesEnabled is off, while its camera is off (the HUD on the main menu), or while a popup
 	/// shows over its scene: a popup takes every tap.
 	/// </summary>
@@ -44,7 +44,7 @@ namespace BookPlayer.Misc
 			{
 				var target = collider.GetComponent<IPhysicsRaycastable>();
 				RaycastHit hit;
-				if (collider.enabled && target != null && target.GetScene() == scene && target.VisibleInHierarchy && collider.Raycast(ray, out hit, camera.farClipPlane))
+				if (collider.enabled && target != null && target.GetScene() == scene && (target.VisibleInHierarchy || target is Components.TapZoneComponent) && collider.Raycast(ray, out hit, camera.farClipPlane))
 				{
 					hits.Add(new RaycastResult { gameObject = collider.gameObject, module = this, distance = hit.distance, sortingOrder = target.GetSortingOrder(), worldPosition = hit.point });
 				}
