@@ -42,7 +42,7 @@ namespace Start
 				StoreScene.Add<BooksDownloadManager>("BooksDownloadManager", null);
 				var account = StoreScene.Add<AccountManager>("AccountManager", null);
 				account.userPreferences = user;
-				account.platform = "desktop";
+				account.platform = "android";
 				scenes.bannerLoader = StoreScene.Add<BannerLoader>("BannerLoader", null);
 				scenes.bannerLoader.server = serviceUrl + "/";
 				scenes.arHelper = StoreScene.Add<ARHelper>("ARHelper", null);

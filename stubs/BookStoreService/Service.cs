@@ -28,8 +28,8 @@
 //
 //   user/device   {device_id}          -> account: {user_key, user_id, email, signed_in, coins, app_versions}
 //                 restores the account last used on that device, or creates one (0 coins).
-//                 app_versions: the catalogue's "app_versions", [{platform, version}], the lowest
-//                 app version accepted on each platform (AppVersion entries).
+//                 app_versions: the catalogue's "app_versions" (or Service.AppVersions), [{platform,
+//                 version}], the lowest app version accepted on each platform (AppVersion entries).
 //   user/info     {}                   -> account
 //   user/signup   {email, password}    -> account. Gives the caller's account this e-mail and
 //                 password; a caller that already has an e-mail gets a new account. E-mail in use: -32010.
@@ -48,6 +48,7 @@
 //                 where time is the local midnight of the last take (now - the sent time); asked
 //                 sooner (a device date ahead), it answers coins_added 0 and credits nothing.
 //                 "register" needs an e-mail. Unknown action: -32020. Not available: -32021.
+//                 Both bonuses calls keep their platform as the account's Platform.
 //   books/link    {key}                -> {key, link: "/books/<token>/"}; the client downloads
 //                 <store url> + link + "android-<lang>-lowres.zip". Only for free books, books the
 //                 user bought, and temp-free books. Unknown book: -32030. Not open: -32031.
@@ -87,6 +88,7 @@ namespace BookStoreService
     {
         public string Id, Key, Device, Email, Password;
         public int Coins;
+        public string Platform;   // the "platform" of its last bonuses call
         public long Created;
         public Dictionary<string, long> Bonuses = new Dictionary<string, long>();
         public Dictionary<string, int> Rates = new Dictionary<string, int>();
@@ -114,6 +116,8 @@ namespace BookStoreService
         public const string StoreName = "store";
         public State State = new State();
         public Func<long> Clock = () => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        /// <summary>The accounts' "app_versions": the catalogue's at start, an in-process caller may set others.</summary>
+        public JsonNode AppVersions;
 
         static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
         readonly string stateFile, dataTime;
@@ -132,6 +136,7 @@ namespace BookStoreService
             catalogue = JsonNode.Parse(source).AsObject();
             dataTime = Convert.ToHexString(SHA256.HashData(source)).Substring(0, 16);
             dataBor = Bor.Encode(Bor.FromJson(catalogue));
+            AppVersions = catalogue["app_versions"];
             foreach (var locale in catalogue["locales"].AsObject())
                 foreach (JsonObject book in locale.Value["books"].AsArray())
                 {
@@ -353,7 +358,7 @@ namespace BookStoreService
         JsonObject Account(User u)
         {
             return new JsonObject { ["user_key"] = u.Key, ["user_id"] = u.Id, ["email"] = u.Email, ["signed_in"] = u.Email != null, ["coins"] = u.Coins,
-                ["app_versions"] = catalogue["app_versions"]?.DeepClone() };
+                ["app_versions"] = AppVersions?.DeepClone() };
         }
 
         // The mean of all users' rates of a book (0 when none).
@@ -391,6 +396,7 @@ namespace BookStoreService
             }
             if (userKey == null || !State.Users.TryGetValue(userKey, out u)) throw new RpcError(-32005, "authorization_required");
             long now = Clock();
+            if (method.StartsWith("bonuses/")) u.Platform = (string)p["platform"];
             switch (method)
             {
                 case "user/info":

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
 using BookStore.Structure;
+using Start;
 using UnityEngine;
 using Xunit;
 
@@ -40,7 +41,7 @@ namespace BookStore.Tests
         {
             // The device's account on the service already took the install bonus (50 coins).
             string userKey = (string)Rpc("user/device", new JsonObject { ["device_id"] = AndroidId() })["user_key"];
-            Rpc("bonuses/action", new JsonObject { ["platform"] = "desktop", ["action"] = "install", ["time"] = 0 }, userKey);
+            Rpc("bonuses/action", new JsonObject { ["action"] = "install", ["time"] = 0 }, userKey);
 
             ScenesManager scenes = BootToStore();
 
@@ -62,9 +63,32 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => bonuses.GetCoins(BonusManager.BonusType.Rate) == 30, 5));
             Assert.False(bonuses.CheckAvailable(BonusManager.BonusType.FirstTime));
             Assert.True(bonuses.CheckAvailable(BonusManager.BonusType.Rate));
+            Assert.Equal("android", user.Platform);
             // The banner server is the service too.
             Assert.True(EngineLoop.StepUntil(() => scenes.bannerLoader.listShelf.Count == 2, 5));
             Assert.Contains(Debug.GetRecentLines(), l => l.Contains("store scene opened"));
+            // The sample data accepts this version: no update alert.
+            EngineLoop.StepSeconds(2);
+            Assert.False(scenes.alertInfo.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AnAppBelowTheAndroidMinimumAsksToBeUpdatedAgainAfterEachOk()
+        {
+            // The service accepts android apps from version 2 on; this app is version 1.
+            service.AppVersions = JsonNode.Parse("[{\"platform\": \"android\", \"version\": \"2\"}, {\"platform\": \"desktop\", \"version\": \"1\"}]");
+            var alert = BootToStore().alertInfo;
+            Assert.True(EngineLoop.StepUntil(() => alert.gameObject.activeSelf, 5));
+            Assert.Equal(T("you_need_to_update_app"), alert.lblTitle.text);
+            Assert.Equal("tap BtnOk", Phone.Type("tap BtnOk"));
+            Assert.True(EngineLoop.StepUntil(() => !alert.gameObject.activeSelf, 2));
+            Assert.True(EngineLoop.StepUntil(() => alert.gameObject.activeSelf, 5));
+            Assert.Equal(T("you_need_to_update_app"), alert.lblTitle.text);
+
+            // The install event reports the android minimum.
+            Func<JsonNode> install = () => { lock (service.State) return Account().Events.Values.FirstOrDefault(e => (string)e["event"] == "app/install"); };
+            Assert.True(EngineLoop.StepUntil(() => install() != null, 40));
+            Assert.Equal(2, (int)install()["params"]["minVersion"]);
         }
 
         [Fact]

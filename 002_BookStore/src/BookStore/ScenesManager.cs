@@ -220,6 +220,9 @@ namespace BookStore
 				SwitchBackToStore (true);
 			}
 
+			if(UserPreferences.instance.NeedToUpdateApp)
+				StartCoroutine(ShowNeedToUpdateAlert());
+
 			Preferences.instance.onUseExternalStorageChange += OnUseExternalStorageChange;
 		}
 		
