@@ -301,9 +301,9 @@ namespace BookStore.Tests
             AudioSource narration = Get<AudioComponent>("page1", "narration").audioSource;
             float start = narration.volume;
             Assert.True(narration.isPlaying);
-            EngineLoop.StepSeconds(0.5f);
-            Assert.Equal((start + 0.2f) / 2, narration.volume, 0.05f);
             EngineLoop.StepSeconds(1);
+            Assert.Equal((start + 0.2f) / 2, narration.volume, 0.05f);
+            EngineLoop.StepSeconds(1.5f);
             Assert.Equal(0.2f, narration.volume, 0.001f);
             Assert.True(EngineLoop.StepUntil(() => !narration.isPlaying, 5));
 
@@ -318,9 +318,9 @@ namespace BookStore.Tests
             EngineLoop.StepSeconds(1);
             Assert.Equal(held, narration.volume);
             Assert.False(narration.isPlaying);
-            Tap("close");
+            Type("tap close");
             Assert.True(narration.isPlaying);
-            EngineLoop.StepSeconds(1);
+            EngineLoop.StepSeconds(2);
             Assert.Equal(0.2f, narration.volume, 0.001f);
         }
     }

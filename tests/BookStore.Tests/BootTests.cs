@@ -80,7 +80,7 @@ namespace BookStore.Tests
             var alert = BootToStore().alertInfo;
             Assert.True(EngineLoop.StepUntil(() => alert.gameObject.activeSelf, 5));
             Assert.Equal(T("you_need_to_update_app"), alert.lblTitle.text);
-            Assert.Equal("tap BtnOk", Phone.Type("tap BtnOk"));
+            Type("tap BtnOk");
             Assert.True(EngineLoop.StepUntil(() => !alert.gameObject.activeSelf, 2));
             Assert.True(EngineLoop.StepUntil(() => alert.gameObject.activeSelf, 5));
             Assert.Equal(T("you_need_to_update_app"), alert.lblTitle.text);

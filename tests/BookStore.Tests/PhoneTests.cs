@@ -27,7 +27,6 @@ namespace BookStore.Tests
         public void BookTapsGoToWhatIsDrawnUnderTheFinger()
         {
             Download("1001");
-            Type("tap BtnRead");
             Assert.True(EngineLoop.StepUntil(() => Player != null && Player.Loaded && Idle() && Current() == "main_menu", 30));
 
             // While the parental gate of the rate button shows, the book takes no tap.

@@ -14,10 +14,10 @@ namespace BookStore.Tests
     /// </summary>
     public abstract class PlayerBookTest : PlayerFromStoreTest
     {
-        /// <summary>Downloads 1001 from its popup and opens it with the read button: its main menu shows.</summary>
+        /// <summary>Downloads 1001 from its popup; done, it opens by itself: its main menu shows.</summary>
         protected void OpenBook()
         {
-            Click(Download("1001"), "BtnRead");
+            Download("1001");
             WaitOpen();
             Assert.Equal("main_menu", Current());
         }

@@ -48,7 +48,7 @@ namespace BookStore.Tests
         [Fact]
         public void ThreeDBookOpensInTheFlipBookTurnsPagesBothWaysTheCameraFollowsAndAReopenResumes()
         {
-            Click(Download("1006"), "BtnRead");
+            Download("1006");
             Assert.True(EngineLoop.StepUntil(() => Player != null && Player.Loaded && Idle(), 15), "the book did not open");
             Book book = Player.flipBook;
             Assert.NotNull(book);
@@ -170,7 +170,6 @@ namespace BookStore.Tests
                 Assert.Contains(Debug.GetRecentLines(), l => l.Contains("[ShareImage] alert: Камера недоступна"));
                 Assert.True(BootScene.StoreLoaded());
                 Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName(PlayerScene.Name).isLoaded);
-                Type("tap BtnClose");
             }
         }
 
