@@ -8,9 +8,10 @@ namespace BookPlayer.Misc
 	/// <summary>
 	/// Picks the nodes of one scene under the pointer, from the camera on its object: the
 	/// IPhysicsRaycastable nodes of the scene that show (VisibleInHierarchy; a tap zone, which draws
-	/// nothing, while its collider is on) and whose collider the pointer's ray meets, topmost (highest GetSortingOrder) first. It picks nothing while
-	/// touchesEnabled is off, while its camera is off (the HUD on the main menu), or while a popup
-	/// shows over its scene: a popup takes every tap.
+	/// nothing, while its collider is on) and whose collider the pointer's ray meets, topmost
+	/// (highest GetSortingOrder) first. It picks nothing while touchesEnabled is off, while its
+	/// camera is off (the HUD on the main menu), or while a popup shows over its scene: a popup
+	/// takes every tap.
 	/// </summary>
 	public class PhysicsRaycaster2D : BaseRaycaster
 	{
