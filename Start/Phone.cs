@@ -18,9 +18,10 @@ namespace Start
 	///                   (the window on top last): a book's shown scenes with the nodes that take a
 	///                   tap there, then texts, buttons, toggles, sliders and input fields
 	///   tap NAME|TEXT   taps the shown object called NAME, else the one whose label (Text) reads
-	///                   TEXT, the one drawn on top where several do; a book's node is tapped where
-	///                   a finger would, at its point on the screen, and the tap goes to what the
-	///                   raycast finds there first. The finger stays down a few frames
+	///                   TEXT, the one drawn on top where several do (a store window or popup covers
+	///                   what is drawn under it); a book's node is tapped where a finger would, at
+	///                   its point on the screen, and the tap goes to what the raycast finds there
+	///                   first. The finger stays down a few frames
 	///   drag FROM TO    a finger goes down at FROM, moves to TO over a few frames and lifts; each
 	///                   is a shown object (its point, as tap finds it) or a screen point x,y
 	///   set NAME VALUE  the shown input field NAME gets VALUE from the keyboard, or the shown
@@ -131,7 +132,7 @@ namespace Start
 		static string Tap(string name)
 		{
 			GameObject target = Find(name);
-			if (target == null || (target.GetComponent<Node>() == null && Handler<IEventSystemHandler>(target) == null))
+			if (target == null || Covered(target) || (target.GetComponent<Node>() == null && Handler<IEventSystemHandler>(target) == null))
 			{
 				return ": nothing to tap";
 			}
@@ -177,6 +178,10 @@ namespace Start
 				if (from == null || to == null)
 				{
 					continue;
+				}
+				if (fromObject != null && Covered(fromObject))
+				{
+					return ": FROM is covered";
 				}
 				if (EventSystem.current == null)
 				{
@@ -235,7 +240,7 @@ namespace Start
 			string name = space < 0 ? line : line.Substring(0, space), value = space < 0 ? "" : line.Substring(space + 1);
 			GameObject target = Shown().LastOrDefault(g => g.name == name && (g.GetComponent<InputField>() != null || g.GetComponent<Slider>() != null));
 			float number;
-			if (target == null || !target.GetComponent<Selectable>().IsInteractable())
+			if (target == null || Covered(target) || !target.GetComponent<Selectable>().IsInteractable())
 			{
 				return ": nothing to set";
 			}
@@ -288,6 +293,26 @@ namespace Start
 		{
 			List<GameObject> shown = Shown();
 			return shown.LastOrDefault(g => g.name == name) ?? shown.LastOrDefault(g => g.GetComponent<Text>() != null && g.GetComponent<Text>().text == name);
+		}
+
+		// A shown store window or popup drawn over the object covers it with its fade screen (a
+		// book's nodes are drawn under every window).
+		static bool Covered(GameObject go)
+		{
+			List<GameObject> shown = Shown();
+			foreach (GameObject window in shown.Skip(shown.IndexOf(go) + 1).Where(g => g.GetComponent<global::BookStore.EVMETOR.WindowBase>() != null || g.GetComponent<global::BookStore.BasePopupM4>() != null))
+			{
+				Transform t = go.transform;
+				while (t != null && t != window.transform)
+				{
+					t = t.parent;
+				}
+				if (t == null)
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		// A drag's end: a shown object's point, else a screen point "x,y".
