@@ -166,8 +166,9 @@ namespace Start
 		}
 
 		// A finger's drag as Unity's input module sends it: down where the raycast finds the point
-		// (or on the named object), begin drag and drag on what takes the drag, up, a click when it
-		// lifts over what it pressed, end drag.
+		// (or on the named object), begin drag and drag on what takes the drag (a press elsewhere
+		// lifts then, else when the finger does), up, a click when it lifts over what it pressed,
+		// end drag.
 		static string Drag(string line)
 		{
 			for (int space = line.IndexOf(' '); space > 0; space = line.IndexOf(' ', space + 1))
@@ -202,7 +203,7 @@ namespace Start
 						if (first)
 						{
 							dragged = PointerInput.BeginDrag(target, data);
-							if (press != null && press != dragged)
+							if (dragged != null && press != dragged)
 							{
 								PointerInput.Up(press, data);
 								press = null;

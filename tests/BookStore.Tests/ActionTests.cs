@@ -30,30 +30,6 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => Player.instance.GetCurrentScene() == scene, 5));
             return scene;
         }
-
-        /// <summary>A pointer event over go at a point of the page's world, as the page's camera sees it.</summary>
-        protected static PointerEventData At(Scene page, GameObject go, Vector3 world)
-        {
-            Camera camera = page.sceneCamera.renderCamera;
-            Vector3 v = camera.WorldToViewportPoint(world);
-            return new PointerEventData(EventSystem.current)
-            {
-                pressEventCamera = camera,
-                position = new Vector2(v.x * Screen.width, v.y * Screen.height),
-                pointerCurrentRaycast = new RaycastResult { gameObject = go, worldPosition = world },
-            };
-        }
-
-        /// <summary>A finger's drag of go along path: down, begin, each point, end, up.</summary>
-        internal static void Drag(Scene page, GameObject go, params Vector3[] path)
-        {
-            Vector3 end = path[path.Length - 1];
-            PointerInput.Down(go, At(page, go, go.transform.position));
-            PointerInput.BeginDrag(go, At(page, go, go.transform.position));
-            foreach (Vector3 p in path) PointerInput.Drag(go, At(page, go, p));
-            PointerInput.EndDrag(go, At(page, go, end));
-            PointerInput.Up(go, At(page, go, end));
-        }
     }
 
     /// <summary>Actions that wait for the reader: taps, swipes, drags, dials, text panels.</summary>
@@ -103,19 +79,10 @@ namespace BookStore.Tests
             ReadTo(0);
             var swipe = Get<SwipeAction>(4152);
             var video = Get<VideoAction>(4164);
-            void Swipe(int from, int to)
-            {
-                Input.SetMouseButton(0, true);
-                for (int x = from; from > to ? x >= to : x <= to; x += (to - from) / 4)
-                {
-                    Input.SetMousePosition(new Vector3(x, 400));
-                    EngineLoop.Step();
-                }
-                Input.SetMouseButton(0, false);
-                EngineLoop.Step();
-            }
-            // A swipe with no relation of its direction leaves the swipe waiting.
-            Swipe(300, 900);
+            // A quick drag across more than a quarter of the screen is a swipe, seen once the finger
+            // has lifted; one with no relation of its direction leaves the swipe waiting.
+            Type("drag 300,400 900,400");
+            EngineLoop.Step();
             Assert.True(swipe.IsActive);
             Assert.False(video.isActive);
 
@@ -125,8 +92,8 @@ namespace BookStore.Tests
                 int videos = 0;
                 for (int i = 0; i < 3; i++)
                 {
-                    Swipe(900, 300);
-                    Assert.False(swipe.IsActive);
+                    Type("drag 900,400 300,400");
+                    Assert.True(EngineLoop.StepUntil(() => !swipe.IsActive, 1));
                     if (video.isActive) videos++;
                     Tap("next");
                     Tap("prev");
@@ -139,20 +106,20 @@ namespace BookStore.Tests
         [Fact]
         public void DragEndsAtItsAreasEdgeSlidesBackAndADropRunsTheScenarioWhosePagesSurviveAReopen()
         {
-            Scene page = ReadTo(2);
+            ReadTo(2);
             Node block = Get<Node>(6101);
-            // Out of its area (a tap zone) the drag ends: going on to the drop zone drops nothing.
-            Drag(page, block.gameObject, new Vector3(0, 14, 0), Get<Node>(6103).transform.position);
+            // Out of its area (a tap zone) the drag ends at its edge: the finger going on to above the drop zone drops nothing.
+            Type("drag a-block " + At(new Vector3(10, 14, 0)));
             EngineLoop.StepSeconds(0.4f);
             Assert.Equal(new Vector3(-10, 0, 0), block.transform.position);
             // Let go off the drop zone, the block slides back.
-            Drag(page, block.gameObject, new Vector3(0, 8, 0));
+            Type("drag a-block a-dial");
             EngineLoop.StepSeconds(0.4f);
             Assert.Equal(new Vector3(-10, 0, 0), block.transform.position);
             Assert.Equal(new[] { "page1", "page2", "page3" }, Player.project.pages.Select(NameOf));
 
             // Dropped, the scenario leaves only its pages.
-            Drag(page, block.gameObject, Get<Node>(6103).transform.position);
+            Type("drag a-block a-drop");
             Assert.Equal(new[] { "page1", "page3" }, Player.project.pages.Select(NameOf));
             Assert.Equal(1, Player.GetCurrentPageIndex());
 
@@ -169,20 +136,14 @@ namespace BookStore.Tests
         [Fact]
         public void InfluenceDialTurnsWithTheDragAndSpinsOnUntilItSettles()
         {
-            Scene page = ReadTo(2);
+            ReadTo(2);
             Node dial = Get<Node>(6104);
             var influence = Get<InfluenceAction>(6152);
+            // The finger goes a quarter turn round the dial; the drag begins at its first move, a
+            // quarter of the way (at 18°): the dial turns with it from there, then spins on.
             Vector3 c = dial.transform.position;
-            PointerInput.Down(dial.gameObject, At(page, dial.gameObject, c + Vector3.right));
-            PointerInput.BeginDrag(dial.gameObject, At(page, dial.gameObject, c + Vector3.right));
-            for (int a = 0; a <= 90; a += 30)
-            {
-                EngineLoop.Step();
-                PointerInput.Drag(dial.gameObject, At(page, dial.gameObject, c + Quaternion.Euler(0, 0, a) * Vector3.right));
-            }
-            PointerInput.EndDrag(dial.gameObject, At(page, dial.gameObject, c + Vector3.up));
-            PointerInput.Up(dial.gameObject, At(page, dial.gameObject, c + Vector3.up));
-            Assert.Equal(90f, dial.transform.localEulerAngles.z, 1f);
+            Type("drag " + At(c + Vector3.right) + " " + At(c + Vector3.up));
+            Assert.InRange(dial.transform.localEulerAngles.z, 90 - 18.4f, 90);
             EngineLoop.StepSeconds(3);
             float angle = dial.transform.localEulerAngles.z;
             Assert.InRange(angle, 120, 300);

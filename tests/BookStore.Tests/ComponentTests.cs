@@ -3,7 +3,6 @@ using BookPlayer;
 using BookPlayer.Components;
 using Start;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 using static BookStore.Tests.BookPages;
 
@@ -18,19 +17,6 @@ namespace BookStore.Tests
         static Mesh MeshOf(string scene, string name) { return Get<MeshFilter>(scene, name).sharedMesh; }
 
         static Material MaterialOf(string scene, string name) { return Get<MeshRenderer>(scene, name).sharedMaterial; }
-
-        /// <summary>A pointer event at a screen point.</summary>
-        static PointerEventData At(float x, float y) { return new PointerEventData(EventSystem.current) { position = new Vector2(x, y) }; }
-
-        /// <summary>Screen pixels per page unit, as the shown scene's camera sees it.</summary>
-        static float Unit { get { return Screen.height / (2 * Player.instance.GetCurrentScene().sceneCamera.renderCamera.orthographicSize); } }
-
-        static void Drag(GameObject go, float fromY, float toY)
-        {
-            PointerInput.BeginDrag(go, At(512, fromY));
-            PointerInput.Drag(go, At(512, toY));
-            PointerInput.EndDrag(go, At(512, toY));
-        }
 
         // ---- Components ----
 
@@ -132,17 +118,17 @@ namespace BookStore.Tests
             Assert.Equal(-6, material.GetFloat("_Scroll"));
             Assert.Equal(new Vector4(-5, -3, 5, 3), material.GetVector("_ScrollTextClipRect"));
 
-            Drag(scroll.gameObject, 384, 384 + 3 * Unit);
-            Assert.Equal(0.25f, scroll.progress, 3);
-            Assert.Equal(-3, material.GetFloat("_Scroll"), 3);
-            Assert.Equal(1.5f, Node("page2", "c-scroll-button").transform.localPosition.y, 3);
-
-            // Dragged on to 1.4, overscroll counts half: it shows as 1.2, then springs back.
-            Drag(scroll.gameObject, 384, 384 + 13.8f * Unit);
-            Assert.Equal(1.4f, scroll.progress, 3);
-            Assert.Equal(8.4f, material.GetFloat("_Scroll"), 3);
+            // A quick drag up: the text follows the finger from the drag's begin (its first move, a
+            // quarter of the way), 3 of its 12 units, and flies on past its end, where overscroll
+            // counts half, then springs back.
+            Vector3 at = scroll.transform.position;
+            Type("drag c-scroll " + At(at + 4 * Vector3.up));
+            Assert.InRange(scroll.progress, 0.25f, 0.35f);
+            Assert.True(EngineLoop.StepUntil(() => scroll.progress > 1, 1));
+            Assert.Equal(6 + 6 * (scroll.progress - 1), material.GetFloat("_Scroll"), 3);
             EngineLoop.StepSeconds(2);
             Assert.Equal(1, scroll.progress, 2);
+            Assert.Equal(-3, Node("page2", "c-scroll-button").transform.localPosition.y, 2);
         }
 
         [Fact]
@@ -153,7 +139,8 @@ namespace BookStore.Tests
             Assert.Same(Get<ScrollComponent>("page2", "c-scroll"), handle.parentScroll);
             Assert.Same(Get<ScrollComponent>("page2", "c-scroll-panel"), handle.scrollPanel);
 
-            Drag(handle.gameObject, 384, 384 - 3 * Unit);
+            // Dragged 3 units down from the drag's begin (a quarter of the way), half its panel.
+            Type("drag c-scroll-button " + At(handle.transform.position - 4 * Vector3.up));
             Assert.Equal(0.5f, handle.parentScroll.progress, 3);
             Assert.Equal(0, MaterialOf("page2", "c-scroll").GetFloat("_Scroll"), 3);
             Assert.Equal(0, handle.transform.localPosition.y, 3);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using BookPlayer;
 using UnityEngine;
@@ -42,6 +43,13 @@ namespace BookStore.Tests
         {
             Type("tap " + name);
             StepIdle();
+        }
+
+        /// <summary>The screen point "x,y" where the shown scene's camera shows a point of its world, as drag takes it.</summary>
+        protected static string At(Vector3 world)
+        {
+            Vector3 p = Player.instance.GetCurrentScene().sceneCamera.renderCamera.WorldToScreenPoint(world);
+            return p.x.ToString(CultureInfo.InvariantCulture) + "," + p.y.ToString(CultureInfo.InvariantCulture);
         }
 
         protected static T Get<T>(string scene, string name) { return Node(scene, name).GetComponent<T>(); }

@@ -224,22 +224,21 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => !addon.viewer.hand.gameObject.activeSelf, 6));
             Assert.Equal(0f, addon.viewer.target.localEulerAngles.y, 1);
 
-            // Holding forward plays the lacing animation, letting go stops it.
+            // A tap on forward plays the lacing animation while the finger is down, and it stops; backward the same.
             Animator animator = addon.animator.animator;
-            PointerInput.Down(addon.forwardButton.gameObject);
+            Type("tap BtnForward");
+            Assert.True(animator.GetFloat("play_speed") > 0);
             EngineLoop.StepSeconds(0.6f);
-            Assert.Equal(1f, animator.GetFloat("play_speed"));
-            PointerInput.Up(addon.forwardButton.gameObject);
+            Assert.Equal(0f, animator.GetFloat("play_speed"));
+            Type("tap BtnBackward");
+            Assert.True(animator.GetFloat("play_speed") < 0);
             EngineLoop.StepSeconds(0.6f);
             Assert.Equal(0f, animator.GetFloat("play_speed"));
 
-            // Dragging over the viewer turns the model.
-            Input.SetMousePosition(new Vector3(600, 300, 0));
-            PointerInput.Down(addon.viewer.gameObject);
-            Input.SetMousePosition(new Vector3(400, 300, 0));
+            // Dragging over the viewer turns the model, the other way round (a fifth of the screen, about 47°).
+            Type("drag Viewer 200,0");
             EngineLoop.StepSeconds(1);
-            PointerInput.Up(addon.viewer.gameObject);
-            Assert.InRange(addon.viewer.target.localEulerAngles.y, 40f, 80f);
+            Assert.InRange(addon.viewer.target.localEulerAngles.y, 280f, 320f);
 
             // Closing returns to the camera.
             var states = new List<RS>();
