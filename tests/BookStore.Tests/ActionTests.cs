@@ -125,7 +125,7 @@ namespace BookStore.Tests
 
             Type("tap exit");
             Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !ScenesManager.instance.loadingScreen.gameObject.activeSelf, 15));
-            PointerInput.Click(Cover("1001").gameObject);
+            ReopenFromCover("1001");
             WaitOpen();
             Assert.Equal("page3", Current());
             Assert.Equal(new[] { "page1", "page3" }, Player.project.pages.Select(NameOf));

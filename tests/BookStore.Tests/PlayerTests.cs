@@ -43,10 +43,10 @@ namespace BookStore.Tests
             return book;
         }
 
-        /// <summary>Back on the shelf, a downloaded book opens from its cover.</summary>
+        /// <summary>Back on the shelf for the first time, a downloaded book opens from its cover.</summary>
         static void OpenFromCover(string key)
         {
-            Assert.NotNull(PointerInput.Click(Cover(key).gameObject));
+            ReopenFromCover(key);
             Assert.True(EngineLoop.StepUntil(() => P != null && P.Loaded && P.projectId == key, 15));
             WaitOpen();
         }
@@ -173,7 +173,8 @@ namespace BookStore.Tests
             Type("tap exit");
             WaitStore();
             Assert.True(EngineLoop.StepUntil(() => BookStore.instance.booksM4View.coinsText.text == "50", 5));
-            EngineLoop.StepSeconds(1);
+            Assert.True(EngineLoop.StepUntil(() => Windows.coinsAwardFirst.gameObject.activeSelf, 5));
+            Type("tap BtnOk");
             Book full = Cover("1002").bookData;
             Click(OpenPopup("1002"), "BtnBuy");
             Assert.True(EngineLoop.StepUntil(() => full.IsPurchased, 5));
@@ -184,8 +185,13 @@ namespace BookStore.Tests
             Type("back");
             WaitStore();
 
-            // The trial, reopened where it was left, goes on to its paid page.
-            OpenFromCover("1006");
+            // The second book read brings the sign-in reminder: later. The trial, reopened where it
+            // was left, goes on to its paid page.
+            Assert.True(EngineLoop.StepUntil(() => Windows.alertMeassageLogin.gameObject.activeSelf, 5));
+            Type("tap BtnCancel");
+            Type("tap " + Cover("1006").bookData.title);
+            Assert.True(EngineLoop.StepUntil(() => P != null && P.Loaded && P.projectId == "1006", 15));
+            WaitOpen();
             Assert.Equal("moon", Current());
             Tap("next");
             Assert.Null(P.GetCurrentPopup());

@@ -28,6 +28,17 @@ namespace BookStore.Tests
             return popup;
         }
 
+        /// <summary>
+        /// Back in the store for the first time: closes the coin award that the first return shows
+        /// over the shelves, then taps the cover of the downloaded book.
+        /// </summary>
+        protected static void ReopenFromCover(string key)
+        {
+            Assert.True(EngineLoop.StepUntil(() => Windows.coinsAwardFirst.gameObject.activeSelf, 10), "no coin award");
+            Type("tap BtnOk");
+            Type("tap " + Cover(key).bookData.title);
+        }
+
         /// <summary>Steps until the camera waits for a page: the AR data sets are loaded.</summary>
         protected AugmentedReality ArCamera()
         {
@@ -111,7 +122,7 @@ namespace BookStore.Tests
             // Back to the store; reopened from its cover, the book resumes there and its main menu takes taps again.
             Type("back");
             Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !ScenesManager.instance.loadingScreen.gameObject.activeSelf, 15));
-            Assert.NotNull(PointerInput.Click(Cover("1006").gameObject));
+            ReopenFromCover("1006");
             Assert.True(EngineLoop.StepUntil(() => Player.project != null && Player.Loaded && Idle() && Current() == "moon", 15), "the book did not resume");
             Type("tap main_menu");
             StepIdle();
