@@ -102,8 +102,7 @@ namespace Start
 				screen.AppendLine("scene " + eye.scene.data.Get<string>("name"));
 				foreach (Node node in eye.scene.GetComponentsInChildren<Node>())
 				{
-					RaycastResult? hit = Raycast(ScreenPoint(node.gameObject));
-					if (hit != null && hit.Value.gameObject == node.gameObject)
+					if (TakesTap(node.gameObject))
 					{
 						screen.AppendLine("node " + node.name);
 					}
@@ -291,11 +290,24 @@ namespace Start
 			}
 		}
 
-		// The shown object called name, else the one whose label reads name; the one on top.
+		// The shown object called name, else the one whose label reads name; the one on top, a
+		// book's node that takes a tap at its point before one that does not.
 		static GameObject Find(string name)
 		{
 			List<GameObject> shown = Shown();
-			return shown.LastOrDefault(g => g.name == name) ?? shown.LastOrDefault(g => g.GetComponent<Text>() != null && g.GetComponent<Text>().text == name);
+			List<GameObject> found = shown.Where(g => g.name == name).ToList();
+			if (found.Count == 0)
+			{
+				found = shown.Where(g => g.GetComponent<Text>() != null && g.GetComponent<Text>().text == name).ToList();
+			}
+			return found.LastOrDefault(g => g.GetComponent<Node>() == null || TakesTap(g)) ?? found.LastOrDefault();
+		}
+
+		// The raycast at the node's point finds the node first.
+		static bool TakesTap(GameObject node)
+		{
+			RaycastResult? hit = Raycast(ScreenPoint(node));
+			return hit != null && hit.Value.gameObject == node;
 		}
 
 		// A shown store window or popup drawn over the object covers it with its fade screen (a

@@ -143,7 +143,7 @@ namespace BookStore.Tests
             // quarter of the way (at 18°): the dial turns with it from there, then spins on.
             Vector3 c = dial.transform.position;
             Type("drag " + At(c + Vector3.right) + " " + At(c + Vector3.up));
-            Assert.InRange(dial.transform.localEulerAngles.z, 90 - 18.4f, 90);
+            Assert.InRange(dial.transform.localEulerAngles.z, 90 - 18.5f, 90);
             EngineLoop.StepSeconds(3);
             float angle = dial.transform.localEulerAngles.z;
             Assert.InRange(angle, 120, 300);

@@ -81,14 +81,8 @@ namespace BookStore.Tests
             // Hand movement turns the view in the front view.
             EngineLoop.StepSeconds(1.5f);
             Vector3 rest = camera.rotator.localEulerAngles;
-            Input.SetMousePosition(new Vector3(500, 300, 0));
-            Input.SetMouseButton(0, true);
-            EngineLoop.Step();
-            Input.SetMousePosition(new Vector3(800, 300, 0));
-            EngineLoop.Step(10);
+            Type("drag 500,300 800,300");
             Assert.True(camera.rotator.localEulerAngles.y - rest.y > 5f);
-            Input.SetMouseButton(0, false);
-            EngineLoop.Step();
 
             void Turn(string button, FlipBook.Cover.FlipSide side, string scene, float bookProgress, CameraView view)
             {

@@ -167,6 +167,8 @@ public static partial class Tween
             elapsed = 0f;
             wait = delay;
             Add(this);
+            // A tween of no length and no delay jumps to its end at once.
+            if (duration <= 0f && delay <= 0f && !loop && !pingpong) Step(0f);
             return this;
         }
 
