@@ -15,7 +15,9 @@
 //   /store/screens/<lang>/<key>-<i>[@2x].jpg  128x72 (256x144) placeholder JPEG, i < screens_count
 //   /store/books/<token>/[<prefix>-]<lang>-lowres.zip   the book's zip; <token> comes from books/link.
 //                                             A book is converted from data/books/<key>, or from the
-//                                             folder that the catalogue's "book_sources" names for it
+//                                             folder that the catalogue's "book_sources" names for it.
+//                                             It is sent at a phone network's pace, Service.Pace bytes
+//                                             a second (2 KB: a sample book takes a few seconds)
 //   /adv/m4_ar/BannerConfig.plist             XML plist made from data/banners.json
 //   /adv/m4_ar/<id>/<imageNormal>[@2x].png    128x64 (256x128) placeholder PNG
 //
@@ -118,6 +120,9 @@ namespace BookStoreService
         public Func<long> Clock = () => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         /// <summary>The accounts' "app_versions": the catalogue's at start, an in-process caller may set others.</summary>
         public JsonNode AppVersions;
+        /// <summary>Bytes a second a book's zip is sent at, a tenth at a time (0: at once); read as it is sent.</summary>
+        public int Pace = PhonePace;
+        public const int PhonePace = 2048;
 
         static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
         readonly string stateFile, dataTime;
@@ -223,11 +228,12 @@ namespace BookStoreService
                 string type;
                 byte[] data = Static(path, out type);
                 if (data == null) { c.Response.StatusCode = 404; c.Response.Close(); }
-                else Send(c, data, type);
+                else Send(c, data, type, path.EndsWith(".zip"));
             }
             catch (Exception e)
             {
-                Console.Error.WriteLine(e);
+                // A client that stops reading (a paused download) is no fault.
+                if (!(e is HttpListenerException)) Console.Error.WriteLine(e);
                 c.Response.Abort();
             }
         }
@@ -257,7 +263,7 @@ namespace BookStoreService
             return path == "/adv/m4_ar/BannerConfig.plist" ? bannerPlist : null;
         }
 
-        static void Send(HttpListenerContext c, byte[] body, string type)
+        void Send(HttpListenerContext c, byte[] body, string type, bool paced = false)
         {
             long from = 0, to = body.Length - 1;
             Match m = Regex.Match(c.Request.Headers["Range"] ?? "", "^bytes=(\\d+)-(\\d*)$");
@@ -277,7 +283,13 @@ namespace BookStoreService
             }
             c.Response.ContentType = type;
             c.Response.ContentLength64 = to - from + 1;
-            if (c.Request.HttpMethod != "HEAD") c.Response.OutputStream.Write(body, (int)from, (int)(to - from + 1));
+            for (long at = from; at <= to && c.Request.HttpMethod != "HEAD"; )
+            {
+                int n = (int)Math.Min(to - at + 1, paced && Pace > 0 ? Pace / 10 : int.MaxValue);
+                c.Response.OutputStream.Write(body, (int)at, n);
+                at += n;
+                if (paced && at <= to) Thread.Sleep(100);
+            }
             c.Response.Close();
         }
 

@@ -23,6 +23,8 @@ namespace BookStore.Tests
 
         protected AppTest()
         {
+            // Book zips come at once; a test of a download's buttons takes the phone's pace.
+            service.Pace = 0;
             url = service.Start(0);
             running = true;
         }
@@ -67,13 +69,14 @@ namespace BookStore.Tests
 
         /// <summary>
         /// Types a console line that does what it says, once the screen takes touches (no window is
-        /// sliding in or out), and steps until the finger has lifted.
+        /// sliding in or out), and steps until the finger has lifted (in real time while a book
+        /// comes at the phone's pace).
         /// </summary>
-        protected static void Type(string line)
+        protected static void Type(string line, bool realTime = false)
         {
-            EngineLoop.StepUntil(() => EventSystem.current != null, 3);
+            EngineLoop.StepUntil(() => EventSystem.current != null, 3, realTime);
             Assert.Equal(line, Phone.Type(line));
-            Assert.True(EngineLoop.StepUntil(() => !Phone.Touching, 2), "the finger stays down");
+            Assert.True(EngineLoop.StepUntil(() => !Phone.Touching, 2, realTime), "the finger stays down");
         }
 
         protected static string T(string term) { return I2.Loc.LocalizationManager.GetTermTranslation(term); }

@@ -32,7 +32,7 @@ namespace BookStore.Tests
             OpenStore();
             Book fox = Cover("1001").bookData;
             BuyBookPopupM4 popup = OpenPopup("1001");
-            Click(popup, "BtnDownload");
+            Type("tap BtnDownload");
             Assert.True(EngineLoop.StepUntil(() => popup.progressGo.activeSelf, 5));
             Assert.True(EngineLoop.StepUntil(() => popup.progressSlider.value == 1f, 5));
             Assert.Equal(1f.ToString("P1"), popup.progressText.text);
@@ -46,7 +46,7 @@ namespace BookStore.Tests
             // Back on the shelf, the cover of the downloaded book opens it at once.
             Assert.Equal("back", Phone.Type("back"));
             Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !ScenesManager.instance.loadingScreen.gameObject.activeSelf, 10));
-            Assert.NotNull(PointerInput.Click(Cover("1001").gameObject));
+            Type("tap " + Cover("1001").bookData.title);
             Assert.True(EngineLoop.StepUntil(PlayerShown, 10));
             Assert.Equal("1001", BookPlayer.Player.instance.projectId);
         }
@@ -59,41 +59,50 @@ namespace BookStore.Tests
             BooksM4 books = OpenStore();
             if (!native)
             {
-                Click(OpenSettings(books), "NativeDownload");
-                Click(books.topSettings, "BtnBack");
+                OpenSettings(books);
+                Type("tap NativeDownload");
+                Type("tap BtnBack");
             }
             var manager = BooksDownloadManager.instance;
             var done = new List<string>();
             manager.OnBookDownloaded += b => done.Add(b.key);
-            Book farm = Cover("1003").bookData;
-            BuyBookPopupM4 popup = OpenPopup("1003");
-            Click(popup, "BtnDownload");
-            Assert.True(EngineLoop.StepUntil(() => manager.InDownloadQueue(farm), 5));
+            // The books come at the phone's pace: the lines are typed, in real time, while the fox downloads.
+            service.Pace = BookStoreService.Service.PhonePace;
+            Book fox = Cover("1001").bookData, farm = Cover("1003").bookData;
             OpenPopup("1001");
-            Click(popup, "BtnDownload");
-            Assert.True(manager.InDownloadQueue(Cover("1001").bookData) && !manager.IsDownloadingBook(Cover("1001").bookData));
+            Type("tap BtnDownload", true);
+            Assert.True(EngineLoop.StepUntil(() => manager.IsDownloadingBook(fox), 5, true));
+            Type("tap BtnClose", true);
+            OpenPopup("1003", true);
+            Type("tap BtnDownload", true);
+            Assert.True(manager.InDownloadQueue(farm) && !manager.IsDownloadingBook(farm));
+            Type("tap BtnClose", true);
 
-            // Paused, the farm waits with a Continue button while the queued book goes on.
-            OpenPopup("1003");
-            Click(popup, "BtnPause");
-            Assert.True(EngineLoop.StepUntil(() => !manager.IsDownloadingBook(farm), 5));
-            Assert.True(popup.continueButton.activeSelf);
-            Assert.False(Downloaded("1003"));
-            Click(popup, "BtnContinue");
-            OpenPopup("1006");
-            Click(popup, "BtnDownload");
-            Click(popup, "BtnCancel");
+            // Paused, the fox waits with a Continue button while the queued farm goes on.
+            OpenPopup("1001", true);
+            Assert.Contains("\nbutton BtnPause", Phone.Type("look"));
+            Type("tap BtnPause", true);
+            Assert.True(EngineLoop.StepUntil(() => !manager.IsDownloadingBook(fox), 5, true));
+            Assert.Contains("\nbutton BtnContinue", Phone.Type("look"));
+            Assert.False(Downloaded("1001"));
+            Type("tap BtnContinue", true);
+            Type("tap BtnClose", true);
+            OpenPopup("1006", true);
+            Type("tap BtnDownload", true);
+            Type("tap BtnCancel", true);
             Assert.False(manager.InDownloadQueue(Cover("1006").bookData));
 
+            // The rest comes at once.
+            service.Pace = 0;
             Assert.True(EngineLoop.StepUntil(() => done.Count == 2, 20, true));
-            Assert.Equal(new[] { "1001", "1003" }, done);
-            // One link each for the farm, the queued book and the farm's rest: the pause started the queue once.
+            Assert.Equal(new[] { "1003", "1001" }, done);
+            // One link each for the fox, the queued farm and the fox's rest: the pause started the queue once.
             lock (service.State) Assert.Equal(3, service.State.Links.Count);
-            string path = AssetsManager.instance.GetBookPath(farm);
-            Assert.EndsWith("files/1003-ru", path);
+            string path = AssetsManager.instance.GetBookPath(fox);
+            Assert.EndsWith("files/1001-ru", path);
             Assert.NotEmpty(Directory.GetFiles(path, "*", SearchOption.AllDirectories));
             Assert.False(File.Exists(path + ".zip"));
-            Assert.True(Downloaded("1001"));
+            Assert.True(Downloaded("1003"));
             Assert.False(Downloaded("1006"));
             Assert.Equal(native, Debug.GetRecentLines().Any(l => l.StartsWith("[notification]")));
         }
@@ -103,11 +112,13 @@ namespace BookStore.Tests
         {
             // The memory card is chosen in Settings, then taken out: its free space reads as none.
             BooksM4 books = OpenStore();
-            Click(OpenSettings(books), "ExternalStorage");
+            OpenSettings(books);
+            Type("tap ExternalStorage");
             Assert.True(EngineLoop.StepUntil(() => !ScenesManager.instance.processingScreen.gameObject.activeSelf, 10, true));
-            Click(books.topSettings, "BtnBack");
+            Type("tap BtnBack");
             Directory.Delete(Path.Combine(root, "sdcard"), true);
-            Click(OpenPopup("1001"), "BtnDownload");
+            OpenPopup("1001");
+            Type("tap BtnDownload");
             var alert = ScenesManager.instance.alertInfo;
             Assert.True(EngineLoop.StepUntil(() => alert.gameObject.activeSelf, 5));
             Assert.Equal(T("alert_no_free_space_msg"), alert.lblWindowTitle.text);
@@ -120,16 +131,19 @@ namespace BookStore.Tests
         public void DeleteModeDeletesTheChosenBooksAndTheirFiles()
         {
             BooksM4 books = OpenStore();
-            Click(OpenPopup("1001"), "BtnDownload");
-            Click(OpenPopup("1003"), "BtnDownload");
+            OpenPopup("1001");
+            Type("tap BtnDownload");
+            OpenPopup("1003");
+            Type("tap BtnDownload");
             Assert.True(EngineLoop.StepUntil(() => Downloaded("1001") && Downloaded("1003"), 20, true));
             string path = AssetsManager.instance.GetBookPath(Cover("1001").bookData);
 
-            Click(OpenSettings(books), "BtnDeleteBooks");
+            OpenSettings(books);
+            Type("tap BtnDeleteBooks");
             Assert.True(books.DeleteMode);
             Assert.All(Covers(), c => Assert.Equal(Downloaded(c.bookData.key), c.checkBox.transform.parent.gameObject.activeSelf));
             Click(Cover("1001"), "CheckBox");
-            Click(books.deleteMenu, "BtnDelete");
+            Type("tap BtnDelete");
             Assert.False(books.DeleteMode);
             Assert.False(Directory.Exists(path));
             Assert.False(Downloaded("1001"));

@@ -29,7 +29,7 @@ namespace BookStore.Tests
         /// <summary>Opens Settings through the parental gate.</summary>
         protected static SettingsView OpenSettings(BooksM4 books)
         {
-            Click(books.topMenu, "BtnSettings");
+            Type("tap BtnSettings");
             AnswerGate(true);
             Assert.True(books.settingsView.gameObject.activeSelf);
             return books.settingsView;
@@ -45,22 +45,27 @@ namespace BookStore.Tests
             return Covers().First(c => c.bookData.key == key);
         }
 
-        /// <summary>Taps a cover and waits for the book popup.</summary>
-        protected static BuyBookPopupM4 OpenPopup(string key)
+        /// <summary>Taps a cover by its title and waits for the book popup.</summary>
+        protected static BuyBookPopupM4 OpenPopup(string key, bool realTime = false)
         {
-            Assert.NotNull(PointerInput.Click(Cover(key).gameObject));
-            Assert.True(EngineLoop.StepUntil(() => Windows.buyBookWindow.gameObject.activeSelf, 3));
+            Type("tap " + Cover(key).bookData.title, realTime);
+            Assert.True(EngineLoop.StepUntil(() => Windows.buyBookWindow.gameObject.activeSelf, 3, realTime));
             return Windows.buyBookWindow;
         }
 
-        /// <summary>Answers the parental gate's question, rightly or not.</summary>
+        /// <summary>Answers the parental gate's question, as the screen shows it, rightly or not.</summary>
         protected static void AnswerGate(bool right)
         {
-            ParentGate gate = Windows.parentGate;
-            Assert.True(gate.gameObject.activeSelf);
-            int[] n = Regex.Matches(gate.questionText.text, @"\d+").Select(m => int.Parse(m.Value)).ToArray();
-            gate.answerField.text = (n[0] * n[1] + (right ? 0 : 1)).ToString();
-            Click(gate, "BtnOk");
+            Match q = Regex.Match(Phone.Type("look"), @"text ""(\d+) x (\d+) = \?""");
+            Assert.True(q.Success, "no gate shows");
+            Type("set Answer " + (int.Parse(q.Groups[1].Value) * int.Parse(q.Groups[2].Value) + (right ? 0 : 1)));
+            Type("tap BtnOk");
+        }
+
+        /// <summary>The titles of the covers on the screen.</summary>
+        protected static string[] ShownCovers()
+        {
+            return Regex.Matches(Phone.Type("look"), @"button Book\(Clone\) ""(.*)""").Select(m => m.Groups[1].Value).ToArray();
         }
     }
 
@@ -79,11 +84,10 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => Covers().All(c => c.coverImage.texture != null), 5));
             Assert.Equal(64, Covers()[0].coverImage.texture.width);
 
-            books.searchField.text = "КОСМ";
-            Assert.All(Covers(), c => Assert.Equal(c.bookData.title.Contains("косм"), c.gameObject.activeSelf));
-            Assert.Equal(4, Covers().Count(c => c.gameObject.activeSelf));
-            books.searchField.text = "";
-            Assert.All(Covers(), c => Assert.True(c.gameObject.activeSelf));
+            Type("set Search полёт в космос");
+            Assert.Equal(new[] { "Полёт в космос", "Полёт в космос (пробная)", "Полёт в космос", "Полёт в космос (пробная)" }, ShownCovers());
+            Type("set Search");
+            Assert.Equal(Covers().Select(c => c.bookData.title), ShownCovers());
         }
 
         [Fact]
@@ -100,7 +104,7 @@ namespace BookStore.Tests
 
             OpenPopup("1003");
             Assert.Equal("BtnDownload", Shown(popup));
-            Click(popup, "BtnDownload");
+            Type("tap BtnDownload");
             Assert.True(EngineLoop.StepUntil(() => Shown(popup) == "Progress", 5));
             Assert.True(EngineLoop.StepUntil(() => Shown(popup) == "BtnAr", 10, true));
         }
@@ -109,9 +113,9 @@ namespace BookStore.Tests
         public void ChoosingAnotherLanguageSwitchesTermsAndShelvesUntilTheNextStart()
         {
             BooksM4 books = OpenStore();
-            Click(books.topMenu, "BtnLanguage");
+            Type("tap BtnLanguage");
             Assert.True(Windows.languagesPopup.gameObject.activeSelf);
-            Click(Windows.languagesPopup, "Lang-en");
+            Type("tap Lang-en");
             EngineLoop.Step();
             Assert.Equal("en", UserPreferences.instance.Language);
             Assert.Equal("en", books.languageText.text);
@@ -135,19 +139,19 @@ namespace BookStore.Tests
             OpenStore();
             // Downloaded, and opened with the popup's colour button.
             BuyBookPopupM4 popup = OpenPopup("1003");
-            Click(popup, "BtnDownload");
+            Type("tap BtnDownload");
             Assert.True(EngineLoop.StepUntil(() => popup.arButton.activeSelf, 20, true));
-            Click(popup, "BtnAr");
+            Type("tap BtnAr");
             GameObject loading = ScenesManager.instance.loadingScreen.gameObject;
             Assert.True(EngineLoop.StepUntil(() => BookPlayer.Player.instance != null && BookPlayer.Player.instance.augmentedReality != null && !loading.activeSelf, 30, true));
             Assert.Equal("back", Phone.Type("back"));
             Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !loading.activeSelf, 15));
             popup = OpenPopup("1003");
-            Click(popup, "BtnShare");
+            Type("tap BtnShare");
             AnswerGate(false);
             Assert.Empty(ShareImage.Shared);
             EngineLoop.StepSeconds(1);
-            Click(popup, "BtnShare");
+            Type("tap BtnShare");
             AnswerGate(true);
             string mask = Application.persistentDataPath + "/mask_1003.png";
             Assert.Equal(new[] { mask }, ShareImage.Shared);
@@ -176,7 +180,7 @@ namespace BookStore.Tests
             Assert.Equal(1f, ask.content.alpha);
             Assert.Equal(Vector3.one, ask.content.transform.localScale);
 
-            Click(ask, "BtnCancel");
+            Type("tap BtnCancel");
             EngineLoop.StepSeconds(ask.animationTime + 0.2f);
             Assert.False(ask.gameObject.activeSelf);
             Assert.False(EngineLoop.QuitRequested);
@@ -184,7 +188,7 @@ namespace BookStore.Tests
 
             Assert.Equal("back", Phone.Type("back"));
             EngineLoop.Step(2);
-            Click(ask, "BtnOk");
+            Type("tap BtnOk");
             Assert.True(EngineLoop.QuitRequested);
         }
 
@@ -194,11 +198,12 @@ namespace BookStore.Tests
             BooksM4 books = OpenStore();
             BookStoreService.User user = Account();
             Book book = Cover("1002").bookData;
-            Click(OpenPopup("1002"), "BtnBuy");
+            OpenPopup("1002");
+            Type("tap BtnBuy");
             WindowAlert alert = Windows.connetionError;
             Assert.True(alert.gameObject.activeSelf);
             Assert.Equal(T("alert_buy_book_no_coins_text"), alert.lblWindowTitle.text);
-            Click(alert, "BtnOk");
+            Type("tap BtnOk");
             BuyCoinsPopup shop = Windows.buyCoinsPopup;
             Assert.True(shop.gameObject.activeSelf);
             Assert.False(book.IsPurchased);
@@ -206,15 +211,16 @@ namespace BookStore.Tests
 
             // The store delivers the pack of 100 (this test's own call), the service checks its receipt and adds the coins.
             StandInStore.PayNext(shop.purchasableItems[0].InapID);
-            PointerInput.Click(shop.purchasableItems[0].gameObject);
+            Type("tap " + shop.purchasableItems[0].name);
             AnswerGate(true);
             Assert.True(EngineLoop.StepUntil(() => books.coinsText.text == "100", 5));
             Assert.Equal(100, user.Coins);
             Assert.Single(StandInStore.Confirmed);
             lock (service.State) Assert.Single(service.State.Receipts);
 
-            Click(shop, "BtnClose");
-            Click(OpenPopup("1002"), "BtnBuy");
+            Type("tap BtnClose");
+            OpenPopup("1002");
+            Type("tap BtnBuy");
             Assert.True(EngineLoop.StepUntil(() => book.IsPurchased, 5));
             Assert.Equal(50, user.Coins);
             Assert.Contains("1002", user.Purchased);
@@ -227,22 +233,22 @@ namespace BookStore.Tests
         {
             BooksM4 books = OpenStore();
             StopService();
-            Click(books.topMenu, "BtnCoins");
+            Type("tap BtnCoins");
             Assert.True(Windows.connetionError.gameObject.activeSelf);
             Assert.False(Windows.buyCoinsPopup.gameObject.activeSelf);
-            Click(Windows.connetionError, "BtnOk");
+            Type("tap BtnOk");
             StartService();
-            Click(books.topMenu, "BtnCoins");
+            Type("tap BtnCoins");
             BuyCoinsPopup shop = Windows.buyCoinsPopup;
             Assert.True(shop.gameObject.activeSelf);
             Assert.Equal(new[] { "100", "300", "1000" }, shop.purchasableItems.Select(i => i.coinsText.text));
 
             // The store answers unpaid: no receipt, no coins.
             var processing = ScenesManager.instance.processingScreen;
-            PointerInput.Click(shop.purchasableItems[1].gameObject);
+            Type("tap " + shop.purchasableItems[1].name);
             AnswerGate(false);
             Assert.False(processing.gameObject.activeSelf);
-            PointerInput.Click(shop.purchasableItems[1].gameObject);
+            Type("tap " + shop.purchasableItems[1].name);
             AnswerGate(true);
             Assert.True(processing.gameObject.activeSelf);
             Assert.True(EngineLoop.StepUntil(() => !processing.gameObject.activeSelf, 5));
@@ -256,10 +262,10 @@ namespace BookStore.Tests
         public void BuyAllGoesThroughTheGateToTheStoreAndChangesNothing()
         {
             BooksM4 books = OpenStore();
-            Click(books.topMenu, "BtnBuyAll");
+            Type("tap BtnBuyAll");
             AnswerGate(false);
             Assert.DoesNotContain(Debug.GetRecentLines(), l => l.Contains("buy_all/clicked"));
-            Click(books.topMenu, "BtnBuyAll");
+            Type("tap BtnBuyAll");
             AnswerGate(true);
             Assert.Contains(Debug.GetRecentLines(), l => l.Contains("buy_all/clicked"));
             EngineLoop.StepSeconds(1);
@@ -273,7 +279,8 @@ namespace BookStore.Tests
         {
             BooksM4 books = OpenStore();
             var processing = ScenesManager.instance.processingScreen;
-            Click(OpenSettings(books), "BtnRestore");
+            OpenSettings(books);
+            Type("tap BtnRestore");
             Assert.True(processing.gameObject.activeSelf);
             Assert.True(EngineLoop.StepUntil(() => !processing.gameObject.activeSelf, 3));
             Assert.All(Covers(), c => Assert.False(c.bookData.IsPurchased));

@@ -23,9 +23,9 @@ namespace BookStore.Tests
         static string Send(Registration r, string email, string password, string button)
         {
             RegistrationView v = Shown(r);
-            v.inputEmail.text = email;
-            if (v.inputPassword != null) v.inputPassword.text = password;
-            Click(v, button);
+            Type(("set Email " + email).Trim());
+            if (password != null) Type(("set Password " + password).Trim());
+            Type("tap " + button);
             EngineLoop.StepUntil(() => !Windows.loading.gameObject.activeSelf && v.alertError.gameObject.activeSelf, 5);
             return v.alertError.gameObject.activeSelf ? v.alertError.text.text : null;
         }
@@ -40,17 +40,17 @@ namespace BookStore.Tests
             Assert.Equal(T("error_empty_email_and_password"), Send(r, "", "secret", "BtnRegistration"));
             Assert.Equal(T("error_notvalid_email"), Send(r, "mum", "secret", "BtnRegistration"));
             Assert.Equal(T("error_email_exists"), Send(r, "mum@home.example", "secret", "BtnRegistration"));
-            Click(Shown(r), "BtnShowLogin");
+            Type("tap BtnShowLogin");
             Assert.Equal("SignIn", Shown(r).name);
             Assert.Equal("mum@home.example", Shown(r).inputEmail.text);
             Assert.Equal(T("error_wrong_password"), Send(r, "mum@home.example", "guess", "BtnLogin"));
             Assert.Equal(T("error_user_not_found"), Send(r, "dad@home.example", "secret", "BtnLogin"));
 
-            Click(Shown(r), "BtnShowLoginForgotPassword");
+            Type("tap BtnShowLoginForgotPassword");
             Assert.Equal(T("error_user_not_found"), Send(r, "dad@home.example", null, "BtnForgotPassword"));
             Assert.Null(Send(r, "mum@home.example", null, "BtnForgotPassword"));
             Assert.Equal(T("alert_recovery_password"), Windows.alertMeassage.lblTitle.text);
-            Click(Windows.alertMeassage, "BtnOk");
+            Type("tap BtnOk");
             Assert.Equal("SignIn", Shown(r).name);
 
             Assert.Null(Send(r, "mum@home.example", "secret", "BtnLogin"));
@@ -65,7 +65,7 @@ namespace BookStore.Tests
         public void SignInTellsOfAnAccountTheServiceLostAndOfNoConnection()
         {
             Registration r = OpenSettings(OpenStore()).GetComponentInChildren<Registration>();
-            Click(Shown(r), "BtnShowLogin");
+            Type("tap BtnShowLogin");
             // The service no longer knows the device's account: the reader is asked to sign up.
             lock (service.State) service.State.Users.Remove(UserPreferences.instance.userKey);
             Assert.Null(Send(r, "mum@home.example", "secret", "BtnLogin"));
@@ -73,11 +73,11 @@ namespace BookStore.Tests
             Assert.True(alert.gameObject.activeSelf);
             Assert.Equal(T("alert_need_auth"), alert.lblWindowTitle.text);
             EngineLoop.StepSeconds(1);
-            Click(alert, "BtnOk");
+            Type("tap BtnOk");
             Assert.Equal("SignUp", Shown(r).name);
 
             StopService();
-            Click(Shown(r), "BtnShowLogin");
+            Type("tap BtnShowLogin");
             Assert.Equal(T("error_login_connection"), Send(r, "mum@home.example", "secret", "BtnLogin"));
         }
 
@@ -86,17 +86,16 @@ namespace BookStore.Tests
         {
             BooksM4 books = OpenStore();
             SettingsView settings = books.settingsView;
-            Click(books.topMenu, "BtnSettings");
+            Type("tap BtnSettings");
             AnswerGate(false);
             Assert.False(settings.gameObject.activeSelf);
             OpenSettings(books);
-
-            Click(settings, "BtnPrivacy");
-            Click(settings, "BtnEmail");
-            Click(settings, "BtnSite");
+            Type("tap BtnPrivacy");
+            Type("tap BtnEmail");
+            Type("tap BtnSite");
             Assert.Equal(new[] { "https://books.example/privacy-policy?lang=ru", "mailto:support@books.example", StoreScene.SiteUrl }, Application.OpenedURLs);
-            Volumes(settings)[0].value = 0.25f;
-            Volumes(settings)[1].value = 0.5f;
+            Type("set MusicVolume 0.25");
+            Type("set SoundVolume 0.5");
             // On the phone both storage switches show, with the stored choices.
             Assert.True(settings.useNativeDownload.gameObject.activeSelf && settings.useNativeDownload.isOn);
             Assert.True(settings.useExternalStorageToggle.gameObject.activeSelf && !settings.useExternalStorageToggle.isOn);
@@ -105,28 +104,23 @@ namespace BookStore.Tests
             // The memory card takes the downloaded book, then the next download; the phone's memory takes both back.
             Book farm = Cover("1003").bookData, fox = Cover("1001").bookData;
             BuyBookPopupM4 popup = OpenPopup("1003");
-            Click(popup, "BtnDownload");
-            Click(popup, "BtnClose");
+            Type("tap BtnDownload");
+            Type("tap BtnClose");
             Assert.True(EngineLoop.StepUntil(() => AssetsManager.instance.IsBookDownloaded(farm) && !BooksDownloadManager.instance.InDownloadQueue(farm), 10));
             string[] paths = DiskUtils2.GetFilesPaths();
             UseMemoryCard(books, paths, farm);
             popup = OpenPopup("1001");
-            Click(popup, "BtnDownload");
-            Click(popup, "BtnClose");
+            Type("tap BtnDownload");
+            Type("tap BtnClose");
             Assert.True(EngineLoop.StepUntil(() => AssetsManager.instance.IsBookDownloaded(fox) && !BooksDownloadManager.instance.InDownloadQueue(fox), 10));
             Assert.StartsWith(paths[1], AssetsManager.instance.GetBookPath(fox));
             UseMemoryCard(books, paths, farm, fox);
 
             // Closed and started again, the app keeps the volumes.
             EngineLoop.Reset();
-            settings = OpenSettings(OpenStore());
-            Assert.Equal(new[] { 0.25f, 0.5f }, Volumes(settings).Select(v => v.value));
+            OpenSettings(OpenStore());
+            Assert.Contains("\nslider MusicVolume 0.25\nslider SoundVolume 0.5\n", Phone.Type("look"));
             Assert.Equal(new[] { 0.25f, 0.5f }, new[] { Preferences.instance.MusicVolume, Preferences.instance.SoundFXVolume });
-        }
-
-        static Slider[] Volumes(SettingsView settings)
-        {
-            return new[] { "MusicVolume", "SoundVolume" }.Select(n => settings.GetComponentsInChildren<Slider>().Single(s => s.name == n)).ToArray();
         }
 
         /// <summary>Taps the memory-card switch in Settings and checks that the books moved.</summary>
@@ -134,7 +128,7 @@ namespace BookStore.Tests
         {
             SettingsView settings = OpenSettings(books);
             bool card = !settings.useExternalStorageToggle.isOn;
-            Click(settings, "ExternalStorage");
+            Type("tap ExternalStorage");
             var processing = ScenesManager.instance.processingScreen;
             Assert.True(processing.gameObject.activeSelf);
             Assert.True(EngineLoop.StepUntil(() => !processing.gameObject.activeSelf, 10, true));
@@ -152,7 +146,7 @@ namespace BookStore.Tests
         static void CloseSettings(BooksM4 books)
         {
             EngineLoop.StepSeconds(1);
-            Click(books.topSettings, "BtnBack");
+            Type("tap BtnBack");
             EngineLoop.StepSeconds(1);
         }
 
@@ -163,7 +157,7 @@ namespace BookStore.Tests
             BookStoreService.User user = Account();
             EngineLoop.StepSeconds(1);
             Assert.Equal(0, user.Coins);
-            Click(BookStore.instance.canvas, "BtnArCamera");
+            Type("tap BtnArCamera");
             Assert.True(EngineLoop.StepUntil(() => BookPlayer.Player.instance != null && !BootScene.StoreLoaded(), 10));
             EngineLoop.StepSeconds(1);
             Assert.Equal("back", Phone.Type("back"));
@@ -181,18 +175,18 @@ namespace BookStore.Tests
             BooksM4 books = OpenStore();
             BookStoreService.User user = Account();
             Gift gift = books.contentContainer.GetComponentInChildren<Gift>();
-            PointerInput.Click(gift.gameObject);
+            Type("tap Gift(Clone)");
             Assert.True(EngineLoop.StepUntil(() => gift.canvasGroup.gameObject.activeSelf, 5));
             Assert.Equal("10", gift.coinsText.text);
             Assert.Equal(10, user.Coins);
             Assert.Equal("10", books.coinsText.text);
             Assert.True(EngineLoop.StepUntil(() => gift == null, 6));
 
-            Click(books.topMenu, "BtnLanguage");
-            Click(Windows.languagesPopup, "Lang-en");
+            Type("tap BtnLanguage");
+            Type("tap Lang-en");
             EngineLoop.Step(2);
             gift = books.contentContainer.GetComponentInChildren<Gift>();
-            PointerInput.Click(gift.gameObject);
+            Type("tap Gift(Clone)");
             Assert.True(EngineLoop.StepUntil(() => Windows.alertMeassage.gameObject.activeSelf, 5));
             Assert.Equal(T("alert_dailybonus_wrongdate_title"), Windows.alertMeassage.lblWindowTitle.text);
             Assert.Equal(10, user.Coins);
@@ -207,17 +201,17 @@ namespace BookStore.Tests
             Assert.Equal(new[] { "login" }, loader.listSettigs.Select(c => c.Id));
             Assert.Equal(new[] { "rate", "login" }, loader.listBuyCoins.Select(c => c.Id));
             Assert.Equal(new[] { "rate", "login" }, loader.listShelf.Select(c => c.Id));
-            Click(books.topMenu, "BtnCoins");
+            Type("tap BtnCoins");
             Banner shop = Windows.buyCoinsPopup.banner;
             Assert.True(EngineLoop.StepUntil(() => shop.imgNormal.texture != null, 5));
             Assert.Equal(Banner.BannerType.Rate, shop.curentBannerType);
-            Click(Windows.buyCoinsPopup, "BtnClose");
+            Type("tap BtnClose");
 
             Banner shelf = books.bonusBanner;
             Assert.True(EngineLoop.StepUntil(() => shelf.imgNormal.texture != null, 5));
             Assert.Equal(Banner.BannerType.Rate, shelf.curentBannerType);
             Assert.Equal(128, shelf.imgNormal.texture.width);
-            PointerInput.Click(shelf.gameObject);
+            Type("tap ShelfBanner");
             AnswerGate(true);
             Assert.Equal(new[] { "https://bookstore-service.example/s/gizdm?lang=ru" }, Application.OpenedURLs);
             // The app is back from the store page: the reward shows.
@@ -228,11 +222,11 @@ namespace BookStore.Tests
             Assert.True(Windows.coinsAward.gameObject.activeSelf);
             Assert.Equal("30", Windows.coinsAward.lblTitle.text);
             Assert.Equal(30, user.Coins);
-            Click(Windows.coinsAward, "BtnOk");
-            Click(books.topMenu, "BtnCoins");
+            Type("tap BtnOk");
+            Type("tap BtnCoins");
             Assert.True(EngineLoop.StepUntil(() => shop.imgNormal.texture != null, 5));
             Assert.Equal(Banner.BannerType.Login, shop.curentBannerType);
-            Click(Windows.buyCoinsPopup, "BtnClose");
+            Type("tap BtnClose");
 
             // When the app starts again, the shelf offers the sign-in bonus.
             EngineLoop.Reset();
@@ -240,7 +234,7 @@ namespace BookStore.Tests
             shelf = books.bonusBanner;
             Assert.True(EngineLoop.StepUntil(() => shelf.imgNormal.texture != null, 5));
             Assert.Equal(Banner.BannerType.Login, shelf.curentBannerType);
-            PointerInput.Click(shelf.gameObject);
+            Type("tap ShelfBanner");
             AnswerGate(true);
             EngineLoop.StepSeconds(0.6f);
             AnswerGate(true);
@@ -265,27 +259,28 @@ namespace BookStore.Tests
             BooksM4 books = OpenStore();
             ArBook arBook = books.contentContainer.GetComponentInChildren<ArBook>();
             Assert.True(EngineLoop.StepUntil(() => arBook.glow.glowImage.gameObject.activeSelf, 3));
-            Assert.NotNull(PointerInput.Click(arBook.gameObject));
+            Type("tap ArBook");
             Assert.False(arBook.glow.glowImage.gameObject.activeSelf);
 
             // The first book read (downloaded, it opens by itself) brings the install bonus, not the reminder.
-            Click(OpenPopup("1001"), "BtnDownload");
+            OpenPopup("1001");
+            Type("tap BtnDownload");
             ReadAndComeBack();
             Assert.True(EngineLoop.StepUntil(() => Windows.coinsAwardFirst.gameObject.activeSelf, 5));
-            Click(Windows.coinsAwardFirst, "BtnOk");
+            Type("tap BtnOk");
             EngineLoop.StepSeconds(2);
             Assert.False(Windows.alertMeassageLogin.gameObject.activeSelf);
             // Tapped once, the AR book glows no more.
             Assert.False(BookStore.instance.booksM4View.contentContainer.GetComponentInChildren<ArBook>().glow.glowImage.gameObject.activeSelf);
 
             // Back from the second book read, the signed-out reader is asked to sign in: OK leads to Settings.
-            Assert.NotNull(PointerInput.Click(Cover("1001").gameObject));
+            Type("tap " + Cover("1001").bookData.title);
             ReadAndComeBack();
             Assert.True(EngineLoop.StepUntil(() => Windows.alertMeassageLogin.gameObject.activeSelf, 3));
             Assert.Equal(T("alert_message_login_text"), Windows.alertMeassageLogin.lblTitle.text);
             Assert.False(UserPreferences.instance.CanShowAlertLogin);
             EngineLoop.StepSeconds(1);
-            Click(Windows.alertMeassageLogin, "BtnOk");
+            Type("tap BtnOk");
             AnswerGate(true);
             Assert.True(BookStore.instance.booksM4View.settingsView.gameObject.activeSelf);
         }
