@@ -262,14 +262,16 @@ namespace BookStore.Tests
             Type("tap ArBook");
             Assert.False(arBook.glow.glowImage.gameObject.activeSelf);
 
-            // The first book read (downloaded, it opens by itself) brings the install bonus, not the reminder.
+            // The first book read (downloaded, it opens by itself) ends offline: no install bonus yet, no reminder.
+            Book fox = Cover("1001").bookData;
             OpenPopup("1001");
             Type("tap BtnDownload");
+            Assert.True(EngineLoop.StepUntil(() => AssetsManager.instance.IsBookDownloaded(fox), 10));
+            StopService();
             ReadAndComeBack();
-            Assert.True(EngineLoop.StepUntil(() => Windows.coinsAwardFirst.gameObject.activeSelf, 5));
-            Type("tap BtnOk");
             EngineLoop.StepSeconds(2);
-            Assert.False(Windows.alertMeassageLogin.gameObject.activeSelf);
+            Assert.False(Windows.coinsAwardFirst.gameObject.activeSelf || Windows.alertMeassageLogin.gameObject.activeSelf);
+            StartService();
             // Tapped once, the AR book glows no more.
             Assert.False(BookStore.instance.booksM4View.contentContainer.GetComponentInChildren<ArBook>().glow.glowImage.gameObject.activeSelf);
 
@@ -280,6 +282,13 @@ namespace BookStore.Tests
             Assert.Equal(T("alert_message_login_text"), Windows.alertMeassageLogin.lblTitle.text);
             Assert.False(UserPreferences.instance.CanShowAlertLogin);
             EngineLoop.StepSeconds(1);
+            Type("tap BtnOk");
+            // Back from the home button, the install bonus waiting behind the reminder shows over the gate: OK takes the bonus's.
+            EngineLoop.StepSeconds(1);
+            Type("pause");
+            Type("resume");
+            Assert.True(Windows.coinsAwardFirst.gameObject.activeSelf);
+            Assert.Equal("50", Windows.coinsAwardFirst.lblTitle.text);
             Type("tap BtnOk");
             AnswerGate(true);
             Assert.True(BookStore.instance.booksM4View.settingsView.gameObject.activeSelf);
