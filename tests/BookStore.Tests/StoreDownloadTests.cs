@@ -46,6 +46,9 @@ namespace BookStore.Tests
             // Back on the shelf, the cover of the downloaded book opens it at once.
             Assert.Equal("back", Phone.Type("back"));
             Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !ScenesManager.instance.loadingScreen.gameObject.activeSelf, 10));
+            // The first return's coin award covers the shelves until its OK.
+            Assert.True(EngineLoop.StepUntil(() => Windows.coinsAwardFirst.gameObject.activeSelf, 5));
+            Type("tap BtnOk");
             Type("tap " + Cover("1001").bookData.title);
             Assert.True(EngineLoop.StepUntil(PlayerShown, 10));
             Assert.Equal("1001", BookPlayer.Player.instance.projectId);
@@ -131,10 +134,8 @@ namespace BookStore.Tests
         public void DeleteModeDeletesTheChosenBooksAndTheirFiles()
         {
             BooksM4 books = OpenStore();
-            OpenPopup("1001");
-            Type("tap BtnDownload");
-            OpenPopup("1003");
-            Type("tap BtnDownload");
+            DownloadBehindThePopup("1001");
+            DownloadBehindThePopup("1003");
             Assert.True(EngineLoop.StepUntil(() => Downloaded("1001") && Downloaded("1003"), 20, true));
             string path = AssetsManager.instance.GetBookPath(Cover("1001").bookData);
 

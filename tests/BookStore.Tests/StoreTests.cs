@@ -53,6 +53,20 @@ namespace BookStore.Tests
             return Windows.buyBookWindow;
         }
 
+        /// <summary>
+        /// Downloads the book from its popup, closed while the book comes at the phone's pace (a book
+        /// that arrives while its popup shows opens by itself).
+        /// </summary>
+        protected void DownloadBehindThePopup(string key)
+        {
+            OpenPopup(key);
+            service.Pace = BookStoreService.Service.PhonePace;
+            Type("tap BtnDownload", true);
+            Type("tap BtnClose", true);
+            Assert.True(EngineLoop.StepUntil(() => !Windows.buyBookWindow.gameObject.activeSelf, 3, true));
+            service.Pace = 0;
+        }
+
         /// <summary>Answers the parental gate's question, as the screen shows it, rightly or not.</summary>
         protected static void AnswerGate(bool right)
         {
@@ -102,6 +116,7 @@ namespace BookStore.Tests
             Assert.Equal(128, popup.screensTransform.GetComponentInChildren<RawImage>().texture.width);
             Assert.Equal("BtnBuy", Shown(popup));
 
+            Type("tap BtnClose");
             OpenPopup("1003");
             Assert.Equal("BtnDownload", Shown(popup));
             Type("tap BtnDownload");
@@ -146,6 +161,9 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => BookPlayer.Player.instance != null && BookPlayer.Player.instance.augmentedReality != null && !loading.activeSelf, 30, true));
             Assert.Equal("back", Phone.Type("back"));
             Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !loading.activeSelf, 15));
+            // The first return's coin award covers the shelves until its OK.
+            Assert.True(EngineLoop.StepUntil(() => Windows.coinsAwardFirst.gameObject.activeSelf, 5));
+            Type("tap BtnOk");
             popup = OpenPopup("1003");
             Type("tap BtnShare");
             AnswerGate(false);

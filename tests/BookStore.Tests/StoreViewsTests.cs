@@ -103,15 +103,11 @@ namespace BookStore.Tests
 
             // The memory card takes the downloaded book, then the next download; the phone's memory takes both back.
             Book farm = Cover("1003").bookData, fox = Cover("1001").bookData;
-            BuyBookPopupM4 popup = OpenPopup("1003");
-            Type("tap BtnDownload");
-            Type("tap BtnClose");
+            DownloadBehindThePopup("1003");
             Assert.True(EngineLoop.StepUntil(() => AssetsManager.instance.IsBookDownloaded(farm) && !BooksDownloadManager.instance.InDownloadQueue(farm), 10));
             string[] paths = DiskUtils2.GetFilesPaths();
             UseMemoryCard(books, paths, farm);
-            popup = OpenPopup("1001");
-            Type("tap BtnDownload");
-            Type("tap BtnClose");
+            DownloadBehindThePopup("1001");
             Assert.True(EngineLoop.StepUntil(() => AssetsManager.instance.IsBookDownloaded(fox) && !BooksDownloadManager.instance.InDownloadQueue(fox), 10));
             Assert.StartsWith(paths[1], AssetsManager.instance.GetBookPath(fox));
             UseMemoryCard(books, paths, farm, fox);
@@ -184,7 +180,7 @@ namespace BookStore.Tests
 
             Type("tap BtnLanguage");
             Type("tap Lang-en");
-            EngineLoop.Step(2);
+            Type("tap BtnClose");
             gift = books.contentContainer.GetComponentInChildren<Gift>();
             Type("tap Gift(Clone)");
             Assert.True(EngineLoop.StepUntil(() => Windows.alertMeassage.gameObject.activeSelf, 5));
