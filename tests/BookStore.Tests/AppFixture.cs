@@ -75,7 +75,8 @@ namespace BookStore.Tests
         protected static void Type(string line, bool realTime = false)
         {
             EngineLoop.StepUntil(() => EventSystem.current != null, 3, realTime);
-            Assert.Equal(line, Phone.Type(line));
+            string done = Phone.Type(line);
+            Assert.True(done == line, done + "; the screen shows:\n" + Phone.Type("look"));
             Assert.True(EngineLoop.StepUntil(() => !Phone.Touching, 2, realTime), "the finger stays down");
         }
 

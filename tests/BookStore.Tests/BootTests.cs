@@ -143,16 +143,14 @@ namespace BookStore.Tests
             Assert.Equal(1, LinesWith("Load streaming data"));
 
             // OK while still offline: the load runs again and fails again.
-            EngineLoop.StepSeconds(1);
-            Click(alert, "BtnOk");
+            Type("tap BtnOk");
             Assert.True(EngineLoop.StepUntil(() => LinesWith("Load streaming data") == 2, 5));
             Assert.True(EngineLoop.StepUntil(() => alert.gameObject.activeSelf, 5));
             Assert.Null(scenes.data);
 
             // OK with the service back: the catalogue loads.
             StartService();
-            EngineLoop.StepSeconds(1);
-            Click(alert, "BtnOk");
+            Type("tap BtnOk");
             Assert.True(EngineLoop.StepUntil(() => scenes.data != null, 10));
             Assert.True(File.Exists(DataPath + "/data.bor"));
         }

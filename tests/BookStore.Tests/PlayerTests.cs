@@ -102,17 +102,21 @@ namespace BookStore.Tests
             Book book = OpenAsStartDoes();
             Type("tap exit");
             WaitStore();
+            CloseFirstReturnAward();
             string folder = StoreAssets.instance.GetBookPath(book, string.Empty);
             File.Delete(Path.Combine(folder, "out.data"));
             File.Delete(Path.Combine(folder, "out.datalzf"));
             OpenAndFail(book);
             File.WriteAllBytes(Path.Combine(folder, "out.data"), BookStoreService.Bor.Encode(new Hashtable { { "uuid", "1001-1" }, { "converter_version", 2 }, { "files", new ArrayList() } }));
+            // The second book opened brings the sign-in reminder: later.
+            Assert.True(EngineLoop.StepUntil(() => Windows.alertMeassageLogin.gameObject.activeSelf, 5));
+            Type("tap BtnCancel");
             OpenAndFail(book);
         }
 
         void OpenAndFail(Book book)
         {
-            PointerInput.Click(Cover(book.key).gameObject);
+            Type("tap " + book.title);
             Assert.True(EngineLoop.StepUntil(() => !BootScene.StoreLoaded(), 10));
             WaitStore();
             Assert.Null(P.project);
@@ -173,10 +177,10 @@ namespace BookStore.Tests
             Type("tap exit");
             WaitStore();
             Assert.True(EngineLoop.StepUntil(() => BookStore.instance.booksM4View.coinsText.text == "50", 5));
-            Assert.True(EngineLoop.StepUntil(() => Windows.coinsAwardFirst.gameObject.activeSelf, 5));
-            Type("tap BtnOk");
+            CloseFirstReturnAward();
             Book full = Cover("1002").bookData;
-            Click(OpenPopup("1002"), "BtnBuy");
+            OpenPopup("1002");
+            Type("tap BtnBuy");
             Assert.True(EngineLoop.StepUntil(() => full.IsPurchased, 5));
             Assert.Equal(0, Account().Coins);
             // Bought, the full version downloads and opens.
@@ -263,9 +267,9 @@ namespace BookStore.Tests
         {
             BooksM4 books = OpenStore();
             SettingsView settings = OpenSettings(books);
-            settings.GetComponentsInChildren<Slider>().First(s => s.name == "MusicVolume").value = 0.25f;
-            settings.GetComponentsInChildren<Slider>().First(s => s.name == "SoundVolume").value = 0.5f;
-            Click(books.topSettings, "BtnBack");
+            Type("set MusicVolume 0.25");
+            Type("set SoundVolume 0.5");
+            Type("tap BtnBack");
             AudioSource click = books.topSettings.GetComponentInChildren<AudioSource>();
             Assert.True(click.isPlaying);
             Assert.Equal(0.5f, click.volume);

@@ -23,19 +23,22 @@ namespace BookStore.Tests
         {
             OpenStore();
             BuyBookPopupM4 popup = OpenPopup(key);
-            Click(popup, "BtnDownload");
+            Type("tap BtnDownload");
             Assert.True(EngineLoop.StepUntil(() => popup.readButton.activeSelf || popup.arButton.activeSelf, 20, true), "not downloaded");
             return popup;
         }
 
-        /// <summary>
-        /// Back in the store for the first time: closes the coin award that the first return shows
-        /// over the shelves, then taps the cover of the downloaded book.
-        /// </summary>
-        protected static void ReopenFromCover(string key)
+        /// <summary>Back in the store for the first time: closes the coin award that the first return shows over the shelves.</summary>
+        protected static void CloseFirstReturnAward()
         {
             Assert.True(EngineLoop.StepUntil(() => Windows.coinsAwardFirst.gameObject.activeSelf, 10), "no coin award");
             Type("tap BtnOk");
+        }
+
+        /// <summary>Back in the store for the first time: closes the coin award, then taps the cover of the downloaded book.</summary>
+        protected static void ReopenFromCover(string key)
+        {
+            CloseFirstReturnAward();
             Type("tap " + Cover(key).bookData.title);
         }
 
@@ -248,7 +251,7 @@ namespace BookStore.Tests
             // Closing returns to the camera.
             var states = new List<RS>();
             ar.onRecognitionState += states.Add;
-            Click(addon.window.transform, "BtnClose");
+            Type("tap BtnClose");
             Assert.True(EngineLoop.StepUntil(() => !addon.fadeScreen.gameObject.activeSelf, 3));
             Assert.False(addon.window.activeSelf);
             Assert.Equal(new[] { RS.SceneUnloaded }, states);
