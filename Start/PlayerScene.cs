@@ -11,8 +11,8 @@ namespace Start
 	/// <summary>
 	/// The player scene, "EVMETOR_Player", made in code: the Player with its binding to the store,
 	/// HUD, popup canvas, fonts and switch effect, wired as the inspector would (the EventSystem
-	/// is the boot scene's). Each book scene brings its own camera (SceneCamera). The 3D and AR prefabs are added
-	/// in AddPrefabs (a partial method).
+	/// is the boot scene's). Each book scene brings its own camera (SceneCamera). The 3D and AR
+	/// prefabs are added in AddPrefabs (a partial method).
 	/// </summary>
 	public static partial class PlayerScene
 	{

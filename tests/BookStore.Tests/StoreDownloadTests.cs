@@ -47,8 +47,7 @@ namespace BookStore.Tests
             Assert.Equal("back", Phone.Type("back"));
             Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !ScenesManager.instance.loadingScreen.gameObject.activeSelf, 10));
             // The first return's coin award covers the shelves until its OK.
-            Assert.True(EngineLoop.StepUntil(() => Windows.coinsAwardFirst.gameObject.activeSelf, 5));
-            Type("tap BtnOk");
+            CloseFirstReturnAward();
             Type("tap " + Cover("1001").bookData.title);
             Assert.True(EngineLoop.StepUntil(PlayerShown, 10));
             Assert.Equal("1001", BookPlayer.Player.instance.projectId);

@@ -76,6 +76,13 @@ namespace BookStore.Tests
             Type("tap BtnOk");
         }
 
+        /// <summary>Back in the store for the first time: closes the coin award that the first return shows over the shelves.</summary>
+        protected static void CloseFirstReturnAward()
+        {
+            Assert.True(EngineLoop.StepUntil(() => Windows.coinsAwardFirst.gameObject.activeSelf, 10), "no coin award");
+            Type("tap BtnOk");
+        }
+
         /// <summary>The titles of the covers on the screen.</summary>
         protected static string[] ShownCovers()
         {
@@ -162,8 +169,7 @@ namespace BookStore.Tests
             Assert.Equal("back", Phone.Type("back"));
             Assert.True(EngineLoop.StepUntil(() => Covers().Length > 0 && !loading.activeSelf, 15));
             // The first return's coin award covers the shelves until its OK.
-            Assert.True(EngineLoop.StepUntil(() => Windows.coinsAwardFirst.gameObject.activeSelf, 5));
-            Type("tap BtnOk");
+            CloseFirstReturnAward();
             popup = OpenPopup("1003");
             Type("tap BtnShare");
             AnswerGate(false);

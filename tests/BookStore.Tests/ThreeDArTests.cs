@@ -28,13 +28,6 @@ namespace BookStore.Tests
             return popup;
         }
 
-        /// <summary>Back in the store for the first time: closes the coin award that the first return shows over the shelves.</summary>
-        protected static void CloseFirstReturnAward()
-        {
-            Assert.True(EngineLoop.StepUntil(() => Windows.coinsAwardFirst.gameObject.activeSelf, 10), "no coin award");
-            Type("tap BtnOk");
-        }
-
         /// <summary>Back in the store for the first time: closes the coin award, then taps the cover of the downloaded book.</summary>
         protected static void ReopenFromCover(string key)
         {
