@@ -91,8 +91,8 @@ namespace Start
 		static string Look()
 		{
 			var screen = new StringBuilder();
-			// A book's scenes, the one drawn on top (its meshes' highest sorting order) last.
-			foreach (PhysicsRaycaster2D eye in Shown().Select(g => g.GetComponent<PhysicsRaycaster2D>()).Where(r => r != null && r.isActiveAndEnabled && r.scene != null)
+			// A book's shown scenes, the one drawn on top (its meshes' highest sorting order) last.
+			foreach (PhysicsRaycaster2D eye in Shown().Select(g => g.GetComponent<PhysicsRaycaster2D>()).Where(r => r != null && r.isActiveAndEnabled && r.scene != null && r.scene.gameObject.activeInHierarchy)
 				.OrderBy(r => r.scene.GetComponentsInChildren<BookPlayer.Components.MeshComponent>().Select(m => m.GetSortingOrder()).DefaultIfEmpty(0).Max()))
 			{
 				if (eye.eventCamera == null || !eye.eventCamera.isActiveAndEnabled)

@@ -141,11 +141,13 @@ namespace BookStore.Tests
             ShowPage("cow-1", "cow");
             Assert.Equal(new[] { RS.TargetFound, RS.SceneLoaded }, states);
             Assert.Equal(RS.SceneLoaded, helper.state);
+            Assert.Contains("scene cow\n", Phone.Type("look"));
 
             states.Clear();
             // The page goes at once (the switch to no scene takes no frame), then the loss is told.
             Type("hide cow-1");
             Assert.Equal(RS.TargetLost, helper.state);
+            Assert.DoesNotContain("scene cow", Phone.Type("look"));
             ShowPage("cow-1", "cow");
             Assert.Equal(new[] { RS.SceneUnloaded, RS.TargetLost, RS.TargetFound, RS.SceneLoaded }, states);
             Type("hide cow-1");
@@ -154,8 +156,13 @@ namespace BookStore.Tests
             states.Clear();
             ShowPage("pig-1", "pig");
             Assert.Equal(new[] { RS.TargetFound, RS.RecognitionReady, RS.RecognitionStarted, RS.RecognitionComplete, RS.SceneLoaded }, states.Distinct());
+            Assert.Contains("scene pig\n", Phone.Type("look"));
             Type("hide pig-1");
+            Assert.DoesNotContain("scene pig", Phone.Type("look"));
             ShowPage("AR_Boot", "AR_Boot");
+            Assert.Contains("scene AR_Boot", Phone.Type("look"));
+            Type("hide AR_Boot");
+            Assert.DoesNotContain("scene AR_Boot", Phone.Type("look"));
         }
 
         [Fact]
@@ -219,6 +226,7 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => addon.window.activeSelf, 5));
             Assert.Equal("boot2", addon.bootMaterial.mainTexture.name);
             Assert.Null(Player.GetCurrentScene());
+            Assert.DoesNotContain("scene AR_Boot", Phone.Type("look"));
             Assert.True(EngineLoop.StepUntil(() => addon.audioSource.clip == addon.stepsAudio && addon.audioSource.isPlaying, 1));
             Assert.True(EngineLoop.StepUntil(() => addon.audioSource.clip == addon.lookAudio, 10));
             Assert.True(EngineLoop.StepUntil(() => addon.viewer.hand.gameObject.activeSelf, 2));
