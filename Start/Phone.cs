@@ -91,8 +91,9 @@ namespace Start
 		static string Look()
 		{
 			var screen = new StringBuilder();
+			List<GameObject> shown = Shown();
 			// A book's shown scenes, the one drawn on top (its meshes' highest sorting order) last.
-			foreach (PhysicsRaycaster2D eye in Shown().Select(g => g.GetComponent<PhysicsRaycaster2D>()).Where(r => r != null && r.isActiveAndEnabled && r.scene != null && r.scene.gameObject.activeInHierarchy)
+			foreach (PhysicsRaycaster2D eye in Eyes(shown).Where(r => r.scene != null && r.scene.gameObject.activeInHierarchy)
 				.OrderBy(r => r.scene.GetComponentsInChildren<BookPlayer.Components.MeshComponent>().Select(m => m.GetSortingOrder()).DefaultIfEmpty(0).Max()))
 			{
 				if (eye.eventCamera == null || !eye.eventCamera.isActiveAndEnabled)
@@ -102,14 +103,14 @@ namespace Start
 				screen.AppendLine("scene " + eye.scene.data.Get<string>("name"));
 				foreach (Node node in eye.scene.GetComponentsInChildren<Node>())
 				{
-					if (TakesTap(node.gameObject))
+					if (TakesTap(node.gameObject, shown))
 					{
 						screen.AppendLine("node " + node.name);
 					}
 				}
 			}
 			var labelled = new HashSet<Text>();
-			foreach (GameObject go in Shown())
+			foreach (GameObject go in shown)
 			{
 				Text text = go.GetComponent<Text>();
 				if (go.GetComponent<Toggle>() != null)
@@ -132,8 +133,9 @@ namespace Start
 
 		static string Tap(string name)
 		{
-			GameObject target = Find(name);
-			if (target == null || Covered(target) || (target.GetComponent<Node>() == null && Handler<IEventSystemHandler>(target) == null))
+			List<GameObject> shown = Shown();
+			GameObject target = Find(name, shown);
+			if (target == null || Covered(target, shown) || (target.GetComponent<Node>() == null && Handler<IEventSystemHandler>(target) == null))
 			{
 				return ": nothing to tap";
 			}
@@ -141,7 +143,7 @@ namespace Start
 			{
 				return NoTouch;
 			}
-			Vector2? point = ScreenPoint(target);
+			Vector2? point = ScreenPoint(target, shown);
 			var data = new PointerEventData(EventSystem.current) { position = point ?? Vector2.zero };
 			if (target.GetComponent<Node>() != null)
 			{
@@ -173,15 +175,16 @@ namespace Start
 		// end drag.
 		static string Drag(string line)
 		{
+			List<GameObject> shown = Shown();
 			for (int space = line.IndexOf(' '); space > 0; space = line.IndexOf(' ', space + 1))
 			{
-				GameObject fromObject = Find(line.Substring(0, space)), toObject = Find(line.Substring(space + 1));
-				Vector2? from = Point(line.Substring(0, space), fromObject), to = Point(line.Substring(space + 1), toObject);
+				GameObject fromObject = Find(line.Substring(0, space), shown), toObject = Find(line.Substring(space + 1), shown);
+				Vector2? from = Point(line.Substring(0, space), fromObject, shown), to = Point(line.Substring(space + 1), toObject, shown);
 				if (from == null || to == null)
 				{
 					continue;
 				}
-				if (fromObject != null && Covered(fromObject))
+				if (fromObject != null && Covered(fromObject, shown))
 				{
 					return ": FROM is covered";
 				}
@@ -240,9 +243,10 @@ namespace Start
 		{
 			int space = line.IndexOf(' ');
 			string name = space < 0 ? line : line.Substring(0, space), value = space < 0 ? "" : line.Substring(space + 1);
-			GameObject target = Shown().LastOrDefault(g => g.name == name && (g.GetComponent<InputField>() != null || g.GetComponent<Slider>() != null));
+			List<GameObject> shown = Shown();
+			GameObject target = shown.LastOrDefault(g => g.name == name && (g.GetComponent<InputField>() != null || g.GetComponent<Slider>() != null));
 			float number;
-			if (target == null || Covered(target) || !target.GetComponent<Selectable>().IsInteractable())
+			if (target == null || Covered(target, shown) || !target.GetComponent<Selectable>().IsInteractable())
 			{
 				return ": nothing to set";
 			}
@@ -292,29 +296,27 @@ namespace Start
 
 		// The shown object called name, else the one whose label reads name; the one on top, a
 		// book's node that takes a tap at its point before one that does not.
-		static GameObject Find(string name)
+		static GameObject Find(string name, List<GameObject> shown)
 		{
-			List<GameObject> shown = Shown();
 			List<GameObject> found = shown.Where(g => g.name == name).ToList();
 			if (found.Count == 0)
 			{
 				found = shown.Where(g => g.GetComponent<Text>() != null && g.GetComponent<Text>().text == name).ToList();
 			}
-			return found.LastOrDefault(g => g.GetComponent<Node>() == null || TakesTap(g)) ?? found.LastOrDefault();
+			return found.LastOrDefault(g => g.GetComponent<Node>() == null || TakesTap(g, shown)) ?? found.LastOrDefault();
 		}
 
 		// The raycast at the node's point finds the node first.
-		static bool TakesTap(GameObject node)
+		static bool TakesTap(GameObject node, List<GameObject> shown)
 		{
-			RaycastResult? hit = Raycast(ScreenPoint(node));
+			RaycastResult? hit = Raycast(ScreenPoint(node, shown));
 			return hit != null && hit.Value.gameObject == node;
 		}
 
 		// A shown store window or popup drawn over the object covers it with its fade screen (a
 		// book's nodes are drawn under every window).
-		static bool Covered(GameObject go)
+		static bool Covered(GameObject go, List<GameObject> shown)
 		{
-			List<GameObject> shown = Shown();
 			foreach (GameObject window in shown.Skip(shown.IndexOf(go) + 1).Where(g => g.GetComponent<global::BookStore.EVMETOR.WindowBase>() != null || g.GetComponent<global::BookStore.BasePopupM4>() != null))
 			{
 				Transform t = go.transform;
@@ -331,11 +333,11 @@ namespace Start
 		}
 
 		// A drag's end: a shown object's point, else a screen point "x,y".
-		static Vector2? Point(string name, GameObject go)
+		static Vector2? Point(string name, GameObject go, List<GameObject> shown)
 		{
 			if (go != null)
 			{
-				return ScreenPoint(go);
+				return ScreenPoint(go, shown);
 			}
 			string[] xy = name.Split(',');
 			float x, y;
@@ -348,19 +350,25 @@ namespace Start
 
 		// Where the object is on the screen: a book's node where its scene's camera shows the middle
 		// of its mesh (none while its scene has no raycaster on), a screen object at its position.
-		static Vector2? ScreenPoint(GameObject go)
+		static Vector2? ScreenPoint(GameObject go, List<GameObject> shown)
 		{
 			Node node = go.GetComponent<Node>();
 			if (node == null)
 			{
 				return go.transform.position;
 			}
-			PhysicsRaycaster2D eye = Shown().Select(g => g.GetComponent<PhysicsRaycaster2D>()).FirstOrDefault(r => r != null && r.isActiveAndEnabled && r.scene == node.scene);
+			PhysicsRaycaster2D eye = Eyes(shown).FirstOrDefault(r => r.scene == node.scene);
 			if (eye == null)
 			{
 				return null;
 			}
 			return eye.eventCamera.WorldToScreenPoint(Middle(go));
+		}
+
+		// The shown raycasters that are on, each a book scene's camera.
+		static IEnumerable<PhysicsRaycaster2D> Eyes(List<GameObject> shown)
+		{
+			return shown.Select(g => g.GetComponent<PhysicsRaycaster2D>()).Where(r => r != null && r.isActiveAndEnabled);
 		}
 
 		// What the raycast finds first at the point, if anything.
