@@ -67,7 +67,7 @@ namespace M4
                     for(int l=0;l<16;l++)
                     {
                         k <<= 1;
-                        if (key[j * 8 + l]) 
+                        if (key[j * 16 + l])
                         {
                             k++;
                         }

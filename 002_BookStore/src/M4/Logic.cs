@@ -20,15 +20,15 @@ namespace M4
         {
             uint res;
             if (first == 0)
-                res = (65536 * second) % 65537;
+                res = (uint)((65536UL * (second == 0 ? 65536UL : second)) % 65537);
             else if (second == 0)
                 res = (first * 65536) % 65537;
             else
                 res = (first * second) % 65537;
 
 
-            // A result of 65535 is returned as 0.
-            if (res == 65535)
+            // A result of 65536 is returned as 0.
+            if (res == 65536)
                 return 0;
             return res;
         }
