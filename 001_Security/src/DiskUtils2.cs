@@ -60,7 +60,8 @@ public class DiskUtils2
 			List<string> pathsList = new List<string>();
 			for (int i = 0; i < dirs.Length; i++)
 			{
-				string path = dirs[i].Call<string>("getAbsolutePath");
+				// An unmounted volume's entry is null.
+				string path = dirs[i] != null ? dirs[i].Call<string>("getAbsolutePath") : null;
 				// Only non-empty paths are kept. If none remain, the single persistentDataPath
 				// fallback below is returned.
 				if (!string.IsNullOrEmpty(path))

@@ -52,7 +52,7 @@ public class Dragon : MonoBehaviour
 					if (pinpong)
 					{
 						forward = false;
-						i--;
+						i = Math.Max(count - 2, 0);
 					}
 					else
 					{
@@ -72,7 +72,7 @@ public class Dragon : MonoBehaviour
 					if (pinpong)
 					{
 						forward = true;
-						i++;
+						i = Math.Min(1, count - 1);
 					}
 					else
 					{

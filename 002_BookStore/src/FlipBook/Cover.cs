@@ -130,12 +130,12 @@ public class Cover : MonoBehaviour {
 	/// </summary>
 	public void UpdateLeftPageCollider() {
 		leftPageMesh.RecalculateBounds();
-		rightPageCollider.convex = true;
+		leftPageCollider.convex = true;
 	}
 
 	public void UpdateRightPageCollider() {
 		rightPageMesh.RecalculateBounds();
-		leftPageCollider.convex = true;
+		rightPageCollider.convex = true;
 	}
 
 	/// <summary>
@@ -231,6 +231,10 @@ public class Cover : MonoBehaviour {
 			Destroy(rightPageMesh);
 			rightPageMesh = null;
 		}
+		// The per-object mesh instances that Awake took from the MeshFilters.
+		Destroy(mesh);
+		Destroy(pagesMesh);
+		Destroy(flippingPageMesh);
 	}
 
 	void Update() {

@@ -4,7 +4,7 @@ namespace LaceTutorial
 {
     /// <summary>
     /// Ramps the animator's play_speed float over 0.5 s; StopForward and StopBackward only stop a
-    /// run in their own direction.
+    /// run (or a ramp) toward their own direction.
     /// </summary>
     public class ThreeDViewerAnimation : MonoBehaviour
     {
@@ -12,6 +12,7 @@ namespace LaceTutorial
 
         private float time;
         private float playSpeed;
+        private float targetSpeed;
 
         public void Play(float speed)
         {
@@ -20,13 +21,13 @@ namespace LaceTutorial
 
         public void StopForward()
         {
-            if (playSpeed > 0.0f)
+            if (targetSpeed > 0.0f)
                 AnimateSpeedTo(0.0f);
         }
 
         public void StopBackward()
         {
-            if (playSpeed < 0.0f)
+            if (targetSpeed < 0.0f)
                 AnimateSpeedTo(0.0f);
         }
 
@@ -34,6 +35,7 @@ namespace LaceTutorial
         {
             // Cancels any earlier ramp so the new one starts from the current playSpeed.
             Tween.Stop(this);
+            targetSpeed = value;
 
             Tween.Value(0.5f, 0.0f)
                 .From(playSpeed)
