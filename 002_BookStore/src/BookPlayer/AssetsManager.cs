@@ -210,6 +210,8 @@ namespace BookPlayer {
 			
 			// clean up assets
 			foreach(var a in resources) {
+				if(a.Value.www != null)
+					a.Value.www.Dispose();
 				// Forcing the count to 1 makes the next Unload release the resource fully no
 				// matter how many scenes still hold it.
 				if(a.Value.referenceCount > 0) {
@@ -351,6 +353,7 @@ namespace BookPlayer {
 			List<BaseCallback> callbacks;
 			if(!componentDependencies.TryGetValue(component.GetInstanceID(), out callbacks))
 				return;
+			componentDependencies.Remove(component.GetInstanceID());
 			
 			callbacks.ForEach((callback)=>{ 
 				UnRegister(callback);
@@ -358,10 +361,10 @@ namespace BookPlayer {
 		}
 		
 		private void UnRegister(BaseCallback callback) {
+			// A callback already unregistered (on its own or with its component) holds nothing.
+			if(!callback.resource.callbacks.Remove(callback))
+				return;
 			int scope = callback.scope;
-			
-			Unload(callback.resource);
-			callback.resource.callbacks.Remove(callback);
 
 			string key = callback.resource.key;
 			
@@ -374,7 +377,10 @@ namespace BookPlayer {
 					if(count > 0) {
 						dict[key] = count;
 					} else {
+						// The scope's load took one reference for all its registrations of the
+						// key, so only its last one gives it back.
 						dict.Remove(key);
+						Unload(callback.resource);
 					}
 				}
 			}
@@ -467,6 +473,8 @@ namespace BookPlayer {
 					}
 				}
 			}
+			if(onComplete != null)
+				onComplete();
 		}
 
 		public void Load(Scene scene, Action onComplete = null, Func<string, string, bool> loadCallback = null, Func<string, string, bool> unloadCallback = null) {
@@ -619,6 +627,7 @@ namespace BookPlayer {
 				onComplete(Lzf.LZF.Decompress(www.bytes));
 			} else {
 				// if no lzf version found, try plain BOR
+				www.Dispose();
 				www = new WWW(path);
 				while (!www.isDone) {
 					yield return new WaitForEndOfFrame();
@@ -627,6 +636,7 @@ namespace BookPlayer {
 				
 				onComplete(www.bytes);
 			}
+			www.Dispose();
 		}
 		
 		void LoadSceneAddons(Scene scene) {
@@ -781,8 +791,8 @@ namespace BookPlayer {
 						
 						// loadingCount counts only requests still in flight on this pass, so with
 						// MAX_DOWNLOADS 5 a sixth resource starts once an earlier one has
-						// finished.
-						if(resource.www == null && loadingCount < MAX_DOWNLOADS)
+						// finished. One given up on is not loading and is not started again.
+						if(resource.www == null && resource.loading && loadingCount < MAX_DOWNLOADS)
 							resource.www = new WWW(resource.path);
 
 						if(resource.www == null)
@@ -866,7 +876,7 @@ namespace BookPlayer {
 										resource.previousProgress = 0;
 									} else {
 										// give up after 5 tries
-										resource.loaded = true;
+										resource.loaded = false;
 										resource.loading = false;
 									}
 								} else {
