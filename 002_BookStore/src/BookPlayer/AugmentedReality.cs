@@ -356,6 +356,7 @@ namespace BookPlayer {
                 indexesWWW = null;
             }
             scene = null;
+            Thread.MemoryBarrier();
             if (generating) {
                 Tween.Delay(0.03f, () => {
                     unloading = false;
@@ -562,17 +563,22 @@ namespace BookPlayer {
         /// </summary>
         private void GenerateThread(object o) {
             while (semaphore != null) {
-                // generating is true only while native calls run. Unload polls it and defers
-                // itself, so buffers are never freed during extraction.
+                // generating is true only while the checks and native calls run. Unload polls it and
+                // defers itself, so buffers are never freed during extraction.
                 generating = false;
                 semaphore.WaitOne(1000);
-                if (marker == UIntPtr.Zero || imagePixels == null || scene == null || readyToUpload || textureBuffer == null || indexesBuffer == null) {
+                // Set before the checks, so an Unload that passed them sees it and waits. The
+                // scene is read once: Unload nulls it at any time.
+                generating = true;
+                Thread.MemoryBarrier();
+                Scene found = scene;
+                if (marker == UIntPtr.Zero || imagePixels == null || found == null || readyToUpload || textureBuffer == null || indexesBuffer == null) {
+                    generating = false;
                     continue;
                 }
-                generating = true;
                 // The scene id is captured before the native call. A result is discarded if the
                 // scene changed while the frame was being processed.
-                int id = scene.id;
+                int id = found.id;
                 int result = AugmentedRealityPaint.ARExtract(
                     marker, textureWidth, textureHeight, imagePixels, imageBpp, 0,
                     imageWidth, imageHeight, imageStride, markerSize.x, markerSize.y,
@@ -594,7 +600,7 @@ namespace BookPlayer {
                     // A result is kept only if it beats the best match count so far. A worse frame
                     // never overwrites a better colouring. readyToUpload hands the buffers to
                     // Update on the main thread.
-                    if (result > 0 && result > foundMatchPoints && scene != null && scene.id == id) {
+                    if (result > 0 && result > foundMatchPoints && (found = scene) != null && found.id == id) {
                         foundMatchPoints = result;
                         readyToUpload = true;
                     }
@@ -616,12 +622,15 @@ namespace BookPlayer {
             if (!object.ReferenceEquals(indexesWWW, null) && indexesWWW.isDone) {
                 if (indexesWWW.error != null) {
                     Debug.LogError(indexesWWW.error);
+                    indexesWWW.Dispose();
+                    indexesWWW = null;
                     return;
                 }
                 if (indexesTexture != null) {
                     Destroy(indexesTexture);
                 }
                 indexesTexture = indexesWWW.texture;
+                indexesWWW.Dispose();
                 indexesWWW = null;
                 indexesBuffer = indexesTexture.GetRawTextureData();
                 if (texture != null) {
@@ -849,7 +858,7 @@ namespace BookPlayer {
                     if (name[name.Length - 2] == '-') {
                         name = name.Substring(0, name.Length - 2);
                     } else if (name[name.Length - 3] == '-') {
-                        c = name[name.Length - 1];
+                        c = name[name.Length - 2];
                         if (c >= '0' && c <= '9') {
                             name = name.Substring(0, name.Length - 3);
                         }
@@ -884,7 +893,7 @@ namespace BookPlayer {
                 }, false);
 
             } else {
-                if (savedProjectId != foundProjectId && savedSceneName != foundSceneName) {
+                if (savedProjectId != foundProjectId || savedSceneName != foundSceneName) {
                     Unload();
                     return;
                 }
