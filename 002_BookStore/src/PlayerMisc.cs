@@ -26,9 +26,11 @@ public class PlayerMisc
 			while (!w.isDone) {
 			}
 			if (!string.IsNullOrEmpty (w.error)) {
+				w.Dispose ();
 				return false;
 			}
 			data = BOR.Decode(Lzf.LZF.Decompress(w.bytes)) as Hashtable;
+			w.Dispose ();
 		} else {
 			data = BOR.Decode(Lzf.LZF.Decompress(File.ReadAllBytes(projectPath + "/out.datalzf"))) as Hashtable;
 		}
@@ -50,9 +52,12 @@ public class PlayerMisc
 					while (!w.isDone) {
 					}
 					if (!string.IsNullOrEmpty (w.error)) {
+						w.Dispose ();
+						Object.Destroy (texture);
 						return false;
 					}
 					w.LoadImageIntoTexture (texture);
+					w.Dispose ();
 					if (texture == null) {
 						Object.Destroy (texture);
 						return false;

@@ -116,7 +116,8 @@ namespace BookPlayer
 				return;
 			}
 
-			state[tag] = value;
+			// Stored under the key Get looks up.
+			state[tag.Trim().ToLower()] = value;
 			player.settings.Set("audio-manager-tag-" + tag, value);
 
 			if (this.onChange != null)

@@ -90,15 +90,16 @@ namespace BookPlayer
 			var p1 = startRay.origin + startRay.direction;
 			var p2 = endRay.origin + endRay.direction;
 
-			// a is the pointer's distance to the start ray's point, divided by its distance to the
-			// end ray's point, with all points one unit from the camera. It chooses the depth d
-			// between the start and end depths.
-			var a = (p1 - p0).magnitude / (p2 - p0).magnitude;
+			// a is the pointer's distance to the start ray's point, divided by the sum of its
+			// distances to the start and end rays' points, with all points one unit from the
+			// camera: 0 at the start, 0.5 halfway, 1 at the end. It chooses the depth d between the
+			// start and end depths.
+			var a = (p1 - p0).magnitude / ((p1 - p0).magnitude + (p2 - p0).magnitude);
 
 			var d1 = (startRay.origin - (startPosition + deltaPosition)).magnitude;
 			var d2 = (endRay.origin - (endPosition + deltaPosition)).magnitude;
 			var d = Mathf.Lerp(d1, d2, a);
-			// The clamp keeps the depth within the start and end depths, since a may go past 1.
+			// The clamp keeps the depth within the start and end depths.
 			d = Mathf.Clamp(d, Mathf.Min(d1, d2), Mathf.Max(d1, d2));
 
 			var worldPoint = inputRay.origin + inputRay.direction * d - deltaPosition;

@@ -84,9 +84,8 @@ namespace BookPlayer
 
 		public Material Register(Node node, string shaderName, string mainKey, string secondaryKey = null, System.Action<Material> onUpdate = null)
 		{
-			// Only null falls back to "Default" here, so an empty name looks up "BookPlayer/" with
-			// nothing after it.
-			if (shaderName == null)
+			// An empty name falls back to "Default", as in the scene overload.
+			if (string.IsNullOrEmpty(shaderName))
 			{
 				shaderName = "Default";
 			}
@@ -126,7 +125,7 @@ namespace BookPlayer
 				}
 				// With no secondary key, the main texture also fills _SecondTex when the shader
 				// has that property.
-				if (secondaryKey == null && material.HasProperty("_SecondTex"))
+				if (secondaryKey == null && material != null && material.HasProperty("_SecondTex"))
 				{
 					material.SetTexture("_SecondTex", texture);
 				}
@@ -140,7 +139,10 @@ namespace BookPlayer
 			{
 				node.player.assetsManager.Register<Texture2D>(node, secondaryKey, (Texture2D texture) => 
 				{
-					material.SetTexture("_SecondTex", texture);
+					if (material != null)
+					{
+						material.SetTexture("_SecondTex", texture);
+					}
 					if (onUpdate != null)
 					{
 						onUpdate(material);
