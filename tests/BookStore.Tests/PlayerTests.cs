@@ -288,6 +288,14 @@ namespace BookStore.Tests
             AudioSource hudClick = P.GetComponents<AudioSource>().Single(a => a.clip == P.clickSound);
             Assert.True(hudClick.isPlaying);
             Assert.Equal(0.25f, hudClick.volume);
+
+            // A tag is switched off whatever its case and spaces, once.
+            int changes = 0;
+            P.audioManager.onChange += (tag, on) => changes++;
+            P.audioManager.Set(" Music", false);
+            P.audioManager.Set(" Music", false);
+            Assert.False(P.audioManager.Get("music"));
+            Assert.Equal(1, changes);
         }
 
         [Fact]
@@ -307,6 +315,29 @@ namespace BookStore.Tests
             Assert.Equal("1001", P.projectId);
             // The page's text is laid out again, a glyph for each letter more of the English line.
             Assert.Equal(english.Length - russian.Length, Glyphs() - glyphs);
+        }
+
+        [Fact]
+        public void APagesPictureStaysLoadedWhileItsSceneStillRegistersItsKey()
+        {
+            ReadTo(0);
+            BookPlayer.AssetsManager assets = P.assetsManager;
+            Material picture = Get<MeshRenderer>("page1", "background").sharedMaterial;
+            Texture texture = picture.mainTexture;
+            Component first = Get<BookPlayer.Components.MeshComponent>("page1", "a-star"), second = Get<BookPlayer.Components.MeshComponent>("page1", "c-quad");
+            object callback = assets.Register<Texture2D>(first, "background", t => { });
+            assets.Register<Texture2D>(second, "background", t => { });
+            // Unregistered twice, alone and then with its component, and the other component twice.
+            assets.UnRegister(callback);
+            assets.UnRegister(callback);
+            assets.UnRegister(first);
+            assets.UnRegister(second);
+            assets.UnRegister(second);
+            Assert.NotNull(texture);
+            Assert.Same(texture, picture.mainTexture);
+            bool unloaded = false;
+            assets.Unload(P.project, () => unloaded = true);
+            Assert.True(unloaded);
         }
 
         /// <summary>The glyph quads of page1's laid-out text (its font's submesh).</summary>
