@@ -119,7 +119,11 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => scenes.data != null, 10));
             Data cached = scenes.data;
             Assert.Equal(Catalogue("ru")["books"].AsArray().Count, cached.CurrentLanguageData.books.Length);
+            // A reward window queued by an earlier run waits while the bonuses are not loaded.
+            cached.bonusManager.SetWindowToShow(BonusManager.BonusType.FirstTime);
+            Assert.True(EngineLoop.StepUntil(BootScene.StoreLoaded, 10));
             EngineLoop.StepSeconds(5);
+            Assert.DoesNotContain(Debug.GetRecentLines(), l => l.Contains("[Exception]"));
             Assert.Same(cached, scenes.data);
             Assert.Equal("old", File.ReadAllText(DataPath + "/data.time"));
 

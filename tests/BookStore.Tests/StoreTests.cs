@@ -309,6 +309,16 @@ namespace BookStore.Tests
             Assert.True(EngineLoop.StepUntil(() => !processing.gameObject.activeSelf, 3));
             Assert.All(Covers(), c => Assert.False(c.bookData.IsPurchased));
             Assert.Equal("0", books.coinsText.text);
+            // Shown again while it fades out, the screen stays.
+            processing.Show();
+            processing.Hide();
+            EngineLoop.Step();
+            processing.Show();
+            EngineLoop.StepSeconds(1);
+            Assert.True(processing.gameObject.activeSelf);
+            Assert.Equal(1f, processing.canvasGroup.alpha);
+            processing.Hide();
+            Assert.True(EngineLoop.StepUntil(() => !processing.gameObject.activeSelf && EventSystem.current != null, 3));
         }
 
         static string Shown(BuyBookPopupM4 p)

@@ -302,6 +302,59 @@ namespace BookStore.Tests
             Assert.Equal(partner ? UserPreferences.CALRELIA_PARTNER_ID : 0, UserPreferences.instance.referrerId);
             Assert.Equal(partner, partners.arCanvas.activeSelf && partners.partners[0].activeSelf);
             Assert.Equal(partner, EngineLoop.StepUntil(() => partners.cameraGlow.glowImage.gameObject.activeSelf, 3));
+            if (!partner) return;
+            // A second shading keeps the button's one canvas above the overlay.
+            partners.StartShadingWithPartner(UserPreferences.CALRELIA_PARTNER_ID);
+            Assert.Single(partners.ARButton.GetComponents<Canvas>());
+            Assert.Equal(59, partners.ARButton.GetComponent<Canvas>().sortingOrder);
+        }
+
+        [Fact]
+        public void AGlowsNewParticlesTakeTheSortingOrder()
+        {
+            var glow = new GameObject("Glow").AddComponent<global::BookStore.UI.BookGlow>();
+            glow.glowImage = new GameObject("GlowImage").AddComponent<Image>();
+            glow.particlePrefab = new GameObject("Sparks").AddComponent<ParticleSystem>();
+            glow.particlePrefab.gameObject.AddComponent<Renderer>();
+            glow.StartAll();
+            glow.SetParticleSortingOrder(5);
+            glow.StopAll();
+            EngineLoop.Step();
+            glow.StartAll();
+            glow.SetParticleSortingOrder(7);
+            Assert.Equal(7, glow.GetComponentInChildren<Renderer>().sortingOrder);
+        }
+
+        [Fact]
+        public void TabsShowATabAtOnceWithItsEventsOnceAndOpaque()
+        {
+            OpenStore();
+            EventSystem input = EventSystem.current;
+            var tabs = new GameObject("Tabs").AddComponent<Tabs>();
+            tabs.group = tabs.gameObject.AddComponent<ToggleGroup>();
+            int[] shows = new int[2];
+            tabs.tabs = new Tabs.Tab[2];
+            for (int i = 0; i < 2; i++)
+            {
+                int n = i;
+                var content = new GameObject("Content" + i).AddComponent<RectTransform>();
+                var t = tabs.tabs[i] = new Tabs.Tab { button = new GameObject("Tab" + i).AddComponent<Toggle>(), content = content, canvasGroup = content.gameObject.AddComponent<CanvasGroup>() };
+                t.button.group = tabs.group;
+                t.beginShow = new UnityEngine.Events.UnityEvent();
+                t.beginShow.AddListener(() => shows[n]++);
+            }
+            // Start shows the default tab at once.
+            EngineLoop.StepSeconds(1);
+            Assert.Equal(new[] { 1, 0 }, shows);
+            Assert.True(input.enabled);
+            tabs.SetActiveTab(1);
+            EngineLoop.StepSeconds(1);
+            Assert.Equal(0f, tabs.tabs[0].canvasGroup.alpha);
+            tabs.SetTabNow(0);
+            Assert.Equal(new[] { 2, 1 }, shows);
+            Assert.True(tabs.tabs[0].content.gameObject.activeSelf);
+            Assert.Equal(1f, tabs.tabs[0].canvasGroup.alpha);
+            Assert.True(input.enabled);
         }
 
         [Fact]

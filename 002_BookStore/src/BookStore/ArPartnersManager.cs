@@ -19,15 +19,18 @@ namespace BookStore
 		public void StartShadingWithPartner(int partner)
 		{
 			// Particles under the button get order 60 and the button canvas 59, so both draw above
-			// the AR overlay; each call adds another Canvas and GraphicRaycaster to the button.
+			// the AR overlay; the first call adds the Canvas and GraphicRaycaster, a later one reuses them.
 			foreach (var particleS in ARButton.GetComponentsInChildren<ParticleSystem>()) {
 				particleS.GetComponent<Renderer> ().sortingOrder = 60;
 			}
 
-			Canvas canvas = ARButton.AddComponent<Canvas> ();
+			Canvas canvas = ARButton.GetComponent<Canvas> ();
+			if (canvas == null) {
+				canvas = ARButton.AddComponent<Canvas> ();
+				ARButton.AddComponent<GraphicRaycaster> ();
+			}
 			canvas.overrideSorting = true;
 			canvas.sortingOrder = 59;
-			ARButton.AddComponent<GraphicRaycaster> ();
 
 			arCanvas.SetActive(true);
 			if (partner == UserPreferences.CALRELIA_PARTNER_ID) {

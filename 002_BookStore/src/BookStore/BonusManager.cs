@@ -246,9 +246,9 @@ namespace BookStore {
 			if(vals.Count>0){
 				string key = vals[0] as string;
 				type = GetBonusTypesByKey(key);
-				// Throws if the stored key is not among the loaded bonuses, e.g. before the server
-				// reply arrives.
-				return dictBonus[key].Coins;
+				// A stored key not among the loaded bonuses (e.g. before the server reply arrives)
+				// reports nothing yet and stays queued.
+				return dictBonus.ContainsKey(key) ? dictBonus[key].Coins : 0;
 			}
 			type = BonusType.DailyBonus;
 			return 0;

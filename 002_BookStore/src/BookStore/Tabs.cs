@@ -60,8 +60,10 @@ namespace BookStore
         public void SetTabNow(int index)
         {
             // Switching to the current tab does nothing, so toggling its button again never reruns
-            // its events.
+            // its events. currentTab is set first, so the toggle turned on here starts no animated
+            // switch.
             if (currentTab == index) return;
+            currentTab = index;
             int i = 0;
             foreach (var tab in tabs)
             {
@@ -71,6 +73,8 @@ namespace BookStore
                 {
                     if (tab.beginShow != null) tab.beginShow.Invoke();
                     if (tab.completeShow != null) tab.completeShow.Invoke();
+                    // A tab hidden by SetActiveTab was faded out.
+                    if (tab.canvasGroup != null) tab.canvasGroup.alpha = 1f;
                     tab.content.gameObject.SetActive(true);
                 }
                 else
@@ -79,7 +83,6 @@ namespace BookStore
                 }
                 i++;
             }
-            currentTab = index;
         }
 
         /// <summary>

@@ -21,8 +21,8 @@ namespace BookStore.Misc {
 		private int visibleCounter = 0;
 
 		/// <summary>
-		/// visibleCounter is at most 1. A second Show only runs onComplete. Input stays disabled
-		/// until the screen is fully hidden.
+		/// visibleCounter is at most 1. A second Show only runs onComplete; a Show during the fade-out
+		/// of Hide shows the screen again. Input stays disabled until the screen is fully hidden.
 		/// </summary>
 		public void Show(System.Action onComplete = null) {
 			if (visibleCounter > 0) {
@@ -54,7 +54,8 @@ namespace BookStore.Misc {
 		}
 
 		public void Hide(float time = 0.25f, float delay = 0) {
-			// With a canvas group the counter drops only when the fade-out completes.
+			// With a canvas group the counter drops at once, and the screen and input go when the
+			// fade-out completes.
 			if (visibleCounter <= 0 && !gameObject.activeInHierarchy) return;
 			
 			if (canvasGroup == null) {
@@ -69,6 +70,9 @@ namespace BookStore.Misc {
 			} else {
 				if (gameObject.activeSelf) {
 					FadeCanvas(0, null, time, delay);
+				}
+				if (visibleCounter > 0) {
+					visibleCounter--;
 				}
 			}
 		}
@@ -147,9 +151,6 @@ namespace BookStore.Misc {
 					if (eventSystem != null) {
 						eventSystem.enabled = true;
 						eventSystem = null;
-					}
-					if (visibleCounter > 0) {
-						visibleCounter--;
 					}
 				}
 				if (onComplete != null) onComplete();

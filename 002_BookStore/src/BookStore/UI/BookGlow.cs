@@ -26,6 +26,7 @@ namespace BookStore.UI{
             if (particlePrefab != null){
                 if (particle == null){
                     particle = Instantiate(particlePrefab, this.gameObject.transform, false) as ParticleSystem;
+                    renderers = null;
                 }
                 particle.gameObject.SetActive(true);
                 particle.Play(true);
@@ -66,8 +67,7 @@ namespace BookStore.UI{
 
         public void SetParticleSortingOrder(int order){
             if (particle == null) return;
-            // Renderers are cached on first use; a later particle instance would still use the old
-            // cache.
+            // Renderers are cached on first use, and again for each new particle instance.
             if (renderers == null) {
                 renderers = particle.GetComponentsInChildren<Renderer> ();                
             }
