@@ -247,9 +247,8 @@ namespace BookStore{
                         gift.transform.localPosition = Vector3.zero;
                         gift.transform.localScale = Vector3.one;
                         // Random.Range with ints excludes the max. The sibling index is counted in
-                        // the grid's children, while listBooks.Count is the total across all
-                        // categories so far.
-                        gift.transform.SetSiblingIndex(UnityEngine.Random.Range(1, listBooks.Count));
+                        // the grid's children, as is this category's book count.
+                        gift.transform.SetSiblingIndex(UnityEngine.Random.Range(1, bookList.Length));
                         hasGift = true;
                         haveGift = true;
 					}

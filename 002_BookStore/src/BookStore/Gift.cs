@@ -52,6 +52,8 @@ namespace BookStore{
                 if (res)
                 {
                     BookStore.instance.booksM4View.RefreshCoins(true, () => {
+                        // Another tap is taken only once the balance check has run.
+                        pressed = false;
                         if (!open)
                         {
                             if (coinsOld != BookStore.instance.data.coinsManager.CurentCoins)
@@ -71,10 +73,8 @@ namespace BookStore{
                     WindowsController.ShowConnectionError(() => {
                     }, () => {
                     });
+                    pressed = false;
                 }
-                // Runs right after RefreshCoins is started, not after it completes, so another tap
-                // is allowed before the balance check finishes.
-                pressed = false;            
             });
 
         }

@@ -15,7 +15,8 @@ namespace BookStore
     public class Registration : MonoBehaviour
     {
         public enum Status { Registration, Login, ForgotPassword, Registered }
-        Status curentStatus;
+        // No status until Awake sets the first one, so its views are shown.
+        Status curentStatus = (Status)(-1);
         /// <summary>
         /// Setting the current status value again does nothing. This means a view that was hidden
         /// by other means is not re-shown by setting the same status.
@@ -70,9 +71,7 @@ namespace BookStore
             }
 
             layoutElement = GetComponent<LayoutElement>();
-            // On the first call the status is still the enum default, Registration. Setting it to
-            // Registration again would hit the equality check, so the views keep whatever active
-            // state they had in the scene.
+            // The first status always applies: its view shows and sets the layout height.
             ResetViews();
         }
 

@@ -107,6 +107,8 @@ namespace BookStore
 			
 			AndroidCheckPermission.instance.onRepeateCameraDecline = delegate
 			{
+				// Balances SwitchToPlayer's increment, which the forced switch skips.
+				assetManager.DownloadsInProgress--;
 				SwitchBackToStore (true);
 			};
 			

@@ -136,9 +136,9 @@ namespace BookStore
 
         void OnDisable()
         {
-            // Only the storage toggle's listeners are removed here. A listener is added to the
-            // native-download toggle on every enable.
+            // The listeners added on enable are removed, so each enable adds them once.
             useExternalStorageToggle.onValueChanged.RemoveAllListeners();
+            useNativeDownload.onValueChanged.RemoveListener(UseNativeDownload);
         }
 
         void MoveView(Vector3 from, Vector3 to, Action onComplete)

@@ -95,7 +95,7 @@ namespace BookStore.Structure
 					categories[i] = new global::BookStore.Structure.Category(categoriesList[i] as Hashtable);
 
 					// Новые в ТОПе
-					if (i == 0)
+					if (i == 0 && categories[i].booksID != null)
 					{
 						var list = categories[i].booksID.ToList();
 						for (int j = 0; j < tempFreeBooks.Count; j++)
@@ -104,7 +104,7 @@ namespace BookStore.Structure
 
 							try
 							{
-								list.Insert(2 + j, tempFreeBooks[j]);
+								list.Insert(Math.Min(2 + j, list.Count), tempFreeBooks[j]);
 							}
 							catch (Exception e)
 							{
@@ -157,7 +157,7 @@ namespace BookStore.Structure
                                 		key =>
                                 		{
                                 			global::BookStore.Structure.Book result = null;
-                                			booksCache.TryGetValue(key, out result);
+                                			if (key != null) booksCache.TryGetValue(key, out result);
                                 			return result;
                                 		}).
                                  Where(b => b != null).
@@ -178,7 +178,7 @@ namespace BookStore.Structure
                                 		key =>
                                 		{
                                             global::BookStore.Structure.Book result = null;
-                                            booksCache.TryGetValue(key, out result);
+                                            if (key != null) booksCache.TryGetValue(key, out result);
                                 			return result;
                                 		}).
                                  Where(b => b != null).
