@@ -130,6 +130,25 @@ namespace BookStore.Tests
         }
 
         [Fact]
+        public void APauseOrADeleteHoldsWhileTheBooksLinkIsOnTheWay()
+        {
+            OpenStore();
+            var manager = BooksDownloadManager.instance;
+            Book fox = Cover("1001").bookData, farm = Cover("1003").bookData;
+            // Each is deleted or paused in the frame its download starts, before its link arrives.
+            manager.DownloadBook(farm);
+            manager.RemoveFromDownloadQueue(farm);
+            EngineLoop.StepSeconds(2);
+            Assert.False(manager.InDownloadQueue(farm) || AssetsManager.instance.IsBookDownloaded(farm));
+            manager.DownloadBook(fox);
+            manager.PauseDownload(fox);
+            EngineLoop.StepSeconds(2);
+            Assert.False(manager.IsDownloadingBook(fox) || AssetsManager.instance.IsBookDownloaded(fox));
+            OpenPopup("1001");
+            Assert.Contains("\nbutton BtnContinue", Phone.Type("look"));
+        }
+
+        [Fact]
         public void DeleteModeDeletesTheChosenBooksAndTheirFiles()
         {
             BooksM4 books = OpenStore();

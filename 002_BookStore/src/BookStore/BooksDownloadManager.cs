@@ -123,9 +123,13 @@ namespace BookStore
 			if(currentDownloadingBook == null)
 			{		
 				currentDownloadingBook = data;
+				// Queued at once, so a pause or delete before the link arrives finds the entry.
+				DownloadingStatus status = new DownloadingStatus(data, false, null);
+				downloadingBooks[data.key] = status;
 				// complete is only true on success and canceled only on cancel; any non-cancel
 				// end, failure too, removes the entry, while a canceled entry stays so a pause
-				// keeps it queued.
+				// keeps it queued. An entry that no pause replaced (the downloader canceled on
+				// its own, short of space) is paused, so it does not start again below.
 				Action<Book, bool, bool> finalize = (d, complete, canceled) => {
 					if(complete || !canceled)
 					{
@@ -133,6 +137,10 @@ namespace BookStore
 						// Progress 2 marks a finished attempt; success then overwrites it with 1.1
 						// once listeners have run.
 						d.DownloadProgress = 2;
+					}
+					else if(downloadingBooks.ContainsKey(d.key) && downloadingBooks[d.key] == status)
+					{
+						status.isPaused = true;
 					}
 
 					currentDownloadingBook = null;
@@ -154,6 +162,12 @@ namespace BookStore
 
 				AccountManager.instance.GetBookLink(data.key, (result, success) => {
 					string link = string.Empty;
+					// Paused or deleted while the link was on the way.
+					if(!downloadingBooks.TryGetValue(data.key, out status) || status.isPaused)
+					{
+						finalize(data, false, true);
+						return;
+					}
 
 					if(success)
 					{
@@ -197,9 +211,9 @@ namespace BookStore
 										UserPreferences.instance.SetEvent("book/download", d.key, null, null, new Hashtable().AddValues("status", "canceled"));
 										finalize(d, false, true);
 									}, out cancelCallback);
-					// Stored after AssetsManager hands back the cancel action; pausing before the
-					// link arrives finds no callBack to call.
-					downloadingBooks[data.key] = new DownloadingStatus(data, false, cancelCallback);
+					// Stored after AssetsManager hands back the cancel action, on the entry queued
+					// above, so a download canceled at once stays paused.
+					status.callBack = cancelCallback;
 					if (onStartDownload != null)
 					{
 						onStartDownload(data);
