@@ -149,6 +149,20 @@ namespace BookStore.Tests
         }
 
         [Fact]
+        public void StorageMovesBackWhenTheCardHasNoFilesFolder()
+        {
+            BooksM4 books = OpenStore();
+            OpenSettings(books);
+            Type("tap ExternalStorage");
+            Assert.True(EngineLoop.StepUntil(() => !ScenesManager.instance.processingScreen.gameObject.activeSelf, 10, true));
+            // The card's files folder is cleared away; the phone's memory is chosen again.
+            Directory.Delete(Path.Combine(root, "sdcard", "files", "files"), true);
+            Type("tap ExternalStorage");
+            Assert.True(EngineLoop.StepUntil(() => !ScenesManager.instance.processingScreen.gameObject.activeSelf, 10, true));
+            Assert.False(Preferences.instance.UseExternalStorage);
+        }
+
+        [Fact]
         public void DeleteModeDeletesTheChosenBooksAndTheirFiles()
         {
             BooksM4 books = OpenStore();

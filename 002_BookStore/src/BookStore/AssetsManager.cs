@@ -293,7 +293,7 @@ namespace BookStore
                         for (int i = 0; i < inPaths.Length; i++)
                         {
                             string path = inPaths[i];
-                            if (path == targetPath || !Directory.Exists(path)) continue;
+                            if (path == targetPath || !Directory.Exists(path + "/files")) continue;
 
                             NDebug.Log("AssetsManager: Cheking files in " + path + "...");
 
@@ -371,7 +371,7 @@ namespace BookStore
                                 for (int j = 0; j < filteredFiles.Count; j++)
                                 {
                                     FileInfo file = filteredFiles[j];
-                                    string targetFile = Path.Combine(targetPath, file.Name);
+                                    string targetFile = Path.Combine(targetPath + "/files", file.Name);
 
                                     try
                                     {
@@ -442,6 +442,9 @@ namespace BookStore
                                     progress = 0.9f + 0.1f * Mathf.Clamp01(1f * (copiedDirectories.Count + (currentOperation + 1)) / totalAvailableOperationsCount);
                                     currentOperation++;
                                 }
+                                // These sources are gone: a later path's rollback keeps their copies.
+                                copiedDirectories.Clear();
+                                copiedFiles.Clear();
                             }
 
 
