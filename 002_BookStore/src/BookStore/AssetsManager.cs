@@ -557,7 +557,6 @@ namespace BookStore
                         if (www.text != plistTime)
                         {
 
-                            File.WriteAllText(plistTimePath, www.text);
                             LoadRemote(this.url + plistName + pathSuffix, delegate(WWW updatedWWW)
                             {
                                 if (updatedWWW.error == null)
@@ -568,6 +567,7 @@ namespace BookStore
                                     if (result != null)
                                     {
                                         File.WriteAllBytes(this.dataPath + plistName, data);
+                                        File.WriteAllText(plistTimePath, www.text);
                                         if (loadArFilesOnStart)
                                         {
                                             StartCoroutine(this.DownloadArData(result, true, onUpdate));
@@ -581,6 +581,10 @@ namespace BookStore
                                     {
                                         onUpdate(null, true);
                                     }
+                                }
+                                else
+                                {
+                                    LoadLocalData(onUpdate);
                                 }
                             });
                         }
@@ -655,7 +659,7 @@ namespace BookStore
             }
 
             LoadRemote(url, delegate(WWW www) {
-                if (www != null)
+                if (www.error == null)
                 {
                     var dir = Path.GetDirectoryName(path);
                     if (!Directory.Exists(dir))
@@ -1082,7 +1086,7 @@ namespace BookStore
         {
             var path = GetBookPath(bookData);
             var downloadingKey = "downloading-version-" + bookData.key;
-            if(onProgress != null) onProgress(bookData, prefs.Get<int>(downloadingKey + "-progress"));
+            if(onProgress != null) onProgress(bookData, prefs.Get<float>(downloadingKey + "-progress"));
 
             if (this.DownloadsInProgress >= SIMULTANEOUS_DOWNLOADS_COUNT)
             {
@@ -1278,7 +1282,8 @@ namespace BookStore
                         }
                         #endif
 
-                        File.Delete(zipFile);
+                        // A canceled unzip keeps the zip, so a paused book resumes from it.
+                        if (!cancel) File.Delete(zipFile);
 
                         progress = 1f;
                     }
@@ -1304,7 +1309,7 @@ namespace BookStore
 
                     if (mutableParams.Get<bool>("cancel")) cancel = true;
 
-                    if (canceled)
+                    if (cancel)
                     {
                         onCancel();
                         yield break;
@@ -1407,6 +1412,7 @@ namespace BookStore
 
                                     writer.Write(www.bytes);
                                     startIndex += www.bytes.Length;
+                                    www.Dispose();
                                 }
                             }
                         }
