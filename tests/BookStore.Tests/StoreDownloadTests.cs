@@ -130,6 +130,39 @@ namespace BookStore.Tests
         }
 
         [Fact]
+        public void APauseOrADeleteHoldsWhileTheBooksLinkIsOnTheWay()
+        {
+            OpenStore();
+            var manager = BooksDownloadManager.instance;
+            Book fox = Cover("1001").bookData, farm = Cover("1003").bookData;
+            // Each is deleted or paused in the frame its download starts, before its link arrives.
+            manager.DownloadBook(farm);
+            manager.RemoveFromDownloadQueue(farm);
+            EngineLoop.StepSeconds(2);
+            Assert.False(manager.InDownloadQueue(farm) || AssetsManager.instance.IsBookDownloaded(farm));
+            manager.DownloadBook(fox);
+            manager.PauseDownload(fox);
+            EngineLoop.StepSeconds(2);
+            Assert.False(manager.IsDownloadingBook(fox) || AssetsManager.instance.IsBookDownloaded(fox));
+            OpenPopup("1001");
+            Assert.Contains("\nbutton BtnContinue", Phone.Type("look"));
+        }
+
+        [Fact]
+        public void StorageMovesBackWhenTheCardHasNoFilesFolder()
+        {
+            BooksM4 books = OpenStore();
+            OpenSettings(books);
+            Type("tap ExternalStorage");
+            Assert.True(EngineLoop.StepUntil(() => !ScenesManager.instance.processingScreen.gameObject.activeSelf, 10, true));
+            // The card's files folder is cleared away; the phone's memory is chosen again.
+            Directory.Delete(Path.Combine(root, "sdcard", "files", "files"), true);
+            Type("tap ExternalStorage");
+            Assert.True(EngineLoop.StepUntil(() => !ScenesManager.instance.processingScreen.gameObject.activeSelf, 10, true));
+            Assert.False(Preferences.instance.UseExternalStorage);
+        }
+
+        [Fact]
         public void DeleteModeDeletesTheChosenBooksAndTheirFiles()
         {
             BooksM4 books = OpenStore();

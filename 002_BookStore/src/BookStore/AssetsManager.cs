@@ -293,7 +293,7 @@ namespace BookStore
                         for (int i = 0; i < inPaths.Length; i++)
                         {
                             string path = inPaths[i];
-                            if (path == targetPath || !Directory.Exists(path)) continue;
+                            if (path == targetPath || !Directory.Exists(path + "/files")) continue;
 
                             NDebug.Log("AssetsManager: Cheking files in " + path + "...");
 
@@ -371,7 +371,7 @@ namespace BookStore
                                 for (int j = 0; j < filteredFiles.Count; j++)
                                 {
                                     FileInfo file = filteredFiles[j];
-                                    string targetFile = Path.Combine(targetPath, file.Name);
+                                    string targetFile = Path.Combine(targetPath + "/files", file.Name);
 
                                     try
                                     {
@@ -442,6 +442,9 @@ namespace BookStore
                                     progress = 0.9f + 0.1f * Mathf.Clamp01(1f * (copiedDirectories.Count + (currentOperation + 1)) / totalAvailableOperationsCount);
                                     currentOperation++;
                                 }
+                                // These sources are gone: a later path's rollback keeps their copies.
+                                copiedDirectories.Clear();
+                                copiedFiles.Clear();
                             }
 
 
@@ -554,7 +557,6 @@ namespace BookStore
                         if (www.text != plistTime)
                         {
 
-                            File.WriteAllText(plistTimePath, www.text);
                             LoadRemote(this.url + plistName + pathSuffix, delegate(WWW updatedWWW)
                             {
                                 if (updatedWWW.error == null)
@@ -565,6 +567,7 @@ namespace BookStore
                                     if (result != null)
                                     {
                                         File.WriteAllBytes(this.dataPath + plistName, data);
+                                        File.WriteAllText(plistTimePath, www.text);
                                         if (loadArFilesOnStart)
                                         {
                                             StartCoroutine(this.DownloadArData(result, true, onUpdate));
@@ -578,6 +581,10 @@ namespace BookStore
                                     {
                                         onUpdate(null, true);
                                     }
+                                }
+                                else
+                                {
+                                    LoadLocalData(onUpdate);
                                 }
                             });
                         }
@@ -652,7 +659,7 @@ namespace BookStore
             }
 
             LoadRemote(url, delegate(WWW www) {
-                if (www != null)
+                if (www.error == null)
                 {
                     var dir = Path.GetDirectoryName(path);
                     if (!Directory.Exists(dir))
@@ -1079,7 +1086,7 @@ namespace BookStore
         {
             var path = GetBookPath(bookData);
             var downloadingKey = "downloading-version-" + bookData.key;
-            if(onProgress != null) onProgress(bookData, prefs.Get<int>(downloadingKey + "-progress"));
+            if(onProgress != null) onProgress(bookData, prefs.Get<float>(downloadingKey + "-progress"));
 
             if (this.DownloadsInProgress >= SIMULTANEOUS_DOWNLOADS_COUNT)
             {
@@ -1275,7 +1282,8 @@ namespace BookStore
                         }
                         #endif
 
-                        File.Delete(zipFile);
+                        // A canceled unzip keeps the zip, so a paused book resumes from it.
+                        if (!cancel) File.Delete(zipFile);
 
                         progress = 1f;
                     }
@@ -1301,7 +1309,7 @@ namespace BookStore
 
                     if (mutableParams.Get<bool>("cancel")) cancel = true;
 
-                    if (canceled)
+                    if (cancel)
                     {
                         onCancel();
                         yield break;
@@ -1404,6 +1412,7 @@ namespace BookStore
 
                                     writer.Write(www.bytes);
                                     startIndex += www.bytes.Length;
+                                    www.Dispose();
                                 }
                             }
                         }
