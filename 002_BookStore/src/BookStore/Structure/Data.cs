@@ -180,15 +180,16 @@ namespace BookStore.Structure
 			}
 
 			// Repeats the Language constructor's placement: each listed book is moved to index 2,
-			// 3, and so on, in server order. Example: [a,b,c,d] with x gives [a,b,x,c,d]. Insert
-			// throws if the list is shorter than the target index.
-			if (freeInLastStat.Count > 0)
+			// 3, and so on, in server order. Example: [a,b,c,d] with x gives [a,b,x,c,d]. A list
+			// shorter than the target index takes the book at its end; a category without books
+			// is left as it is.
+			if (freeInLastStat.Count > 0 && CurrentLanguageData.categories[0].booksID != null)
 			{
 				var books = CurrentLanguageData.categories[0].booksID.ToList();
 				for (int i = 0; i < freeInLastStat.Count; i++)
 				{
 					books.Remove(freeInLastStat[i]);
-					books.Insert(2 + i, freeInLastStat[i]);
+					books.Insert(Mathf.Min(2 + i, books.Count), freeInLastStat[i]);
 				}
 
 				CurrentLanguageData.categories[0].booksID = books.ToArray();
