@@ -84,6 +84,8 @@ namespace BookStore.Tests
             Type("drag 300,400 900,400");
             EngineLoop.Step();
             Assert.True(swipe.IsActive);
+            // Started last on the page, it stops both of the page's other swipes.
+            Assert.False(Get<SwipeAction>(4168).IsActive || Get<SwipeAction>(4169).IsActive);
             Assert.False(video.isActive);
 
             // Each left swipe draws one of the three tunnels; the page is entered again for the next.
@@ -217,6 +219,7 @@ namespace BookStore.Tests
         [Fact]
         public void TimerThenTransformsRotateInALoopScaleThereAndBackAndMoveToAndByTheirVectors()
         {
+            // The fox's move names no ease (linear); the wheel's and the box's also name a node the book lacks.
             StartPage(1);
             Node wheel = Get<Node>(5102), ball = Get<Node>(5103), box = Get<Node>(5104), fox = Get<Node>(503);
             EngineLoop.StepSeconds(0.5f);

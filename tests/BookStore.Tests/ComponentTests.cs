@@ -161,6 +161,7 @@ namespace BookStore.Tests
         {
             ReadTo(1);
             Assert.Null(Get<MeshRenderer>("page2", "c-tapzone"));
+            // Its tap's text names no font.
             Tap("c-tapzone");
             Assert.Equal("Boo!", Player.GetCurrentScene().GetComponentInChildren<TextMesh>().text);
         }

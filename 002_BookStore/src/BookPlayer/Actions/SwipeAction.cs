@@ -36,9 +36,6 @@ namespace BookPlayer.Actions
 				if(action != this && action is SwipeAction)
 				{
 					action.StopPlaying();
-					// Only the first other SwipeAction found is stopped; any further ones stay
-					// active.
-					break;
 				}
 			}
 

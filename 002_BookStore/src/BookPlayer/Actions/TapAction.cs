@@ -69,7 +69,8 @@ namespace BookPlayer.Actions
 				});
 			}
 
-			// Subscribed on every Initialize and never unsubscribed here.
+			// Removed first, so an Initialize again leaves one handler.
+			player.audioManager.onChange -= OnTagStateChange;
 			player.audioManager.onChange += OnTagStateChange;
 		}
 
@@ -242,9 +243,9 @@ namespace BookPlayer.Actions
 				textMesh.font = font;
 
 				MeshRenderer mr = go.GetComponent<MeshRenderer>();
-				// Uses font.material, so a text with no font found by name reaches this line with
-				// a null font.
-				mr.sharedMaterial = font.material;
+				// A text with no font found by name keeps the renderer's own material.
+				if(font != null)
+					mr.sharedMaterial = font.material;
 				// Main text is drawn at the top sorting order, one above its outline copies.
 				mr.sortingOrder = 32767;
 				TextMesh[] strokeMeshes = null;
@@ -336,14 +337,14 @@ namespace BookPlayer.Actions
 
 			if(animate && !Tween.IsRunning(node, "tap-bounce-" + id))
 			{
-				Tween.TweenScale savedTween = null;
+				var savedTweens = new List<Tween.TweenScale>();
 				// Other scale tweens on the node are paused so the bounce works from a steady
-				// scale; only the last one found is resumed.
+				// scale, and resumed after it.
 				Tween.Iterate(node, delegate(Tween.Base t) {
 					if(t is Tween.TweenScale)
 					{
-						savedTween = (Tween.TweenScale)t;
-						savedTween.Pause();
+						savedTweens.Add((Tween.TweenScale)t);
+						t.Pause();
 					}
 				});
 				var ls = node.transform.localScale;
@@ -353,11 +354,8 @@ namespace BookPlayer.Actions
 					.OnFinal(delegate() {
 						// Restores the scale captured before the bounce, undoing any drift.
 						node.transform.localScale = ls;
-						if(savedTween != null)
-						{
-							savedTween.Unpause();
-							savedTween = null;
-						}
+						savedTweens.ForEach(t => t.Unpause());
+						savedTweens.Clear();
 					})
 					.Tags("tap-bounce", "tap-bounce-" + id, tweenSceneTag)
 					.OnComplete(delegate() {

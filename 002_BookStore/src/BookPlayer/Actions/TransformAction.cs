@@ -86,9 +86,9 @@ namespace BookPlayer.Actions
                         easeName += "Sine";
                         break;
                     default:
-                        // An unknown ease function returns early, so the target vector is never
-                        // read and keeps its previous value.
-                        return;
+                        // No ease function, or one not listed, eases linearly.
+                        easeName = "easeLinear";
+                        break;
                 }
 
                 this.easeType = (Tween.EaseType)System.Enum.Parse(typeof(Tween.EaseType), easeName);
@@ -185,7 +185,7 @@ namespace BookPlayer.Actions
 
                     foreach (Tween.Base t in tweens)
                     {
-                        t.Start();
+                        t?.Start();
                     }
                 } else
                 {
@@ -252,16 +252,16 @@ namespace BookPlayer.Actions
             }
 
             // Start values are captured before any tween runs; offsets, repeats and reset-on-stop
-            // all rely on them.
+            // all rely on them. A null target node keeps a zero entry.
             if (transformType == "rotation")
             {
-                initialVector = System.Array.ConvertAll(targetNodes, n => n.localRotation);
+                initialVector = System.Array.ConvertAll(targetNodes, n => n != null ? n.localRotation : Vector3.zero);
             } else if (transformType == "position")
             {
-                initialVector = System.Array.ConvertAll(targetNodes, n => n.transform.localPosition);
+                initialVector = System.Array.ConvertAll(targetNodes, n => n != null ? n.transform.localPosition : Vector3.zero);
             } else if (transformType == "scale")
             {
-                initialVector = System.Array.ConvertAll(targetNodes, n => n.transform.localScale);
+                initialVector = System.Array.ConvertAll(targetNodes, n => n != null ? n.transform.localScale : Vector3.zero);
             }
 
             for (int i = 0; i < targetNodes.Length; i++)
@@ -325,19 +325,22 @@ namespace BookPlayer.Actions
                 {
                     for (int i = 0; i < targetNodes.Length; i++)
                     {
-                        targetNodes[i].localRotation = initialVector[i];
+                        if (targetNodes[i] != null)
+                            targetNodes[i].localRotation = initialVector[i];
                     }
                 } else if (transformType == "position")
                 {
                     for (int i = 0; i < targetNodes.Length; i++)
                     {
-                        targetNodes[i].transform.localPosition = initialVector[i];
+                        if (targetNodes[i] != null)
+                            targetNodes[i].transform.localPosition = initialVector[i];
                     }
                 } else if (transformType == "scale")
                 {
                     for (int i = 0; i < targetNodes.Length; i++)
                     {
-                        targetNodes[i].transform.localScale = initialVector[i];
+                        if (targetNodes[i] != null)
+                            targetNodes[i].transform.localScale = initialVector[i];
                     }
                 }
             }
@@ -371,19 +374,22 @@ namespace BookPlayer.Actions
             {
                 for (int i = 0; i < targetNodes.Length; i++)
                 {
-                    targetNodes[i].localRotation = initialVector[i];
+                    if (targetNodes[i] != null)
+                        targetNodes[i].localRotation = initialVector[i];
                 }
             } else if (transformType == "position")
             {
                 for (int i = 0; i < targetNodes.Length; i++)
                 {
-                    targetNodes[i].transform.localPosition = initialVector[i];
+                    if (targetNodes[i] != null)
+                        targetNodes[i].transform.localPosition = initialVector[i];
                 }
             } else if (transformType == "scale")
             {
                 for (int i = 0; i < targetNodes.Length; i++)
                 {
-                    targetNodes[i].transform.localScale = initialVector[i];
+                    if (targetNodes[i] != null)
+                        targetNodes[i].transform.localScale = initialVector[i];
                 }
             }
         }
