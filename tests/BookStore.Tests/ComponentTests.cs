@@ -56,10 +56,10 @@ namespace BookStore.Tests
             Assert.False(toggled.Visible);
 
             Tap("c-settings");
-            Assert.False(Player.audioManager.Get("music"));
+            Assert.False(Player.audioManager.Get("music") || Player.audioManager.Get("sfx"));
             Assert.Equal(false, Player.settings.values["audio-manager-tag-music"]);
             Tap("c-settings");
-            Assert.True(Player.audioManager.Get("music"));
+            Assert.True(Player.audioManager.Get("music") && Player.audioManager.Get("sfx"));
 
             Tap("c-toggle");
             Tap("next");
@@ -187,6 +187,18 @@ namespace BookStore.Tests
             for (int i = 0; i < 5; i++) Tap("c-smaller");
             Assert.Equal(12 * 0.0205f, Glyph(), 2);
             Assert.Same(text.GetFont(), Player.fonts[0]);
+            // A text whose font the player lacks (page3's) gets its materials all the same.
+            Assert.Equal(2, Get<MeshRenderer>("page3", "text").sharedMaterials.Length);
+        }
+
+        [Fact]
+        public void TimelinePlaysItsSwfFramesInALoop()
+        {
+            ReadTo(1);
+            var swf = Get<TimelineComponent>("page2", "c-swf");
+            swf.Play();
+            Assert.True(EngineLoop.StepUntil(() => swf.CurrentFrame == 1, 0.5f));
+            Assert.True(EngineLoop.StepUntil(() => swf.CurrentFrame == 0, 0.5f));
         }
 
         [Fact]
@@ -204,12 +216,15 @@ namespace BookStore.Tests
             // Once turned, the phone may rotate again, on the locked axis only.
             Assert.Equal(ScreenOrientation.AutoRotation, Screen.orientation);
             Assert.Equal(-12 + 6.5f * 0.5f, Node("cover", "c-anchor-bottom").transform.position.y, 3);
+            // Under a parent of scale 2 a bottom anchor mirrors a top one, as a right one does a left one.
+            Assert.Equal(-Node("cover", "c-anchor-top").transform.position.y, Node("cover", "c-anchor-bottom-scaled").transform.position.y, 3);
 
             Tap("page2");
             Assert.True(Screen.width > Screen.height);
             Assert.True(Screen.autorotateToLandscapeLeft && Screen.autorotateToLandscapeRight && !Screen.autorotateToPortrait);
             Assert.Equal(ScreenOrientation.AutoRotation, Screen.orientation);
             Assert.Equal(-13.5f, Node("page2", "c-anchor-left").transform.position.x, 3);
+            Assert.Equal(-Node("page2", "c-anchor-left-scaled").transform.position.x, Node("page2", "c-anchor-right").transform.position.x, 3);
         }
 
         // ---- Services ----

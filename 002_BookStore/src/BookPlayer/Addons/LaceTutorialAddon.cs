@@ -185,6 +185,7 @@ namespace BookPlayer.Addons
                     player.SwitchToScene(savedScene, () =>
                     {
                         savedScene = null;
+                        FadeScreenTo(0.0f, () => audioSource.Stop());
                     });
                 }
                 else

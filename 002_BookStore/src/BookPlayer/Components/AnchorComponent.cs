@@ -79,14 +79,14 @@ namespace BookPlayer.Components
                         break;
                     case "right":
                         wPosition.y = 0;
-                        wPosition.x = -wPosition.x * transform.parent.lossyScale.x;
+                        wPosition.x = -wPosition.x;
                         break;
                     case "top":
                         wPosition.x = 0;
                         break;
                     case "bottom":
                         wPosition.x = 0;
-                        wPosition.y = -wPosition.y * transform.parent.lossyScale.y;
+                        wPosition.y = -wPosition.y;
                         break;
                 }
 

@@ -780,14 +780,16 @@ namespace BookPlayer.Components
 
 				case Type.Settings :
 					// The toggle and the audio are linked by inversion. Once a settings button is
-					// active, its tags are turned off.
+					// active, its tags are turned off. Each tag set fires AudioStateChange, which
+					// may flip Active back, so the value is taken once.
 					Active = !Active;
+					bool tagsOn = !Active;
 					
 					if(tags != null)
 					{
 						foreach(var tag in tags)
 						{
-							node.player.audioManager.Set(tag, !Active);
+							node.player.audioManager.Set(tag, tagsOn);
 						}
 					}
 					break;

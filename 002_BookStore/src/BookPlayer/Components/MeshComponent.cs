@@ -20,6 +20,8 @@ namespace BookPlayer.Components
 
 		protected Material[] materials;
 		protected Material[] materialsClone;
+		// A plain quad's material is made for it alone, not taken from the material pool.
+		bool quadMaterial;
 
 		[System.NonSerialized] public int renderOrder;
 		[System.NonSerialized] public int sortingOrder;
@@ -378,6 +380,7 @@ namespace BookPlayer.Components
 			if (data.ContainsKey("width") && !data.ContainsKey("vertices"))
 			{
 				materials = new Material[] { new Material(Shader.Find("BookPlayer/" + GetShaderName(data))) };
+				quadMaterial = true;
 				var pivot = data.Get<Vector2>("pivot", Vector2.zero);
 				var w = data.GetFloat("width", 0) / 2;
 				var h = data.GetFloat("height", 0) / 2;
@@ -524,6 +527,8 @@ namespace BookPlayer.Components
 				}
 				materialsClone = null;
 			}
+			if (quadMaterial)
+				Destroy(materials[0]);
 			if (mesh != null)
 			{
 				Destroy(mesh);

@@ -189,8 +189,9 @@ namespace BookPlayer.Components
 	    
 	    public void OnBeginDrag(PointerEventData eventData)
 	    {
-	        // A non-scrollable surface ignores drags entirely, so scrolling stays false.
-	        if (minValue == maxValue) return;
+	        // A non-scrollable surface ignores drags entirely, so scrolling stays false. Only the
+	        // scroll type has a range; the button drags its parent scroll's.
+	        if (type == Type.Scroll && minValue == maxValue) return;
 	        pressPosition = node.transform.parent.InverseTransformPoint(node.scene.sceneCamera.renderCamera.ScreenToWorldPoint(eventData.position));
 	        if (type == Type.Scroll)
 	        {

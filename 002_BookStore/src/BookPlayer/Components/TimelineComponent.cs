@@ -465,7 +465,8 @@ namespace BookPlayer.Components
         public void Play()
         {
             // The start state is captured so that each loop can restore it before restarting.
-            foreach (var timeline in timelines)
+            // SWF data has no tween timelines.
+            foreach (var timeline in timelines ?? new Timeline[0])
             {
                 if (timeline.target != null)
                 {
@@ -483,7 +484,7 @@ namespace BookPlayer.Components
                     SetTime(f * TotalTime);
                 })
                 .OnComplete (() => {
-                    foreach (var timeline in timelines)
+                    foreach (var timeline in timelines ?? new Timeline[0])
                     {
                         if (timeline.target != null)
                         {
@@ -662,10 +663,8 @@ namespace BookPlayer.Components
                 // next key is reached.
                 case "None":
                     return easyNone;
-                // Power1.easeIn maps to the in-out quadratic curve, the same curve as
-                // Power1.easeInOut.
                 case "Power1.easeIn":
-                    return Tween.Ease.easeInOutQuad;
+                    return Tween.Ease.easeInQuad;
                 case "Power1.easeOut":
                     return Tween.Ease.easeOutQuad;
                 case "Power1.easeInOut":

@@ -441,7 +441,7 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 			string texture = "ui_text_background" + (data.Get<bool>("shadow") ? "_shadow" : string.Empty);
 			materials = new Material[] {
 				new Material(Shader.Find("BookPlayer/Default")) { mainTexture = roundedCorners ? Resources.Load<Texture2D>("Textures/" + texture) : null },
-				new Material(Shader.Find("BookPlayer/Font")) { mainTexture = font.material.mainTexture }
+				new Material(Shader.Find("BookPlayer/Font")) { mainTexture = font != null ? font.material.mainTexture : null }
 			};
 		}
 		// Snapshot of unscrolled vertex positions. Every scroll offset is applied to this snapshot
@@ -511,7 +511,7 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		clipFadeTarget = new Vector4(
 			clipRect.xMin <= textRect.xMin + 0.05f ? 1000 : 15,
 			clipRect.yMin <= textRect.yMin + 0.05f ? 1000 : 15,
-			clipRect.xMax >= textRect.xMax - 1f ? 1000 : 15,
+			clipRect.xMax >= textRect.xMax - 0.05f ? 1000 : 15,
 			clipRect.yMax >= textRect.yMax - 0.05f ? 1000 : 15
 		);
 	}
