@@ -1258,7 +1258,6 @@ namespace BookStore
             bool done = false;
             bool failed = false;
             bool cancel = false;
-            bool canceled = false;
 
             ZipUtil.Prepare();
 
