@@ -26,6 +26,13 @@ namespace BookStore.Tests
             return BookPlayer.Player.instance != null && BookPlayer.Player.instance.Loaded && !ScenesManager.instance.loadingScreen.gameObject.activeSelf;
         }
 
+        /// <summary>Settings' storage switch, tapped, with the books moved over.</summary>
+        void SwitchStorage()
+        {
+            Type("tap ExternalStorage");
+            Assert.True(EngineLoop.StepUntil(() => !ScenesManager.instance.processingScreen.gameObject.activeSelf, 10, true));
+        }
+
         [Fact]
         public void AFreeBookDownloadsThroughThePhoneAndOpensInThePlayer()
         {
@@ -115,8 +122,7 @@ namespace BookStore.Tests
             // The memory card is chosen in Settings, then taken out: its free space reads as none.
             BooksM4 books = OpenStore();
             OpenSettings(books);
-            Type("tap ExternalStorage");
-            Assert.True(EngineLoop.StepUntil(() => !ScenesManager.instance.processingScreen.gameObject.activeSelf, 10, true));
+            SwitchStorage();
             Type("tap BtnBack");
             Directory.Delete(Path.Combine(root, "sdcard"), true);
             OpenPopup("1001");
@@ -153,12 +159,10 @@ namespace BookStore.Tests
         {
             BooksM4 books = OpenStore();
             OpenSettings(books);
-            Type("tap ExternalStorage");
-            Assert.True(EngineLoop.StepUntil(() => !ScenesManager.instance.processingScreen.gameObject.activeSelf, 10, true));
+            SwitchStorage();
             // The card's files folder is cleared away; the phone's memory is chosen again.
             Directory.Delete(Path.Combine(root, "sdcard", "files", "files"), true);
-            Type("tap ExternalStorage");
-            Assert.True(EngineLoop.StepUntil(() => !ScenesManager.instance.processingScreen.gameObject.activeSelf, 10, true));
+            SwitchStorage();
             Assert.False(Preferences.instance.UseExternalStorage);
         }
 
