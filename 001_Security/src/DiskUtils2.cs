@@ -22,12 +22,12 @@ public class DiskUtils2
 		string getBlockSize = sdkVer < 18 ? "getBlockSize" : "getBlockSizeLong";
 	
 		AndroidJavaObject statFs = new AndroidJavaObject("android.os.StatFs", path);
-		long AvailBlocks = statFs.Call<long>(getAvBlocks);
+		long availBlocks = statFs.Call<long>(getAvBlocks);
 		long blockSize = statFs.Call<long>(getBlockSize);
 
 		// The result is in bytes. For example, 1,000,000 available blocks of 4096 bytes give
 		// 4,096,000,000.
-		return AvailBlocks * blockSize; // Free space = blocks count * block size
+		return availBlocks * blockSize; // Free space = blocks count * block size
 	}
 
 	//Get total disk space
