@@ -164,8 +164,8 @@ namespace BookPlayer {
 						// process file list
 						var list = data["files"] as System.Collections.ArrayList;
 						files = new HashSet<string>();
-						foreach(string o in list) {
-							files.Add(o);
+						foreach(string file in list) {
+							files.Add(file);
 						}
 						
 						bundleResources = new Dictionary<string, Bundle>();
@@ -175,8 +175,8 @@ namespace BookPlayer {
 							foreach(System.Collections.DictionaryEntry entry in groups) {
 								var bundle = new Bundle();
 								bundle.key = (string)entry.Key;
-								var arr = (System.Collections.ArrayList)entry.Value;
-								foreach(string key in arr) {
+								var groupFiles = (System.Collections.ArrayList)entry.Value;
+								foreach(string key in groupFiles) {
 									// Each grouped file name maps to its bundle; a file in several
 									// groups ends up in the last group listed.
 									bundleResources[key] = bundle;
@@ -209,16 +209,16 @@ namespace BookPlayer {
 			UnloadAllAddons();
 			
 			// clean up assets
-			foreach(var a in resources) {
-				if(a.Value.www != null)
-					a.Value.www.Dispose();
+			foreach(var entry in resources) {
+				if(entry.Value.www != null)
+					entry.Value.www.Dispose();
 				// Forcing the count to 1 makes the next Unload release the resource fully no
 				// matter how many scenes still hold it.
-				if(a.Value.referenceCount > 0) {
+				if(entry.Value.referenceCount > 0) {
 					// Loading was cleared above, so this Unload releases immediately rather than
 					// deferring.
-					a.Value.referenceCount = 1;
-					Unload(a.Value);
+					entry.Value.referenceCount = 1;
+					Unload(entry.Value);
 				}
 			}
 
@@ -327,11 +327,11 @@ namespace BookPlayer {
 
 			// Callbacks are also indexed by component instance id so UnRegister(component) can
 			// release all of them at once.
-			int _id = component.GetInstanceID();
+			int instanceId = component.GetInstanceID();
 
 			List<BaseCallback> callbacks;
-			if(!componentDependencies.TryGetValue(_id, out callbacks))
-				componentDependencies[_id] = callbacks = new List<BaseCallback>();
+			if(!componentDependencies.TryGetValue(instanceId, out callbacks))
+				componentDependencies[instanceId] = callbacks = new List<BaseCallback>();
 			
 			callbacks.Add(callback);
 
