@@ -851,7 +851,6 @@ namespace BookPlayer {
 							}
 							
 						} else {
-							const float timeout = TIMEOUT;
 							loadingCount++;
 							loading = true;
 							
@@ -860,7 +859,7 @@ namespace BookPlayer {
 							// After TIMEOUT (10) seconds the progress is compared with the value
 							// saved at the previous check; an unchanged value counts as a stall
 							// and restarts the request, otherwise the timer restarts.
-							if(resource.timeout > timeout) {
+							if(resource.timeout > TIMEOUT) {
 								if(resource.previousProgress == resource.www.progress) {
 									// connection timed out - retry
 									resource.www.Dispose();
