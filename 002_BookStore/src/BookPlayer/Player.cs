@@ -557,17 +557,17 @@ namespace BookPlayer
 				playerStoreBinding.OpenScene(projectId, pageIndex, project.pages.Length);
 				state["current-page-index"] = pageIndex;
 
-				var read_pages = state.Get<int[]>("read-pages");
-				if (read_pages == null)
+				var readPages = state.Get<int[]>("read-pages");
+				if (readPages == null)
 				{
-					read_pages = new int[] { scene.id };
+					readPages = new int[] { scene.id };
 				}
-				else if (Array.IndexOf(read_pages, scene.id) < 0)
+				else if (Array.IndexOf(readPages, scene.id) < 0)
 				{
-					Array.Resize<int>(ref read_pages, read_pages.Length + 1);
-					read_pages[read_pages.Length - 1] = scene.id;
+					Array.Resize<int>(ref readPages, readPages.Length + 1);
+					readPages[readPages.Length - 1] = scene.id;
 				}
-				state["read-pages"] = read_pages;
+				state["read-pages"] = readPages;
 			}
 		}
 
@@ -724,27 +724,27 @@ namespace BookPlayer
 
 					if (currentScene != null)
 					{
-						foreach (var a in currentScene.allSceneActions)
+						foreach (var action in currentScene.allSceneActions)
 						{
-							if (a is Actions.PopupAction)
+							if (action is Actions.PopupAction)
 							{
-								var p = (Actions.PopupAction)a;
-								if (p.sceneId != popup.id)
+								var popupAction = (Actions.PopupAction)action;
+								if (popupAction.sceneId != popup.id)
 								{
 									continue;
 								}
 
-								if (p.isActive)
+								if (popupAction.isActive)
 								{
 									if (complete)
 									{
-										p.Complete();
+										popupAction.Complete();
 									}
 									else
 									{
-										p.Stop();
+										popupAction.Stop();
 									}
-									p.InvokeRelations("Close");
+									popupAction.InvokeRelations("Close");
 									break;
 								}
 							}
