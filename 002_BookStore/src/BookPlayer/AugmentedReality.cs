@@ -741,19 +741,19 @@ namespace BookPlayer {
         // The capture interval grows with the time since the scene opened. Up to 5 s it keeps its
         // starting value, then 1 s, then 2 s after 15 s and 5 s after 30 s. After 60 s it is 999
         // s, which in effect stops further recolouring.
-        float timeFromOpen = Time.realtimeSinceStartup;
-        imageTakeTime = timeFromOpen + imageTakeTimeDelta;
-        float dt = timeFromOpen - sceneOpenTime;
-        if (dt > 60) {
+        float now = Time.realtimeSinceStartup;
+        imageTakeTime = now + imageTakeTimeDelta;
+        float timeFromOpen = now - sceneOpenTime;
+        if (timeFromOpen > 60) {
             imageTakeTimeDelta = 999f;
         }
-        else if (dt > 30) {
+        else if (timeFromOpen > 30) {
             imageTakeTimeDelta = 5f;
         }
-        else if (dt > 15) {
+        else if (timeFromOpen > 15) {
             imageTakeTimeDelta = 2f;
         }
-        else if (dt > 5) {
+        else if (timeFromOpen > 5) {
             imageTakeTimeDelta = 1f;
         }
         // The sign tells the native code whether the camera background is mirrored. It is +1 only
