@@ -758,7 +758,7 @@ namespace BookPlayer {
         }
         // The sign tells the native code whether the camera background is mirrored. It is +1 only
         // when the background plane sits at exactly 270 degrees.
-        flip = ((double)backgroundPlane.localEulerAngles.x != 270.0) ? -1 : 1;
+        flip = (backgroundPlane.localEulerAngles.x != 270.0) ? -1 : 1;
         // Screen aspect times the inverse camera aspect. For example, a 1920x1080 screen with a
         // 640x480 frame gives 1.778 * 0.75 = 1.333.
         screenRatio = ((float)Screen.width / (float)Screen.height) * ((float)image.Height / (float)image.Width);
