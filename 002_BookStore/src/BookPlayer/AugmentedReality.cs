@@ -199,12 +199,12 @@ namespace BookPlayer {
             get {
                 if (scene == null || arCam == null || Mathf.Abs(arCam.transform.parent.localEulerAngles.x - 90) > MAX_VIEW_ANGLE)
                     return false;
-                Vector2 hms = markerSize / 2;
-                Vector3 position = (transform.localEulerAngles.x != 0f) ? new Vector3(hms.x, hms.y, 0f) : new Vector3(hms.x, 0f, hms.y);
+                Vector2 halfMarkerSize = markerSize / 2;
+                Vector3 position = (transform.localEulerAngles.x != 0f) ? new Vector3(halfMarkerSize.x, halfMarkerSize.y, 0f) : new Vector3(halfMarkerSize.x, 0f, halfMarkerSize.y);
                 Vector3 vp = arCam.WorldToViewportPoint(position);
                 if (vp.x < -0.05f || vp.x >= 1.05f || vp.y < -0.05f || vp.y >= 1.05f)
                     return false;
-                Vector3 vp2 = vp;
+                Vector3 firstCorner = vp;
                 vp = arCam.WorldToViewportPoint(new Vector3(-position.x, position.y, position.z));
                 if (vp.x < -0.05f || vp.x >= 1.05f || vp.y < -0.05f || vp.y >= 1.05f)
                     return false;
@@ -214,7 +214,7 @@ namespace BookPlayer {
                 vp = arCam.WorldToViewportPoint(-position);
                 if (vp.x < -0.05f || vp.x >= 1.05f || vp.y < -0.05f || vp.y >= 1.05f)
                     return false;
-                float dst = ((Vector2)vp2 - (Vector2)vp).sqrMagnitude;
+                float dst = ((Vector2)firstCorner - (Vector2)vp).sqrMagnitude;
                 // After a "zoom closer" hint the threshold rises to 0.6. This hysteresis stops the
                 // hint flickering at the boundary.
                 return dst >= 0.5f + ((prevZoomCloser) ? 0.1f : 0f);
@@ -233,18 +233,18 @@ namespace BookPlayer {
                 return false;
             Vector2 pos = ((Vector2)arCam.WorldToViewportPoint(Vector3.zero)-new Vector2(0.5f,0.5f)).normalized;
             angle = Mathf.Atan2(pos.y, pos.x) * Mathf.Rad2Deg;
-            Vector2 hms = markerSize / 2;
-            Vector3 position = (transform.localEulerAngles.x != 0f) ? new Vector3(hms.x, hms.y, 0f) : new Vector3(hms.x, 0f, hms.y);
+            Vector2 halfMarkerSize = markerSize / 2;
+            Vector3 position = (transform.localEulerAngles.x != 0f) ? new Vector3(halfMarkerSize.x, halfMarkerSize.y, 0f) : new Vector3(halfMarkerSize.x, 0f, halfMarkerSize.y);
             Vector3 vp = arCam.WorldToViewportPoint(position);
             if (vp.x >= -0.05f && vp.x < 1.05f && vp.y >= -0.05f && vp.y < 1.05f) {
-                Vector3 vp2 = vp;
+                Vector3 firstCorner = vp;
                 vp = arCam.WorldToViewportPoint(new Vector3(-position.x, position.y, position.z));
                 if (vp.x >= -0.05f && vp.x < 1.05f && vp.y >= -0.05f && vp.y < 1.05f) {
                     vp = arCam.WorldToViewportPoint(new Vector3(position.x, -position.y, -position.z));
                     if (vp.x >= -0.05f && vp.x < 1.05f && vp.y >= -0.05f && vp.y < 1.05f) {
                         vp = arCam.WorldToViewportPoint(-position);
                         if (vp.x >= -0.05f && vp.x < 1.05f && vp.y >= -0.05f && vp.y < 1.05f) {
-                            float dst = ((Vector2)vp2 - (Vector2)vp).sqrMagnitude;
+                            float dst = ((Vector2)firstCorner - (Vector2)vp).sqrMagnitude;
                             if (dst >= 0.5f + ((prevZoomCloser) ? 0.1f : 0f)) {
                                 prevZoomFarther = zoomFarther;
                                 prevZoomCloser = zoomCloser;
@@ -260,13 +260,13 @@ namespace BookPlayer {
                 if (vp.x >= -0.05f && vp.x < 1.05f && vp.y >= -0.05f && vp.y < 1.05f) {
 
                 } else {
-                    Vector2 vp_1 = arCam.WorldToViewportPoint(new Vector3(position.x, -position.y, -position.z));
-                    if (vp_1.x >= -0.05f && vp_1.x < 1.05f && vp_1.y >= -0.05f && vp_1.y < 1.05f) {
+                    Vector2 thirdCorner = arCam.WorldToViewportPoint(new Vector3(position.x, -position.y, -position.z));
+                    if (thirdCorner.x >= -0.05f && thirdCorner.x < 1.05f && thirdCorner.y >= -0.05f && thirdCorner.y < 1.05f) {
 
                     } else {
-                        Vector2 vp_2 = arCam.WorldToViewportPoint(-position);
+                        Vector2 lastCorner = arCam.WorldToViewportPoint(-position);
                         if (!prevZoomFarther) {
-                            if (vp_2.x >= -0.05f && vp_2.x < 1.05f && vp_2.y >= -0.05f && vp_2.y < 1.05f) {
+                            if (lastCorner.x >= -0.05f && lastCorner.x < 1.05f && lastCorner.y >= -0.05f && lastCorner.y < 1.05f) {
 
                             } else {
                                 zoomFarther = true;
@@ -276,7 +276,7 @@ namespace BookPlayer {
                         // before the hint clears. This is stricter than the 5% outside margin used
                         // to raise it, and it avoids flicker.
                         if (prevZoomFarther) {
-                            if (vp_2.x >= 0.05f && vp_2.x < 0.95f && vp_2.y >= 0.05f && vp_2.y < 0.95f) {
+                            if (lastCorner.x >= 0.05f && lastCorner.x < 0.95f && lastCorner.y >= 0.05f && lastCorner.y < 0.95f) {
 
                             } else {
                                 zoomFarther = true;
