@@ -932,17 +932,17 @@ namespace BookPlayer {
                 Tween.Delay(0.2f, () => {
                     if (foundProjectId == null || !player.Loaded || foundProjectId != player.projectId)
                         return;
-                    string fpid = foundProjectId;
-                    string fsn = foundSceneName;
+                    string projectId = foundProjectId;
+                    string sceneName = foundSceneName;
                     // Unload clears foundProjectId and foundSceneName, so they are copied first
                     // and restored afterwards.
                     Unload();
 
-                    if (savedProjectId == fpid && savedSceneName == fsn) {
+                    if (savedProjectId == projectId && savedSceneName == sceneName) {
 
                         foundMatchPoints = MIN_MATCH_POINTS;
-                        foundProjectId = fpid;
-                        foundSceneName = fsn;
+                        foundProjectId = projectId;
+                        foundSceneName = sceneName;
 
                         transform.localEulerAngles = Vector3.zero;
                         if (scene != null) {
@@ -973,7 +973,7 @@ namespace BookPlayer {
                                 transform.localEulerAngles = new Vector3(scene.type == Scene.Type.Scene2D ? -90 : 0, 0, 0);
                             }
                         } else {
-                            Debug.LogError("Scene not found " + fsn);
+                            Debug.LogError("Scene not found " + sceneName);
                             if (onRecognitionState != null)
                                 onRecognitionState(RecognitionState.SceneNotFound);
                         }
