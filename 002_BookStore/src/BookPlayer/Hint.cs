@@ -56,20 +56,20 @@ namespace BookPlayer
 				height = 10;
 			}
 
-			var c = (RectTransform)transform;
+			var rectTransform = (RectTransform)transform;
 			var corners = new Vector3[4];
-			((RectTransform)c.parent).GetWorldCorners(corners);
+			((RectTransform)rectTransform.parent).GetWorldCorners(corners);
 			// This is the parent's world height. Width is measured against a 16:9 frame of that
 			// height.
-			var cameraWidth = corners[1].y - corners[0].y;
+			var parentHeight = corners[1].y - corners[0].y;
 
 			// For example, 50 percent of a height of 10 gives 50*2*(160/9)/100, which is about
 			// 17.8.
-			this.width = ((float)width * 2f) * (16f * cameraWidth / 9f) / 100f;
-			this.height = ((float)height * 2f) * cameraWidth / 100f;
+			this.width = ((float)width * 2f) * (16f * parentHeight / 9f) / 100f;
+			this.height = ((float)height * 2f) * parentHeight / 100f;
 
-			c.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, this.width);
-			c.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, this.height);
+			rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, this.width);
+			rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, this.height);
 		}
 
 		public void Show(Position position, string text, float time, Action onHide = null)
@@ -86,7 +86,7 @@ namespace BookPlayer
 
 			Tween.Stop(this);
 
-			var c = (RectTransform)transform;
+			var rectTransform = (RectTransform)transform;
 			var group = GetComponent<CanvasGroup>();
 
 			// A hidden hint fades in from 0. A hint already on screen fades from its current
@@ -100,12 +100,12 @@ namespace BookPlayer
 
 			if (position == Position.Top)
 			{
-				c.anchoredPosition = new Vector2(0f, 1250f);
+				rectTransform.anchoredPosition = new Vector2(0f, 1250f);
 				Tween.Move(this, 0.5f, 0f).ToY(-100f).Anchored.Ease(Tween.Ease.easeOutQuart).Start();
 			}
 			else
 			{
-				c.anchoredPosition = new Vector2(0f, -1600f);
+				rectTransform.anchoredPosition = new Vector2(0f, -1600f);
 				Tween.Move(this, 0.5f, 0f).ToY(-1436f + height).Anchored.Ease(Tween.Ease.easeOutQuart).Start();
 			}
 
