@@ -65,8 +65,8 @@ namespace BookPlayer
 
 			// For example, 50 percent of a height of 10 gives 50*2*(160/9)/100, which is about
 			// 17.8.
-			this.width = ((float)width * 2f) * (16f * parentHeight / 9f) / 100f;
-			this.height = ((float)height * 2f) * parentHeight / 100f;
+			this.width = (width * 2f) * (16f * parentHeight / 9f) / 100f;
+			this.height = (height * 2f) * parentHeight / 100f;
 
 			rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, this.width);
 			rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, this.height);
