@@ -112,18 +112,18 @@ namespace BookPlayer
 
 		private float GetHitAngle(UnityEngine.EventSystems.PointerEventData eventData)
 		{
-			var t = eventData.pressEventCamera.ScreenPointToRay(eventData.position);
-			var p = new Plane(-transform.forward, transform.position);
+			var ray = eventData.pressEventCamera.ScreenPointToRay(eventData.position);
+			var plane = new Plane(-transform.forward, transform.position);
 			float hitDistance;
-			if (!p.Raycast(t, out hitDistance))
+			if (!plane.Raycast(ray, out hitDistance))
 			{
 				// When the ray misses the dial plane, this returns 0, not NaN, so the NaN checks
 				// above never trigger.
 				return 0;
 			}
 
-			var a = worldMatrix.MultiplyPoint(t.GetPoint(hitDistance));
-			return (Mathf.Atan2(a.y, a.x) * Mathf.Rad2Deg);
+			var localPoint = worldMatrix.MultiplyPoint(ray.GetPoint(hitDistance));
+			return (Mathf.Atan2(localPoint.y, localPoint.x) * Mathf.Rad2Deg);
 		}
 
 		private void Update()
