@@ -94,16 +94,16 @@ namespace BookPlayer
 		/// </summary>
 		public void UpdateVisibility()
 		{
-			bool v = visible;
-			float o = opacity;
-			for (var p = parent; p != null; p = p.parent)
+			bool visibleInHierarchy = visible;
+			float opacityInHierarchy = opacity;
+			for (var ancestor = parent; ancestor != null; ancestor = ancestor.parent)
 			{
-				v &= p.visible;
-				o *= p.opacity;
+				visibleInHierarchy &= ancestor.visible;
+				opacityInHierarchy *= ancestor.opacity;
 			}
 			if (meshComponent != null)
 			{
-				meshComponent.UpdateVisibility(v, o);
+				meshComponent.UpdateVisibility(visibleInHierarchy, opacityInHierarchy);
 			}
 			foreach (var child in children)
 			{
