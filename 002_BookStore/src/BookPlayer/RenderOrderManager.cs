@@ -91,12 +91,12 @@ namespace BookPlayer
 			}
 		}
 
-		public void UpdatePosition(IRenderOrder c) 
+		public void UpdatePosition(IRenderOrder component) 
 		{
-			var vRenderOrder = c.VirtualRenderOrder;
-			if (vRenderOrder != c.SortingOrder)
+			var vRenderOrder = component.VirtualRenderOrder;
+			if (vRenderOrder != component.SortingOrder)
 			{
-				c.SortingOrder = vRenderOrder;
+				component.SortingOrder = vRenderOrder;
 				this.updateRequired = true;
 			}
 		}
@@ -110,9 +110,9 @@ namespace BookPlayer
 
 			if (node.children != null)
 			{
-				foreach (var n in node.children)
+				foreach (var child in node.children)
 				{
-					UpdateHierarchy(n);
+					UpdateHierarchy(child);
 				}
 			}
 		}
