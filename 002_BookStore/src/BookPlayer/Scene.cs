@@ -110,10 +110,10 @@ namespace BookPlayer
 		/// </summary>
 		internal void CreateActions()
 		{
-			foreach (Hashtable a in data.Get("actions", new ArrayList()))
+			foreach (Hashtable actionData in data.Get("actions", new ArrayList()))
 			{
-				var action = (BaseAction)Activator.CreateInstance(System.Type.GetType("BookPlayer.Actions." + a.Get<string>("type") + "Action", true));
-				action.data = a;
+				var action = (BaseAction)Activator.CreateInstance(System.Type.GetType("BookPlayer.Actions." + actionData.Get<string>("type") + "Action", true));
+				action.data = actionData;
 				action.player = player;
 				action.project = project;
 				action.scene = this;
@@ -140,15 +140,15 @@ namespace BookPlayer
 				{
 					Tween.Unpause("scene-" + id);
 				}
-				foreach (var a in allSceneActions.ToArray())
+				foreach (var action in allSceneActions.ToArray())
 				{
 					if (value)
 					{
-						a.Pause();
+						action.Pause();
 					}
 					else
 					{
-						a.Unpause();
+						action.Unpause();
 					}
 				}
 			}
@@ -165,9 +165,9 @@ namespace BookPlayer
 				node.PreparePlaying();
 				node.UpdateVisibility();
 			}
-			foreach (var a in allSceneActions)
+			foreach (var action in allSceneActions)
 			{
-				a.ResetAction();
+				action.ResetAction();
 			}
 		}
 
@@ -182,11 +182,11 @@ namespace BookPlayer
 		/// </summary>
 		internal void OnSceneChange(Scene target)
 		{
-			foreach (var a in allSceneActions.ToArray())
+			foreach (var action in allSceneActions.ToArray())
 			{
-				if (a is SceneAction)
+				if (action is SceneAction)
 				{
-					((SceneAction)a).OnSceneChange(target);
+					((SceneAction)action).OnSceneChange(target);
 				}
 			}
 		}
@@ -194,9 +194,9 @@ namespace BookPlayer
 		public void StopPlaying()
 		{
 			playing = false;
-			foreach (var a in allSceneActions.ToArray())
+			foreach (var action in allSceneActions.ToArray())
 			{
-				a.StopPlaying();
+				action.StopPlaying();
 			}
 			Tween.Stop("scene-" + id);
 			paused = false;
