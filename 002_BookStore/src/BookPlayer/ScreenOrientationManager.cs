@@ -33,18 +33,18 @@ namespace BookPlayer
 			{
 				if (orientation != value)
 				{
-					var o = Input.deviceOrientation;
+					var deviceOrientation = Input.deviceOrientation;
 					// A device lying flat reports no side, so the current landscape screen side is
 					// used instead.
-					if (o == DeviceOrientation.FaceUp || o == DeviceOrientation.FaceDown)
+					if (deviceOrientation == DeviceOrientation.FaceUp || deviceOrientation == DeviceOrientation.FaceDown)
 					{
 						if (UnityEngine.Screen.orientation == UnityEngine.ScreenOrientation.LandscapeLeft)
 						{
-							o = DeviceOrientation.LandscapeLeft;
+							deviceOrientation = DeviceOrientation.LandscapeLeft;
 						}
 						else if (UnityEngine.Screen.orientation == UnityEngine.ScreenOrientation.LandscapeRight)
 						{
-							o = DeviceOrientation.LandscapeRight;
+							deviceOrientation = DeviceOrientation.LandscapeRight;
 						}
 					}
 
@@ -56,11 +56,11 @@ namespace BookPlayer
 						Screen.autorotateToLandscapeLeft = false;
 						Screen.autorotateToLandscapeRight = false;
 
-						if (o == DeviceOrientation.PortraitUpsideDown)
+						if (deviceOrientation == DeviceOrientation.PortraitUpsideDown)
 						{
 							Screen.orientation = screenOrientation = UnityEngine.ScreenOrientation.PortraitUpsideDown;
 						}
-						else if (o == DeviceOrientation.Portrait)
+						else if (deviceOrientation == DeviceOrientation.Portrait)
 						{
 							Screen.orientation = screenOrientation = UnityEngine.ScreenOrientation.Portrait;
 						}
@@ -81,11 +81,11 @@ namespace BookPlayer
 						Screen.autorotateToPortrait = false;
 						Screen.autorotateToPortraitUpsideDown = false;
 
-						if (o == DeviceOrientation.LandscapeLeft)
+						if (deviceOrientation == DeviceOrientation.LandscapeLeft)
 						{
 							Screen.orientation = screenOrientation = UnityEngine.ScreenOrientation.LandscapeLeft;
 						}
-						else if (o == DeviceOrientation.LandscapeRight)
+						else if (deviceOrientation == DeviceOrientation.LandscapeRight)
 						{
 							Screen.orientation = screenOrientation = UnityEngine.ScreenOrientation.LandscapeRight;
 						}
