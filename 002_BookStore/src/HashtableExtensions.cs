@@ -113,11 +113,11 @@ public static class HashtableExtensions
 		}
 		if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Vector4))
 		{
-			var f = Floats(value);
-			if (f == null) return null;
-			if (type == typeof(Vector2)) return new Vector2(f[0], f[1]);
-			if (type == typeof(Vector3)) return new Vector3(f[0], f[1], f[2]);
-			return new Vector4(f[0], f[1], f[2], f[3]);
+			var floats = Floats(value);
+			if (floats == null) return null;
+			if (type == typeof(Vector2)) return new Vector2(floats[0], floats[1]);
+			if (type == typeof(Vector3)) return new Vector3(floats[0], floats[1], floats[2]);
+			return new Vector4(floats[0], floats[1], floats[2], floats[3]);
 		}
 		if (type == typeof(Color32) || type == typeof(Color))
 		{
@@ -161,14 +161,14 @@ public static class HashtableExtensions
 		if (value is Vector4) { var v = (Vector4)value; return new[] { v.x, v.y, v.z, v.w }; }
 		var list = value as IList;
 		if (list == null) return null;
-		var f = new float[Math.Max(4, list.Count)];
+		var floats = new float[Math.Max(4, list.Count)];
 		for (int i = 0; i < list.Count; i++)
 		{
 			var item = Convert(list[i], typeof(float));
 			if (item == null) return null;
-			f[i] = (float)item;
+			floats[i] = (float)item;
 		}
-		return f;
+		return floats;
 	}
 
 	/// <summary>
@@ -190,14 +190,14 @@ public static class HashtableExtensions
 		if (s != null) return HexColor32(s);
 		var list = value as IList;
 		if (list == null || list.Count < 3) return null;
-		var b = new byte[] { 0, 0, 0, 255 };
+		var rgba = new byte[] { 0, 0, 0, 255 };
 		for (int i = 0; i < list.Count && i < 4; i++)
 		{
 			var item = Convert(list[i], typeof(byte));
 			if (item == null) return null;
-			b[i] = (byte)item;
+			rgba[i] = (byte)item;
 		}
-		return new Color32(b[0], b[1], b[2], b[3]);
+		return new Color32(rgba[0], rgba[1], rgba[2], rgba[3]);
 	}
 }
 
