@@ -79,12 +79,12 @@ namespace BookPlayer.Components
 			{
 				var z = GetZ(transform);
 
-				var ho = hierarchyIndexOverride == -1 ? hierarchyIndex : hierarchyIndexOverride;
+				var index = hierarchyIndexOverride == -1 ? hierarchyIndex : hierarchyIndexOverride;
 				// The integer part comes from render order plus shift, minus depth mapped to 0..1.
 				// The hierarchy index goes into the low six digits. Example: order 2, shift 0,
 				// total z 0 gives (3 - 0.5) * 1000000 = 2500000, plus the index. Z is clamped to
 				// -50..50, and an index of 1000000 or more runs into the next order.
-				return (int)((1 + shiftSortingOrder + renderOrder - Mathf.Clamp01(z / 100 + 0.5f)) * 1000000) + ho;
+				return (int)((1 + shiftSortingOrder + renderOrder - Mathf.Clamp01(z / 100 + 0.5f)) * 1000000) + index;
 			}
 		}
 
@@ -143,10 +143,10 @@ namespace BookPlayer.Components
 			{
 				// Vertex alpha is the product of node opacity and default opacity, truncated to a
 				// byte. The mesh colours are rewritten only when that byte changes.
-				var o = (byte)(opacity * defaultOpacity * 255);
-				if (o != color.a)
+				var alpha = (byte)(opacity * defaultOpacity * 255);
+				if (alpha != color.a)
 				{
-					color.a = o;
+					color.a = alpha;
 					mesh.colors32 = GetColorsArray(mesh.vertexCount, color);
 				}
 			}
@@ -334,19 +334,19 @@ namespace BookPlayer.Components
 				colliderMesh.subMeshCount = mesh.subMeshCount;
 				for (int i = 0; i < mesh.subMeshCount; i++)
 				{
-					var mm = mesh.GetIndices(i);
-					var l = mm.Length;
-					System.Array.Resize(ref mm, mm.Length * 2);
-					for (int j = 0; j < l; j += 3)
+					var indices = mesh.GetIndices(i);
+					var length = indices.Length;
+					System.Array.Resize(ref indices, indices.Length * 2);
+					for (int j = 0; j < length; j += 3)
 					{
 						// Each triangle is added again with its first two indices swapped, so the
 						// collider mesh has both windings. A ray then hits the element from either
 						// side. Example: triangle 0,1,2 also becomes 1,0,2.
-						mm[j + l + 1] = mm[j];
-						mm[j + l] = mm[j + 1];
-						mm[j + l + 2] = mm[j + 2];
+						indices[j + length + 1] = indices[j];
+						indices[j + length] = indices[j + 1];
+						indices[j + length + 2] = indices[j + 2];
 					}
-					colliderMesh.SetTriangles(mm, i);
+					colliderMesh.SetTriangles(indices, i);
 				}
 				colliderMesh.RecalculateBounds();
 			}
@@ -359,9 +359,9 @@ namespace BookPlayer.Components
 				name += "Popup";
 			else if (data.ContainsKey("augmented_paint"))
 			{
-				var act = data.Get<Hashtable>("augmented_paint");
+				var augmentedPaint = data.Get<Hashtable>("augmented_paint");
 				name += "ARPaint";
-				if (!act.Get<bool>("autofill", false))
+				if (!augmentedPaint.Get<bool>("autofill", false))
 				{
 					name += "NoFix";
 				}
@@ -372,8 +372,8 @@ namespace BookPlayer.Components
 		protected virtual void CreateMesh()
 		{
 			Vector3[] vertices;
-			Vector2[] vector2s = null;
-			Vector2[] vector2s2 = null;
+			Vector2[] uv0 = null;
+			Vector2[] uv1 = null;
 			int[][] indices;
 			// A width without vertex data means a plain quad centred on the pivot, with UVs
 			// covering the whole texture.
@@ -394,7 +394,7 @@ namespace BookPlayer.Components
 					new int[] { 0, 1, 2, 0, 2, 3 },
 				};
 
-				vector2s = new Vector2[] {
+				uv0 = new Vector2[] {
 					new Vector2(0, 0),
 					new Vector2(1, 0),
 					new Vector2(1, 1),
@@ -450,13 +450,13 @@ namespace BookPlayer.Components
 				}
 
 				vertices = data.Get<Vector3[]>("vertices");
-				var arrayList = data.Get<ArrayList>("indices");
-				indices = new int[arrayList.Count][];
-				for (int i = 0; i < indices.Length; i++) indices[i] = (int[])arrayList[i];
-				vector2s = data.Get<Vector2[]>("uv0");
-				vector2s2 = data.Get<Vector2[]>("uv1");
+				var indicesArrays = data.Get<ArrayList>("indices");
+				indices = new int[indicesArrays.Count][];
+				for (int i = 0; i < indices.Length; i++) indices[i] = (int[])indicesArrays[i];
+				uv0 = data.Get<Vector2[]>("uv0");
+				uv1 = data.Get<Vector2[]>("uv1");
 				var augmentedPaintInfo = data.Get<Hashtable>("augmented_paint", null);
-				if (augmentedPaintInfo != null && vector2s2 != null)
+				if (augmentedPaintInfo != null && uv1 != null)
 				{
 					var scale = augmentedPaintInfo.Get<Vector2>("scale");
 					var angle = augmentedPaintInfo.GetFloat("angle", 0) * Mathf.Deg2Rad;
@@ -465,9 +465,9 @@ namespace BookPlayer.Components
 					var fullSize = node.scene.data.Get<Vector2>("augmented_paint_size");
 					var cosA = Mathf.Cos(angle);
 					var sinA = Mathf.Sin(angle);
-					for (int i = 0; i < vector2s2.Length; i++)
+					for (int i = 0; i < uv1.Length; i++)
 					{
-						var v = vector2s2[i];
+						var v = uv1[i];
 						// The second UV set is scaled to the pixel size of the colour region,
 						// flipped in y, rotated by angle, and scaled. It is then offset by
 						// position and normalised against the scene's full painting size, with v
@@ -477,15 +477,15 @@ namespace BookPlayer.Components
 						var y = (1 - v.y) * (size.y - 1);
 						var rx = (cosA * x - sinA * y) * scale.x;
 						var ry = (cosA * y + sinA * x) * scale.y;
-						vector2s2[i] = new Vector2((rx + pos.x) / fullSize.x, 1 - (ry + pos.y) / fullSize.y);
+						uv1[i] = new Vector2((rx + pos.x) / fullSize.x, 1 - (ry + pos.y) / fullSize.y);
 					}
 				}
 			}
 
 			mesh = new Mesh();
 			mesh.vertices = vertices;
-			mesh.uv = vector2s;
-			mesh.uv2 = vector2s2;
+			mesh.uv = uv0;
+			mesh.uv2 = uv1;
 			mesh.colors32 = GetColorsArray(vertices.Length, color);
 			mesh.subMeshCount = indices.Length;
 			for (int i = 0; i < indices.Length; i++)
@@ -563,17 +563,17 @@ namespace BookPlayer.Components
 				}
 				for (int i = 0; i < swfVertices.Length; i++)
 				{
-					var vv = swfOriginalVertices[i];
-					vv.x += 2 * pivotX;
-					var x = vv.x * scaleX - vv.y * rotate1;
-					var y = vv.x * rotate0 - vv.y * scaleY;
+					var vertex = swfOriginalVertices[i];
+					vertex.x += 2 * pivotX;
+					var x = vertex.x * scaleX - vertex.y * rotate1;
+					var y = vertex.x * rotate0 - vertex.y * scaleY;
 					swfVertices[i] = new Vector3(x, -y);
 				}
 				mesh.vertices = swfVertices;
 				// The tint multiplies the element's own colour channel by channel. Example: 200 *
 				// 128 / 255 = 100.
-				var cc = new Color32((byte)(this.color.r * color.r / 255), (byte)(this.color.g * color.g / 255), (byte)(this.color.b * color.b / 255), (byte)(this.color.a * color.a / 255));
-				mesh.colors32 = GetColorsArray(mesh.vertices.Length, cc);
+				var tintedColor = new Color32((byte)(this.color.r * color.r / 255), (byte)(this.color.g * color.g / 255), (byte)(this.color.b * color.b / 255), (byte)(this.color.a * color.a / 255));
+				mesh.colors32 = GetColorsArray(mesh.vertices.Length, tintedColor);
 				mesh.RecalculateBounds();
 				// The collider mesh is updated only while active, which keeps touch areas in step
 				// with the animation.
