@@ -148,12 +148,12 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		size = data.Get<Vector2>("size");
 		// Padding order is x top, y right, z bottom, w left, scaled by 14.
 		padding = data.Get<Vector4>("padding", new Vector4(0f, 0f, 0f, 0f)) * 14f;
-		var _content = data["content"];
-		if (_content is string) {
-			text = (string)_content;
+		var content = data["content"];
+		if (content is string) {
+			text = (string)content;
 		}
-		else if (_content is Hashtable) {
-			Hashtable dict = (Hashtable)_content;
+		else if (content is Hashtable) {
+			Hashtable dict = (Hashtable)content;
 			// Uses the player's locale when present, otherwise falls back to the "default" entry.
 			if (dict.ContainsKey(node.player.locale)) text = dict.Get<string>(node.player.locale);
 			else text = dict.Get<string>("default");
@@ -278,7 +278,7 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		settings.horizontalOverflow = HorizontalWrapMode.Wrap;
 		settings.verticalOverflow = VerticalWrapMode.Overflow;
 		cachedTextGenerator.Populate(text, settings);
-		IList<UIVertex> verbs = cachedTextGenerator.verts;
+		IList<UIVertex> verts = cachedTextGenerator.verts;
 		UnityEngine.UI.VertexHelper helper = new UnityEngine.UI.VertexHelper();
 		float minY = int.MaxValue;
 		float maxY = int.MinValue;
@@ -286,9 +286,9 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		// Generator vertices come in fours; j = i & 3 fills one quad slot, and a quad is added
 		// once the fourth slot is written. The loop stops four short of the vertex count, so the
 		// generator's last four vertices are never added.
-		for (int i = 0; i < verbs.Count - 4; i++) {
+		for (int i = 0; i < verts.Count - 4; i++) {
 			int j = i & 3;
-			m_TempVerts[j] = verbs[i];
+			m_TempVerts[j] = verts[i];
 			// Positions are divided by the same scaleFactor used to build the text, so the glyph
 			// size in local units stays the same when zoom changes. Only the rasterized pixel size
 			// changes.
@@ -578,8 +578,8 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		// scrolls as 1.2.
 		if (value < 0f) value /= 3f;
 		else if (value > 1f) value = (value - 1f) / 3f + 1f;
-		float _value = (maxValue - minValue) * value + minValue;
-		SetScrollPosition(_value);
+		float scrollOffset = (maxValue - minValue) * value + minValue;
+		SetScrollPosition(scrollOffset);
 		if (scrollButton != null) scrollButton.SetProgress(value);
 		if (expandedScrollButton != null) expandedScrollButton.SetProgress(value);
 	}
@@ -595,8 +595,8 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 
 	public void OnDrag(PointerEventData eventData) {
 		if (!scrolling || node.scene.sceneCamera == null || !isActive) return;
-		Vector3 worldPoint = transform.parent.InverseTransformPoint(node.scene.sceneCamera.renderCamera.ScreenToWorldPoint(eventData.position));
-		Vector3 deltaPosition = worldPoint - pressPosition;
+		Vector3 localPoint = transform.parent.InverseTransformPoint(node.scene.sceneCamera.renderCamera.ScreenToWorldPoint(eventData.position));
+		Vector3 deltaPosition = localPoint - pressPosition;
 		float angle = -transform.eulerAngles.z * Mathf.Deg2Rad;
 		// The drag is projected onto the panel's own up axis using its z rotation, so a rotated
 		// panel scrolls along its text direction.
