@@ -292,7 +292,7 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 			// Positions are divided by the same scaleFactor used to build the text, so the glyph
 			// size in local units stays the same when zoom changes. Only the rasterized pixel size
 			// changes.
-			Vector3 position = (m_TempVerts[j].position / scaleFactor + (Vector3)delta) * 0.041f;
+			Vector3 position = (m_TempVerts[j].position / scaleFactor + delta) * 0.041f;
 			m_TempVerts[j].position = position;
 			// The tracked bounds get a 0.001 margin on each side. They feed the scroll range
 			// computed near the end of this method.
@@ -302,7 +302,7 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		}
 		int vertexOffset = helper.currentVertCount;
 		List<int> indices = new List<int>();
-		Color32 backColor = (Color32)backgroundColor;
+		Color32 backColor = backgroundColor;
 		backColor.a = color.a;
 		Vector2 backExtents = IsExpanded ? expandSize : size;
 		backExtents.x += 41f + 30f;
@@ -420,7 +420,7 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		mesh.SetTriangles(indices, 0);
 		mesh.SetTriangles(oldTris, 1);
 		if (IsExpanded) {
-			Vector3 offset = (Vector3)((expandPosition + expandSize / 2f) * 0.041f);
+			Vector3 offset = (expandPosition + expandSize / 2f) * 0.041f;
 			offset.y = -offset.y;
 			Vector3[] vertices = mesh.vertices;
 			for (int i = 0; i < vertices.Length; i++)
