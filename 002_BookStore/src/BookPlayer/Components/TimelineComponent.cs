@@ -209,7 +209,7 @@ namespace BookPlayer.Components
             /// Eases progress through the segment that starts at this key, from this key toward the
             /// next one.
             /// </summary>
-            public System.Func<float, float> easyCallback;
+            public System.Func<float, float> easeCallback;
             public float time;
             public float value;
         }
@@ -350,7 +350,7 @@ namespace BookPlayer.Components
 
                                 timelineItems[i] = new TimelineItem
                                 {
-                                    easyCallback = GetEasyFunction((string)time_value[0]),
+                                    easeCallback = GetEaseFunction((string)time_value[0]),
                                     time = time,
                                     value = value
                                 };
@@ -570,7 +570,7 @@ namespace BookPlayer.Components
                     else
                     {
                         //compute easing
-                        float f = start.easyCallback((time - start.time) / (end.time - start.time));
+                        float f = start.easeCallback((time - start.time) / (end.time - start.time));
                         timeline.updateCallback(timeline, Mathf.Lerp(start.value, end.value, f));
                     }
 
@@ -653,7 +653,7 @@ namespace BookPlayer.Components
         }
 
         //Timeline easing
-        System.Func<float, float> GetEasyFunction(string name)
+        System.Func<float, float> GetEaseFunction(string name)
         {
             switch (name)
             {
@@ -662,7 +662,7 @@ namespace BookPlayer.Components
                 // This ease always returns 0, so the value holds at the segment's start until the
                 // next key is reached.
                 case "None":
-                    return easyNone;
+                    return easeNone;
                 case "Power1.easeIn":
                     return Tween.Ease.easeInQuad;
                 case "Power1.easeOut":
@@ -728,7 +728,7 @@ namespace BookPlayer.Components
             return Tween.Ease.linear;
         }
 
-        float easyNone(float f)
+        float easeNone(float f)
         {
             return 0;
         }
