@@ -310,16 +310,16 @@ namespace BookPlayer.Components
                 if (timelineData != null)
                 {
                     var timelines = new List<Timeline>();
-                    foreach (DictionaryEntry node in timelineData)
+                    foreach (DictionaryEntry targetEntry in timelineData)
                     {
                         // Only integer keys name target node references. Any other entries in the
                         // table are skipped.
-                        if (!(node.Key is int))
+                        if (!(targetEntry.Key is int))
                         {
                             continue;
                         }
 
-                        foreach (DictionaryEntry timeline in (Hashtable)node.Value)
+                        foreach (DictionaryEntry timeline in (Hashtable)targetEntry.Value)
                         {
                             ArrayList values = (ArrayList)timeline.Value;
 
@@ -369,7 +369,7 @@ namespace BookPlayer.Components
                             {
                                 timelines.Add(new Timeline
                                 {
-                                    targetId = (int)node.Key,
+                                    targetId = (int)targetEntry.Key,
                                     timeline = (TimelineItem[])timelineItems,
                                     key = (string)timeline.Key,
                                     updateCallback = GetUpdateCallback((string)timeline.Key)
