@@ -370,7 +370,7 @@ namespace BookPlayer.Components
                                 timelines.Add(new Timeline
                                 {
                                     targetId = (int)targetEntry.Key,
-                                    timeline = (TimelineItem[])timelineItems,
+                                    timeline = timelineItems,
                                     key = (string)timeline.Key,
                                     updateCallback = GetUpdateCallback((string)timeline.Key)
                                 });
