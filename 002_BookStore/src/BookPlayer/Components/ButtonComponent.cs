@@ -465,14 +465,14 @@ namespace BookPlayer.Components
 		{
 			if(tags != null && Array.IndexOf(tags, tag) >= 0)
 			{
-				var active = true;
+				var allTagsOn = true;
 
-				for (var i = 0; i < tags.Length && active; i++) 
+				for (var i = 0; i < tags.Length && allTagsOn; i++) 
 				{
-					active = active && node.player.audioManager.Get(tags[i]);
+					allTagsOn = allTagsOn && node.player.audioManager.Get(tags[i]);
 				}
 				
-				Active = !active;
+				Active = !allTagsOn;
 			}
 		}
 
