@@ -216,16 +216,14 @@ namespace BookPlayer.Actions
                     {
                         // Angle fixing is turned off so rotations beyond 180 degrees keep their
                         // full turn instead of taking the shortest path.
-                        TweenRotate t = TweenRotate.Rotate(n, 1, 0).DisableAngleFixing;
-                        return t;
+                        return TweenRotate.Rotate(n, 1, 0).DisableAngleFixing;
                     };
                     break;
 
                 case "scale":
                     createTween = (Node n) =>
                     {
-                        Tween.TweenVector3 t = Tween.Scale(n, 1, 0);
-                        return t;
+                        return Tween.Scale(n, 1, 0);
                     };
                     break;
 
