@@ -230,7 +230,7 @@ namespace BookPlayer.Actions
                 case "position":
                     createTween = (Node n) =>
                     {
-                        Tween.TweenVector3 t = ((Tween.TweenVector3)Tween.Move(n, time, 0)).SetLocal(isLocal);
+                        Tween.TweenVector3 t = Tween.Move(n, time, 0).SetLocal(isLocal);
 
                         if (n.meshComponent != null)
                         {
