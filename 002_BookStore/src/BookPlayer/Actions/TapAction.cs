@@ -197,10 +197,10 @@ namespace BookPlayer.Actions
 					// The audio GameObject is tracked in tempGameObjects, so StopPlaying destroys
 					// it; a later tap then calls methods on the destroyed source, since the field
 					// is not cleared.
-					var aGo = new GameObject("audio");
-					tempGameObjects.Add(aGo);
-					aGo.transform.SetParent(scene.transform);
-					audioSource = aGo.AddComponent<AudioSource>();
+					var audioGo = new GameObject("audio");
+					tempGameObjects.Add(audioGo);
+					audioGo.transform.SetParent(scene.transform);
+					audioSource = audioGo.AddComponent<AudioSource>();
 					audioSource.clip = audioClip;
 					audioSource.mute = false;
 					audioSource.volume = player.audioManager.SoundFXVolume * data.Get("volume", 1f);
@@ -256,19 +256,19 @@ namespace BookPlayer.Actions
 					// Outline offset is stroke_size / 25, e.g. 5 gives 0.2 units.
 					float strokeDist = strokeSize / 25;
 
-					float div = 2 * Mathf.PI / strokeMeshes.Length;
+					float angleStep = 2 * Mathf.PI / strokeMeshes.Length;
 					for(int i = 0; i < 8; i++)
 					{
 						// Each copy clones the previous one, which already holds its earlier
 						// outline children, so later copies nest more clones.
-						var o = GameObject.Instantiate(i == 0 ? go : strokeMeshes[i - 1].gameObject);
-						o.name = "Outline";
-						o.transform.SetParent(go.transform);
+						var outline = GameObject.Instantiate(i == 0 ? go : strokeMeshes[i - 1].gameObject);
+						outline.name = "Outline";
+						outline.transform.SetParent(go.transform);
 						// The eight copies sit evenly around a circle, 45 degrees apart.
-						o.transform.localPosition = new Vector3(Mathf.Cos(i * div), Mathf.Sin(i * div)) * strokeDist;
-						strokeMeshes[i] = o.GetComponent<TextMesh>();
+						outline.transform.localPosition = new Vector3(Mathf.Cos(i * angleStep), Mathf.Sin(i * angleStep)) * strokeDist;
+						strokeMeshes[i] = outline.GetComponent<TextMesh>();
 						strokeMeshes[i].color = strokeColor;
-						mr = o.GetComponent<MeshRenderer>();
+						mr = outline.GetComponent<MeshRenderer>();
 						mr.sortingOrder = 32766;
 					}
 				}
