@@ -76,9 +76,9 @@ namespace BookPlayer.Actions
 				// If f is greater than t, the value runs from 1 to 0, so frames play backwards.
 				float start = f < t ? 0 : 1;
 				tween = Tween.Value(duration / speed, 0f).From(start).To(1f - start)
-					.OnUpdate(delegate(float arg0) {
+					.OnUpdate(delegate(float progress) {
 						// Clamped because the value 1 would map one frame past max.
-						var frameIndex = Mathf.Clamp(Mathf.FloorToInt((max - min + 1) * arg0 + min), min, max);
+						var frameIndex = Mathf.Clamp(Mathf.FloorToInt((max - min + 1) * progress + min), min, max);
 						timeline.SetFrame(frameIndex);
 					})
 					.SetPingPong(pingPong)
@@ -102,7 +102,7 @@ namespace BookPlayer.Actions
 				var toTime = Mathf.Clamp(t, 0, timeline.TotalTime);
 				timeline.SetTime(fromTime);
 				tween = Tween.Value((toTime - fromTime) / speed, 0f).From(fromTime).To(toTime)
-					.OnUpdate(arg0 => timeline.SetTime(arg0))
+					.OnUpdate(seconds => timeline.SetTime(seconds))
 					.SetPingPong(pingPong)
 					.SetLoop(loop)
 					.OnComplete(Complete)
