@@ -115,15 +115,15 @@ namespace BookPlayer.Components
 	        Vector3 delta = pos - pressPosition;
 	        // Dragging down (negative y) increases progress; a drag of one full panel height
 	        // sweeps the whole 0..1 range.
-	        float d = -delta.y / scrollPanel.height;
+	        float progressDelta = -delta.y / scrollPanel.height;
 	        if (parentScroll != null)
 	        {
-	            parentScroll.SetProgress(Mathf.Clamp01(pressProgress + d));
+	            parentScroll.SetProgress(Mathf.Clamp01(pressProgress + progressDelta));
 	        }
 	        else if (textComponent != null)
             {
 	            // Drags from the handle are clamped to 0..1, so the handle never overscrolls.
-	            textComponent.SetProgress(Mathf.Clamp01(pressProgress + d), false);
+	            textComponent.SetProgress(Mathf.Clamp01(pressProgress + progressDelta), false);
 	        }
 	    }
 	    

@@ -215,13 +215,13 @@ namespace BookPlayer.Components
 	        {
 	            // Dragging the full scroll range moves progress by 1; upward drags increase it and
 	            // are not clamped, which allows bounce.
-	            float d = delta.y / (maxValue-minValue);
-	            SetProgress(pressProgress + d);
+	            float progressDelta = delta.y / (maxValue-minValue);
+	            SetProgress(pressProgress + progressDelta);
 	        }
 	        else if (type == Type.ScrollButton && parentScroll != null)
 	        {
-	            float d = -delta.y / scrollPanel.height;
-	            parentScroll.SetProgress(Mathf.Clamp01(pressProgress + d));
+	            float progressDelta = -delta.y / scrollPanel.height;
+	            parentScroll.SetProgress(Mathf.Clamp01(pressProgress + progressDelta));
 	        }
 	    }
 	    
