@@ -596,15 +596,15 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 	public void OnDrag(PointerEventData eventData) {
 		if (!scrolling || node.scene.sceneCamera == null || !isActive) return;
 		Vector3 localPoint = transform.parent.InverseTransformPoint(node.scene.sceneCamera.renderCamera.ScreenToWorldPoint(eventData.position));
-		Vector3 deltaPosition = localPoint - pressPosition;
+		Vector3 dragDelta = localPoint - pressPosition;
 		float angle = -transform.eulerAngles.z * Mathf.Deg2Rad;
 		// The drag is projected onto the panel's own up axis using its z rotation, so a rotated
 		// panel scrolls along its text direction.
-		float deltaProgress = deltaPosition.x * Mathf.Sin(angle) + deltaPosition.y * Mathf.Cos(angle);
+		float dragDistance = dragDelta.x * Mathf.Sin(angle) + dragDelta.y * Mathf.Cos(angle);
 		// Drag distance is turned into progress by dividing by the scroll range. OnBeginDrag
 		// refuses to start when the range is zero, so this never divides by zero.
-		float value  = deltaProgress / (maxValue - minValue);
-		SetProgress(pressProgress + value);
+		float progressDelta  = dragDistance / (maxValue - minValue);
+		SetProgress(pressProgress + progressDelta);
 	}
 
 	public void OnEndDrag(PointerEventData eventData) {
