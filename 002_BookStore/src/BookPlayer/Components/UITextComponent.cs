@@ -516,24 +516,24 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		);
 	}
 
-	private void SetScrollPosition(float f) {
+	private void SetScrollPosition(float offset) {
 		float minX = int.MaxValue;
 		float minY = int.MaxValue;
 		float maxX = int.MinValue;
 		float maxY = int.MinValue;
-		Vector3 vector;
+		Vector3 vertex;
 		Vector3[] vertices = mesh.vertices;
 		// The last 36 vertices are the nine background quads appended after the text. Only text
 		// vertices are moved by scrolling, so the background stays fixed. This relies on
 		// initialVertices having been captured from a mesh with the same layout.
 		for (int i = 0; i < vertices.Length - 36; i++) {
-			vector = initialVertices[i];
-			vector.y += f;
-			vertices[i] = vector;
-			if (minX > vector.x) minX = vector.x;
-			if (minY > vector.y) minY = vector.y;
-			if (maxX < vector.x) maxX = vector.x;
-			if (maxY < vector.y) maxY = vector.y;
+			vertex = initialVertices[i];
+			vertex.y += offset;
+			vertices[i] = vertex;
+			if (minX > vertex.x) minX = vertex.x;
+			if (minY > vertex.y) minY = vertex.y;
+			if (maxX < vertex.x) maxX = vertex.x;
+			if (maxY < vertex.y) maxY = vertex.y;
 		}
 		mesh.vertices = vertices;
 		mesh.RecalculateBounds();
