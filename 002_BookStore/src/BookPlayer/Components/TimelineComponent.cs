@@ -287,16 +287,16 @@ namespace BookPlayer.Components
             string swf = data.Get<string>("swf", null);
             if (swf != null)
             {
-                node.player.assetsManager.Register<Hashtable>(node.scene, swf, (swfData) => {
+                node.player.assetsManager.Register<Hashtable>(node.scene, swf, (swfTable) => {
                     // A failed load leaves the component with no frame data, so IsSWF and HasData
                     // report false for this source.
-                    if(swfData == null)
+                    if(swfTable == null)
                     {
                         this.swfData = null;
                         return ;
                     }
 
-                    this.swfData    = new SwfData(swfData);
+                    this.swfData    = new SwfData(swfTable);
                     // If frameRate is 0, this division gives infinity, or NaN when framesCount is
                     // also 0.
                     TotalTime       = (float)this.swfData.framesCount / this.swfData.frameRate;
