@@ -209,7 +209,7 @@ namespace BookPlayer.Components
             /// Eases progress through the segment that starts at this key, from this key toward the
             /// next one.
             /// </summary>
-            public System.Func<float, float> easyCallback;
+            public System.Func<float, float> easeCallback;
             public float time;
             public float value;
         }
@@ -287,16 +287,16 @@ namespace BookPlayer.Components
             string swf = data.Get<string>("swf", null);
             if (swf != null)
             {
-                node.player.assetsManager.Register<Hashtable>(node.scene, swf, (swfData) => {
+                node.player.assetsManager.Register<Hashtable>(node.scene, swf, (swfTable) => {
                     // A failed load leaves the component with no frame data, so IsSWF and HasData
                     // report false for this source.
-                    if(swfData == null)
+                    if(swfTable == null)
                     {
                         this.swfData = null;
                         return ;
                     }
 
-                    this.swfData    = new SwfData(swfData);
+                    this.swfData    = new SwfData(swfTable);
                     // If frameRate is 0, this division gives infinity, or NaN when framesCount is
                     // also 0.
                     TotalTime       = (float)this.swfData.framesCount / this.swfData.frameRate;
@@ -310,16 +310,16 @@ namespace BookPlayer.Components
                 if (timelineData != null)
                 {
                     var timelines = new List<Timeline>();
-                    foreach (DictionaryEntry node in timelineData)
+                    foreach (DictionaryEntry targetEntry in timelineData)
                     {
                         // Only integer keys name target node references. Any other entries in the
                         // table are skipped.
-                        if (!(node.Key is int))
+                        if (!(targetEntry.Key is int))
                         {
                             continue;
                         }
 
-                        foreach (DictionaryEntry timeline in (Hashtable)node.Value)
+                        foreach (DictionaryEntry timeline in (Hashtable)targetEntry.Value)
                         {
                             ArrayList values = (ArrayList)timeline.Value;
 
@@ -350,7 +350,7 @@ namespace BookPlayer.Components
 
                                 timelineItems[i] = new TimelineItem
                                 {
-                                    easyCallback = GetEasyFunction((string)time_value[0]),
+                                    easeCallback = GetEaseFunction((string)time_value[0]),
                                     time = time,
                                     value = value
                                 };
@@ -369,8 +369,8 @@ namespace BookPlayer.Components
                             {
                                 timelines.Add(new Timeline
                                 {
-                                    targetId = (int)node.Key,
-                                    timeline = (TimelineItem[])timelineItems,
+                                    targetId = (int)targetEntry.Key,
+                                    timeline = timelineItems,
                                     key = (string)timeline.Key,
                                     updateCallback = GetUpdateCallback((string)timeline.Key)
                                 });
@@ -570,7 +570,7 @@ namespace BookPlayer.Components
                     else
                     {
                         //compute easing
-                        float f = start.easyCallback((time - start.time) / (end.time - start.time));
+                        float f = start.easeCallback((time - start.time) / (end.time - start.time));
                         timeline.updateCallback(timeline, Mathf.Lerp(start.value, end.value, f));
                     }
 
@@ -653,7 +653,7 @@ namespace BookPlayer.Components
         }
 
         //Timeline easing
-        System.Func<float, float> GetEasyFunction(string name)
+        System.Func<float, float> GetEaseFunction(string name)
         {
             switch (name)
             {
@@ -662,7 +662,7 @@ namespace BookPlayer.Components
                 // This ease always returns 0, so the value holds at the segment's start until the
                 // next key is reached.
                 case "None":
-                    return easyNone;
+                    return easeNone;
                 case "Power1.easeIn":
                     return Tween.Ease.easeInQuad;
                 case "Power1.easeOut":
@@ -728,7 +728,7 @@ namespace BookPlayer.Components
             return Tween.Ease.linear;
         }
 
-        float easyNone(float f)
+        float easeNone(float f)
         {
             return 0;
         }

@@ -148,12 +148,12 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		size = data.Get<Vector2>("size");
 		// Padding order is x top, y right, z bottom, w left, scaled by 14.
 		padding = data.Get<Vector4>("padding", new Vector4(0f, 0f, 0f, 0f)) * 14f;
-		var _content = data["content"];
-		if (_content is string) {
-			text = (string)_content;
+		var content = data["content"];
+		if (content is string) {
+			text = (string)content;
 		}
-		else if (_content is Hashtable) {
-			Hashtable dict = (Hashtable)_content;
+		else if (content is Hashtable) {
+			Hashtable dict = (Hashtable)content;
 			// Uses the player's locale when present, otherwise falls back to the "default" entry.
 			if (dict.ContainsKey(node.player.locale)) text = dict.Get<string>(node.player.locale);
 			else text = dict.Get<string>("default");
@@ -278,7 +278,7 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		settings.horizontalOverflow = HorizontalWrapMode.Wrap;
 		settings.verticalOverflow = VerticalWrapMode.Overflow;
 		cachedTextGenerator.Populate(text, settings);
-		IList<UIVertex> verbs = cachedTextGenerator.verts;
+		IList<UIVertex> verts = cachedTextGenerator.verts;
 		UnityEngine.UI.VertexHelper helper = new UnityEngine.UI.VertexHelper();
 		float minY = int.MaxValue;
 		float maxY = int.MinValue;
@@ -286,13 +286,13 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		// Generator vertices come in fours; j = i & 3 fills one quad slot, and a quad is added
 		// once the fourth slot is written. The loop stops four short of the vertex count, so the
 		// generator's last four vertices are never added.
-		for (int i = 0; i < verbs.Count - 4; i++) {
+		for (int i = 0; i < verts.Count - 4; i++) {
 			int j = i & 3;
-			m_TempVerts[j] = verbs[i];
+			m_TempVerts[j] = verts[i];
 			// Positions are divided by the same scaleFactor used to build the text, so the glyph
 			// size in local units stays the same when zoom changes. Only the rasterized pixel size
 			// changes.
-			Vector3 position = (m_TempVerts[j].position / scaleFactor + (Vector3)delta) * 0.041f;
+			Vector3 position = (m_TempVerts[j].position / scaleFactor + delta) * 0.041f;
 			m_TempVerts[j].position = position;
 			// The tracked bounds get a 0.001 margin on each side. They feed the scroll range
 			// computed near the end of this method.
@@ -302,7 +302,7 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		}
 		int vertexOffset = helper.currentVertCount;
 		List<int> indices = new List<int>();
-		Color32 backColor = (Color32)backgroundColor;
+		Color32 backColor = backgroundColor;
 		backColor.a = color.a;
 		Vector2 backExtents = IsExpanded ? expandSize : size;
 		backExtents.x += 41f + 30f;
@@ -420,7 +420,7 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		mesh.SetTriangles(indices, 0);
 		mesh.SetTriangles(oldTris, 1);
 		if (IsExpanded) {
-			Vector3 offset = (Vector3)((expandPosition + expandSize / 2f) * 0.041f);
+			Vector3 offset = (expandPosition + expandSize / 2f) * 0.041f;
 			offset.y = -offset.y;
 			Vector3[] vertices = mesh.vertices;
 			for (int i = 0; i < vertices.Length; i++)
@@ -516,24 +516,24 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		);
 	}
 
-	private void SetScrollPosition(float f) {
+	private void SetScrollPosition(float offset) {
 		float minX = int.MaxValue;
 		float minY = int.MaxValue;
 		float maxX = int.MinValue;
 		float maxY = int.MinValue;
-		Vector3 vector;
+		Vector3 vertex;
 		Vector3[] vertices = mesh.vertices;
 		// The last 36 vertices are the nine background quads appended after the text. Only text
 		// vertices are moved by scrolling, so the background stays fixed. This relies on
 		// initialVertices having been captured from a mesh with the same layout.
 		for (int i = 0; i < vertices.Length - 36; i++) {
-			vector = initialVertices[i];
-			vector.y += f;
-			vertices[i] = vector;
-			if (minX > vector.x) minX = vector.x;
-			if (minY > vector.y) minY = vector.y;
-			if (maxX < vector.x) maxX = vector.x;
-			if (maxY < vector.y) maxY = vector.y;
+			vertex = initialVertices[i];
+			vertex.y += offset;
+			vertices[i] = vertex;
+			if (minX > vertex.x) minX = vertex.x;
+			if (minY > vertex.y) minY = vertex.y;
+			if (maxX < vertex.x) maxX = vertex.x;
+			if (maxY < vertex.y) maxY = vertex.y;
 		}
 		mesh.vertices = vertices;
 		mesh.RecalculateBounds();
@@ -578,8 +578,8 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 		// scrolls as 1.2.
 		if (value < 0f) value /= 3f;
 		else if (value > 1f) value = (value - 1f) / 3f + 1f;
-		float _value = (maxValue - minValue) * value + minValue;
-		SetScrollPosition(_value);
+		float scrollOffset = (maxValue - minValue) * value + minValue;
+		SetScrollPosition(scrollOffset);
 		if (scrollButton != null) scrollButton.SetProgress(value);
 		if (expandedScrollButton != null) expandedScrollButton.SetProgress(value);
 	}
@@ -595,16 +595,16 @@ public class UITextComponent : MeshComponent, ITextTrack, IBeginDragHandler, IEn
 
 	public void OnDrag(PointerEventData eventData) {
 		if (!scrolling || node.scene.sceneCamera == null || !isActive) return;
-		Vector3 worldPoint = transform.parent.InverseTransformPoint(node.scene.sceneCamera.renderCamera.ScreenToWorldPoint(eventData.position));
-		Vector3 deltaPosition = worldPoint - pressPosition;
+		Vector3 localPoint = transform.parent.InverseTransformPoint(node.scene.sceneCamera.renderCamera.ScreenToWorldPoint(eventData.position));
+		Vector3 dragDelta = localPoint - pressPosition;
 		float angle = -transform.eulerAngles.z * Mathf.Deg2Rad;
 		// The drag is projected onto the panel's own up axis using its z rotation, so a rotated
 		// panel scrolls along its text direction.
-		float deltaProgress = deltaPosition.x * Mathf.Sin(angle) + deltaPosition.y * Mathf.Cos(angle);
+		float dragDistance = dragDelta.x * Mathf.Sin(angle) + dragDelta.y * Mathf.Cos(angle);
 		// Drag distance is turned into progress by dividing by the scroll range. OnBeginDrag
 		// refuses to start when the range is zero, so this never divides by zero.
-		float value  = deltaProgress / (maxValue - minValue);
-		SetProgress(pressProgress + value);
+		float progressDelta  = dragDistance / (maxValue - minValue);
+		SetProgress(pressProgress + progressDelta);
 	}
 
 	public void OnEndDrag(PointerEventData eventData) {
