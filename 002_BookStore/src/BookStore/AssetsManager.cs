@@ -84,7 +84,7 @@ namespace BookStore
             if (fallbackMutableParams.Get<bool>("cancel") || notEnoughSpace) {
                 _pauseDownloadBook();
                 if (notEnoughSpace) {
-                    OnEnoughtSpace(null, null, false);
+                    OnNotEnoughSpace(null, null, false);
                 }
             } else {
                 if (fallbackOnProgress != null) fallbackOnProgress(progress);
@@ -149,9 +149,9 @@ namespace BookStore
             NDebug.Log("Validator!");
             NDebug.Log("certificate: " + certificate.ToString());
             NDebug.Log("chain[0]: " + chain.ChainElements[0].Certificate.ToString());
-            var cr1 = certificate.ToString();
-            var cr2 = chain.ChainElements[0].Certificate.ToString();
-            if (cr1 == cr2) {
+            var certificateText = certificate.ToString();
+            var chainCertificateText = chain.ChainElements[0].Certificate.ToString();
+            if (certificateText == chainCertificateText) {
                 Debug.Log("equal!");
             }
             return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
@@ -212,7 +212,7 @@ namespace BookStore
 
             float progress = 0.01f;
             bool failed = false;
-            bool isCopingDone = false;
+            bool isCopyingDone = false;
             bool cancel = false;
             bool isCanceled = false;
             string targetPath = this.dataPath;
@@ -465,11 +465,11 @@ namespace BookStore
                     }
                     #endif
 
-                    isCopingDone = true;
+                    isCopyingDone = true;
                 }, null);
 
 
-            while (isCopingDone == false)
+            while (isCopyingDone == false)
             {
                 yield return null;
                 if(onProgress != null) onProgress(progress);
@@ -537,13 +537,13 @@ namespace BookStore
         public void LoadData(Action<Data, bool> onUpdate)
         {
             string plistName = "/data.bor";
-            string plutTimeName = "/data.time";
-            string plistTimePath = this.dataPath + plutTimeName;
+            string plistTimeName = "/data.time";
+            string plistTimePath = this.dataPath + plistTimeName;
             string pathSuffix = "?t=" + DateTime.UtcNow.Ticks;
 
             if (EVMETOR.Misc.InternetAvailable())
             {
-                LoadRemote(this.url + plutTimeName + pathSuffix, delegate(WWW www)
+                LoadRemote(this.url + plistTimeName + pathSuffix, delegate(WWW www)
                 {
                     if (www.error == null)
                     {
@@ -695,7 +695,7 @@ namespace BookStore
             Load(this.url, file, version, onComplete, forceReload, true);
         }
 
-        public void Load(string serverURl, string file, int version, Action<WWW> onComplete, bool forceReload = false, bool useTime = true)
+        public void Load(string serverUrl, string file, int version, Action<WWW> onComplete, bool forceReload = false, bool useTime = true)
         {
             string path = null;
             bool saveToCache = false;
@@ -719,7 +719,7 @@ namespace BookStore
                             }
                             else
                             {
-                                path = serverURl + file;
+                                path = serverUrl + file;
                                 saveToCache = true;
                                 LoadRemote(path, delegate (WWW www1)
                                 {
@@ -740,11 +740,11 @@ namespace BookStore
                     {
                         if (useTime)
                         {
-                            path = serverURl + file + "?t=" + DateTime.UtcNow.Ticks;
+                            path = serverUrl + file + "?t=" + DateTime.UtcNow.Ticks;
                         }
                         else
                         {
-                            path = serverURl + file;
+                            path = serverUrl + file;
                         }
                         saveToCache = true;
                     }
@@ -766,7 +766,7 @@ namespace BookStore
             bool load = (File.Exists(path) == false || this.prefs.Get<int>(file) != version || forceReload);
             if (EVMETOR.Misc.InternetAvailable() == true && load == true)
             {
-                path = serverURl + file;
+                path = serverUrl + file;
                 saveToCache = true;
                 LoadRemote(path, delegate (WWW www)
                 {
@@ -866,22 +866,22 @@ namespace BookStore
                 }
                 else
                 {
-                    int n1 = (int)c >> 4;
-                    int n2 = (int)c & 0xF;
+                    int highNibble = (int)c >> 4;
+                    int lowNibble = (int)c & 0xF;
 
-                    if (n1 > 9)
+                    if (highNibble > 9)
                     {
-                        n1 += 7;
+                        highNibble += 7;
                     }
 
-                    if (n2 > 9)
+                    if (lowNibble > 9)
                     {
-                        n2 += 7;
+                        lowNibble += 7;
                     }
 
                     temp[pos++] = '%';
-                    temp[pos++] = (char)(48 + n1);
-                    temp[pos++] = (char)(48 + n2);
+                    temp[pos++] = (char)(48 + highNibble);
+                    temp[pos++] = (char)(48 + lowNibble);
                 }
             }
 
@@ -1060,7 +1060,7 @@ namespace BookStore
             return true;
         }
 
-        private void OnEnoughtSpace(Action<float> onProgress = null, Action onCancel = null, bool resetProgress = true) {
+        private void OnNotEnoughSpace(Action<float> onProgress = null, Action onCancel = null, bool resetProgress = true) {
             if (resetProgress) {
                 prefs.Set(downloadingBook.key + "-progress", 0);
                 if (onProgress != null) {
@@ -1134,7 +1134,7 @@ namespace BookStore
 
             if (!HasSpaceForBook(DELTA_RESERVED_SIZE))
             {
-                OnEnoughtSpace(
+                OnNotEnoughSpace(
                 (f) => {
                     prefs.Set(downloadingKey + "-progress", f);
                     onProgress(bookData, f);
@@ -1211,7 +1211,7 @@ namespace BookStore
                 () =>
                 {
                     if (!HasSpaceForBook()) {
-                        OnEnoughtSpace(onProgress, onCancel);
+                        OnNotEnoughSpace(onProgress, onCancel);
                         PrepareBookFolder(path);
                         return;
                     }
@@ -1361,13 +1361,13 @@ namespace BookStore
 
             if (www.error == null)
             {
-                string _CONTENT_RANGE;
-                if (www.responseHeaders.TryGetValue("CONTENT-RANGE", out _CONTENT_RANGE))
+                string contentRange;
+                if (www.responseHeaders.TryGetValue("CONTENT-RANGE", out contentRange))
                 {
-                    if (_CONTENT_RANGE.StartsWith("bytes 0-"))
+                    if (contentRange.StartsWith("bytes 0-"))
                     {
                         www.Dispose();
-                        int size = int.Parse(_CONTENT_RANGE.Split('/')[1]);
+                        int size = int.Parse(contentRange.Split('/')[1]);
 
                         if (size <= 0)
                         {
@@ -1383,10 +1383,10 @@ namespace BookStore
 
                                 while (startIndex < size)
                                 {
-                                    string escapedUrl = url2 + "?index=" + startIndex;
+                                    string chunkUrl = url2 + "?index=" + startIndex;
                                     headers = new Dictionary<string, string>();
                                     headers.Add("Range", "bytes=" + startIndex + "-" + (startIndex + 1048576 - 1));
-                                    www = new WWW(escapedUrl, null, headers);
+                                    www = new WWW(chunkUrl, null, headers);
                                     while (!www.isDone)
                                     {
                                         yield return null;
