@@ -866,8 +866,8 @@ namespace BookStore
                 }
                 else
                 {
-                    int highNibble = (int)c >> 4;
-                    int lowNibble = (int)c & 0xF;
+                    int highNibble = c >> 4;
+                    int lowNibble = c & 0xF;
 
                     if (highNibble > 9)
                     {
@@ -1352,11 +1352,9 @@ namespace BookStore
 
         IEnumerator DownloadCoroutine(string url, string file, Action<float> onProgress, Action onComplete, Action onFail, Action onCancel, Hashtable mutableParams)
         {
-            string url2 = url;
-
             var headers = new Dictionary<string, string>();
             headers.Add("Range", "bytes=" + 0 + "-" + 2048);
-            WWW www = new WWW(url2, null, headers);
+            WWW www = new WWW(url, null, headers);
             yield return www;
 
             if (www.error == null)
@@ -1383,7 +1381,7 @@ namespace BookStore
 
                                 while (startIndex < size)
                                 {
-                                    string chunkUrl = url2 + "?index=" + startIndex;
+                                    string chunkUrl = url + "?index=" + startIndex;
                                     headers = new Dictionary<string, string>();
                                     headers.Add("Range", "bytes=" + startIndex + "-" + (startIndex + 1048576 - 1));
                                     www = new WWW(chunkUrl, null, headers);
