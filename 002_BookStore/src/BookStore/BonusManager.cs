@@ -20,9 +20,9 @@ namespace BookStore {
 
 		
 		//check for installed m5
-		private bool m5Instaled;
+		private bool m5Installed;
 
-		private bool svlInstalles;
+		private bool svlInstalled;
 
 		/// <summary>
 		/// One Bonus per server key; only the first entry listed under a key is kept, later
@@ -47,9 +47,9 @@ namespace BookStore {
 		/// </summary>
 		/// <param name="onComplete">On complete.</param>
 		public void GetAllBonuses(Action<bool> onComplete){
-			Hashtable h = new Hashtable ();
-			h.Add ("platform", AccountManager.instance.platform);
-			AccountManager.instance.SendDataRequestToServer(new string[]{"bonuses/all"}, new Hashtable[]{h}, true,
+			Hashtable parameters = new Hashtable ();
+			parameters.Add ("platform", AccountManager.instance.platform);
+			AccountManager.instance.SendDataRequestToServer(new string[]{"bonuses/all"}, new Hashtable[]{parameters}, true,
 				delegate(object objectData) {
 					Hashtable json = objectData as Hashtable;
 					Hashtable result = json == null ? null : json["result"] as Hashtable;
@@ -58,25 +58,25 @@ namespace BookStore {
 						if (availableBonuses != null) {
 							// Each key maps to a list of bonus entries; a non-list value would
 							// throw on the cast below.
-							foreach (KeyValuePair<string, object> t in availableBonuses.ToDictionary()) {
-								ArrayList bonuses = (ArrayList)t.Value;
-								foreach (Hashtable b in bonuses) {
-									if (!dictBonus.ContainsKey (t.Key)) {
-										dictBonus.Add (t.Key, new Bonus (t.Key, b, data));
+							foreach (KeyValuePair<string, object> entry in availableBonuses.ToDictionary()) {
+								ArrayList bonuses = (ArrayList)entry.Value;
+								foreach (Hashtable bonusConfig in bonuses) {
+									if (!dictBonus.ContainsKey (entry.Key)) {
+										dictBonus.Add (entry.Key, new Bonus (entry.Key, bonusConfig, data));
 									}
 								}
 							}
 						}
 						Hashtable userBonuses = result ["user_bonuses"] as Hashtable;
 						if (userBonuses != null) {
-							foreach (KeyValuePair<string, object> t in userBonuses.ToDictionary()) {
+							foreach (KeyValuePair<string, object> entry in userBonuses.ToDictionary()) {
 								// The daily bonus is time based, so it gets its stored time
 								// instead of being marked used.
-								if (t.Key == "dailybonus") {
-									Hashtable info = t.Value as Hashtable;
-                                    if (dictBonus.ContainsKey(t.Key))
+								if (entry.Key == "dailybonus") {
+									Hashtable info = entry.Value as Hashtable;
+                                    if (dictBonus.ContainsKey(entry.Key))
 									{
-										Bonus bonus = dictBonus[t.Key];
+										Bonus bonus = dictBonus[entry.Key];
 										if(info!=null){
 											int time = info.Get<int>("time", 0);
 											bonus.SetTime (time);
@@ -86,12 +86,12 @@ namespace BookStore {
 								} else {
 									// Any other key present in user_bonuses means the bonus was
 									// already taken.
-									if (dictBonus.ContainsKey (t.Key)) {
-										dictBonus [t.Key].SetUsed ();
+									if (dictBonus.ContainsKey (entry.Key)) {
+										dictBonus [entry.Key].SetUsed ();
 									}
 									// A rating recorded on the server is mirrored locally even
 									// when no matching Bonus exists.
-									if(t.Key=="rateonstore"){
+									if(entry.Key=="rateonstore"){
 										Preferences.instance.RateUs = true;
 										Preferences.instance.Save ();
 									}
@@ -170,14 +170,14 @@ namespace BookStore {
 			NDebug.Log("CheckInstalM5");
 			// Only a positive result is cached; a negative one is checked again on every call, so
 			// installing the app later is noticed.
-			if (m5Instaled) {
+			if (m5Installed) {
 				if (onComplete != null) {
-					onComplete (m5Instaled);
+					onComplete (m5Installed);
 				}
 				return;
 			}
 			bool installed = CheckAppInstalledAndroid("com.alsanix.books");
-			m5Instaled = installed;
+			m5Installed = installed;
 			if (onComplete != null) {
 				onComplete (installed);
 			}
@@ -185,14 +185,14 @@ namespace BookStore {
 
 		public void CheckInstalSVL(Action<bool> onComplete){
 			NDebug.Log("CheckInstalM5");
-			if (svlInstalles) {
+			if (svlInstalled) {
 				if (onComplete != null) {
-					onComplete (svlInstalles);
+					onComplete (svlInstalled);
 				}
 				return;
 			}
 			bool installed = CheckAppInstalledAndroid("com.alsanix.bookstorem4.ru");
-			svlInstalles = installed;
+			svlInstalled = installed;
 			if (onComplete != null) {
 				onComplete (installed);
 			}
@@ -211,9 +211,9 @@ namespace BookStore {
 		/// </summary>
 		public bool CheckAppInstalledAndroid(string bundleID){		
             bool startApps = false;
-			 AndroidJavaClass up = new AndroidJavaClass ("com.unity3d.player.UnityPlayer");
-			 AndroidJavaObject ca = up.GetStatic<AndroidJavaObject> ("currentActivity");
-			 AndroidJavaObject packageManager = ca.Call<AndroidJavaObject> ("getPackageManager" ,new object[0]);
+			 AndroidJavaClass unityPlayer = new AndroidJavaClass ("com.unity3d.player.UnityPlayer");
+			 AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject> ("currentActivity");
+			 AndroidJavaObject packageManager = currentActivity.Call<AndroidJavaObject> ("getPackageManager" ,new object[0]);
             NDebug.Log(" ********LaunchOtherApp ");
 
             AndroidJavaObject launchIntent = null;
@@ -222,7 +222,7 @@ namespace BookStore {
 	             launchIntent = packageManager.Call<AndroidJavaObject>("getLaunchIntentForPackage", new object[1] { bundleID });
                 // Always false here, so the other app is only probed and never started.
                 if (startApps){
-					ca.Call("startActivity", new object[1]{launchIntent});
+					currentActivity.Call("startActivity", new object[1]{launchIntent});
 				}
 
 			}
