@@ -229,7 +229,7 @@ namespace BookStore{
 		public  void OpenBook(){
             // Read before StopAll, which may hide the present image. If a present was shown, the
             // open waits 1.2 s for the present animation.
-            bool have = bookGlow.presentImage.gameObject.activeSelf;
+            bool presentShown = bookGlow.presentImage.gameObject.activeSelf;
             bookData.IsClicked = true;
             bookGlow.StopAll();
             bookData.IsNew = false;
@@ -237,7 +237,7 @@ namespace BookStore{
             // In delete mode a tap only clears the new/clicked flags and never opens the book.
             if (DeleteMode) return;
             UserPreferences.instance.metricEvents.BookClick(bookData);
-            if (have)
+            if (presentShown)
             {
                 this.PlaySound(freeSound);
                 presentAnimator.SetActive(true);
@@ -322,10 +322,10 @@ namespace BookStore{
             }
 			UpdateLabel();
 			
-			Texture2D tx = bookStore.coversData.GetTexture2D(bookData.CoverPath,bookData.imagesVersion);
-			if(tx != null){
+			Texture2D texture = bookStore.coversData.GetTexture2D(bookData.CoverPath,bookData.imagesVersion);
+			if(texture != null){
 				destroyed = false;
-				coverImage.texture = tx;
+				coverImage.texture = texture;
 				coverGroup.alpha = 1;
 				itemsGroup.alpha = 1;
 				coverGroup.gameObject.SetActive(true);
