@@ -172,9 +172,9 @@ namespace BookStore
 		public void TryShowReward()
 		{
 			BonusManager.BonusType bonusType;
-			var value = data.bonusManager.GetBonusRewardToShow(out bonusType);
+			var coins = data.bonusManager.GetBonusRewardToShow(out bonusType);
 
-			if(value > 0 && !WindowBase.windowIsActive && !BasePopupM4.windowIsActive)
+			if(coins > 0 && !WindowBase.windowIsActive && !BasePopupM4.windowIsActive)
 			{
 				// Marked as shown before the window opens, so an overlapping call cannot show it
 				// twice.
@@ -182,11 +182,11 @@ namespace BookStore
 
 				if(bonusType == BonusManager.BonusType.FirstTime)
 				{
-					WindowsController.ShowCoinsAwardFirst(value);
+					WindowsController.ShowCoinsAwardFirst(coins);
 				}
 				else
 				{
-					WindowsController.ShowCoinsAward(value);
+					WindowsController.ShowCoinsAward(coins);
 				}
 			}
 		}
