@@ -23,9 +23,9 @@ namespace BookStore
 			public bool isPaused;
 			public float progress;
 			
-			public DownloadingStatus(Book data, bool status, Action callbackAction)
+			public DownloadingStatus(Book data, bool paused, Action callbackAction)
 			{
-				isPaused = status;
+				isPaused = paused;
 				bookData = data;
 				callBack = callbackAction;
 			}
@@ -54,7 +54,7 @@ namespace BookStore
 			get { return currentDownloadingBook; }
 		}		
 		
-		public bool IsDownloadingBook(Book b)
+		public bool IsDownloadingBook(Book book)
 		{
 			if(currentDownloadingBook == null)
 			{
@@ -62,7 +62,7 @@ namespace BookStore
 			}
 			// A book counts as downloading when either it or its trial version is the current
 			// download.
-			return b.key == currentDownloadingBook.key || (b.HasTrial && b.GetTrialVersion.key == currentDownloadingBook.key);
+			return book.key == currentDownloadingBook.key || (book.HasTrial && book.GetTrialVersion.key == currentDownloadingBook.key);
 		}
 		
 		/// <summary>
@@ -91,26 +91,26 @@ namespace BookStore
 			}		
 		}
 		
-		public void ResumeDownloading(Book b)
+		public void ResumeDownloading(Book book)
 		{
-			if(downloadingBooks.ContainsKey(b.key))
-				DownloadBook(b);
+			if(downloadingBooks.ContainsKey(book.key))
+				DownloadBook(book);
 			else
-				if(b.HasTrial && downloadingBooks.ContainsKey(b.GetTrialVersion.key))
-					DownloadBook(b.GetTrialVersion);
+				if(book.HasTrial && downloadingBooks.ContainsKey(book.GetTrialVersion.key))
+					DownloadBook(book.GetTrialVersion);
 			
 		}
 		
-		public bool InDownloadQueue(Book b)
+		public bool InDownloadQueue(Book book)
 		{
-			if(b == null)
+			if(book == null)
 				return false;
-			bool res = downloadingBooks.ContainsKey(b.key);
-			if(b.HasTrial)
+			bool queued = downloadingBooks.ContainsKey(book.key);
+			if(book.HasTrial)
 			{
-				res |= downloadingBooks.ContainsKey(b.GetTrialVersion.key);
+				queued |= downloadingBooks.ContainsKey(book.GetTrialVersion.key);
 			}
-			return res;
+			return queued;
 		}
 		
 		/// <summary>
@@ -171,8 +171,8 @@ namespace BookStore
 
 					if(success)
 					{
-						Hashtable res = (Hashtable)JSON.JsonDecode(result);
-						link = res.Get<string>("link", string.Empty);
+						Hashtable answer = (Hashtable)JSON.JsonDecode(result);
+						link = answer.Get<string>("link", string.Empty);
 					}
 
 					if(!success || string.IsNullOrEmpty(link))
@@ -277,35 +277,35 @@ namespace BookStore
 			UpdateButtons();
 		}
 		
-		public void DeleteBook(Book b)
+		public void DeleteBook(Book book)
 		{
 
-			if (b.HasTrial)
+			if (book.HasTrial)
 			{
-				DeleteBook(b.GetTrialVersion);
+				DeleteBook(book.GetTrialVersion);
 			}
 
 			// Progress -1 marks the book as not downloaded and is set even when it was never
 			// queued.
 			if(downloadingBooks != null)
 			{
-				if(downloadingBooks.ContainsKey(b.key))
+				if(downloadingBooks.ContainsKey(book.key))
 				{
-					if(downloadingBooks[b.key].callBack != null)
+					if(downloadingBooks[book.key].callBack != null)
 					{
-						downloadingBooks[b.key].callBack();
+						downloadingBooks[book.key].callBack();
 					}
-					downloadingBooks.Remove(b.key);
+					downloadingBooks.Remove(book.key);
 				}
 
-				b.DownloadProgress = -1;
+				book.DownloadProgress = -1;
 			}
-			AssetsManager.instance.DeleteBook(b);
+			AssetsManager.instance.DeleteBook(book);
 		}
 		
 		public void RemoveFromQueuePaidBooks()
 		{
-			List<Book> list = new List<Book>();
+			List<Book> toDelete = new List<Book>();
 			
 			// Books are gathered first because DeleteBook removes entries and the dictionary
 			// cannot change while enumerated.
@@ -318,11 +318,11 @@ namespace BookStore
 				// in.
 				if(book.IsFree || book.IsPurchased || (book.IsTempFree && UserPreferences.instance.isSignedIn))
 					continue;
-				list.Add(book);
+				toDelete.Add(book);
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < toDelete.Count; i++)
 			{
-				DeleteBook(list[i]);
+				DeleteBook(toDelete[i]);
 			}
 			
 			
