@@ -201,11 +201,11 @@ namespace BookStore{
             gift = null;
             if (bookStore.data.CurrentLanguageData == null) return;
             AddArCategory();
-			Structure.Category[] list = bookStore.data.CurrentLanguageData.categories; 
+			Structure.Category[] categories = bookStore.data.CurrentLanguageData.categories; 
 			bool hasGift = false;
-			int lastCategoryIndex = list.Length - 1;
-			for(int ci = 0; ci < list.Length; ci++){
-				var category = list[ci];
+			int lastCategoryIndex = categories.Length - 1;
+			for(int ci = 0; ci < categories.Length; ci++){
+				var category = categories[ci];
 				if(category.books == null) continue;
 
 				var type = category.type;
@@ -266,15 +266,15 @@ namespace BookStore{
                     shelf.transform.SetParent(ctg.shelfContainer.transform);
                     shelf.transform.localPosition = Vector3.zero;
                     shelf.transform.localScale = Vector3.one;
-                    LayoutElement lel = shelf.GetComponent<LayoutElement>();
-                    lel.minHeight = ctg.shelfMinHeight;
+                    LayoutElement shelfLayout = shelf.GetComponent<LayoutElement>();
+                    shelfLayout.minHeight = ctg.shelfMinHeight;
 
                     GameObject topShelf = Instantiate(topPref);
                     topShelf.transform.SetParent(ctg.shelfTopContainer.transform);
                     topShelf.transform.localPosition = Vector3.zero;
                     topShelf.transform.localScale = Vector3.one;
-                    LayoutElement lelTop = topShelf.GetComponent<LayoutElement>();
-                    lelTop.minHeight = ctg.shelfMinHeight;
+                    LayoutElement topShelfLayout = topShelf.GetComponent<LayoutElement>();
+                    topShelfLayout.minHeight = ctg.shelfMinHeight;
                     if (i == shelfCount - 1 && ci == lastCategoryIndex)
                     {
                         owlParent = topShelf.transform;
