@@ -177,7 +177,7 @@ namespace BookStore{
 		}
         private void AddArCategory()
         {
-            Category arCategory = Instantiate(categoryArPrefab, contentContainer) as Category;
+            Category arCategory = Instantiate(categoryArPrefab, contentContainer);
             arCategory.transform.localScale = Vector3.one;
             arCategory.transform.localPosition = Vector3.zero;
             arCategory.SetCategoryName(null);
@@ -219,7 +219,7 @@ namespace BookStore{
                     oneLineCount = 3;
                     topPref = shelfColoringPrefabTop;
                 }
-                Category ctg = Instantiate(pref, contentContainer) as Category;
+                Category ctg = Instantiate(pref, contentContainer);
 				ctg.transform.localScale = Vector3.one;
                 ctg.transform.localPosition = Vector3.zero;
 				// The first data category gets no title.
