@@ -203,20 +203,20 @@ namespace BookStore
             var isDownloaded = AssetsManager.instance.IsBookDownloaded(bookData) && !AssetsManager.instance.IsPartiallyDownloaded(bookData);
             var hasUpdate = isDownloaded && AssetsManager.instance.IsBookNeedToUpdate(bookData);
 
-            var downloadError = false;
+            var inQueue = false;
             var downloadPaused = false;
-            BooksDownloadManager.instance.BookDownloadingStatus(bookData, out downloadError, out downloadPaused);
+            BooksDownloadManager.instance.BookDownloadingStatus(bookData, out inQueue, out downloadPaused);
             var isDownloading = BooksDownloadManager.instance.IsDownloadingBook(bookData);
 
 
             // Read or colour is offered only when the book is fully downloaded, up to date,
             // accessible and not busy downloading.
-            bool isProcessPurchased = isDownloaded && !hasUpdate && hasAccess && !isDownloading && !downloadError && !downloadPaused;
+            bool isProcessPurchased = isDownloaded && !hasUpdate && hasAccess && !isDownloading && !inQueue && !downloadPaused;
 
-            downloadButton.SetActive((!isDownloaded || hasUpdate) && (!isDownloading && hasAccess) && (!downloadError));
+            downloadButton.SetActive((!isDownloaded || hasUpdate) && (!isDownloading && hasAccess) && (!inQueue));
             // Because of the final !downloadPaused, a paused download hides the progress bar and
             // shows continueButton instead.
-            progressGo.SetActive((isDownloading || downloadError || downloadPaused) && !downloadPaused);
+            progressGo.SetActive((isDownloading || inQueue || downloadPaused) && !downloadPaused);
             buyButton.SetActive(!hasAccess);
 
             cancelBtn.SetActive(true);
@@ -289,10 +289,10 @@ namespace BookStore
         /// </summary>
         public void Download()
         {
-            var downloadError = false;
+            var inQueue = false;
             var downloadPaused = false;
-            BooksDownloadManager.instance.BookDownloadingStatus(bookData, out downloadError, out downloadPaused);
-            if (!downloadError) Download(bookData);
+            BooksDownloadManager.instance.BookDownloadingStatus(bookData, out inQueue, out downloadPaused);
+            if (!inQueue) Download(bookData);
             else BooksDownloadManager.instance.ResumeDownloading(bookData);
         }
 
@@ -311,12 +311,12 @@ namespace BookStore
             var hasUpdate = isDownloaded && AssetsManager.instance.IsBookNeedToUpdate(bookData);
             if (isDownloaded && !hasUpdate) return;
 
-            var downloadError = false;
+            var inQueue = false;
             var downloadPaused = false;
-            BooksDownloadManager.instance.BookDownloadingStatus(book, out downloadError, out downloadPaused);
+            BooksDownloadManager.instance.BookDownloadingStatus(book, out inQueue, out downloadPaused);
 
             // A download in error but not paused is left alone here.
-            if (downloadError && !downloadPaused) return;
+            if (inQueue && !downloadPaused) return;
 
             BooksDownloadManager.instance.DownloadBook(book);
         }
