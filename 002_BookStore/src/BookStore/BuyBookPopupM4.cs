@@ -91,9 +91,9 @@ namespace BookStore
                 // texture arrives.
                 img.color = new Color(0.5f, 0.5f, 0.5f, 0f);
                 img.raycastTarget = false;
-                var le = screen.AddComponent<LayoutElement>();
-                le.minWidth = previewWidth;
-                le.minHeight = previewHeight;
+                var layout = screen.AddComponent<LayoutElement>();
+                layout.minWidth = previewWidth;
+                layout.minHeight = previewHeight;
                 images[i] = img;
             }
             screenDotsTransform.gameObject.SetActive(true);
@@ -130,15 +130,15 @@ namespace BookStore
         /// Loads screenshot index, then chains to index + 1 from its callback, so the shots arrive
         /// in order and a failed one stops the chain.
         /// </summary>
-        void LoadScreens(RawImage[] image, int index)
+        void LoadScreens(RawImage[] images, int index)
         {
             // The key is captured so a callback that arrives after the popup was reopened for
             // another book, or hidden, is dropped.
-            string id = bookData.key;
+            string bookKey = bookData.key;
             if (bookData.screens == null || bookData.screens.Length == 0) return;
             AssetsManager.instance.Load(bookData.screens[index], bookData.imagesVersion, (Texture2D wwwTexture) =>
             {
-                if (wwwTexture != null && bookData != null && bookData.key == id)
+                if (wwwTexture != null && bookData != null && bookData.key == bookKey)
                 {
                     // A texture under 20 pixels wide is treated as a failed load, and the rest of
                     // the chain is abandoned with the loading text still shown.
@@ -146,10 +146,10 @@ namespace BookStore
                     if (gameObject.activeSelf)
                     {
                         // The texture is kept in screens so Hide can destroy it later.
-                        image[index].texture = screens[index] = wwwTexture;
-                        if (index < image.Length - 1) LoadScreens(image, index + 1);
+                        images[index].texture = screens[index] = wwwTexture;
+                        if (index < images.Length - 1) LoadScreens(images, index + 1);
                         else loadingText.gameObject.SetActive(false);
-                        Tween.Value(0.25f, 0f).From(0f).To(1f).OnUpdate((f) => { image[index].color = new Color(1f, 1f, 1f, f); }).Target(this).Start();
+                        Tween.Value(0.25f, 0f).From(0f).To(1f).OnUpdate((f) => { images[index].color = new Color(1f, 1f, 1f, f); }).Target(this).Start();
                     }
                 }
             }, false);
@@ -240,8 +240,8 @@ namespace BookStore
 
             // Key and title are copied so the callbacks below still have them after Hide sets
             // bookData to null.
-            var bookData_key = bookData.key;
-            var bookData_title = bookData.title;
+            var bookKey = bookData.key;
+            var bookTitle = bookData.title;
             if(!string.IsNullOrEmpty(bookData.inapp))
             {
 		        // Coins are checked locally first; when short, the popup closes and the OK button
@@ -256,7 +256,7 @@ namespace BookStore
                     WindowsController.ShowConnectionError2(title, msg, () =>
                     {
                         UserPreferences.instance.SendEvent("click/notenough_coins", new System.Collections.Hashtable().AddValues(new object[]{
-                        "source", "book", "id", bookData_key, "title", bookData_title}));
+                        "source", "book", "id", bookKey, "title", bookTitle}));
                         BookStore.instance.booksM4View.ShowBuyCoinsWindow();
                     });
                     return;
@@ -274,7 +274,7 @@ namespace BookStore
                         BookStore.instance.booksM4View.RefreshBooks();
                         UpdateButtons();
 		                Download();
-                        UserPreferences.instance.SetEvent("book/buy_for_coins", bookData_key, null, null, new System.Collections.Hashtable().AddValue("book_title", bookData_title));
+                        UserPreferences.instance.SetEvent("book/buy_for_coins", bookKey, null, null, new System.Collections.Hashtable().AddValue("book_title", bookTitle));
 		            }
                     else WindowsController.ShowConnectionError();
                 });
@@ -331,25 +331,25 @@ namespace BookStore
             BooksDownloadManager.instance.RemoveFromDownloadQueue(bookData);
         }
 
-        void OnBookdownloadProgress(Book d, float f)
+        void OnBookdownloadProgress(Book book, float progress)
         {
             // Events for the book's trial version are also shown here.
-            if (bookData != null && (bookData.key == d.key || bookData.HasTrial && bookData.GetTrialVersion.key == d.key))
+            if (bookData != null && (bookData.key == book.key || bookData.HasTrial && bookData.GetTrialVersion.key == book.key))
             {
                 // From 90% on the cancel button is hidden.
-                if (f >= 0.9f && cancelBtn.activeSelf) cancelBtn.gameObject.SetActive(false);
-                progressSlider.value = f;
-                progressText.text = f.ToString("P1");
+                if (progress >= 0.9f && cancelBtn.activeSelf) cancelBtn.gameObject.SetActive(false);
+                progressSlider.value = progress;
+                progressText.text = progress.ToString("P1");
             }
         }
-        void BooksDownloadManager_instance_onStartDownload(Book d)
+        void BooksDownloadManager_instance_onStartDownload(Book book)
         {
-            if (bookData != null && (bookData.key == d.key || bookData.HasTrial && bookData.GetTrialVersion.key == d.key)) UpdateButtons();
+            if (bookData != null && (bookData.key == book.key || bookData.HasTrial && bookData.GetTrialVersion.key == book.key)) UpdateButtons();
         }
 
-        void BooksDownloadManager_instance_OnBookDownloaded(Book d)
+        void BooksDownloadManager_instance_OnBookDownloaded(Book book)
         {
-            if (bookData != null && (bookData.key == d.key || bookData.HasTrial && bookData.GetTrialVersion.key == d.key))
+            if (bookData != null && (bookData.key == book.key || bookData.HasTrial && bookData.GetTrialVersion.key == book.key))
             {
                 UpdateButtons();
                 // Non-colouring books open automatically once downloaded; colouring books wait for
