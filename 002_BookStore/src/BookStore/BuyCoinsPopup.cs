@@ -29,11 +29,11 @@ namespace BookStore
 
         public void RefreshBanner()
         {
-            var bl = ScenesManager.instance.bannerLoader;
+            var bannerLoader = ScenesManager.instance.bannerLoader;
             // The banner shows only when some banner type applies and the loader has buy-coins
             // banners; the login type counts only for signed-out users.
             bool showBanner = (banner.InstallSVLAvailable || banner.RateAvailable || (banner.LoginAvailable && !UserPreferences.instance.isSignedIn))
-                               && (bl.listBuyCoins.Count > 0);
+                               && (bannerLoader.listBuyCoins.Count > 0);
             banner.gameObject.SetActive(showBanner);
             backgroundLow.SetActive(!showBanner);
             background.SetActive(showBanner);
