@@ -20,8 +20,8 @@ namespace BookStore
 		{
 			// Particles under the button get order 60 and the button canvas 59, so both draw above
 			// the AR overlay; the first call adds the Canvas and GraphicRaycaster, a later one reuses them.
-			foreach (var particleS in ARButton.GetComponentsInChildren<ParticleSystem>()) {
-				particleS.GetComponent<Renderer> ().sortingOrder = 60;
+			foreach (var particles in ARButton.GetComponentsInChildren<ParticleSystem>()) {
+				particles.GetComponent<Renderer> ().sortingOrder = 60;
 			}
 
 			Canvas canvas = ARButton.GetComponent<Canvas> ();
