@@ -132,10 +132,10 @@ namespace BookStore
 
 				// On failure the callback does nothing, leaving the loading group visible and
 				// loaded false.
-				loader.LoadConfigImages (curentConfig, ((normText, res) => {
-					if (res) {
+				loader.LoadConfigImages (curentConfig, ((texture, success) => {
+					if (success) {
 						groupBanner.gameObject.SetActive (true);
-						normal = normText;
+						normal = texture;
 						imgNormal.texture = normal;
 
 						loaded = true;
@@ -160,7 +160,7 @@ namespace BookStore
 			BannerConfig.BannerType findType = (BannerConfig.BannerType)type;
 			if (listConfigs == null)
 				return null;
-			return listConfigs.Find ((f) => f.Type == findType);
+			return listConfigs.Find ((config) => config.Type == findType);
 		}
 
 		private string GetText (BannerType type)
