@@ -91,9 +91,9 @@ namespace BookStore
                 // texture arrives.
                 img.color = new Color(0.5f, 0.5f, 0.5f, 0f);
                 img.raycastTarget = false;
-                var le = screen.AddComponent<LayoutElement>();
-                le.minWidth = previewWidth;
-                le.minHeight = previewHeight;
+                var layout = screen.AddComponent<LayoutElement>();
+                layout.minWidth = previewWidth;
+                layout.minHeight = previewHeight;
                 images[i] = img;
             }
             screenDotsTransform.gameObject.SetActive(true);
@@ -130,15 +130,15 @@ namespace BookStore
         /// Loads screenshot index, then chains to index + 1 from its callback, so the shots arrive
         /// in order and a failed one stops the chain.
         /// </summary>
-        void LoadScreens(RawImage[] image, int index)
+        void LoadScreens(RawImage[] images, int index)
         {
             // The key is captured so a callback that arrives after the popup was reopened for
             // another book, or hidden, is dropped.
-            string id = bookData.key;
+            string bookKey = bookData.key;
             if (bookData.screens == null || bookData.screens.Length == 0) return;
             AssetsManager.instance.Load(bookData.screens[index], bookData.imagesVersion, (Texture2D wwwTexture) =>
             {
-                if (wwwTexture != null && bookData != null && bookData.key == id)
+                if (wwwTexture != null && bookData != null && bookData.key == bookKey)
                 {
                     // A texture under 20 pixels wide is treated as a failed load, and the rest of
                     // the chain is abandoned with the loading text still shown.
@@ -146,10 +146,10 @@ namespace BookStore
                     if (gameObject.activeSelf)
                     {
                         // The texture is kept in screens so Hide can destroy it later.
-                        image[index].texture = screens[index] = wwwTexture;
-                        if (index < image.Length - 1) LoadScreens(image, index + 1);
+                        images[index].texture = screens[index] = wwwTexture;
+                        if (index < images.Length - 1) LoadScreens(images, index + 1);
                         else loadingText.gameObject.SetActive(false);
-                        Tween.Value(0.25f, 0f).From(0f).To(1f).OnUpdate((f) => { image[index].color = new Color(1f, 1f, 1f, f); }).Target(this).Start();
+                        Tween.Value(0.25f, 0f).From(0f).To(1f).OnUpdate((f) => { images[index].color = new Color(1f, 1f, 1f, f); }).Target(this).Start();
                     }
                 }
             }, false);
@@ -203,20 +203,20 @@ namespace BookStore
             var isDownloaded = AssetsManager.instance.IsBookDownloaded(bookData) && !AssetsManager.instance.IsPartiallyDownloaded(bookData);
             var hasUpdate = isDownloaded && AssetsManager.instance.IsBookNeedToUpdate(bookData);
 
-            var downloadError = false;
+            var inQueue = false;
             var downloadPaused = false;
-            BooksDownloadManager.instance.BookDownloadingStatus(bookData, out downloadError, out downloadPaused);
+            BooksDownloadManager.instance.BookDownloadingStatus(bookData, out inQueue, out downloadPaused);
             var isDownloading = BooksDownloadManager.instance.IsDownloadingBook(bookData);
 
 
             // Read or colour is offered only when the book is fully downloaded, up to date,
             // accessible and not busy downloading.
-            bool isProcessPurchased = isDownloaded && !hasUpdate && hasAccess && !isDownloading && !downloadError && !downloadPaused;
+            bool isProcessPurchased = isDownloaded && !hasUpdate && hasAccess && !isDownloading && !inQueue && !downloadPaused;
 
-            downloadButton.SetActive((!isDownloaded || hasUpdate) && (!isDownloading && hasAccess) && (!downloadError));
+            downloadButton.SetActive((!isDownloaded || hasUpdate) && (!isDownloading && hasAccess) && (!inQueue));
             // Because of the final !downloadPaused, a paused download hides the progress bar and
             // shows continueButton instead.
-            progressGo.SetActive((isDownloading || downloadError || downloadPaused) && !downloadPaused);
+            progressGo.SetActive((isDownloading || inQueue || downloadPaused) && !downloadPaused);
             buyButton.SetActive(!hasAccess);
 
             cancelBtn.SetActive(true);
@@ -240,8 +240,8 @@ namespace BookStore
 
             // Key and title are copied so the callbacks below still have them after Hide sets
             // bookData to null.
-            var bookData_key = bookData.key;
-            var bookData_title = bookData.title;
+            var bookKey = bookData.key;
+            var bookTitle = bookData.title;
             if(!string.IsNullOrEmpty(bookData.inapp))
             {
 		        // Coins are checked locally first; when short, the popup closes and the OK button
@@ -256,7 +256,7 @@ namespace BookStore
                     WindowsController.ShowConnectionError2(title, msg, () =>
                     {
                         UserPreferences.instance.SendEvent("click/notenough_coins", new System.Collections.Hashtable().AddValues(new object[]{
-                        "source", "book", "id", bookData_key, "title", bookData_title}));
+                        "source", "book", "id", bookKey, "title", bookTitle}));
                         BookStore.instance.booksM4View.ShowBuyCoinsWindow();
                     });
                     return;
@@ -274,7 +274,7 @@ namespace BookStore
                         BookStore.instance.booksM4View.RefreshBooks();
                         UpdateButtons();
 		                Download();
-                        UserPreferences.instance.SetEvent("book/buy_for_coins", bookData_key, null, null, new System.Collections.Hashtable().AddValue("book_title", bookData_title));
+                        UserPreferences.instance.SetEvent("book/buy_for_coins", bookKey, null, null, new System.Collections.Hashtable().AddValue("book_title", bookTitle));
 		            }
                     else WindowsController.ShowConnectionError();
                 });
@@ -289,10 +289,10 @@ namespace BookStore
         /// </summary>
         public void Download()
         {
-            var downloadError = false;
+            var inQueue = false;
             var downloadPaused = false;
-            BooksDownloadManager.instance.BookDownloadingStatus(bookData, out downloadError, out downloadPaused);
-            if (!downloadError) Download(bookData);
+            BooksDownloadManager.instance.BookDownloadingStatus(bookData, out inQueue, out downloadPaused);
+            if (!inQueue) Download(bookData);
             else BooksDownloadManager.instance.ResumeDownloading(bookData);
         }
 
@@ -311,12 +311,12 @@ namespace BookStore
             var hasUpdate = isDownloaded && AssetsManager.instance.IsBookNeedToUpdate(bookData);
             if (isDownloaded && !hasUpdate) return;
 
-            var downloadError = false;
+            var inQueue = false;
             var downloadPaused = false;
-            BooksDownloadManager.instance.BookDownloadingStatus(book, out downloadError, out downloadPaused);
+            BooksDownloadManager.instance.BookDownloadingStatus(book, out inQueue, out downloadPaused);
 
             // A download in error but not paused is left alone here.
-            if (downloadError && !downloadPaused) return;
+            if (inQueue && !downloadPaused) return;
 
             BooksDownloadManager.instance.DownloadBook(book);
         }
@@ -331,25 +331,25 @@ namespace BookStore
             BooksDownloadManager.instance.RemoveFromDownloadQueue(bookData);
         }
 
-        void OnBookdownloadProgress(Book d, float f)
+        void OnBookdownloadProgress(Book book, float progress)
         {
             // Events for the book's trial version are also shown here.
-            if (bookData != null && (bookData.key == d.key || bookData.HasTrial && bookData.GetTrialVersion.key == d.key))
+            if (bookData != null && (bookData.key == book.key || bookData.HasTrial && bookData.GetTrialVersion.key == book.key))
             {
                 // From 90% on the cancel button is hidden.
-                if (f >= 0.9f && cancelBtn.activeSelf) cancelBtn.gameObject.SetActive(false);
-                progressSlider.value = f;
-                progressText.text = f.ToString("P1");
+                if (progress >= 0.9f && cancelBtn.activeSelf) cancelBtn.gameObject.SetActive(false);
+                progressSlider.value = progress;
+                progressText.text = progress.ToString("P1");
             }
         }
-        void BooksDownloadManager_instance_onStartDownload(Book d)
+        void BooksDownloadManager_instance_onStartDownload(Book book)
         {
-            if (bookData != null && (bookData.key == d.key || bookData.HasTrial && bookData.GetTrialVersion.key == d.key)) UpdateButtons();
+            if (bookData != null && (bookData.key == book.key || bookData.HasTrial && bookData.GetTrialVersion.key == book.key)) UpdateButtons();
         }
 
-        void BooksDownloadManager_instance_OnBookDownloaded(Book d)
+        void BooksDownloadManager_instance_OnBookDownloaded(Book book)
         {
-            if (bookData != null && (bookData.key == d.key || bookData.HasTrial && bookData.GetTrialVersion.key == d.key))
+            if (bookData != null && (bookData.key == book.key || bookData.HasTrial && bookData.GetTrialVersion.key == book.key))
             {
                 UpdateButtons();
                 // Non-colouring books open automatically once downloaded; colouring books wait for
