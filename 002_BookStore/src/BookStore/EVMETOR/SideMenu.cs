@@ -57,7 +57,7 @@ namespace BookStore.EVMETOR
 
         public void AnimateLiked()
         {
-            Amimate(rectLike.gameObject);
+            Animate(rectLike.gameObject);
         }
 
         public void AnimateShelf()
@@ -65,14 +65,14 @@ namespace BookStore.EVMETOR
             // The shelf pulse waits 0.5 s before starting.
             Tween.Delay(0.5f, () =>
             {
-                Amimate(rectShelf.gameObject);
+                Animate(rectShelf.gameObject);
             }).Start();
         }
 
         /// <summary>
         /// Pulse over four 0.1 s steps: scale 1.5, 1, 1.2, then back to 1.
         /// </summary>
-        void Amimate(GameObject obj)
+        void Animate(GameObject obj)
         {
             Tween.Scale(obj, 0.1f).To(new Vector3(1.5f, 1.5f, 1f)).OnComplete(() =>
             {
