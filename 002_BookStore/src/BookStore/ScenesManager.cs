@@ -165,7 +165,7 @@ namespace BookStore
 						// Offline with cached data: poll for a connection, then reload so the
 						// catalogue can refresh.
 						if(!EVMETOR.Misc.InternetAvailable())
-							StartCoroutine(LoadData2());
+							StartCoroutine(ReloadWhenOnline());
 					}
 					
 					AccountManager.instance.Initialize (delegate(bool success) 
@@ -197,7 +197,7 @@ namespace BookStore
 		/// <summary>
 		/// Checks connectivity every 2 s and reloads once it is back.
 		/// </summary>
-		IEnumerator LoadData2 ()
+		IEnumerator ReloadWhenOnline ()
 		{
 			while(!EVMETOR.Misc.InternetAvailable())
 				yield return new WaitForSeconds (2.0f);
