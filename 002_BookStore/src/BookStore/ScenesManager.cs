@@ -500,7 +500,7 @@ namespace BookStore
 			arHelper.Hide();
 
 			if(!loading)
-				StartLoading ((int)UnityEngine.Random.Range(0,1) * 2);
+				StartLoading (UnityEngine.Random.Range(0,1) * 2);
 
 			// Cancels a pending switch, so repeated calls within 0.5 s schedule only one store
 			// load.
