@@ -1001,9 +1001,9 @@ namespace BookStore
 			player.Load(projectId, assetManager.GetBookPath(projectId), delegate {
 				arHelper.hasHUD = player.hud != null ? true : false;
 				player.augmentedReality.LoadFoundScene();
-			}, delegate(Player.Error obj) 
+			}, delegate(Player.Error error) 
 			{
-				NDebug.Log("Player load book error: " + obj.ToString());
+				NDebug.Log("Player load book error: " + error.ToString());
 			});
 		}
 		
