@@ -334,9 +334,9 @@ namespace BookStore
 			Save();
 		}
 
-		public void SendEvent(string evenName, Hashtable eventParams = null)
+		public void SendEvent(string eventName, Hashtable eventParams = null)
 		{
-			SetEvent (evenName, null, null, null, eventParams);
+			SetEvent (eventName, null, null, null, eventParams);
 		}
 
 		public void SetEvent(string eventName, string bookKey = null, string collectionKey = null, string purchasableKey = null,Hashtable eventParams = null)
