@@ -43,10 +43,10 @@ namespace BookStore
 				{
 					curLanguage = value;
 					Prefs.Set("language", curLanguage);
-					string new_lang = LocalizationManager.GetLanguageFromCode(curLanguage);
+					string languageName = LocalizationManager.GetLanguageFromCode(curLanguage);
 					// Localization switches only when I2 has the language. The stored value and
 					// the event apply regardless.
-					if(LocalizationManager.HasLanguage(new_lang))
+					if(LocalizationManager.HasLanguage(languageName))
 						LocalizationManager.CurrentLanguageCode = curLanguage;
 
 					if (onLanguageChange != null)
@@ -196,8 +196,8 @@ namespace BookStore
 			if (referrerId != 0) return;
 			if (Application.platform == RuntimePlatform.Android) {
 				if (string.IsNullOrEmpty (referrer)) {
-					var jc = new AndroidJavaClass("com.alsanix.activity.AlsaNixActivity");
-					referrer = jc.GetStatic<string>("referrer");
+					var activityClass = new AndroidJavaClass("com.alsanix.activity.AlsaNixActivity");
+					referrer = activityClass.GetStatic<string>("referrer");
 				}
 				if(!string.IsNullOrEmpty(referrer)){
 					// Only %3d and %26 are unescaped, after lowercasing, so "p%3d5%26x%3dy"
