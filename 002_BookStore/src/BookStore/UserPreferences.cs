@@ -401,8 +401,7 @@ namespace BookStore
 		public int UnixTime(DateTime date)
 		{
 			// Truncates to whole seconds. An int overflows for dates after 2038.
-			var unixTimestamp = (int)(date.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc))).TotalSeconds;
-			return unixTimestamp;
+			return (int)(date.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc))).TotalSeconds;
 		}
 
 		/// <summary>
