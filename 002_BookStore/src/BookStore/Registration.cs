@@ -121,9 +121,9 @@ namespace BookStore
         /// </summary>
         public void ResetViews()
         {
-            bool isSingIn = UserPreferences.instance.isSignedIn;
+            bool signedIn = UserPreferences.instance.isSignedIn;
 
-            if (isSingIn)
+            if (signedIn)
             {
                 CurentStatus = Status.Registered;
                 BookStore.instance.booksM4View.RefreshBooks();
