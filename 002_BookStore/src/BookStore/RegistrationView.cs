@@ -40,9 +40,9 @@ namespace BookStore
         {
             if (buttons != null)
             {
-                foreach (RegistrationViewButton b in buttons)
+                foreach (RegistrationViewButton button in buttons)
                 {
-                    b.action = ButtonClick;
+                    button.action = ButtonClick;
                 }
             }
 

@@ -19,10 +19,10 @@ namespace BookStore
         {
             // A Unity Button is preferred. The return stops the same click from also being wired
             // to a CustomButtonColor.
-            var b = GetComponent<Button>();
-            if (b != null)
+            var button = GetComponent<Button>();
+            if (button != null)
             {
-                b.onClick.AddListener(() =>
+                button.onClick.AddListener(() =>
                     {
                         // The lambda reads action at click time, so the action can be assigned
                         // after Awake.
@@ -32,10 +32,10 @@ namespace BookStore
                 return;
             }
 
-            var b2 = GetComponent<CustomButtonColor>();
-            if (b2 != null)
+            var customButton = GetComponent<CustomButtonColor>();
+            if (customButton != null)
             {
-                b2.onClick.AddListener(() =>
+                customButton.onClick.AddListener(() =>
                     {
                         if (action != null)
                             action(type);
