@@ -50,10 +50,10 @@ namespace BookStore
         {
             if (isChecked)
             {
-                var t = group.GetActive();
+                var activeToggle = group.GetActive();
                 // FindIndex gives -1 when the active toggle is in no tab, and SetActiveTab ignores
                 // -1.
-                SetActiveTab(Array.FindIndex(tabs, new Predicate<Tab>((_t) => { return _t.button == t; })));
+                SetActiveTab(Array.FindIndex(tabs, new Predicate<Tab>((tab) => { return tab.button == activeToggle; })));
             }
         }
 
