@@ -197,11 +197,11 @@ namespace BookStore
         /// <summary>
         /// The badge counts only while no BookStore instance exists, and the count stops at 99.
         /// </summary>
-        void OnDownloadBook(Book d)
+        void OnDownloadBook(Book book)
         {
             if (BookStore.instance != null) return;
 
-            if (d != null)
+            if (book != null)
             {
                 if (BadgeCount < 99) BadgeCount++;
             }
