@@ -47,11 +47,11 @@ namespace BookStore.EVMETOR
 		/// </summary>
 		private void Close(bool passed)
 		{
-			Action<bool> r = result;
+			Action<bool> callback = result;
 			result = null;
 			Hide();
-			if (r != null)
-				r(passed);
+			if (callback != null)
+				callback(passed);
 		}
 	}
 }
