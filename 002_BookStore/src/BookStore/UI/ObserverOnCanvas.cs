@@ -30,7 +30,7 @@ namespace BookStore.UI
 
 		public bool byY = true;
 
-		private Vector3[] v = new Vector3[4];
+		private Vector3[] canvasCorners = new Vector3[4];
 
 		private float minXCanvas;
 
@@ -48,11 +48,11 @@ namespace BookStore.UI
 
 		private float maxY;
 
-		private Vector3[] vRect = new Vector3[4];
+		private Vector3[] rectCorners = new Vector3[4];
 
 		private float timer;
 
-		private bool res;
+		private bool outside;
 
 		private Status curentStatus;
 
@@ -68,12 +68,12 @@ namespace BookStore.UI
 			{
 				canvas = BookStore.instance.canvas;
 			}
-			RectTransform component = canvas.GetComponent<RectTransform>();
-			component.GetWorldCorners(v);
-			maxYCanvas = Mathf.Max(v[0].y, v[1].y, v[2].y, v[3].y);
-			minYCanvas = Mathf.Min(v[0].y, v[1].y, v[2].y, v[3].y);
-			maxXCanvas = Mathf.Max(v[0].x, v[1].x, v[2].x, v[3].x);
-			minXCanvas = Mathf.Min(v[0].x, v[1].x, v[2].x, v[3].x);
+			RectTransform canvasRect = canvas.GetComponent<RectTransform>();
+			canvasRect.GetWorldCorners(canvasCorners);
+			maxYCanvas = Mathf.Max(canvasCorners[0].y, canvasCorners[1].y, canvasCorners[2].y, canvasCorners[3].y);
+			minYCanvas = Mathf.Min(canvasCorners[0].y, canvasCorners[1].y, canvasCorners[2].y, canvasCorners[3].y);
+			maxXCanvas = Mathf.Max(canvasCorners[0].x, canvasCorners[1].x, canvasCorners[2].x, canvasCorners[3].x);
+			minXCanvas = Mathf.Min(canvasCorners[0].x, canvasCorners[1].x, canvasCorners[2].x, canvasCorners[3].x);
 		}
 
 		private void Update()
@@ -105,24 +105,24 @@ namespace BookStore.UI
 
 		public bool IsInside()
 		{
-			rect.GetWorldCorners(vRect);
-			res = false;
+			rect.GetWorldCorners(rectCorners);
+			outside = false;
 			if (byY)
 			{
-				maxY = Mathf.Max(vRect[0].y, vRect[1].y, vRect[2].y, vRect[3].y);
-				minY = Mathf.Min(vRect[0].y, vRect[1].y, vRect[2].y, vRect[3].y);
+				maxY = Mathf.Max(rectCorners[0].y, rectCorners[1].y, rectCorners[2].y, rectCorners[3].y);
+				minY = Mathf.Min(rectCorners[0].y, rectCorners[1].y, rectCorners[2].y, rectCorners[3].y);
 				// Inside means overlapping, not fully contained: only a panel entirely above or
 				// below the canvas counts as outside.
-				res = (maxY < minYCanvas || minY > maxYCanvas);
+				outside = (maxY < minYCanvas || minY > maxYCanvas);
 			}
-			// With both byX and byY false, res stays false and the panel always reports inside.
+			// With both byX and byY false, outside stays false and the panel always reports inside.
 			if (byX)
 			{
-				maxX = Mathf.Max(vRect[0].x, vRect[1].x, vRect[2].x, vRect[3].x);
-				minX = Mathf.Min(vRect[0].x, vRect[1].x, vRect[2].x, vRect[3].x);
-				res = (res || maxX < minXCanvas || minX > maxXCanvas);
+				maxX = Mathf.Max(rectCorners[0].x, rectCorners[1].x, rectCorners[2].x, rectCorners[3].x);
+				minX = Mathf.Min(rectCorners[0].x, rectCorners[1].x, rectCorners[2].x, rectCorners[3].x);
+				outside = (outside || maxX < minXCanvas || minX > maxXCanvas);
 			}
-			return !res;
+			return !outside;
 		}
 
 		/// <summary>
