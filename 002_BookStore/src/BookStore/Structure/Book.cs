@@ -298,17 +298,17 @@ namespace BookStore.Structure
 		/// </summary>
 		public int GetReadPagesCount(int currentReadPage)
 		{
-			var savedPags = BookPrefs.Get<List<int>>("book-savedPages-" + key);
+			var savedPages = BookPrefs.Get<List<int>>("book-savedPages-" + key);
 
-			if(savedPags == null) savedPags = new List<int>();
+			if(savedPages == null) savedPages = new List<int>();
 
-			if (!savedPags.Contains(currentReadPage))
+			if (!savedPages.Contains(currentReadPage))
 			{
-				savedPags.Add(currentReadPage);
-				BookPrefs.Set("book-savedPages-" + key, savedPags);
+				savedPages.Add(currentReadPage);
+				BookPrefs.Set("book-savedPages-" + key, savedPages);
 			}
 
-			return savedPags.Count;
+			return savedPages.Count;
 		}
 
 		/* Книга новая */
