@@ -57,9 +57,7 @@ namespace BookStore.Structure
 			keywords = data.Get<string>("keywords");
 			// An unknown or missing type string maps to Undefined. AllBooks is never produced
 			// here.
-			var type_value = data["type"] as string;
-
-			switch (type_value)
+			switch (data["type"] as string)
 			{
 				case "2d_book":
 					type = Type.Book2D;
