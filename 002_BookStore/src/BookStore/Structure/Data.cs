@@ -125,7 +125,7 @@ namespace BookStore.Structure
 				return;
 			}
 
-			List<string> freeInLastStat = new List<string>();
+			List<string> expiringBooks = new List<string>();
 			for (int i = 0; i < dataList.Count; i++)
 			{
 				var hashTable = dataList[i] as Hashtable;
@@ -169,7 +169,7 @@ namespace BookStore.Structure
 					UserPreferences.instance.bookPrefs.Set("expires-at-" + key, expiresAt);
 					// Books that carry an expiry are later moved to the front of the first
 					// category.
-					freeInLastStat.Add(key);
+					expiringBooks.Add(key);
 				}
 
 				if (hashTable.ContainsKey("free"))
@@ -183,13 +183,13 @@ namespace BookStore.Structure
 			// 3, and so on, in server order. Example: [a,b,c,d] with x gives [a,b,x,c,d]. A list
 			// shorter than the target index takes the book at its end; a category without books
 			// is left as it is.
-			if (freeInLastStat.Count > 0 && CurrentLanguageData.categories[0].booksID != null)
+			if (expiringBooks.Count > 0 && CurrentLanguageData.categories[0].booksID != null)
 			{
 				var books = CurrentLanguageData.categories[0].booksID.ToList();
-				for (int i = 0; i < freeInLastStat.Count; i++)
+				for (int i = 0; i < expiringBooks.Count; i++)
 				{
-					books.Remove(freeInLastStat[i]);
-					books.Insert(Mathf.Min(2 + i, books.Count), freeInLastStat[i]);
+					books.Remove(expiringBooks[i]);
+					books.Insert(Mathf.Min(2 + i, books.Count), expiringBooks[i]);
 				}
 
 				CurrentLanguageData.categories[0].booksID = books.ToArray();
