@@ -25,7 +25,7 @@ namespace BookStore.UI{
         public void StartAnimatingParticles(){
             if (particlePrefab != null){
                 if (particle == null){
-                    particle = Instantiate(particlePrefab, this.gameObject.transform, false) as ParticleSystem;
+                    particle = Instantiate(particlePrefab, this.gameObject.transform, false);
                     renderers = null;
                 }
                 particle.gameObject.SetActive(true);
