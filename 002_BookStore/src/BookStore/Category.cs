@@ -45,14 +45,14 @@ namespace BookStore
 		}
 
 		/// <summary>
-		/// The padding goes to both shelf containers, while layout sets this object's own top
+		/// The padding goes to both shelf containers, while selfPadding sets this object's own top
 		/// padding, defaulting to 0.
 		/// </summary>
-		public void SetTopOffset(int padding, int layout = 0)
+		public void SetTopOffset(int padding, int selfPadding = 0)
 		{
 			shelfContainer.padding.top = padding;
 			shelfTopContainer.padding.top = padding;
-			selfLayout.padding.top = layout;
+			selfLayout.padding.top = selfPadding;
 		}
 
 		public void isAnimatable(bool anim)
