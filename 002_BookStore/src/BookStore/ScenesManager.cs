@@ -165,7 +165,7 @@ namespace BookStore
 						// Offline with cached data: poll for a connection, then reload so the
 						// catalogue can refresh.
 						if(!EVMETOR.Misc.InternetAvailable())
-							StartCoroutine(LoadData2());
+							StartCoroutine(ReloadWhenOnline());
 					}
 					
 					AccountManager.instance.Initialize (delegate(bool success) 
@@ -197,7 +197,7 @@ namespace BookStore
 		/// <summary>
 		/// Checks connectivity every 2 s and reloads once it is back.
 		/// </summary>
-		IEnumerator LoadData2 ()
+		IEnumerator ReloadWhenOnline ()
 		{
 			while(!EVMETOR.Misc.InternetAvailable())
 				yield return new WaitForSeconds (2.0f);
@@ -500,7 +500,7 @@ namespace BookStore
 			arHelper.Hide();
 
 			if(!loading)
-				StartLoading ((int)UnityEngine.Random.Range(0,1) * 2);
+				StartLoading (UnityEngine.Random.Range(0,1) * 2);
 
 			// Cancels a pending switch, so repeated calls within 0.5 s schedule only one store
 			// load.
@@ -1001,9 +1001,9 @@ namespace BookStore
 			player.Load(projectId, assetManager.GetBookPath(projectId), delegate {
 				arHelper.hasHUD = player.hud != null ? true : false;
 				player.augmentedReality.LoadFoundScene();
-			}, delegate(Player.Error obj) 
+			}, delegate(Player.Error error) 
 			{
-				NDebug.Log("Player load book error: " + obj.ToString());
+				NDebug.Log("Player load book error: " + error.ToString());
 			});
 		}
 		

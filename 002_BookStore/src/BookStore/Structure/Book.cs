@@ -57,9 +57,7 @@ namespace BookStore.Structure
 			keywords = data.Get<string>("keywords");
 			// An unknown or missing type string maps to Undefined. AllBooks is never produced
 			// here.
-			var type_value = data["type"] as string;
-
-			switch (type_value)
+			switch (data["type"] as string)
 			{
 				case "2d_book":
 					type = Type.Book2D;
@@ -298,17 +296,17 @@ namespace BookStore.Structure
 		/// </summary>
 		public int GetReadPagesCount(int currentReadPage)
 		{
-			var savedPags = BookPrefs.Get<List<int>>("book-savedPages-" + key);
+			var savedPages = BookPrefs.Get<List<int>>("book-savedPages-" + key);
 
-			if(savedPags == null) savedPags = new List<int>();
+			if(savedPages == null) savedPages = new List<int>();
 
-			if (!savedPags.Contains(currentReadPage))
+			if (!savedPages.Contains(currentReadPage))
 			{
-				savedPags.Add(currentReadPage);
-				BookPrefs.Set("book-savedPages-" + key, savedPags);
+				savedPages.Add(currentReadPage);
+				BookPrefs.Set("book-savedPages-" + key, savedPages);
 			}
 
-			return savedPags.Count;
+			return savedPages.Count;
 		}
 
 		/* Книга новая */
