@@ -51,8 +51,7 @@ public class ResourceLoader : MonoBehaviour
 	{
 		if (images != null)
 		{
-			LoadImage[] array = images;
-			foreach (LoadImage loadImage in array)
+			foreach (LoadImage loadImage in images)
 			{
 				loadImage.Load();
 			}
@@ -63,8 +62,7 @@ public class ResourceLoader : MonoBehaviour
 	{
 		if (images != null)
 		{
-			LoadImage[] array = images;
-			foreach (LoadImage loadImage in array)
+			foreach (LoadImage loadImage in images)
 			{
 				loadImage.Unload();
 			}
