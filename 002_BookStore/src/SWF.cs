@@ -75,12 +75,12 @@ public class SWF : MonoBehaviour
 
 		// Hidden during the half-second fade-in so no stale frame shows before SetFrame runs.
 		swfParent.gameObject.SetActive (false);
-		Tween.Stop ((object)canvasGroup);
+		Tween.Stop (canvasGroup);
 		Tween.Value (0.5f, 0)
 			.OnUpdate ((float f) => canvasGroup.alpha = f)
-			.Target ((object)canvasGroup)
+			.Target (canvasGroup)
 			.OnComplete (() => {
-			Tween.Stop ((object)this);
+			Tween.Stop (this);
 			swfParent.gameObject.SetActive (true);
 			SetFrame (startFrame);
 
@@ -90,7 +90,7 @@ public class SWF : MonoBehaviour
 				.OnUpdate ((float frame) => {
 					SetFrame (Mathf.RoundToInt (frame));
 				})
-				.Loop.Target ((object)this).Start ();
+				.Loop.Target (this).Start ();
 		})
 			.Start ();
 	}
@@ -104,18 +104,18 @@ public class SWF : MonoBehaviour
 		eventSystem = null;
 
 		swfParent.gameObject.SetActive (false);
-		Tween.Stop ((object)this);
+		Tween.Stop (this);
 		if (texture != null)
 			Resources.UnloadAsset (texture);
 		texture = null;
 
-		Tween.Stop ((object)canvasGroup);
+		Tween.Stop (canvasGroup);
 		Tween.Value (1f, 0)
 			.OnUpdate ((float f) => canvasGroup.alpha = 1f - f)
-			.Target ((object)canvasGroup)
+			.Target (canvasGroup)
 			.OnComplete (() => {
 			// Stops the frame loop again in case a Play started it during the fade-out.
-			Tween.Stop ((object)this);
+			Tween.Stop (this);
 			gameObject.SetActive(false);
 		})
 			.Start ();
