@@ -130,12 +130,12 @@ public class SWF : MonoBehaviour
 		instance = this;
 
 		TextAsset atlas = Resources.Load<TextAsset> ("LoadingSWF/atlas.bor");
-		ArrayList ht = (ArrayList)BOR.Decode (atlas.bytes);
+		ArrayList atlasItems = (ArrayList)BOR.Decode (atlas.bytes);
 		Resources.UnloadAsset (atlas);
 		atlas = null;
 
 		Dictionary<int, MeshData> meshes = new Dictionary<int, MeshData> ();
-		foreach (Hashtable item in ht) {
+		foreach (Hashtable item in atlasItems) {
 			int name = item.Get<int>("name");
 			Vector3[] vertices = item.Get<Vector3[]>("vertices");
 			Vector2[] uv = item.Get<Vector2[]>("uv");
@@ -281,11 +281,11 @@ public class SWF : MonoBehaviour
 		protected override void OnPopulateMesh (VertexHelper toFill)
 		{
 			toFill.Clear ();
-			var im = meshData.uv;
+			var uv = meshData.uv;
 			for (int i = 0; i < vertices.Length; i++) {
 				// Uses white vertex colour, so the tint comes only from Graphic.color; uv must be
 				// at least as long as vertices.
-				toFill.AddVert(vertices[i], Color.white, im[i]);
+				toFill.AddVert(vertices[i], Color.white, uv[i]);
 			}
 			var indices = meshData.indices;
 			// Indices are read in triples; a length not divisible by 3 runs past the end.
