@@ -40,7 +40,7 @@ namespace FlipBook
 		public Quaternion internalRotation = Quaternion.identity;
 
 		private Vector3 lookAt = new Vector3(0, 2f, -3.31f);
-		private Vector3 cameraRotaion = new Vector3(0, 0, 0);
+		private Vector3 cameraRotation = new Vector3(0, 0, 0);
 		private Vector3 cameraTargetRotation = Vector3.zero;
 
 		[System.NonSerialized]
@@ -75,10 +75,10 @@ namespace FlipBook
 		}
 
 		List<RaycastResult> raycastResult = new List<RaycastResult>();
-		private Vector3 rotDragPosition, cm;
+		private Vector3 rotDragPosition, dragOffset;
 		private Vector3 pressCameraTargetRotation;
 		bool isRotDrag = false;
-		bool isRotDraging = false;
+		bool isRotDragging = false;
 		void Awake() {
 			cameraView = CameraView.Top;
 
@@ -153,9 +153,9 @@ namespace FlipBook
 			// The drag offset decays toward zero, so the view eases back to rest after release.
 			cameraTargetRotation -= cameraTargetRotation * Time.deltaTime * 3;
 
-			cameraRotaion += ( rot - cameraRotaion ) * Mathf.Clamp01( Time.deltaTime * 25 );
+			cameraRotation += ( rot - cameraRotation ) * Mathf.Clamp01( Time.deltaTime * 25 );
 
-			rotator.localEulerAngles = cameraRotaion;
+			rotator.localEulerAngles = cameraRotation;
 			Vector3 vt = rotator.localPosition;
 			// The rotator follows a quarter of the book centre's x position.
 			vt.x = cover.bookCenter.x / 4f;
@@ -174,13 +174,13 @@ namespace FlipBook
 						// The drag is measured in percent of screen width. The rotation engages
 						// once sqrMagnitude exceeds 10, about 3.2%; on a 1080 px wide screen that
 						// is roughly 34 px.
-						cm = (100f * ( Input.mousePosition - rotDragPosition ) ) / Screen.width;
+						dragOffset = (100f * ( Input.mousePosition - rotDragPosition ) ) / Screen.width;
 
-						if ( isRotDraging || cm.sqrMagnitude > 10f ) {
+						if ( isRotDragging || dragOffset.sqrMagnitude > 10f ) {
 							// The offset is added to the value captured on press, so it stays
 							// relative to where the drag began.
-							cameraTargetRotation = pressCameraTargetRotation + new Vector3( Mathf.Clamp( -cm.y, -20, 25f ), Mathf.Clamp( cm.x, -35f, 35f ) );
-							isRotDraging = true;
+							cameraTargetRotation = pressCameraTargetRotation + new Vector3( Mathf.Clamp( -dragOffset.y, -20, 25f ), Mathf.Clamp( dragOffset.x, -35f, 35f ) );
+							isRotDragging = true;
 						}
 					} else if ( Input.GetMouseButtonDown( 0 ) && EventSystem.current != null && EventSystem.current.IsActive() ) {
 						EventSystem.current.RaycastAll( new PointerEventData( EventSystem.current ) { position = Input.mousePosition }, raycastResult );
@@ -192,7 +192,7 @@ namespace FlipBook
 						}
 
 						isRotDrag = true;
-						isRotDraging = false;
+						isRotDragging = false;
 						rotDragPosition = Input.mousePosition;
 						pressCameraTargetRotation = cameraTargetRotation;
 					}
@@ -202,7 +202,7 @@ namespace FlipBook
 				// offset at once.
 				if ( isRotDrag ) {
 					isRotDrag = false;
-					isRotDraging = false;
+					isRotDragging = false;
 					cameraTargetRotation = Vector3.zero;
 				}
 			}
