@@ -156,10 +156,10 @@ namespace FlipBook
 			cameraRotation += ( rot - cameraRotation ) * Mathf.Clamp01( Time.deltaTime * 25 );
 
 			rotator.localEulerAngles = cameraRotation;
-			Vector3 vt = rotator.localPosition;
+			Vector3 rotatorPosition = rotator.localPosition;
 			// The rotator follows a quarter of the book centre's x position.
-			vt.x = cover.bookCenter.x / 4f;
-			rotator.localPosition = vt;
+			rotatorPosition.x = cover.bookCenter.x / 4f;
+			rotator.localPosition = rotatorPosition;
 
 			if ( moveByHandEnabled && cameraMoving == 0 && accelerometerEnabled && cameraView == CameraView.Front ) {
 
@@ -233,11 +233,10 @@ namespace FlipBook
 				accCurAngle = Mathf.Lerp( accCurAngle, accTargetAngle, f );
 				accelerationValue = Mathf.Lerp( startAccelerationValue, targetAccelerationValue, f );
 
-				float d = Mathf.Lerp( currentDistance, targetDistance, f );
-				float a = Mathf.Lerp( currentAngle, targetAngle, f );
+				float distance = Mathf.Lerp( currentDistance, targetDistance, f );
+				float angle = Mathf.Lerp( currentAngle, targetAngle, f );
 
-				Vector3 position = new Vector3(0, Mathf.Sin(a) * d, Mathf.Cos(a) * d) + bookCenter;
-				cameraWrapper.position = position;
+				cameraWrapper.position = new Vector3(0, Mathf.Sin(angle) * distance, Mathf.Cos(angle) * distance) + bookCenter;
 				lookAt = Vector3.Lerp( startLookAt, targetLookAt, f );
 				cameraWrapper.LookAt( lookAt );
 
