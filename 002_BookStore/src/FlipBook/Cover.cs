@@ -364,9 +364,9 @@ public class Cover : MonoBehaviour {
 			// have zero thickness so they meet the boards.
 			float delta = (ang1 - ang0)/5;
 			int numQuads = 0;
-			int[] mexi = null;
+			int[] spineTriangles = null;
 			if (firstTime) {
-				mexi = new int[36*5];
+				spineTriangles = new int[36*5];
 			}
 			for (int i=0; i<=5; ++i) {
 				Vector3 dir = new Vector3(Mathf.Cos(angle), 0, Mathf.Sin(angle));
@@ -401,25 +401,25 @@ public class Cover : MonoBehaviour {
 				// Each ring is joined to the next one, 8 vertices ahead (vertsStart+8 and up), so
 				// the last ring builds no quads.
 				if (firstTime && i != 5) {
-					mexi[numQuads++] = vertsStart;   mexi[numQuads++] = vertsStart+8; mexi[numQuads++] = vertsStart+2;
-					mexi[numQuads++] = vertsStart+2; mexi[numQuads++] = vertsStart+8; mexi[numQuads++] = vertsStart+10;
-					mexi[numQuads++] = vertsStart+2; mexi[numQuads++] = vertsStart+10; mexi[numQuads++] = vertsStart+3;
-					mexi[numQuads++] = vertsStart+3; mexi[numQuads++] = vertsStart+10; mexi[numQuads++] = vertsStart+11;
-					mexi[numQuads++] = vertsStart+3; mexi[numQuads++] = vertsStart+11; mexi[numQuads++] = vertsStart+4;
-					mexi[numQuads++] = vertsStart+4; mexi[numQuads++] = vertsStart+11; mexi[numQuads++] = vertsStart+12;
-					mexi[numQuads++] = vertsStart+1; mexi[numQuads++] = vertsStart+7; mexi[numQuads++] = vertsStart+9;
-					mexi[numQuads++] = vertsStart+9; mexi[numQuads++] = vertsStart+7; mexi[numQuads++] = vertsStart+15;
-					mexi[numQuads++] = vertsStart+7; mexi[numQuads++] = vertsStart+6; mexi[numQuads++] = vertsStart+15;
-					mexi[numQuads++] = vertsStart+6; mexi[numQuads++] = vertsStart+14; mexi[numQuads++] = vertsStart+15;
-					mexi[numQuads++] = vertsStart+6; mexi[numQuads++] = vertsStart+5; mexi[numQuads++] = vertsStart+14;
-					mexi[numQuads++] = vertsStart+5; mexi[numQuads++] = vertsStart+13; mexi[numQuads++] = vertsStart+14;
+					spineTriangles[numQuads++] = vertsStart;   spineTriangles[numQuads++] = vertsStart+8; spineTriangles[numQuads++] = vertsStart+2;
+					spineTriangles[numQuads++] = vertsStart+2; spineTriangles[numQuads++] = vertsStart+8; spineTriangles[numQuads++] = vertsStart+10;
+					spineTriangles[numQuads++] = vertsStart+2; spineTriangles[numQuads++] = vertsStart+10; spineTriangles[numQuads++] = vertsStart+3;
+					spineTriangles[numQuads++] = vertsStart+3; spineTriangles[numQuads++] = vertsStart+10; spineTriangles[numQuads++] = vertsStart+11;
+					spineTriangles[numQuads++] = vertsStart+3; spineTriangles[numQuads++] = vertsStart+11; spineTriangles[numQuads++] = vertsStart+4;
+					spineTriangles[numQuads++] = vertsStart+4; spineTriangles[numQuads++] = vertsStart+11; spineTriangles[numQuads++] = vertsStart+12;
+					spineTriangles[numQuads++] = vertsStart+1; spineTriangles[numQuads++] = vertsStart+7; spineTriangles[numQuads++] = vertsStart+9;
+					spineTriangles[numQuads++] = vertsStart+9; spineTriangles[numQuads++] = vertsStart+7; spineTriangles[numQuads++] = vertsStart+15;
+					spineTriangles[numQuads++] = vertsStart+7; spineTriangles[numQuads++] = vertsStart+6; spineTriangles[numQuads++] = vertsStart+15;
+					spineTriangles[numQuads++] = vertsStart+6; spineTriangles[numQuads++] = vertsStart+14; spineTriangles[numQuads++] = vertsStart+15;
+					spineTriangles[numQuads++] = vertsStart+6; spineTriangles[numQuads++] = vertsStart+5; spineTriangles[numQuads++] = vertsStart+14;
+					spineTriangles[numQuads++] = vertsStart+5; spineTriangles[numQuads++] = vertsStart+13; spineTriangles[numQuads++] = vertsStart+14;
 				}
 
 				angle += delta;
 			}
 
 			if (firstTime) {
-				submeshes.Add(mexi);
+				submeshes.Add(spineTriangles);
 			}
 
 			// After the first build only positions change, so the topology and UVs already set are
@@ -577,57 +577,57 @@ public class Cover : MonoBehaviour {
 		if (pagesFirstTime) {
 			// 20 columns x 4 triangles x 3 indices x 2 blocks = 480, plus 12 indices for the two
 			// end caps.
-			int[] qs = new int[20*4*3*2+12];
+			int[] pageBlockTriangles = new int[20*4*3*2+12];
 			int numQuads = 0;
 			for (int i=0; i<20; ++i) {
-				qs[numQuads++] = maxStartIndex + i*2;
-				qs[numQuads++] = maxStartIndex + i*2 + 44;
-				qs[numQuads++] = maxStartIndex + i*2 + 2;
+				pageBlockTriangles[numQuads++] = maxStartIndex + i*2;
+				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 44;
+				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 2;
 
-				qs[numQuads++] = maxStartIndex + i*2 + 2;
-				qs[numQuads++] = maxStartIndex + i*2 + 44;
-				qs[numQuads++] = maxStartIndex + i*2 + 44 + 2;
+				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 2;
+				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 44;
+				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 44 + 2;
 
-				qs[numQuads++] = maxStartIndex + i*2 + 1;
-				qs[numQuads++] = maxStartIndex + i*2 + 2 + 1;
-				qs[numQuads++] = maxStartIndex + i*2 + 44 + 1;
+				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 1;
+				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 2 + 1;
+				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 44 + 1;
 
-				qs[numQuads++] = maxStartIndex + i*2 + 2 + 1;
-				qs[numQuads++] = maxStartIndex + i*2 + 44 + 2 + 1;
-				qs[numQuads++] = maxStartIndex + i*2 + 44 + 1;
+				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 2 + 1;
+				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 44 + 2 + 1;
+				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 44 + 1;
 
-				qs[numQuads++] = minStartIndex + i*2;
-				qs[numQuads++] = minStartIndex + i*2 + 2;
-				qs[numQuads++] = minStartIndex + i*2 + 44;
+				pageBlockTriangles[numQuads++] = minStartIndex + i*2;
+				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 2;
+				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 44;
 
-				qs[numQuads++] = minStartIndex + i*2 + 2;
-				qs[numQuads++] = minStartIndex + i*2 + 44 + 2;
-				qs[numQuads++] = minStartIndex + i*2 + 44;
+				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 2;
+				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 44 + 2;
+				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 44;
 
-				qs[numQuads++] = minStartIndex + i*2 + 1;
-				qs[numQuads++] = minStartIndex + i*2 + 44 + 1;
-				qs[numQuads++] = minStartIndex + i*2 + 2 + 1;
+				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 1;
+				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 44 + 1;
+				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 2 + 1;
 
-				qs[numQuads++] = minStartIndex + i*2 + 2 + 1;
-				qs[numQuads++] = minStartIndex + i*2 + 44 + 1;
-				qs[numQuads++] = minStartIndex + i*2 + 44 + 2 + 1;
+				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 2 + 1;
+				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 44 + 1;
+				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 44 + 2 + 1;
 			}
-			qs[numQuads++] = maxStartIndex + 42;
-			qs[numQuads++] = maxStartIndex + 42 + 44;
-			qs[numQuads++] = maxStartIndex + 42 + 1;
+			pageBlockTriangles[numQuads++] = maxStartIndex + 42;
+			pageBlockTriangles[numQuads++] = maxStartIndex + 42 + 44;
+			pageBlockTriangles[numQuads++] = maxStartIndex + 42 + 1;
 
-			qs[numQuads++] = maxStartIndex + 42 + 44;
-			qs[numQuads++] = maxStartIndex + 42 + 44 + 1;
-			qs[numQuads++] = maxStartIndex + 42 + 1;
+			pageBlockTriangles[numQuads++] = maxStartIndex + 42 + 44;
+			pageBlockTriangles[numQuads++] = maxStartIndex + 42 + 44 + 1;
+			pageBlockTriangles[numQuads++] = maxStartIndex + 42 + 1;
 
-			qs[numQuads++] = minStartIndex + 42;
-			qs[numQuads++] = minStartIndex + 42 + 1;
-			qs[numQuads++] = minStartIndex + 42 + 44;
+			pageBlockTriangles[numQuads++] = minStartIndex + 42;
+			pageBlockTriangles[numQuads++] = minStartIndex + 42 + 1;
+			pageBlockTriangles[numQuads++] = minStartIndex + 42 + 44;
 
-			qs[numQuads++] = minStartIndex + 42 + 44;
-			qs[numQuads++] = minStartIndex + 42 + 1;
-			qs[numQuads++] = minStartIndex + 42 + 44 + 1;
-			submeshes.Add(qs);
+			pageBlockTriangles[numQuads++] = minStartIndex + 42 + 44;
+			pageBlockTriangles[numQuads++] = minStartIndex + 42 + 1;
+			pageBlockTriangles[numQuads++] = minStartIndex + 42 + 44 + 1;
+			submeshes.Add(pageBlockTriangles);
 		}
 
 		// Flat open-page grids: column i runs along the page curve, row j goes up the page height.
@@ -649,27 +649,27 @@ public class Cover : MonoBehaviour {
 		k += ALL_ROWS;
 
 		if (pagesFirstTime) {
-			int[] mseRight = new int[20*21*6];
-			int[] mse = new int[mseRight.Length];
+			int[] rightPageTriangles = new int[20*21*6];
+			int[] leftPageTriangles = new int[rightPageTriangles.Length];
 			int numQuadsRight = 0;
 			int numQuads2 = 0;
 			for (int i=0; i<=COLUMNS; ++i) {
 				for (int j=0; j<=ROWS; ++j) {
 					if (i < COLUMNS && j < ROWS) {
-						mseRight[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + j*21;
-						mseRight[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + 1 + j*21;
-						mseRight[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + 1 + (j+1)*21;
-						mseRight[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + j*21;
-						mseRight[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + 1 + (j+1)*21;
-						mseRight[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + (j+1)*21;
+						rightPageTriangles[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + j*21;
+						rightPageTriangles[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + 1 + j*21;
+						rightPageTriangles[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + 1 + (j+1)*21;
+						rightPageTriangles[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + j*21;
+						rightPageTriangles[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + 1 + (j+1)*21;
+						rightPageTriangles[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + (j+1)*21;
 
-						mse[numQuads2++] = leftCoordinates + i + j*21;             mse[numQuads2++] = leftCoordinates + i+1 + (j+1)*21;  mse[numQuads2++] = leftCoordinates + i+1 + j*21;
-						mse[numQuads2++] = leftCoordinates + i + j*21;             mse[numQuads2++] = leftCoordinates + i + (j+1)*21;    mse[numQuads2++] = leftCoordinates + i+1 + (j+1)*21;
+						leftPageTriangles[numQuads2++] = leftCoordinates + i + j*21;             leftPageTriangles[numQuads2++] = leftCoordinates + i+1 + (j+1)*21;  leftPageTriangles[numQuads2++] = leftCoordinates + i+1 + j*21;
+						leftPageTriangles[numQuads2++] = leftCoordinates + i + j*21;             leftPageTriangles[numQuads2++] = leftCoordinates + i + (j+1)*21;    leftPageTriangles[numQuads2++] = leftCoordinates + i+1 + (j+1)*21;
 					}
 				}
 			}
-			submeshes.Add(mse);
-			submeshes.Add(mseRight);
+			submeshes.Add(leftPageTriangles);
+			submeshes.Add(rightPageTriangles);
 		}
 
 		if (pagesFirstTime) {
@@ -887,11 +887,11 @@ public class Cover : MonoBehaviour {
 				shadow.localPosition = shadowPos;
 			}
 
-			int[] allmse = null;
-			int[] allmse2 = null;
+			int[] frontTriangles = null;
+			int[] backTriangles = null;
 			if (pagesFirstTime) {
-				allmse = new int[20*21*6];
-				allmse2 = new int[allmse.Length];
+				frontTriangles = new int[20*21*6];
+				backTriangles = new int[frontTriangles.Length];
 			}
 			int numQuadsMesh = 0;
 			int numQuadsMesh2 = 0;
@@ -907,20 +907,20 @@ public class Cover : MonoBehaviour {
 						fuvs[verticesCounter] = new Vector2(i/(float)COLUMNS, j/(float)ROWS);
 						fuvs[verticesCounter + ALL_ROWS] = new Vector2(1-i/(float)COLUMNS, j/(float)ROWS);
 						if (i < COLUMNS && j < ROWS) {
-							allmse[numQuadsMesh++] = i + j*21;
-							allmse[numQuadsMesh++] = i + 1 + j*21;
-							allmse[numQuadsMesh++] = i + 1 + (j+1)*21;
+							frontTriangles[numQuadsMesh++] = i + j*21;
+							frontTriangles[numQuadsMesh++] = i + 1 + j*21;
+							frontTriangles[numQuadsMesh++] = i + 1 + (j+1)*21;
 
-							allmse[numQuadsMesh++] = i + j*21;
-							allmse[numQuadsMesh++] = i + 1 + (j+1)*21;
-							allmse[numQuadsMesh++] = i + (j+1)*21;
+							frontTriangles[numQuadsMesh++] = i + j*21;
+							frontTriangles[numQuadsMesh++] = i + 1 + (j+1)*21;
+							frontTriangles[numQuadsMesh++] = i + (j+1)*21;
 
-							allmse2[numQuadsMesh2++] = ALL_ROWS + i + j*21;
-							allmse2[numQuadsMesh2++] = ALL_ROWS + i + 1 + (j+1)*21;
-							allmse2[numQuadsMesh2++] = ALL_ROWS + i + 1 + j*21;
-							allmse2[numQuadsMesh2++] = ALL_ROWS + i + j*21;
-							allmse2[numQuadsMesh2++] = ALL_ROWS + i + (j+1)*21;
-							allmse2[numQuadsMesh2++] = ALL_ROWS + i + 1 + (j+1)*21;
+							backTriangles[numQuadsMesh2++] = ALL_ROWS + i + j*21;
+							backTriangles[numQuadsMesh2++] = ALL_ROWS + i + 1 + (j+1)*21;
+							backTriangles[numQuadsMesh2++] = ALL_ROWS + i + 1 + j*21;
+							backTriangles[numQuadsMesh2++] = ALL_ROWS + i + j*21;
+							backTriangles[numQuadsMesh2++] = ALL_ROWS + i + (j+1)*21;
+							backTriangles[numQuadsMesh2++] = ALL_ROWS + i + 1 + (j+1)*21;
 						}
 					}
 					verticesCounter++;
@@ -933,8 +933,8 @@ public class Cover : MonoBehaviour {
 				flippingPageMesh.vertices = verts;
 				flippingPageMesh.uv = fuvs;
 				flippingPageMesh.subMeshCount = 2;
-				flippingPageMesh.SetTriangles(allmse2, 0);
-				flippingPageMesh.SetTriangles(allmse, 1);
+				flippingPageMesh.SetTriangles(backTriangles, 0);
+				flippingPageMesh.SetTriangles(frontTriangles, 1);
 				flippingPageMesh.RecalculateNormals();
 			}
 			else {
@@ -944,24 +944,24 @@ public class Cover : MonoBehaviour {
 		}
 
 		if (pagesProgress == 0 || pagesProgress == 1) {
-			int[] mesh2Quads = null;
+			int[] colliderTriangles = null;
 			if (pagesFirstTime) {
 				// Collider strips: 21 columns x 2 vertices (top, bottom), giving 20 quads of two
 				// triangles.
-				mesh2Quads = new int[20*2*3];
+				colliderTriangles = new int[20*2*3];
 			}
 			k = 0;
 
-			int mesh2Quads_ind = 0;
+			int colliderIndex = 0;
 			for (int i=0; i<=COLUMNS; ++i) {
 				if (pagesFirstTime) {
 					if (i < COLUMNS) {
-						mesh2Quads[mesh2Quads_ind++] = k;
-						mesh2Quads[mesh2Quads_ind++] = k+1;
-						mesh2Quads[mesh2Quads_ind++] = k+2;
-						mesh2Quads[mesh2Quads_ind++] = k+2;
-						mesh2Quads[mesh2Quads_ind++] = k+1;
-						mesh2Quads[mesh2Quads_ind++] = k+3;
+						colliderTriangles[colliderIndex++] = k;
+						colliderTriangles[colliderIndex++] = k+1;
+						colliderTriangles[colliderIndex++] = k+2;
+						colliderTriangles[colliderIndex++] = k+2;
+						colliderTriangles[colliderIndex++] = k+1;
+						colliderTriangles[colliderIndex++] = k+3;
 					}
 				}
 				verticesPagesProgress[k++] = leftPagePoints[i] + new Vector3(0, +PAGE_HEIGHT/2, 0);
@@ -970,7 +970,7 @@ public class Cover : MonoBehaviour {
 
 			leftPageMesh.vertices = verticesPagesProgress;
 			if (pagesFirstTime) {
-				leftPageMesh.triangles = mesh2Quads;
+				leftPageMesh.triangles = colliderTriangles;
 			}
 			// Collider meshes are only reassigned while the cover is less than 60% open; otherwise
 			// the colliders keep their last shape.
@@ -979,18 +979,18 @@ public class Cover : MonoBehaviour {
 			}
 
 			k = 0;
-			mesh2Quads_ind = 0;
+			colliderIndex = 0;
 			for (int i=0; i<=COLUMNS; ++i) {
 				if (pagesFirstTime) {
 					if (i < COLUMNS) {
 						// The winding is reversed from the left strip so each collider faces the
 						// reader.
-						mesh2Quads[mesh2Quads_ind++] = k;
-						mesh2Quads[mesh2Quads_ind++] = k+2;
-						mesh2Quads[mesh2Quads_ind++] = k+1;
-						mesh2Quads[mesh2Quads_ind++] = k+2;
-						mesh2Quads[mesh2Quads_ind++] = k+3;
-						mesh2Quads[mesh2Quads_ind++] = k+1;
+						colliderTriangles[colliderIndex++] = k;
+						colliderTriangles[colliderIndex++] = k+2;
+						colliderTriangles[colliderIndex++] = k+1;
+						colliderTriangles[colliderIndex++] = k+2;
+						colliderTriangles[colliderIndex++] = k+3;
+						colliderTriangles[colliderIndex++] = k+1;
 					}
 				}
 				verticesPagesProgress[k++] = rightPagePoints[i] + new Vector3(0, +PAGE_HEIGHT/2, 0);
@@ -999,7 +999,7 @@ public class Cover : MonoBehaviour {
 
 			rightPageMesh.vertices = verticesPagesProgress;
 			if (pagesFirstTime) {
-				rightPageMesh.triangles = mesh2Quads;
+				rightPageMesh.triangles = colliderTriangles;
 			}
 			if (Mathf.Abs(progress) < 0.6f) {
 				rightPageCollider.sharedMesh = rightPageMesh;
