@@ -696,7 +696,7 @@ public class Cover : MonoBehaviour {
 
 		if (activateReveal || pagesFirstTime) {
 			// The grids are rebuilt from the page curves because the previous frame's curl changed
-			// them in place through a1.
+			// them in place through flipGrid.
 			for (int i=0; i<=COLUMNS; ++i) {
 				for (int j=0; j<=ROWS; ++j) {
 					leftXY[i,j] = new Vector3(leftPagePoints[i].x, PAGE_HEIGHT * j/(float)ROWS - PAGE_HEIGHT/2, leftPagePoints[i].z);
@@ -704,21 +704,21 @@ public class Cover : MonoBehaviour {
 				}
 			}
 
-			Vector3[,] a1;
+			Vector3[,] flipGrid;
 			if (flipSide == FlipSide.right2left) {
-				a1 = rightXY;
-				// Curl model: a fold line is tilted by b1 and moved across the page. Points past
+				flipGrid = rightXY;
+				// Curl model: a fold line is tilted by foldAngle and moved across the page. Points past
 				// the line wrap around a cylinder of radius normalSize; past half a turn (PI *
 				// radius of arc) they lie flat again, mirrored.
 				float revealProgressAbs = 1 - Mathf.Clamp01(pagesProgress);
 
-				// Subtracting COVER_MIN_RAD (0.3) shifts the tilt curve. b1 reaches flipAngle only
+				// Subtracting COVER_MIN_RAD (0.3) shifts the tilt curve. foldAngle reaches flipAngle only
 				// as the turn finishes and is extrapolated below 180 early on, since Lerp isn't
 				// clamped.
-				float b1 = Mathf.Lerp(180, flipAngle, revealProgressAbs - COVER_MIN_RAD);
+				float foldAngle = Mathf.Lerp(180, flipAngle, revealProgressAbs - COVER_MIN_RAD);
 
-				float cos = Mathf.Cos(b1 * Mathf.Deg2Rad);
-				float sin = Mathf.Sin(b1 * Mathf.Deg2Rad);
+				float cos = Mathf.Cos(foldAngle * Mathf.Deg2Rad);
+				float sin = Mathf.Sin(foldAngle * Mathf.Deg2Rad);
 
 				Vector3 p1 = new Vector3(Mathf.Lerp(-3, 3.5f, revealProgressAbs), -2.25f, -2);
 				Vector3 p2 = new Vector3(sin,
@@ -742,55 +742,55 @@ public class Cover : MonoBehaviour {
 				float B = p3.x - p1.x;
 				float C = p1.x*p3.y-p3.x*p1.y;
 
-				float normalSize = Mathf.Lerp(1 - leftXY[20,0].z, 1 - a1[20,0].z, revealProgressAbs);
+				float normalSize = Mathf.Lerp(1 - leftXY[20,0].z, 1 - flipGrid[20,0].z, revealProgressAbs);
 				for (int i=0; i<=ROWS; ++i) {
 					Vector3 shift = Vector3.zero;
 					for (int j=0; j<=COLUMNS; ++j) {
-						float position = dirSign * (A * a1[j,i].x + B * a1[j,i].y + C);
+						float position = dirSign * (A * flipGrid[j,i].x + B * flipGrid[j,i].y + C);
 
 						if (position < 0)
 							continue;
 						float ang = Mathf.Rad2Deg * position / normalSize;
-						Vector3 planePoint = n1 * position + a1[j,i] - new Vector3(0,0,normalSize);
+						Vector3 planePoint = n1 * position + flipGrid[j,i] - new Vector3(0,0,normalSize);
 						// The spine column (j == 0) must stay put. Its displacement is recorded
 						// and added to the rest of the row so the page stays attached at the
 						// hinge.
-						Vector3 oldHack = Vector3.zero;
+						Vector3 spinePoint = Vector3.zero;
 						if (j == 0)
-							oldHack = a1[j,i];
+							spinePoint = flipGrid[j,i];
 						if (ang < 180) {
 							Quaternion rot = Quaternion.AngleAxis(-ang - 180, p2);
-							a1[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize;
+							flipGrid[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize;
 						}
 						else {
 							Quaternion rot = Quaternion.AngleAxis(0, p2);
-							a1[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize + (position - Mathf.PI * normalSize) * n1;
+							flipGrid[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize + (position - Mathf.PI * normalSize) * n1;
 						}
-						a1[j,i] += shift;
+						flipGrid[j,i] += shift;
 						if (j == 0) {
-							shift = oldHack - a1[j,i];
-							a1[j,i] = oldHack;
+							shift = spinePoint - flipGrid[j,i];
+							flipGrid[j,i] = spinePoint;
 						}
 						// Eases the curl in over the first quarter of the turn, as Lerp clamps at
 						// revealProgressAbs * 4 >= 1, so the page doesn't pop from flat into a
 						// curl.
-						a1[j,i] = Vector3.Lerp(leftXY[j,i], a1[j,i], revealProgressAbs * 4);
+						flipGrid[j,i] = Vector3.Lerp(leftXY[j,i], flipGrid[j,i], revealProgressAbs * 4);
 					}
 				}
-				flipPageCornerCenter = a1[20,10];
+				flipPageCornerCenter = flipGrid[20,10];
 				// The page tilt comes from the outer edge column, bottom row 0 to top row 20, plus
 				// 90 degrees to turn it into an angle against the vertical.
-				flipPageAngle = Mathf.Atan2(a1[20,0].y - a1[20,20].y, a1[20, 0].x - a1[20, 20].x) * Mathf.Rad2Deg + 90;
+				flipPageAngle = Mathf.Atan2(flipGrid[20,0].y - flipGrid[20,20].y, flipGrid[20, 0].x - flipGrid[20, 20].x) * Mathf.Rad2Deg + 90;
 
 				// Horizontal extent of the curled page's top edge, skipping the two columns
 				// nearest the spine, sizes and centres the shadow under it.
-				float minX = a1[2,10].x;
-				float maxX = a1[20,10].x;
+				float minX = flipGrid[2,10].x;
+				float maxX = flipGrid[20,10].x;
 				for (int i=2; i<=20; ++i) {
-					if (a1[i,20].x < minX)
-						minX = a1[i,20].x;
-					if (a1[i,20].x > maxX)
-						maxX = a1[i,20].x;
+					if (flipGrid[i,20].x < minX)
+						minX = flipGrid[i,20].x;
+					if (flipGrid[i,20].x > maxX)
+						maxX = flipGrid[i,20].x;
 				}
 
 				// btf stays between 0.75 and 1 and drops toward 0.75 only near the start and end
@@ -806,15 +806,15 @@ public class Cover : MonoBehaviour {
 				shadow.localPosition = shadowPos;
 			}
 			else {
-				a1 = leftXY;
+				flipGrid = leftXY;
 				float revealProgressAbs = Mathf.Clamp01(pagesProgress);
 
 				// Mirror of the right2left branch: the tilt is reflected around 180 and curling
 				// happens on the negative side of the line.
-				float b1 = Mathf.Lerp(180, 180 -(flipAngle - 180), 1 - revealProgressAbs - COVER_MIN_RAD);
+				float foldAngle = Mathf.Lerp(180, 180 -(flipAngle - 180), 1 - revealProgressAbs - COVER_MIN_RAD);
 
-				float cos = Mathf.Cos(b1 * Mathf.Deg2Rad);
-				float sin = Mathf.Sin(b1 * Mathf.Deg2Rad);
+				float cos = Mathf.Cos(foldAngle * Mathf.Deg2Rad);
+				float sin = Mathf.Sin(foldAngle * Mathf.Deg2Rad);
 
 				Vector3 p1 = new Vector3(Mathf.Lerp(-3.5f, 3, revealProgressAbs), -2.25f, -2);
 				Vector3 p2 = new Vector3(sin,
@@ -835,45 +835,45 @@ public class Cover : MonoBehaviour {
 				float B = p3.x - p1.x;
 				float C = p1.x*p3.y-p3.x*p1.y;
 
-				float normalSize = Mathf.Lerp(1 - rightXY[20,0].z, 1 - a1[20,0].z, 1 - revealProgressAbs);
+				float normalSize = Mathf.Lerp(1 - rightXY[20,0].z, 1 - flipGrid[20,0].z, 1 - revealProgressAbs);
 				for (int i=0; i<=ROWS; ++i) {
 					Vector3 shift = Vector3.zero;
 					for (int j=0; j<=COLUMNS; ++j) {
-						float position = dirSign * (A * a1[j,i].x + B * a1[j,i].y + C);
+						float position = dirSign * (A * flipGrid[j,i].x + B * flipGrid[j,i].y + C);
 
 						if (position > 0)
 							continue;
 						float ang = Mathf.Rad2Deg * position / normalSize;
-						Vector3 planePoint = n1 * position + a1[j,i] - new Vector3(0,0,normalSize);
-						Vector3 oldHack = Vector3.zero;
+						Vector3 planePoint = n1 * position + flipGrid[j,i] - new Vector3(0,0,normalSize);
+						Vector3 spinePoint = Vector3.zero;
 						if (j == 0)
-							oldHack = a1[j,i];
+							spinePoint = flipGrid[j,i];
 						if (ang > -180) {
 							Quaternion rot = Quaternion.AngleAxis(-ang - 180, p2);
-							a1[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize;
+							flipGrid[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize;
 						}
 						else {
 							Quaternion rot = Quaternion.AngleAxis(0, p2);
-							a1[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize + (position + Mathf.PI * normalSize) * n1;
+							flipGrid[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize + (position + Mathf.PI * normalSize) * n1;
 						}
-						a1[j,i] += shift;
+						flipGrid[j,i] += shift;
 						if (j == 0) {
-							shift = oldHack - a1[j,i];
-							a1[j,i] = oldHack;
+							shift = spinePoint - flipGrid[j,i];
+							flipGrid[j,i] = spinePoint;
 						}
-						a1[j,i] = Vector3.Lerp(rightXY[j,i], a1[j,i], (1-revealProgressAbs)*4);
+						flipGrid[j,i] = Vector3.Lerp(rightXY[j,i], flipGrid[j,i], (1-revealProgressAbs)*4);
 					}
 				}
-				flipPageCornerCenter = a1[20,10];
-				flipPageAngle = Mathf.Atan2(a1[20,0].y - a1[20,20].y, a1[20, 0].x - a1[20, 20].x) * Mathf.Rad2Deg + 90;
+				flipPageCornerCenter = flipGrid[20,10];
+				flipPageAngle = Mathf.Atan2(flipGrid[20,0].y - flipGrid[20,20].y, flipGrid[20, 0].x - flipGrid[20, 20].x) * Mathf.Rad2Deg + 90;
 
-				float minX = a1[2,10].x;
-				float maxX = a1[20,10].x;
+				float minX = flipGrid[2,10].x;
+				float maxX = flipGrid[20,10].x;
 				for (int i=2; i<=20; ++i) {
-					if (a1[i,20].x < minX)
-						minX = a1[i,20].x;
-					if (a1[i,20].x > maxX)
-						maxX = a1[i,20].x;
+					if (flipGrid[i,20].x < minX)
+						minX = flipGrid[i,20].x;
+					if (flipGrid[i,20].x > maxX)
+						maxX = flipGrid[i,20].x;
 				}
 
 				float btf = Mathf.Clamp((1-Mathf.Abs(revealProgressAbs - 0.5f)*2) / 0.1f, 0.75f, 1);
@@ -901,8 +901,8 @@ public class Cover : MonoBehaviour {
 				for (int j=0; j<=ROWS; ++j) {
 					// Both faces share positions; separate copies let the back face have its own u
 					// direction and opposite winding so it renders from behind.
-					verts[verticesCounter] = a1[i,j];
-					verts[verticesCounter + ALL_ROWS] = a1[i,j];
+					verts[verticesCounter] = flipGrid[i,j];
+					verts[verticesCounter + ALL_ROWS] = flipGrid[i,j];
 					if (pagesFirstTime) {
 						fuvs[verticesCounter] = new Vector2(i/(float)COLUMNS, j/(float)ROWS);
 						fuvs[verticesCounter + ALL_ROWS] = new Vector2(1-i/(float)COLUMNS, j/(float)ROWS);
