@@ -347,7 +347,7 @@ public class Cover : MonoBehaviour {
 			// 1.475.
 			center += new Vector3(Mathf.Cos(a-Mathf.PI/2) * 1, 0, Mathf.Sin(a-Mathf.PI/2) * 1) * Mathf.Lerp(COVER_MIN_RAD, COVER_MAX_RAD, Mathf.Pow(1-Mathf.Abs(progress), 2));
 
-			float RAD = Vector3.Distance(center, left2);
+			float radius = Vector3.Distance(center, left2);
 			float ang0 = Mathf.Atan2(left2.z - center.z, left2.x - center.x);
 			float ang1 = Mathf.Atan2(right2.z - center.z, right2.x - center.x);
 			// When the two hinge angles sit on either side of the ±PI seam, both are moved into
@@ -374,28 +374,28 @@ public class Cover : MonoBehaviour {
 
 				int vertsStart = k;
 
-				verticesCover[k] = center + dir * RAD + new Vector3(0, -sideHalfHeight, 0);
+				verticesCover[k] = center + dir * radius + new Vector3(0, -sideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f, 0);
 
-				verticesCover[k] = center + dir * RAD + new Vector3(0, -sideHalfHeight, 0);
+				verticesCover[k] = center + dir * radius + new Vector3(0, -sideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f + 0.5f, 0);
 
-				verticesCover[k] = center + dir * (RAD-thick) + new Vector3(0, -innerSideHalfHeight, 0);
+				verticesCover[k] = center + dir * (radius-thick) + new Vector3(0, -innerSideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f, COVER_ROUNDNESS);
 
-				verticesCover[k] = center + dir * (RAD-thick) + new Vector3(0, innerSideHalfHeight, 0);
+				verticesCover[k] = center + dir * (radius-thick) + new Vector3(0, innerSideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f, 0.99f);
 
-				verticesCover[k] = center + dir * RAD + new Vector3(0, sideHalfHeight, 0);
+				verticesCover[k] = center + dir * radius + new Vector3(0, sideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f, 1);
 
-				verticesCover[k] = center + dir * RAD + new Vector3(0, sideHalfHeight, 0);
+				verticesCover[k] = center + dir * radius + new Vector3(0, sideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f + 0.5f, 1);
 
-				verticesCover[k] = center + dir * (RAD+thick) + new Vector3(0, innerSideHalfHeight, 0);
+				verticesCover[k] = center + dir * (radius+thick) + new Vector3(0, innerSideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f + 0.5f, 0.99f);
 
-				verticesCover[k] = center + dir * (RAD+thick) + new Vector3(0, -innerSideHalfHeight, 0);
+				verticesCover[k] = center + dir * (radius+thick) + new Vector3(0, -innerSideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f + 0.5f, COVER_ROUNDNESS);
 
 				// Each ring is joined to the next one, 8 vertices ahead (vertsStart+8 and up), so
@@ -492,7 +492,7 @@ public class Cover : MonoBehaviour {
 		k = 0;
 
 		int maxStartIndex = k;
-		float aa = sideMinAngle;
+		float heading = sideMinAngle;
 		Vector3 pos = minCenter;
 		// Walks a polyline of 20 segments of PAGE_WIDTH / 20 = 0.15 each. Every step moves the
 		// heading 40% toward the anchor, which bends the strip into a smooth curve ending near it.
@@ -501,11 +501,11 @@ public class Cover : MonoBehaviour {
 			Vector2 currentUV = new Vector2((1-i / (float)COLUMNS), 1);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
-			pos += new Vector3(Mathf.Cos(aa), 0, Mathf.Sin(aa)) * PAGE_WIDTH / COLUMNS;
+			pos += new Vector3(Mathf.Cos(heading), 0, Mathf.Sin(heading)) * PAGE_WIDTH / COLUMNS;
 			float ang = Mathf.Atan2(left0.z - pos.z, left0.x - pos.x);
 			if (ang > 0.1f)
 				ang -= Mathf.PI*2;
-			aa = aa - (aa - ang)*0.4f;
+			heading = heading - (heading - ang)*0.4f;
 		}
 		// Four closing vertices make each strip 44 long, which is why the indices below step by 44
 		// from one strip to its partner. The last pair with UV x 0 and 1 caps the block's edge.
@@ -514,7 +514,7 @@ public class Cover : MonoBehaviour {
 		uvs[k] = new Vector2(0, 1); vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 		uvs[k] = new Vector2(1, 1); vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
 
-		aa = sideMinAngleMax;
+		heading = sideMinAngleMax;
 		pos = center;
 
 		for (int i=0; i<COLUMNS; ++i) {
@@ -524,11 +524,11 @@ public class Cover : MonoBehaviour {
 			Vector2 currentUV = new Vector2((1-i / (float)COLUMNS), 1-RevealProgress);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
-			pos += new Vector3(Mathf.Cos(aa), 0, Mathf.Sin(aa)) * PAGE_WIDTH / COLUMNS;
+			pos += new Vector3(Mathf.Cos(heading), 0, Mathf.Sin(heading)) * PAGE_WIDTH / COLUMNS;
 			float ang = Mathf.Atan2(minCenterBack.z - pos.z, minCenterBack.x - pos.x);
 			if (ang > 0.1f)
 				ang -= Mathf.PI*2;
-			aa = aa - (aa - ang)*0.4f;
+			heading = heading - (heading - ang)*0.4f;
 		}
 		leftPagePoints[COLUMNS] = pos;
 		uvs[k] = new Vector2(0, 1-RevealProgress); vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
@@ -538,35 +538,35 @@ public class Cover : MonoBehaviour {
 
 		int minStartIndex = k;
 
-		aa = sideMaxAngle;
+		heading = sideMaxAngle;
 		pos = maxCenter;
 		for (int i=0; i<COLUMNS; ++i) {
 			Vector2 currentUV = new Vector2((1-i / (float)COLUMNS), 0);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
-			pos += new Vector3(Mathf.Cos(aa), 0, Mathf.Sin(aa)) * PAGE_WIDTH / COLUMNS;
+			pos += new Vector3(Mathf.Cos(heading), 0, Mathf.Sin(heading)) * PAGE_WIDTH / COLUMNS;
 			float ang = Mathf.Atan2(right0.z - pos.z, right0.x - pos.x);
 			if (ang > 0.1f)
 				ang -= Mathf.PI*2;
-			aa = aa - (aa - ang)*0.4f;
+			heading = heading - (heading - ang)*0.4f;
 		}
 		uvs[k] = new Vector2(0, 0); vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 		uvs[k] = new Vector2(0, 0); vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
 		uvs[k] = new Vector2(0, 0); vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 		uvs[k] = new Vector2(1, 0); vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
 
-		aa = sideMaxAngleMin;
+		heading = sideMaxAngleMin;
 		pos = center;
 		for (int i=0; i<COLUMNS; ++i) {
 			rightPagePoints[i] = pos;
 			Vector2 currentUV = new Vector2((1-i / (float)COLUMNS), 1-RevealProgress);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
-			pos += new Vector3(Mathf.Cos(aa), 0, Mathf.Sin(aa)) * PAGE_WIDTH / COLUMNS;
+			pos += new Vector3(Mathf.Cos(heading), 0, Mathf.Sin(heading)) * PAGE_WIDTH / COLUMNS;
 			float ang = Mathf.Atan2(maxCenterBack.z - pos.z, maxCenterBack.x - pos.x);
 			if (ang > 0.1f)
 				ang -= Mathf.PI*2;
-			aa = aa - (aa - ang)*0.4f;
+			heading = heading - (heading - ang)*0.4f;
 		}
 		rightPagePoints[COLUMNS] = pos;
 		uvs[k] = new Vector2(0, 1-RevealProgress); vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
@@ -632,7 +632,7 @@ public class Cover : MonoBehaviour {
 
 		// Flat open-page grids: column i runs along the page curve, row j goes up the page height.
 		// The right grid is stored ALL_ROWS after the left one, with mirrored u.
-		int leftCoordinates = k;
+		int leftGridStart = k;
 		for (int i=0; i<=COLUMNS; ++i) {
 			for (int j=0; j<=ROWS; ++j) {
 				leftXY[i,j] = new Vector3(leftPagePoints[i].x, PAGE_HEIGHT * j/(float)ROWS - PAGE_HEIGHT/2, leftPagePoints[i].z);
@@ -656,15 +656,15 @@ public class Cover : MonoBehaviour {
 			for (int i=0; i<=COLUMNS; ++i) {
 				for (int j=0; j<=ROWS; ++j) {
 					if (i < COLUMNS && j < ROWS) {
-						rightPageTriangles[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + j*21;
-						rightPageTriangles[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + 1 + j*21;
-						rightPageTriangles[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + 1 + (j+1)*21;
-						rightPageTriangles[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + j*21;
-						rightPageTriangles[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + 1 + (j+1)*21;
-						rightPageTriangles[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + (j+1)*21;
+						rightPageTriangles[numQuadsRight++] = leftGridStart + ALL_ROWS + i + j*21;
+						rightPageTriangles[numQuadsRight++] = leftGridStart + ALL_ROWS + i + 1 + j*21;
+						rightPageTriangles[numQuadsRight++] = leftGridStart + ALL_ROWS + i + 1 + (j+1)*21;
+						rightPageTriangles[numQuadsRight++] = leftGridStart + ALL_ROWS + i + j*21;
+						rightPageTriangles[numQuadsRight++] = leftGridStart + ALL_ROWS + i + 1 + (j+1)*21;
+						rightPageTriangles[numQuadsRight++] = leftGridStart + ALL_ROWS + i + (j+1)*21;
 
-						leftPageTriangles[numQuads2++] = leftCoordinates + i + j*21;             leftPageTriangles[numQuads2++] = leftCoordinates + i+1 + (j+1)*21;  leftPageTriangles[numQuads2++] = leftCoordinates + i+1 + j*21;
-						leftPageTriangles[numQuads2++] = leftCoordinates + i + j*21;             leftPageTriangles[numQuads2++] = leftCoordinates + i + (j+1)*21;    leftPageTriangles[numQuads2++] = leftCoordinates + i+1 + (j+1)*21;
+						leftPageTriangles[numQuads2++] = leftGridStart + i + j*21;             leftPageTriangles[numQuads2++] = leftGridStart + i+1 + (j+1)*21;  leftPageTriangles[numQuads2++] = leftGridStart + i+1 + j*21;
+						leftPageTriangles[numQuads2++] = leftGridStart + i + j*21;             leftPageTriangles[numQuads2++] = leftGridStart + i + (j+1)*21;    leftPageTriangles[numQuads2++] = leftGridStart + i+1 + (j+1)*21;
 					}
 				}
 			}
