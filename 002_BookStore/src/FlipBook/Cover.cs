@@ -491,7 +491,7 @@ public class Cover : MonoBehaviour {
 
 		k = 0;
 
-		int maxStartIndex = k;
+		int leftBlockStart = k;
 		float heading = sideMinAngle;
 		Vector3 pos = minCenter;
 		// Walks a polyline of 20 segments of PAGE_WIDTH / 20 = 0.15 each. Every step moves the
@@ -536,7 +536,7 @@ public class Cover : MonoBehaviour {
 		uvs[k] = new Vector2(0, 1-RevealProgress); vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 		uvs[k] = new Vector2(1, 1-RevealProgress); vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
 
-		int minStartIndex = k;
+		int rightBlockStart = k;
 
 		heading = sideMaxAngle;
 		pos = maxCenter;
@@ -580,53 +580,53 @@ public class Cover : MonoBehaviour {
 			int[] pageBlockTriangles = new int[20*4*3*2+12];
 			int numQuads = 0;
 			for (int i=0; i<20; ++i) {
-				pageBlockTriangles[numQuads++] = maxStartIndex + i*2;
-				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 44;
-				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 2;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 44;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 2;
 
-				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 2;
-				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 44;
-				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 44 + 2;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 2;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 44;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 44 + 2;
 
-				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 1;
-				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 2 + 1;
-				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 44 + 1;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 1;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 2 + 1;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 44 + 1;
 
-				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 2 + 1;
-				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 44 + 2 + 1;
-				pageBlockTriangles[numQuads++] = maxStartIndex + i*2 + 44 + 1;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 2 + 1;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 44 + 2 + 1;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 44 + 1;
 
-				pageBlockTriangles[numQuads++] = minStartIndex + i*2;
-				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 2;
-				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 44;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 2;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 44;
 
-				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 2;
-				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 44 + 2;
-				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 44;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 2;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 44 + 2;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 44;
 
-				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 1;
-				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 44 + 1;
-				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 2 + 1;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 1;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 44 + 1;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 2 + 1;
 
-				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 2 + 1;
-				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 44 + 1;
-				pageBlockTriangles[numQuads++] = minStartIndex + i*2 + 44 + 2 + 1;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 2 + 1;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 44 + 1;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 44 + 2 + 1;
 			}
-			pageBlockTriangles[numQuads++] = maxStartIndex + 42;
-			pageBlockTriangles[numQuads++] = maxStartIndex + 42 + 44;
-			pageBlockTriangles[numQuads++] = maxStartIndex + 42 + 1;
+			pageBlockTriangles[numQuads++] = leftBlockStart + 42;
+			pageBlockTriangles[numQuads++] = leftBlockStart + 42 + 44;
+			pageBlockTriangles[numQuads++] = leftBlockStart + 42 + 1;
 
-			pageBlockTriangles[numQuads++] = maxStartIndex + 42 + 44;
-			pageBlockTriangles[numQuads++] = maxStartIndex + 42 + 44 + 1;
-			pageBlockTriangles[numQuads++] = maxStartIndex + 42 + 1;
+			pageBlockTriangles[numQuads++] = leftBlockStart + 42 + 44;
+			pageBlockTriangles[numQuads++] = leftBlockStart + 42 + 44 + 1;
+			pageBlockTriangles[numQuads++] = leftBlockStart + 42 + 1;
 
-			pageBlockTriangles[numQuads++] = minStartIndex + 42;
-			pageBlockTriangles[numQuads++] = minStartIndex + 42 + 1;
-			pageBlockTriangles[numQuads++] = minStartIndex + 42 + 44;
+			pageBlockTriangles[numQuads++] = rightBlockStart + 42;
+			pageBlockTriangles[numQuads++] = rightBlockStart + 42 + 1;
+			pageBlockTriangles[numQuads++] = rightBlockStart + 42 + 44;
 
-			pageBlockTriangles[numQuads++] = minStartIndex + 42 + 44;
-			pageBlockTriangles[numQuads++] = minStartIndex + 42 + 1;
-			pageBlockTriangles[numQuads++] = minStartIndex + 42 + 44 + 1;
+			pageBlockTriangles[numQuads++] = rightBlockStart + 42 + 44;
+			pageBlockTriangles[numQuads++] = rightBlockStart + 42 + 1;
+			pageBlockTriangles[numQuads++] = rightBlockStart + 42 + 44 + 1;
 			submeshes.Add(pageBlockTriangles);
 		}
 
