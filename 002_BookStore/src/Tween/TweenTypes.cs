@@ -31,7 +31,7 @@ public static partial class Tween
     {
         protected Transform transform;
         protected bool local = true;
-        protected Vector3 a, b;
+        protected Vector3 startValue, endValue;
         bool anchored;
         readonly float?[] from = new float?[3], to = new float?[3];
         Action<Vector3> onUpdate;
@@ -80,13 +80,13 @@ public static partial class Tween
         protected override void Begin()
         {
             Vector3 now = Value;
-            a = new Vector3(from[0] ?? now.x, from[1] ?? now.y, from[2] ?? now.z);
-            b = new Vector3(to[0] ?? a.x, to[1] ?? a.y, to[2] ?? a.z);
+            startValue = new Vector3(from[0] ?? now.x, from[1] ?? now.y, from[2] ?? now.z);
+            endValue = new Vector3(to[0] ?? startValue.x, to[1] ?? startValue.y, to[2] ?? startValue.z);
         }
 
         protected override void Apply(float k)
         {
-            Vector3 v = a + (b - a) * k;
+            Vector3 v = startValue + (endValue - startValue) * k;
             Value = v;
             if (onUpdate != null) onUpdate(v);
             if (onUpdateAction != null) onUpdateAction();
@@ -142,7 +142,7 @@ public class TweenRotate : Tween.TweenVector3
     {
         base.Begin();
         if (fixAngles)
-            b = a + new Vector3(Mathf.DeltaAngle(a.x, b.x), Mathf.DeltaAngle(a.y, b.y), Mathf.DeltaAngle(a.z, b.z));
+            endValue = startValue + new Vector3(Mathf.DeltaAngle(startValue.x, endValue.x), Mathf.DeltaAngle(startValue.y, endValue.y), Mathf.DeltaAngle(startValue.z, endValue.z));
     }
 }
 
