@@ -10,8 +10,7 @@ namespace M4
         /// </summary>
         public static uint Sum(uint first, uint second)
         {
-            uint value = (first + second) % 65536 ;
-            return value;
+            return (first + second) % 65536 ;
         }
         /// <summary>
         /// Multiplication modulo 65537 where an operand of 0 stands for 65536.
@@ -34,8 +33,7 @@ namespace M4
         }
         public static uint Xor(uint first, uint second)
         {
-            uint value = first ^ second;
-            return value;
+            return first ^ second;
         }
     }
 }
