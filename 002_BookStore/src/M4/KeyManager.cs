@@ -109,15 +109,15 @@ namespace M4
                 // Searches all 65536 candidates for the value whose Mul product is 1. This costs 9
                 // × 65536 iterations for each key setup, and if several candidates match, the last
                 // one found wins.
-                for (int i2 = 0; i2 <= 65535; i2++)
+                for (int candidate = 0; candidate <= 65535; candidate++)
                 {
-                    if (Logic.Mul(third, (uint)i2) == 1)
+                    if (Logic.Mul(third, (uint)candidate) == 1)
                     {
-                        this.DecryptIterativeKeys[j * 6 + 0] = (uint)i2;
+                        this.DecryptIterativeKeys[j * 6 + 0] = (uint)candidate;
                     }
-                    if (Logic.Mul(fourth, (uint)i2) == 1)
+                    if (Logic.Mul(fourth, (uint)candidate) == 1)
                     {
-                        this.DecryptIterativeKeys[j * 6 + 3] = (uint)i2;
+                        this.DecryptIterativeKeys[j * 6 + 3] = (uint)candidate;
                     }
                 }
             }
@@ -140,9 +140,9 @@ namespace M4
         public static byte[] GenerateKey()
         {
             byte[] key = new byte[16];
-            using (RandomNumberGenerator rRandom = RandomNumberGenerator.Create())
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
             {
-                rRandom.GetBytes(key);
+                rng.GetBytes(key);
             }
             return key;
         }
