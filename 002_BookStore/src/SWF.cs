@@ -75,12 +75,12 @@ public class SWF : MonoBehaviour
 
 		// Hidden during the half-second fade-in so no stale frame shows before SetFrame runs.
 		swfParent.gameObject.SetActive (false);
-		Tween.Stop ((object)canvasGroup);
+		Tween.Stop (canvasGroup);
 		Tween.Value (0.5f, 0)
 			.OnUpdate ((float f) => canvasGroup.alpha = f)
-			.Target ((object)canvasGroup)
+			.Target (canvasGroup)
 			.OnComplete (() => {
-			Tween.Stop ((object)this);
+			Tween.Stop (this);
 			swfParent.gameObject.SetActive (true);
 			SetFrame (startFrame);
 
@@ -90,7 +90,7 @@ public class SWF : MonoBehaviour
 				.OnUpdate ((float frame) => {
 					SetFrame (Mathf.RoundToInt (frame));
 				})
-				.Loop.Target ((object)this).Start ();
+				.Loop.Target (this).Start ();
 		})
 			.Start ();
 	}
@@ -104,18 +104,18 @@ public class SWF : MonoBehaviour
 		eventSystem = null;
 
 		swfParent.gameObject.SetActive (false);
-		Tween.Stop ((object)this);
+		Tween.Stop (this);
 		if (texture != null)
 			Resources.UnloadAsset (texture);
 		texture = null;
 
-		Tween.Stop ((object)canvasGroup);
+		Tween.Stop (canvasGroup);
 		Tween.Value (1f, 0)
 			.OnUpdate ((float f) => canvasGroup.alpha = 1f - f)
-			.Target ((object)canvasGroup)
+			.Target (canvasGroup)
 			.OnComplete (() => {
 			// Stops the frame loop again in case a Play started it during the fade-out.
-			Tween.Stop ((object)this);
+			Tween.Stop (this);
 			gameObject.SetActive(false);
 		})
 			.Start ();
@@ -130,12 +130,12 @@ public class SWF : MonoBehaviour
 		instance = this;
 
 		TextAsset atlas = Resources.Load<TextAsset> ("LoadingSWF/atlas.bor");
-		ArrayList ht = (ArrayList)BOR.Decode (atlas.bytes);
+		ArrayList atlasItems = (ArrayList)BOR.Decode (atlas.bytes);
 		Resources.UnloadAsset (atlas);
 		atlas = null;
 
 		Dictionary<int, MeshData> meshes = new Dictionary<int, MeshData> ();
-		foreach (Hashtable item in ht) {
+		foreach (Hashtable item in atlasItems) {
 			int name = item.Get<int>("name");
 			Vector3[] vertices = item.Get<Vector3[]>("vertices");
 			Vector2[] uv = item.Get<Vector2[]>("uv");
@@ -281,11 +281,11 @@ public class SWF : MonoBehaviour
 		protected override void OnPopulateMesh (VertexHelper toFill)
 		{
 			toFill.Clear ();
-			var im = meshData.uv;
+			var uv = meshData.uv;
 			for (int i = 0; i < vertices.Length; i++) {
 				// Uses white vertex colour, so the tint comes only from Graphic.color; uv must be
 				// at least as long as vertices.
-				toFill.AddVert(vertices[i], Color.white, im[i]);
+				toFill.AddVert(vertices[i], Color.white, uv[i]);
 			}
 			var indices = meshData.indices;
 			// Indices are read in triples; a length not divisible by 3 runs past the end.

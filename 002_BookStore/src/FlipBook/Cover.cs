@@ -347,7 +347,7 @@ public class Cover : MonoBehaviour {
 			// 1.475.
 			center += new Vector3(Mathf.Cos(a-Mathf.PI/2) * 1, 0, Mathf.Sin(a-Mathf.PI/2) * 1) * Mathf.Lerp(COVER_MIN_RAD, COVER_MAX_RAD, Mathf.Pow(1-Mathf.Abs(progress), 2));
 
-			float RAD = Vector3.Distance(center, left2);
+			float radius = Vector3.Distance(center, left2);
 			float ang0 = Mathf.Atan2(left2.z - center.z, left2.x - center.x);
 			float ang1 = Mathf.Atan2(right2.z - center.z, right2.x - center.x);
 			// When the two hinge angles sit on either side of the ±PI seam, both are moved into
@@ -364,9 +364,9 @@ public class Cover : MonoBehaviour {
 			// have zero thickness so they meet the boards.
 			float delta = (ang1 - ang0)/5;
 			int numQuads = 0;
-			int[] mexi = null;
+			int[] spineTriangles = null;
 			if (firstTime) {
-				mexi = new int[36*5];
+				spineTriangles = new int[36*5];
 			}
 			for (int i=0; i<=5; ++i) {
 				Vector3 dir = new Vector3(Mathf.Cos(angle), 0, Mathf.Sin(angle));
@@ -374,52 +374,52 @@ public class Cover : MonoBehaviour {
 
 				int vertsStart = k;
 
-				verticesCover[k] = center + dir * RAD + new Vector3(0, -sideHalfHeight, 0);
+				verticesCover[k] = center + dir * radius + new Vector3(0, -sideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f, 0);
 
-				verticesCover[k] = center + dir * RAD + new Vector3(0, -sideHalfHeight, 0);
+				verticesCover[k] = center + dir * radius + new Vector3(0, -sideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f + 0.5f, 0);
 
-				verticesCover[k] = center + dir * (RAD-thick) + new Vector3(0, -innerSideHalfHeight, 0);
+				verticesCover[k] = center + dir * (radius-thick) + new Vector3(0, -innerSideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f, COVER_ROUNDNESS);
 
-				verticesCover[k] = center + dir * (RAD-thick) + new Vector3(0, innerSideHalfHeight, 0);
+				verticesCover[k] = center + dir * (radius-thick) + new Vector3(0, innerSideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f, 0.99f);
 
-				verticesCover[k] = center + dir * RAD + new Vector3(0, sideHalfHeight, 0);
+				verticesCover[k] = center + dir * radius + new Vector3(0, sideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f, 1);
 
-				verticesCover[k] = center + dir * RAD + new Vector3(0, sideHalfHeight, 0);
+				verticesCover[k] = center + dir * radius + new Vector3(0, sideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f + 0.5f, 1);
 
-				verticesCover[k] = center + dir * (RAD+thick) + new Vector3(0, innerSideHalfHeight, 0);
+				verticesCover[k] = center + dir * (radius+thick) + new Vector3(0, innerSideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f + 0.5f, 0.99f);
 
-				verticesCover[k] = center + dir * (RAD+thick) + new Vector3(0, -innerSideHalfHeight, 0);
+				verticesCover[k] = center + dir * (radius+thick) + new Vector3(0, -innerSideHalfHeight, 0);
 				uvsCover[k++] = new Vector2(i/10.0f + 0.5f, COVER_ROUNDNESS);
 
 				// Each ring is joined to the next one, 8 vertices ahead (vertsStart+8 and up), so
 				// the last ring builds no quads.
 				if (firstTime && i != 5) {
-					mexi[numQuads++] = vertsStart;   mexi[numQuads++] = vertsStart+8; mexi[numQuads++] = vertsStart+2;
-					mexi[numQuads++] = vertsStart+2; mexi[numQuads++] = vertsStart+8; mexi[numQuads++] = vertsStart+10;
-					mexi[numQuads++] = vertsStart+2; mexi[numQuads++] = vertsStart+10; mexi[numQuads++] = vertsStart+3;
-					mexi[numQuads++] = vertsStart+3; mexi[numQuads++] = vertsStart+10; mexi[numQuads++] = vertsStart+11;
-					mexi[numQuads++] = vertsStart+3; mexi[numQuads++] = vertsStart+11; mexi[numQuads++] = vertsStart+4;
-					mexi[numQuads++] = vertsStart+4; mexi[numQuads++] = vertsStart+11; mexi[numQuads++] = vertsStart+12;
-					mexi[numQuads++] = vertsStart+1; mexi[numQuads++] = vertsStart+7; mexi[numQuads++] = vertsStart+9;
-					mexi[numQuads++] = vertsStart+9; mexi[numQuads++] = vertsStart+7; mexi[numQuads++] = vertsStart+15;
-					mexi[numQuads++] = vertsStart+7; mexi[numQuads++] = vertsStart+6; mexi[numQuads++] = vertsStart+15;
-					mexi[numQuads++] = vertsStart+6; mexi[numQuads++] = vertsStart+14; mexi[numQuads++] = vertsStart+15;
-					mexi[numQuads++] = vertsStart+6; mexi[numQuads++] = vertsStart+5; mexi[numQuads++] = vertsStart+14;
-					mexi[numQuads++] = vertsStart+5; mexi[numQuads++] = vertsStart+13; mexi[numQuads++] = vertsStart+14;
+					spineTriangles[numQuads++] = vertsStart;   spineTriangles[numQuads++] = vertsStart+8; spineTriangles[numQuads++] = vertsStart+2;
+					spineTriangles[numQuads++] = vertsStart+2; spineTriangles[numQuads++] = vertsStart+8; spineTriangles[numQuads++] = vertsStart+10;
+					spineTriangles[numQuads++] = vertsStart+2; spineTriangles[numQuads++] = vertsStart+10; spineTriangles[numQuads++] = vertsStart+3;
+					spineTriangles[numQuads++] = vertsStart+3; spineTriangles[numQuads++] = vertsStart+10; spineTriangles[numQuads++] = vertsStart+11;
+					spineTriangles[numQuads++] = vertsStart+3; spineTriangles[numQuads++] = vertsStart+11; spineTriangles[numQuads++] = vertsStart+4;
+					spineTriangles[numQuads++] = vertsStart+4; spineTriangles[numQuads++] = vertsStart+11; spineTriangles[numQuads++] = vertsStart+12;
+					spineTriangles[numQuads++] = vertsStart+1; spineTriangles[numQuads++] = vertsStart+7; spineTriangles[numQuads++] = vertsStart+9;
+					spineTriangles[numQuads++] = vertsStart+9; spineTriangles[numQuads++] = vertsStart+7; spineTriangles[numQuads++] = vertsStart+15;
+					spineTriangles[numQuads++] = vertsStart+7; spineTriangles[numQuads++] = vertsStart+6; spineTriangles[numQuads++] = vertsStart+15;
+					spineTriangles[numQuads++] = vertsStart+6; spineTriangles[numQuads++] = vertsStart+14; spineTriangles[numQuads++] = vertsStart+15;
+					spineTriangles[numQuads++] = vertsStart+6; spineTriangles[numQuads++] = vertsStart+5; spineTriangles[numQuads++] = vertsStart+14;
+					spineTriangles[numQuads++] = vertsStart+5; spineTriangles[numQuads++] = vertsStart+13; spineTriangles[numQuads++] = vertsStart+14;
 				}
 
 				angle += delta;
 			}
 
 			if (firstTime) {
-				submeshes.Add(mexi);
+				submeshes.Add(spineTriangles);
 			}
 
 			// After the first build only positions change, so the topology and UVs already set are
@@ -491,8 +491,8 @@ public class Cover : MonoBehaviour {
 
 		k = 0;
 
-		int maxStartIndex = k;
-		float aa = sideMinAngle;
+		int leftBlockStart = k;
+		float heading = sideMinAngle;
 		Vector3 pos = minCenter;
 		// Walks a polyline of 20 segments of PAGE_WIDTH / 20 = 0.15 each. Every step moves the
 		// heading 40% toward the anchor, which bends the strip into a smooth curve ending near it.
@@ -501,11 +501,11 @@ public class Cover : MonoBehaviour {
 			Vector2 currentUV = new Vector2((1-i / (float)COLUMNS), 1);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
-			pos += new Vector3(Mathf.Cos(aa), 0, Mathf.Sin(aa)) * PAGE_WIDTH / COLUMNS;
+			pos += new Vector3(Mathf.Cos(heading), 0, Mathf.Sin(heading)) * PAGE_WIDTH / COLUMNS;
 			float ang = Mathf.Atan2(left0.z - pos.z, left0.x - pos.x);
 			if (ang > 0.1f)
 				ang -= Mathf.PI*2;
-			aa = aa - (aa - ang)*0.4f;
+			heading = heading - (heading - ang)*0.4f;
 		}
 		// Four closing vertices make each strip 44 long, which is why the indices below step by 44
 		// from one strip to its partner. The last pair with UV x 0 and 1 caps the block's edge.
@@ -514,7 +514,7 @@ public class Cover : MonoBehaviour {
 		uvs[k] = new Vector2(0, 1); vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 		uvs[k] = new Vector2(1, 1); vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
 
-		aa = sideMinAngleMax;
+		heading = sideMinAngleMax;
 		pos = center;
 
 		for (int i=0; i<COLUMNS; ++i) {
@@ -524,11 +524,11 @@ public class Cover : MonoBehaviour {
 			Vector2 currentUV = new Vector2((1-i / (float)COLUMNS), 1-RevealProgress);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
-			pos += new Vector3(Mathf.Cos(aa), 0, Mathf.Sin(aa)) * PAGE_WIDTH / COLUMNS;
+			pos += new Vector3(Mathf.Cos(heading), 0, Mathf.Sin(heading)) * PAGE_WIDTH / COLUMNS;
 			float ang = Mathf.Atan2(minCenterBack.z - pos.z, minCenterBack.x - pos.x);
 			if (ang > 0.1f)
 				ang -= Mathf.PI*2;
-			aa = aa - (aa - ang)*0.4f;
+			heading = heading - (heading - ang)*0.4f;
 		}
 		leftPagePoints[COLUMNS] = pos;
 		uvs[k] = new Vector2(0, 1-RevealProgress); vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
@@ -536,37 +536,37 @@ public class Cover : MonoBehaviour {
 		uvs[k] = new Vector2(0, 1-RevealProgress); vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 		uvs[k] = new Vector2(1, 1-RevealProgress); vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
 
-		int minStartIndex = k;
+		int rightBlockStart = k;
 
-		aa = sideMaxAngle;
+		heading = sideMaxAngle;
 		pos = maxCenter;
 		for (int i=0; i<COLUMNS; ++i) {
 			Vector2 currentUV = new Vector2((1-i / (float)COLUMNS), 0);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
-			pos += new Vector3(Mathf.Cos(aa), 0, Mathf.Sin(aa)) * PAGE_WIDTH / COLUMNS;
+			pos += new Vector3(Mathf.Cos(heading), 0, Mathf.Sin(heading)) * PAGE_WIDTH / COLUMNS;
 			float ang = Mathf.Atan2(right0.z - pos.z, right0.x - pos.x);
 			if (ang > 0.1f)
 				ang -= Mathf.PI*2;
-			aa = aa - (aa - ang)*0.4f;
+			heading = heading - (heading - ang)*0.4f;
 		}
 		uvs[k] = new Vector2(0, 0); vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 		uvs[k] = new Vector2(0, 0); vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
 		uvs[k] = new Vector2(0, 0); vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 		uvs[k] = new Vector2(1, 0); vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
 
-		aa = sideMaxAngleMin;
+		heading = sideMaxAngleMin;
 		pos = center;
 		for (int i=0; i<COLUMNS; ++i) {
 			rightPagePoints[i] = pos;
 			Vector2 currentUV = new Vector2((1-i / (float)COLUMNS), 1-RevealProgress);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
 			uvs[k] = currentUV; vertices[k++] = new Vector3(pos.x, -PAGE_HEIGHT/2, pos.z);
-			pos += new Vector3(Mathf.Cos(aa), 0, Mathf.Sin(aa)) * PAGE_WIDTH / COLUMNS;
+			pos += new Vector3(Mathf.Cos(heading), 0, Mathf.Sin(heading)) * PAGE_WIDTH / COLUMNS;
 			float ang = Mathf.Atan2(maxCenterBack.z - pos.z, maxCenterBack.x - pos.x);
 			if (ang > 0.1f)
 				ang -= Mathf.PI*2;
-			aa = aa - (aa - ang)*0.4f;
+			heading = heading - (heading - ang)*0.4f;
 		}
 		rightPagePoints[COLUMNS] = pos;
 		uvs[k] = new Vector2(0, 1-RevealProgress); vertices[k++] = new Vector3(pos.x, +PAGE_HEIGHT/2, pos.z);
@@ -577,62 +577,62 @@ public class Cover : MonoBehaviour {
 		if (pagesFirstTime) {
 			// 20 columns x 4 triangles x 3 indices x 2 blocks = 480, plus 12 indices for the two
 			// end caps.
-			int[] qs = new int[20*4*3*2+12];
+			int[] pageBlockTriangles = new int[20*4*3*2+12];
 			int numQuads = 0;
 			for (int i=0; i<20; ++i) {
-				qs[numQuads++] = maxStartIndex + i*2;
-				qs[numQuads++] = maxStartIndex + i*2 + 44;
-				qs[numQuads++] = maxStartIndex + i*2 + 2;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 44;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 2;
 
-				qs[numQuads++] = maxStartIndex + i*2 + 2;
-				qs[numQuads++] = maxStartIndex + i*2 + 44;
-				qs[numQuads++] = maxStartIndex + i*2 + 44 + 2;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 2;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 44;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 44 + 2;
 
-				qs[numQuads++] = maxStartIndex + i*2 + 1;
-				qs[numQuads++] = maxStartIndex + i*2 + 2 + 1;
-				qs[numQuads++] = maxStartIndex + i*2 + 44 + 1;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 1;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 2 + 1;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 44 + 1;
 
-				qs[numQuads++] = maxStartIndex + i*2 + 2 + 1;
-				qs[numQuads++] = maxStartIndex + i*2 + 44 + 2 + 1;
-				qs[numQuads++] = maxStartIndex + i*2 + 44 + 1;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 2 + 1;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 44 + 2 + 1;
+				pageBlockTriangles[numQuads++] = leftBlockStart + i*2 + 44 + 1;
 
-				qs[numQuads++] = minStartIndex + i*2;
-				qs[numQuads++] = minStartIndex + i*2 + 2;
-				qs[numQuads++] = minStartIndex + i*2 + 44;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 2;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 44;
 
-				qs[numQuads++] = minStartIndex + i*2 + 2;
-				qs[numQuads++] = minStartIndex + i*2 + 44 + 2;
-				qs[numQuads++] = minStartIndex + i*2 + 44;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 2;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 44 + 2;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 44;
 
-				qs[numQuads++] = minStartIndex + i*2 + 1;
-				qs[numQuads++] = minStartIndex + i*2 + 44 + 1;
-				qs[numQuads++] = minStartIndex + i*2 + 2 + 1;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 1;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 44 + 1;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 2 + 1;
 
-				qs[numQuads++] = minStartIndex + i*2 + 2 + 1;
-				qs[numQuads++] = minStartIndex + i*2 + 44 + 1;
-				qs[numQuads++] = minStartIndex + i*2 + 44 + 2 + 1;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 2 + 1;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 44 + 1;
+				pageBlockTriangles[numQuads++] = rightBlockStart + i*2 + 44 + 2 + 1;
 			}
-			qs[numQuads++] = maxStartIndex + 42;
-			qs[numQuads++] = maxStartIndex + 42 + 44;
-			qs[numQuads++] = maxStartIndex + 42 + 1;
+			pageBlockTriangles[numQuads++] = leftBlockStart + 42;
+			pageBlockTriangles[numQuads++] = leftBlockStart + 42 + 44;
+			pageBlockTriangles[numQuads++] = leftBlockStart + 42 + 1;
 
-			qs[numQuads++] = maxStartIndex + 42 + 44;
-			qs[numQuads++] = maxStartIndex + 42 + 44 + 1;
-			qs[numQuads++] = maxStartIndex + 42 + 1;
+			pageBlockTriangles[numQuads++] = leftBlockStart + 42 + 44;
+			pageBlockTriangles[numQuads++] = leftBlockStart + 42 + 44 + 1;
+			pageBlockTriangles[numQuads++] = leftBlockStart + 42 + 1;
 
-			qs[numQuads++] = minStartIndex + 42;
-			qs[numQuads++] = minStartIndex + 42 + 1;
-			qs[numQuads++] = minStartIndex + 42 + 44;
+			pageBlockTriangles[numQuads++] = rightBlockStart + 42;
+			pageBlockTriangles[numQuads++] = rightBlockStart + 42 + 1;
+			pageBlockTriangles[numQuads++] = rightBlockStart + 42 + 44;
 
-			qs[numQuads++] = minStartIndex + 42 + 44;
-			qs[numQuads++] = minStartIndex + 42 + 1;
-			qs[numQuads++] = minStartIndex + 42 + 44 + 1;
-			submeshes.Add(qs);
+			pageBlockTriangles[numQuads++] = rightBlockStart + 42 + 44;
+			pageBlockTriangles[numQuads++] = rightBlockStart + 42 + 1;
+			pageBlockTriangles[numQuads++] = rightBlockStart + 42 + 44 + 1;
+			submeshes.Add(pageBlockTriangles);
 		}
 
 		// Flat open-page grids: column i runs along the page curve, row j goes up the page height.
 		// The right grid is stored ALL_ROWS after the left one, with mirrored u.
-		int leftCoordinates = k;
+		int leftGridStart = k;
 		for (int i=0; i<=COLUMNS; ++i) {
 			for (int j=0; j<=ROWS; ++j) {
 				leftXY[i,j] = new Vector3(leftPagePoints[i].x, PAGE_HEIGHT * j/(float)ROWS - PAGE_HEIGHT/2, leftPagePoints[i].z);
@@ -649,27 +649,27 @@ public class Cover : MonoBehaviour {
 		k += ALL_ROWS;
 
 		if (pagesFirstTime) {
-			int[] mseRight = new int[20*21*6];
-			int[] mse = new int[mseRight.Length];
+			int[] rightPageTriangles = new int[20*21*6];
+			int[] leftPageTriangles = new int[rightPageTriangles.Length];
 			int numQuadsRight = 0;
 			int numQuads2 = 0;
 			for (int i=0; i<=COLUMNS; ++i) {
 				for (int j=0; j<=ROWS; ++j) {
 					if (i < COLUMNS && j < ROWS) {
-						mseRight[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + j*21;
-						mseRight[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + 1 + j*21;
-						mseRight[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + 1 + (j+1)*21;
-						mseRight[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + j*21;
-						mseRight[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + 1 + (j+1)*21;
-						mseRight[numQuadsRight++] = leftCoordinates + ALL_ROWS + i + (j+1)*21;
+						rightPageTriangles[numQuadsRight++] = leftGridStart + ALL_ROWS + i + j*21;
+						rightPageTriangles[numQuadsRight++] = leftGridStart + ALL_ROWS + i + 1 + j*21;
+						rightPageTriangles[numQuadsRight++] = leftGridStart + ALL_ROWS + i + 1 + (j+1)*21;
+						rightPageTriangles[numQuadsRight++] = leftGridStart + ALL_ROWS + i + j*21;
+						rightPageTriangles[numQuadsRight++] = leftGridStart + ALL_ROWS + i + 1 + (j+1)*21;
+						rightPageTriangles[numQuadsRight++] = leftGridStart + ALL_ROWS + i + (j+1)*21;
 
-						mse[numQuads2++] = leftCoordinates + i + j*21;             mse[numQuads2++] = leftCoordinates + i+1 + (j+1)*21;  mse[numQuads2++] = leftCoordinates + i+1 + j*21;
-						mse[numQuads2++] = leftCoordinates + i + j*21;             mse[numQuads2++] = leftCoordinates + i + (j+1)*21;    mse[numQuads2++] = leftCoordinates + i+1 + (j+1)*21;
+						leftPageTriangles[numQuads2++] = leftGridStart + i + j*21;             leftPageTriangles[numQuads2++] = leftGridStart + i+1 + (j+1)*21;  leftPageTriangles[numQuads2++] = leftGridStart + i+1 + j*21;
+						leftPageTriangles[numQuads2++] = leftGridStart + i + j*21;             leftPageTriangles[numQuads2++] = leftGridStart + i + (j+1)*21;    leftPageTriangles[numQuads2++] = leftGridStart + i+1 + (j+1)*21;
 					}
 				}
 			}
-			submeshes.Add(mse);
-			submeshes.Add(mseRight);
+			submeshes.Add(leftPageTriangles);
+			submeshes.Add(rightPageTriangles);
 		}
 
 		if (pagesFirstTime) {
@@ -696,7 +696,7 @@ public class Cover : MonoBehaviour {
 
 		if (activateReveal || pagesFirstTime) {
 			// The grids are rebuilt from the page curves because the previous frame's curl changed
-			// them in place through a1.
+			// them in place through flipGrid.
 			for (int i=0; i<=COLUMNS; ++i) {
 				for (int j=0; j<=ROWS; ++j) {
 					leftXY[i,j] = new Vector3(leftPagePoints[i].x, PAGE_HEIGHT * j/(float)ROWS - PAGE_HEIGHT/2, leftPagePoints[i].z);
@@ -704,21 +704,21 @@ public class Cover : MonoBehaviour {
 				}
 			}
 
-			Vector3[,] a1;
+			Vector3[,] flipGrid;
 			if (flipSide == FlipSide.right2left) {
-				a1 = rightXY;
-				// Curl model: a fold line is tilted by b1 and moved across the page. Points past
+				flipGrid = rightXY;
+				// Curl model: a fold line is tilted by foldAngle and moved across the page. Points past
 				// the line wrap around a cylinder of radius normalSize; past half a turn (PI *
 				// radius of arc) they lie flat again, mirrored.
 				float revealProgressAbs = 1 - Mathf.Clamp01(pagesProgress);
 
-				// Subtracting COVER_MIN_RAD (0.3) shifts the tilt curve. b1 reaches flipAngle only
+				// Subtracting COVER_MIN_RAD (0.3) shifts the tilt curve. foldAngle reaches flipAngle only
 				// as the turn finishes and is extrapolated below 180 early on, since Lerp isn't
 				// clamped.
-				float b1 = Mathf.Lerp(180, flipAngle, revealProgressAbs - COVER_MIN_RAD);
+				float foldAngle = Mathf.Lerp(180, flipAngle, revealProgressAbs - COVER_MIN_RAD);
 
-				float cos = Mathf.Cos(b1 * Mathf.Deg2Rad);
-				float sin = Mathf.Sin(b1 * Mathf.Deg2Rad);
+				float cos = Mathf.Cos(foldAngle * Mathf.Deg2Rad);
+				float sin = Mathf.Sin(foldAngle * Mathf.Deg2Rad);
 
 				Vector3 p1 = new Vector3(Mathf.Lerp(-3, 3.5f, revealProgressAbs), -2.25f, -2);
 				Vector3 p2 = new Vector3(sin,
@@ -742,55 +742,55 @@ public class Cover : MonoBehaviour {
 				float B = p3.x - p1.x;
 				float C = p1.x*p3.y-p3.x*p1.y;
 
-				float normalSize = Mathf.Lerp(1 - leftXY[20,0].z, 1 - a1[20,0].z, revealProgressAbs);
+				float normalSize = Mathf.Lerp(1 - leftXY[20,0].z, 1 - flipGrid[20,0].z, revealProgressAbs);
 				for (int i=0; i<=ROWS; ++i) {
 					Vector3 shift = Vector3.zero;
 					for (int j=0; j<=COLUMNS; ++j) {
-						float position = dirSign * (A * a1[j,i].x + B * a1[j,i].y + C);
+						float position = dirSign * (A * flipGrid[j,i].x + B * flipGrid[j,i].y + C);
 
 						if (position < 0)
 							continue;
 						float ang = Mathf.Rad2Deg * position / normalSize;
-						Vector3 planePoint = n1 * position + a1[j,i] - new Vector3(0,0,normalSize);
+						Vector3 planePoint = n1 * position + flipGrid[j,i] - new Vector3(0,0,normalSize);
 						// The spine column (j == 0) must stay put. Its displacement is recorded
 						// and added to the rest of the row so the page stays attached at the
 						// hinge.
-						Vector3 oldHack = Vector3.zero;
+						Vector3 spinePoint = Vector3.zero;
 						if (j == 0)
-							oldHack = a1[j,i];
+							spinePoint = flipGrid[j,i];
 						if (ang < 180) {
 							Quaternion rot = Quaternion.AngleAxis(-ang - 180, p2);
-							a1[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize;
+							flipGrid[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize;
 						}
 						else {
 							Quaternion rot = Quaternion.AngleAxis(0, p2);
-							a1[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize + (position - Mathf.PI * normalSize) * n1;
+							flipGrid[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize + (position - Mathf.PI * normalSize) * n1;
 						}
-						a1[j,i] += shift;
+						flipGrid[j,i] += shift;
 						if (j == 0) {
-							shift = oldHack - a1[j,i];
-							a1[j,i] = oldHack;
+							shift = spinePoint - flipGrid[j,i];
+							flipGrid[j,i] = spinePoint;
 						}
 						// Eases the curl in over the first quarter of the turn, as Lerp clamps at
 						// revealProgressAbs * 4 >= 1, so the page doesn't pop from flat into a
 						// curl.
-						a1[j,i] = Vector3.Lerp(leftXY[j,i], a1[j,i], revealProgressAbs * 4);
+						flipGrid[j,i] = Vector3.Lerp(leftXY[j,i], flipGrid[j,i], revealProgressAbs * 4);
 					}
 				}
-				flipPageCornerCenter = a1[20,10];
+				flipPageCornerCenter = flipGrid[20,10];
 				// The page tilt comes from the outer edge column, bottom row 0 to top row 20, plus
 				// 90 degrees to turn it into an angle against the vertical.
-				flipPageAngle = Mathf.Atan2(a1[20,0].y - a1[20,20].y, a1[20, 0].x - a1[20, 20].x) * Mathf.Rad2Deg + 90;
+				flipPageAngle = Mathf.Atan2(flipGrid[20,0].y - flipGrid[20,20].y, flipGrid[20, 0].x - flipGrid[20, 20].x) * Mathf.Rad2Deg + 90;
 
 				// Horizontal extent of the curled page's top edge, skipping the two columns
 				// nearest the spine, sizes and centres the shadow under it.
-				float minX = a1[2,10].x;
-				float maxX = a1[20,10].x;
+				float minX = flipGrid[2,10].x;
+				float maxX = flipGrid[20,10].x;
 				for (int i=2; i<=20; ++i) {
-					if (a1[i,20].x < minX)
-						minX = a1[i,20].x;
-					if (a1[i,20].x > maxX)
-						maxX = a1[i,20].x;
+					if (flipGrid[i,20].x < minX)
+						minX = flipGrid[i,20].x;
+					if (flipGrid[i,20].x > maxX)
+						maxX = flipGrid[i,20].x;
 				}
 
 				// btf stays between 0.75 and 1 and drops toward 0.75 only near the start and end
@@ -806,15 +806,15 @@ public class Cover : MonoBehaviour {
 				shadow.localPosition = shadowPos;
 			}
 			else {
-				a1 = leftXY;
+				flipGrid = leftXY;
 				float revealProgressAbs = Mathf.Clamp01(pagesProgress);
 
 				// Mirror of the right2left branch: the tilt is reflected around 180 and curling
 				// happens on the negative side of the line.
-				float b1 = Mathf.Lerp(180, 180 -(flipAngle - 180), 1 - revealProgressAbs - COVER_MIN_RAD);
+				float foldAngle = Mathf.Lerp(180, 180 -(flipAngle - 180), 1 - revealProgressAbs - COVER_MIN_RAD);
 
-				float cos = Mathf.Cos(b1 * Mathf.Deg2Rad);
-				float sin = Mathf.Sin(b1 * Mathf.Deg2Rad);
+				float cos = Mathf.Cos(foldAngle * Mathf.Deg2Rad);
+				float sin = Mathf.Sin(foldAngle * Mathf.Deg2Rad);
 
 				Vector3 p1 = new Vector3(Mathf.Lerp(-3.5f, 3, revealProgressAbs), -2.25f, -2);
 				Vector3 p2 = new Vector3(sin,
@@ -835,45 +835,45 @@ public class Cover : MonoBehaviour {
 				float B = p3.x - p1.x;
 				float C = p1.x*p3.y-p3.x*p1.y;
 
-				float normalSize = Mathf.Lerp(1 - rightXY[20,0].z, 1 - a1[20,0].z, 1 - revealProgressAbs);
+				float normalSize = Mathf.Lerp(1 - rightXY[20,0].z, 1 - flipGrid[20,0].z, 1 - revealProgressAbs);
 				for (int i=0; i<=ROWS; ++i) {
 					Vector3 shift = Vector3.zero;
 					for (int j=0; j<=COLUMNS; ++j) {
-						float position = dirSign * (A * a1[j,i].x + B * a1[j,i].y + C);
+						float position = dirSign * (A * flipGrid[j,i].x + B * flipGrid[j,i].y + C);
 
 						if (position > 0)
 							continue;
 						float ang = Mathf.Rad2Deg * position / normalSize;
-						Vector3 planePoint = n1 * position + a1[j,i] - new Vector3(0,0,normalSize);
-						Vector3 oldHack = Vector3.zero;
+						Vector3 planePoint = n1 * position + flipGrid[j,i] - new Vector3(0,0,normalSize);
+						Vector3 spinePoint = Vector3.zero;
 						if (j == 0)
-							oldHack = a1[j,i];
+							spinePoint = flipGrid[j,i];
 						if (ang > -180) {
 							Quaternion rot = Quaternion.AngleAxis(-ang - 180, p2);
-							a1[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize;
+							flipGrid[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize;
 						}
 						else {
 							Quaternion rot = Quaternion.AngleAxis(0, p2);
-							a1[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize + (position + Mathf.PI * normalSize) * n1;
+							flipGrid[j,i] = planePoint + rot * new Vector3(0,0,-1) * normalSize + (position + Mathf.PI * normalSize) * n1;
 						}
-						a1[j,i] += shift;
+						flipGrid[j,i] += shift;
 						if (j == 0) {
-							shift = oldHack - a1[j,i];
-							a1[j,i] = oldHack;
+							shift = spinePoint - flipGrid[j,i];
+							flipGrid[j,i] = spinePoint;
 						}
-						a1[j,i] = Vector3.Lerp(rightXY[j,i], a1[j,i], (1-revealProgressAbs)*4);
+						flipGrid[j,i] = Vector3.Lerp(rightXY[j,i], flipGrid[j,i], (1-revealProgressAbs)*4);
 					}
 				}
-				flipPageCornerCenter = a1[20,10];
-				flipPageAngle = Mathf.Atan2(a1[20,0].y - a1[20,20].y, a1[20, 0].x - a1[20, 20].x) * Mathf.Rad2Deg + 90;
+				flipPageCornerCenter = flipGrid[20,10];
+				flipPageAngle = Mathf.Atan2(flipGrid[20,0].y - flipGrid[20,20].y, flipGrid[20, 0].x - flipGrid[20, 20].x) * Mathf.Rad2Deg + 90;
 
-				float minX = a1[2,10].x;
-				float maxX = a1[20,10].x;
+				float minX = flipGrid[2,10].x;
+				float maxX = flipGrid[20,10].x;
 				for (int i=2; i<=20; ++i) {
-					if (a1[i,20].x < minX)
-						minX = a1[i,20].x;
-					if (a1[i,20].x > maxX)
-						maxX = a1[i,20].x;
+					if (flipGrid[i,20].x < minX)
+						minX = flipGrid[i,20].x;
+					if (flipGrid[i,20].x > maxX)
+						maxX = flipGrid[i,20].x;
 				}
 
 				float btf = Mathf.Clamp((1-Mathf.Abs(revealProgressAbs - 0.5f)*2) / 0.1f, 0.75f, 1);
@@ -887,11 +887,11 @@ public class Cover : MonoBehaviour {
 				shadow.localPosition = shadowPos;
 			}
 
-			int[] allmse = null;
-			int[] allmse2 = null;
+			int[] frontTriangles = null;
+			int[] backTriangles = null;
 			if (pagesFirstTime) {
-				allmse = new int[20*21*6];
-				allmse2 = new int[allmse.Length];
+				frontTriangles = new int[20*21*6];
+				backTriangles = new int[frontTriangles.Length];
 			}
 			int numQuadsMesh = 0;
 			int numQuadsMesh2 = 0;
@@ -901,26 +901,26 @@ public class Cover : MonoBehaviour {
 				for (int j=0; j<=ROWS; ++j) {
 					// Both faces share positions; separate copies let the back face have its own u
 					// direction and opposite winding so it renders from behind.
-					verts[verticesCounter] = a1[i,j];
-					verts[verticesCounter + ALL_ROWS] = a1[i,j];
+					verts[verticesCounter] = flipGrid[i,j];
+					verts[verticesCounter + ALL_ROWS] = flipGrid[i,j];
 					if (pagesFirstTime) {
 						fuvs[verticesCounter] = new Vector2(i/(float)COLUMNS, j/(float)ROWS);
 						fuvs[verticesCounter + ALL_ROWS] = new Vector2(1-i/(float)COLUMNS, j/(float)ROWS);
 						if (i < COLUMNS && j < ROWS) {
-							allmse[numQuadsMesh++] = i + j*21;
-							allmse[numQuadsMesh++] = i + 1 + j*21;
-							allmse[numQuadsMesh++] = i + 1 + (j+1)*21;
+							frontTriangles[numQuadsMesh++] = i + j*21;
+							frontTriangles[numQuadsMesh++] = i + 1 + j*21;
+							frontTriangles[numQuadsMesh++] = i + 1 + (j+1)*21;
 
-							allmse[numQuadsMesh++] = i + j*21;
-							allmse[numQuadsMesh++] = i + 1 + (j+1)*21;
-							allmse[numQuadsMesh++] = i + (j+1)*21;
+							frontTriangles[numQuadsMesh++] = i + j*21;
+							frontTriangles[numQuadsMesh++] = i + 1 + (j+1)*21;
+							frontTriangles[numQuadsMesh++] = i + (j+1)*21;
 
-							allmse2[numQuadsMesh2++] = ALL_ROWS + i + j*21;
-							allmse2[numQuadsMesh2++] = ALL_ROWS + i + 1 + (j+1)*21;
-							allmse2[numQuadsMesh2++] = ALL_ROWS + i + 1 + j*21;
-							allmse2[numQuadsMesh2++] = ALL_ROWS + i + j*21;
-							allmse2[numQuadsMesh2++] = ALL_ROWS + i + (j+1)*21;
-							allmse2[numQuadsMesh2++] = ALL_ROWS + i + 1 + (j+1)*21;
+							backTriangles[numQuadsMesh2++] = ALL_ROWS + i + j*21;
+							backTriangles[numQuadsMesh2++] = ALL_ROWS + i + 1 + (j+1)*21;
+							backTriangles[numQuadsMesh2++] = ALL_ROWS + i + 1 + j*21;
+							backTriangles[numQuadsMesh2++] = ALL_ROWS + i + j*21;
+							backTriangles[numQuadsMesh2++] = ALL_ROWS + i + (j+1)*21;
+							backTriangles[numQuadsMesh2++] = ALL_ROWS + i + 1 + (j+1)*21;
 						}
 					}
 					verticesCounter++;
@@ -933,8 +933,8 @@ public class Cover : MonoBehaviour {
 				flippingPageMesh.vertices = verts;
 				flippingPageMesh.uv = fuvs;
 				flippingPageMesh.subMeshCount = 2;
-				flippingPageMesh.SetTriangles(allmse2, 0);
-				flippingPageMesh.SetTriangles(allmse, 1);
+				flippingPageMesh.SetTriangles(backTriangles, 0);
+				flippingPageMesh.SetTriangles(frontTriangles, 1);
 				flippingPageMesh.RecalculateNormals();
 			}
 			else {
@@ -944,24 +944,24 @@ public class Cover : MonoBehaviour {
 		}
 
 		if (pagesProgress == 0 || pagesProgress == 1) {
-			int[] mesh2Quads = null;
+			int[] colliderTriangles = null;
 			if (pagesFirstTime) {
 				// Collider strips: 21 columns x 2 vertices (top, bottom), giving 20 quads of two
 				// triangles.
-				mesh2Quads = new int[20*2*3];
+				colliderTriangles = new int[20*2*3];
 			}
 			k = 0;
 
-			int mesh2Quads_ind = 0;
+			int colliderIndex = 0;
 			for (int i=0; i<=COLUMNS; ++i) {
 				if (pagesFirstTime) {
 					if (i < COLUMNS) {
-						mesh2Quads[mesh2Quads_ind++] = k;
-						mesh2Quads[mesh2Quads_ind++] = k+1;
-						mesh2Quads[mesh2Quads_ind++] = k+2;
-						mesh2Quads[mesh2Quads_ind++] = k+2;
-						mesh2Quads[mesh2Quads_ind++] = k+1;
-						mesh2Quads[mesh2Quads_ind++] = k+3;
+						colliderTriangles[colliderIndex++] = k;
+						colliderTriangles[colliderIndex++] = k+1;
+						colliderTriangles[colliderIndex++] = k+2;
+						colliderTriangles[colliderIndex++] = k+2;
+						colliderTriangles[colliderIndex++] = k+1;
+						colliderTriangles[colliderIndex++] = k+3;
 					}
 				}
 				verticesPagesProgress[k++] = leftPagePoints[i] + new Vector3(0, +PAGE_HEIGHT/2, 0);
@@ -970,7 +970,7 @@ public class Cover : MonoBehaviour {
 
 			leftPageMesh.vertices = verticesPagesProgress;
 			if (pagesFirstTime) {
-				leftPageMesh.triangles = mesh2Quads;
+				leftPageMesh.triangles = colliderTriangles;
 			}
 			// Collider meshes are only reassigned while the cover is less than 60% open; otherwise
 			// the colliders keep their last shape.
@@ -979,18 +979,18 @@ public class Cover : MonoBehaviour {
 			}
 
 			k = 0;
-			mesh2Quads_ind = 0;
+			colliderIndex = 0;
 			for (int i=0; i<=COLUMNS; ++i) {
 				if (pagesFirstTime) {
 					if (i < COLUMNS) {
 						// The winding is reversed from the left strip so each collider faces the
 						// reader.
-						mesh2Quads[mesh2Quads_ind++] = k;
-						mesh2Quads[mesh2Quads_ind++] = k+2;
-						mesh2Quads[mesh2Quads_ind++] = k+1;
-						mesh2Quads[mesh2Quads_ind++] = k+2;
-						mesh2Quads[mesh2Quads_ind++] = k+3;
-						mesh2Quads[mesh2Quads_ind++] = k+1;
+						colliderTriangles[colliderIndex++] = k;
+						colliderTriangles[colliderIndex++] = k+2;
+						colliderTriangles[colliderIndex++] = k+1;
+						colliderTriangles[colliderIndex++] = k+2;
+						colliderTriangles[colliderIndex++] = k+3;
+						colliderTriangles[colliderIndex++] = k+1;
 					}
 				}
 				verticesPagesProgress[k++] = rightPagePoints[i] + new Vector3(0, +PAGE_HEIGHT/2, 0);
@@ -999,7 +999,7 @@ public class Cover : MonoBehaviour {
 
 			rightPageMesh.vertices = verticesPagesProgress;
 			if (pagesFirstTime) {
-				rightPageMesh.triangles = mesh2Quads;
+				rightPageMesh.triangles = colliderTriangles;
 			}
 			if (Mathf.Abs(progress) < 0.6f) {
 				rightPageCollider.sharedMesh = rightPageMesh;
