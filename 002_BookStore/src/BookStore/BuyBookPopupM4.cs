@@ -285,7 +285,7 @@ namespace BookStore
         }
 
         /// <summary>
-        /// A download in error state is resumed instead of restarted.
+        /// A queued download is resumed instead of restarted.
         /// </summary>
         public void Download()
         {
@@ -315,7 +315,7 @@ namespace BookStore
             var downloadPaused = false;
             BooksDownloadManager.instance.BookDownloadingStatus(book, out inQueue, out downloadPaused);
 
-            // A download in error but not paused is left alone here.
+            // A queued download that is not paused is left alone here.
             if (inQueue && !downloadPaused) return;
 
             BooksDownloadManager.instance.DownloadBook(book);
